@@ -1,0 +1,7 @@
+namespace Evvilix.Payment.Interfaces
+{
+    public interface IPing
+    {
+        string Execute();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evvilix.Payment.Interfaces
+{
+    public interface ISale
+    {
+        void Execute(decimal amount, string currency, InternalRef internalRef,  string transactionId);
+        string Result();
+        string TransactionId { get; }
+    }
+}

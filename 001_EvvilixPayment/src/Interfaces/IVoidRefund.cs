@@ -1,0 +1,9 @@
+namespace Evvilix.Payment.Interfaces
+{
+    public interface IVoidRefund
+    {
+        void Execute(decimal amount, string currency, InternalRef internalRef, string transactionId);
+        string Result();
+        string TransactionId { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Plugin.Api.JwtAuthentication.Models
+{
+    public class LoginResponseModel
+    {
+        public bool IsSuccessful { get; set; }
+        public string Token { get; set; }
+        public System.DateTime ExpiresUtc { get; set; }
+    }
+}

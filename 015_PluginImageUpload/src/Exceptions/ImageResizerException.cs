@@ -1,0 +1,13 @@
+namespace Plugin.ImageUpload.Exceptions
+{
+	using System;
+
+	public class ImageResizerException : Exception
+	{
+
+		public ImageResizerException(string message)
+			: base(message)
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace Plugin.ImageUpload {
+	/// <summary>
+	/// IImageProcessor
+	/// </summary>
+	public interface IImageProcessor
+	{
+		string Process(string location);
+	}
+}

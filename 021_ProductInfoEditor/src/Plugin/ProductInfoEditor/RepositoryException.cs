@@ -1,0 +1,9 @@
+using System;
+using Evvilix.eShop.Lib;
+using Evvilix.eShop.Lib.Configuration;
+using Evvilix.Sys.Lib.Convert; using Evvilix.Sys.Lib.Extentions;
+namespace Plugin.ProductInfoEditor {
+    public class RepositoryException : Exception {
+        public RepositoryException(string errorMessage) : base(errorMessage) { }
+    }
+}

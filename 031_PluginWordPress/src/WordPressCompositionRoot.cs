@@ -1,0 +1,12 @@
+using LightInject;
+
+namespace Plugin.WordPress
+{
+    public class WordPressCompositionRoot : ICompositionRoot
+    {
+        public void Compose(IServiceRegistry serviceRegistry)
+        {
+            serviceRegistry.RegisterSingleton<WordPressContentService>();
+        }
+    }
+}

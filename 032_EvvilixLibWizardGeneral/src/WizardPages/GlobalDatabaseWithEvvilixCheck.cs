@@ -1,0 +1,25 @@
+using System.Windows.Forms;
+
+using Evvilix.Sys.Lib.Messaging;
+using Evvilix.Sys.Lib.Security.Encrypting;
+using Evvilix.Lib.WizardGeneral.DbAccessGeneral;
+using Evvilix.Fusion.Lib.Client;
+
+namespace Evvilix.Lib.WizardGeneral.WizardPages
+{
+	public class GlobalDatabaseWithEvvilixCheck : GlobalDatabase
+	{
+		#region IWizardPage Members
+		/// <summary>
+		/// The base method focuses the server combo box first. Focusing Next afterwards leaves Next
+		/// with the final focus.
+		/// </summary>
+		public override void InitializeComponents()
+		{
+			base.InitializeComponents();
+			if(btnNext != null)
+				btnNext.Focus();
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Evvilix.eShop.Web.Base
+{
+	#region Enums
+	#region FileServerType Enum
+	[Serializable]
+	[ComVisible(true)]
+	public enum FileServerType
+	{
+		/// <summary>
+		/// Values are set explicitly.
+		/// </summary>
+		Config = 0,
+		File = 1,
+		Http = 2
+	}
+	#endregion
+	#endregion
+}

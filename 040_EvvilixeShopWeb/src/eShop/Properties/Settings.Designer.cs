@@ -1,0 +1,18 @@
+using System.Configuration;
+
+namespace Evvilix.eShop.Web.eShop.Properties;
+
+[global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "16.7.0.0")]
+internal sealed class Settings : System.Configuration.ApplicationSettingsBase
+{
+    private static Settings defaultInstance = (Settings)global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings());
+
+    public static Settings Default
+    {
+        get
+        {
+            return defaultInstance;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evvilix.Fusion.Server.Files
+{
+	/// <summary>
+	/// Namespace documentation holder
+	/// </summary>
+	public class NamespaceDoc
+	{
+	}
+}

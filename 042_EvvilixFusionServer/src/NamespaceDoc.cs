@@ -1,0 +1,10 @@
+namespace Evvilix.Fusion.Server
+{
+	/// <summary>
+	/// Placeholder type that carries documentation for the namespace.
+	/// </summary>
+	public class NamespaceDoc
+	{
+	}
+
+}

@@ -1,0 +1,19 @@
+using System.Runtime.Serialization.Formatters.Soap;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Xml.Serialization;
+
+namespace Evvilix.Sys.Lib.Collection
+{
+    /// <summary>
+    /// Chooses which rows or items are written out when the container is serialized.
+    /// </summary>
+    public enum DataSerializationMode
+    {
+        All,
+        Deleted,
+        Modified,
+        CurrentPosition,
+        None
+    }
+
+}

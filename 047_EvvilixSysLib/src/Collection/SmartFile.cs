@@ -1,0 +1,5 @@
+using System.Runtime.Serialization.Formatters.Binary;
+
+namespace Evvilix.Sys.Lib.Collection
+{
+}

@@ -1,0 +1,7 @@
+using Evvilix.Sys.Lib.Data;
+using Evvilix.Sys.Lib.Language;
+using Evvilix.Sys.Lib.Data.DbModel;
+
+namespace Evvilix.Sys.Lib.Collection
+{
+}

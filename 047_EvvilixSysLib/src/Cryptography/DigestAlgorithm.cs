@@ -1,0 +1,19 @@
+using System;
+using System.Security.Cryptography;
+using Evvilix.Sys.Lib.Exceptions;
+
+namespace Evvilix.Sys.Lib.Cryptography
+{
+    /// <summary>
+    /// Hash algorithms on offer for computing a digest.
+    /// </summary>
+    [Serializable]
+    public enum DigestAlgorithm
+    {
+        SHA1, 
+        SHA256, 
+        SHA384, 
+        SHA512, 
+        MD5
+    }
+}

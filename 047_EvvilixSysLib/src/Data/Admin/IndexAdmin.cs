@@ -1,0 +1,6 @@
+using Evvilix.Sys.Lib.Collection;
+using Evvilix.Sys.Lib.Data.DbModel;
+
+namespace Evvilix.Sys.Lib.Data.Admin
+{
+}

@@ -1,0 +1,9 @@
+namespace Evvilix.Sys.Lib.Data.DbModel
+{
+    public class Condition
+    {
+        public Condition()
+        {
+        }
+    }
+}

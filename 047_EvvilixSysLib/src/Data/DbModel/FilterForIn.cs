@@ -1,0 +1,5 @@
+using Evvilix.Sys.Lib.Collection;
+
+namespace Evvilix.Sys.Lib.Data.DbModel
+{
+}

@@ -1,0 +1,6 @@
+using Evvilix.Sys.Lib.Collection;
+using Evvilix.Sys.Lib.Constants;
+
+namespace Evvilix.Sys.Lib.Data.DbModel
+{
+}
