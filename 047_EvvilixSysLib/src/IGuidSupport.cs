@@ -6,5 +6,7 @@ namespace Evvilix.Sys.Lib
     public interface IGuidSupport
     {
         string Guid { get; set; }
+
+        object GetObjectByGuid(string guid);
     }
 }

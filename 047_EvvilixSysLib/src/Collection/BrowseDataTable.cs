@@ -703,6 +703,11 @@ namespace Evvilix.Sys.Lib.Collection
 
 					break;
 				}
+				case DataSerializationMode.FullyChanged:
+				{
+					table = m_table.GetChanges() ?? m_table.Clone();
+					break;
+				}
 				// With no current row this sends only the empty schema.
 				case DataSerializationMode.CurrentPosition:
 				{

@@ -13,7 +13,11 @@ namespace Evvilix.Sys.Lib.Collection
         Deleted,
         Modified,
         CurrentPosition,
-        None
+        None,
+        /// <summary>Added, modified and deleted rows.</summary>
+        FullyChanged,
+        Complete = All, CompleteBinary = All, CompleteWithRelations = All, XmlSerialization = All,
+        CurrentRow = CurrentPosition
     }
 
 }

@@ -1,6 +1,4 @@
 using Evvilix.Sys.Lib.Data.DbModel;
-using Evvilix.Sys.Lib.Language;
-using Evvilix.Sys.Lib.Exceptions;
 using Evvilix.Sys.Lib.Utils;
 
 namespace Evvilix.Sys.Lib.Collection

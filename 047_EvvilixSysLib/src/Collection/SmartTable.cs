@@ -1,5 +1,4 @@
 using Evvilix.Sys.Lib.Data;
-using Evvilix.Sys.Lib.Language;
 using Evvilix.Sys.Lib.Data.DbModel;
 
 namespace Evvilix.Sys.Lib.Collection

@@ -1,4 +1,3 @@
-using Evvilix.Sys.Lib.Exceptions;
 using Evvilix.Sys.Lib.Data.DbModel;
 
 namespace Evvilix.Sys.Lib.Collection

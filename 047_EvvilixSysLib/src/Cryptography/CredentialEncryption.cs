@@ -10,7 +10,7 @@ namespace Evvilix.Sys.Lib.Cryptography
     /// </summary>
     public static class CredentialEncryption
     {
-        private static readonly string m_myString = Convert.ToString(0x481632ea, 16);
+        private static readonly string m_myString = System.Convert.ToString(0x481632ea, 16);
         private static readonly DESEncryptionService m_encryptor = new DESEncryptionService(m_myString, m_myString);
 
         private class DESEncryptionService
@@ -34,7 +34,7 @@ namespace Evvilix.Sys.Lib.Cryptography
 
             public string Decrypt(string strEncryptedText)
             {
-                byte[] buffer = Convert.FromBase64String(strEncryptedText);
+                byte[] buffer = System.Convert.FromBase64String(strEncryptedText);
                 using (var ms = new MemoryStream(buffer))
                 {
                     using (var cs = new CryptoStream(ms, m_DESAlgorithmObject.CreateDecryptor(), CryptoStreamMode.Read))
@@ -61,7 +61,7 @@ namespace Evvilix.Sys.Lib.Cryptography
                     }
 
                     var outBuffer = ms.ToArray();
-                    return Convert.ToBase64String(outBuffer);
+                    return System.Convert.ToBase64String(outBuffer);
                 }
             }
         }
@@ -107,7 +107,7 @@ namespace Evvilix.Sys.Lib.Cryptography
                     }
                 }
 
-                return Convert.ToBase64String(buffer.ToArray());
+                return System.Convert.ToBase64String(buffer.ToArray());
             }
         }
 
@@ -122,7 +122,7 @@ namespace Evvilix.Sys.Lib.Cryptography
 
             ICryptoTransform transform = algorithm.CreateDecryptor(rgbKey, rgbIV);
 
-            using (MemoryStream buffer = new MemoryStream(Convert.FromBase64String(text)))
+            using (MemoryStream buffer = new MemoryStream(System.Convert.FromBase64String(text)))
             {
                 using (CryptoStream stream = new CryptoStream(buffer, transform, CryptoStreamMode.Read))
                 {

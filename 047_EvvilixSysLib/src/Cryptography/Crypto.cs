@@ -88,7 +88,7 @@ namespace Evvilix.Sys.Lib.Cryptography
                 using (var sha1 = SHA1.Create())
                 {
                     var data = sha1.ComputeHash(Encoding.Unicode.GetBytes(inputText));
-                    return Convert.ToBase64String(data);
+                    return System.Convert.ToBase64String(data);
                 }
             }
             catch
@@ -194,7 +194,7 @@ namespace Evvilix.Sys.Lib.Cryptography
                     hashWithSaltBytes[hashBytes.Length + i] = saltBytes[i];
 
                 // Convert result into a base64-encoded string.
-                string hashValue = Convert.ToBase64String(hashWithSaltBytes);
+                string hashValue = System.Convert.ToBase64String(hashWithSaltBytes);
 
                 hash.Dispose();
                 // Return the result.
@@ -215,7 +215,7 @@ namespace Evvilix.Sys.Lib.Cryptography
 
             try
             {
-                byte[] hashWithSaltBytes = Convert.FromBase64String(hashValue);
+                byte[] hashWithSaltBytes = System.Convert.FromBase64String(hashValue);
 
                 // Size of hash is based on the specified algorithm.
                 var bits = hashAlgorithm == DigestAlgorithm.SHA1 ? 160 : hashAlgorithm == DigestAlgorithm.SHA256 ? 256 : hashAlgorithm == DigestAlgorithm.SHA384 ? 384 : hashAlgorithm == DigestAlgorithm.SHA512 ? 512 : 128;

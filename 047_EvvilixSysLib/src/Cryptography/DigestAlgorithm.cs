@@ -1,6 +1,5 @@
 using System;
 using System.Security.Cryptography;
-using Evvilix.Sys.Lib.Exceptions;
 
 namespace Evvilix.Sys.Lib.Cryptography
 {
@@ -14,6 +13,8 @@ namespace Evvilix.Sys.Lib.Cryptography
         SHA256, 
         SHA384, 
         SHA512, 
-        MD5
+        MD5,
+        Sha1 = SHA1,
+        Sha256 = SHA256
     }
 }

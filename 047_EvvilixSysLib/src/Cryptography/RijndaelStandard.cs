@@ -90,7 +90,7 @@ namespace Evvilix.Sys.Lib.Cryptography
                 if (message == null)
                     message = "";
                 var bytes = UTF8Encoding.UTF8.GetBytes(message);
-                string r = Convert.ToBase64String(this.Encrypt(bytes));
+                string r = System.Convert.ToBase64String(this.Encrypt(bytes));
                 Array.Clear(bytes, 0, bytes.Length);
                 return r;
             }
@@ -157,7 +157,7 @@ namespace Evvilix.Sys.Lib.Cryptography
 
                     var str = encrypted as string;
                     if (str != null)
-                        decryptedBytes = this.Decrypt(Convert.FromBase64String(str));
+                        decryptedBytes = this.Decrypt(System.Convert.FromBase64String(str));
                     else
                     {
                         var bytes = encrypted as byte[];

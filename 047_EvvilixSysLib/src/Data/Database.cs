@@ -548,7 +548,7 @@ namespace Evvilix.Sys.Lib.Data
                     else if (column.DataType != defaultValue.GetType())
                     {
                         // Convert it to the column type
-                        column.DefaultValue = Convert.ChangeType(defaultValue, column.DataType, CultureInfo.InvariantCulture);
+                        column.DefaultValue = System.Convert.ChangeType(defaultValue, column.DataType, CultureInfo.InvariantCulture);
                     }
                     if (column.DataType == typeof(string))
                     {

@@ -14,6 +14,7 @@ namespace Evvilix.Sys.Lib.Data
         And = 0x0001,
         Not = 0x0002,
         Or = 0x0004,
+        OrElse = FilterPredicates.Or,
         Default = FilterPredicates.And
     }
 }

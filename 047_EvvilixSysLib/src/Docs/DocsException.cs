@@ -7,7 +7,7 @@ namespace Evvilix.Sys.Lib.Docs
         private readonly int m_nErrorCode;
         private readonly string m_strFunctionName;
 
-        internal DocsException(DocsErrors errorCode, string message, string functionname, Exception innerException)
+        internal DocsException(DocsErrors errorCode, string message, string functionname, Exception innerException = null)
             : base(message, innerException)
         {
             // The DocsErrors value is stored as an int, so callers compare ErrorCode against the

@@ -227,7 +227,7 @@ namespace Evvilix.Sys.Lib.Globalization {
 
             // When nothing is found, value is null. Convert.ChangeType then returns null for
             // reference types and throws for value types.
-            return (T)Convert.ChangeType(value, typeof(T));
+            return (T)System.Convert.ChangeType(value, typeof(T));
         }
 
 

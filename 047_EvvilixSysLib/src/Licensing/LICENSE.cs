@@ -145,7 +145,7 @@ namespace Evvilix.Sys.Lib.Licensing
 		/// <param name="publicKey"></param>
 		public void		LoadLicense(string base64LicenseData, string publicKey)
 		{
-			byte[] plB				= Convert.FromBase64String(base64LicenseData);
+			byte[] plB				= System.Convert.FromBase64String(base64LicenseData);
 			// Returns null when the signature or decryption fails. That is turned into a
 			// LicenseException before any field changes.
 			plB						= Crypto.DecryptAndVerifySign(plB, publicKey);
@@ -192,7 +192,7 @@ namespace Evvilix.Sys.Lib.Licensing
 					serializer.Serialize(mem, this, namespaces);
 					byte[] xml = mem.ToArray();
 					xml = Crypto.EncryptAndSign(xml, privateKey);
-					string data = Convert.ToBase64String(xml, 0, xml.Length);
+					string data = System.Convert.ToBase64String(xml, 0, xml.Length);
 					file.Write(data);
 				}
 			}

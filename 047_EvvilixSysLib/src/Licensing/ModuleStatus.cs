@@ -1,9 +1,7 @@
 using System;
-using Evvilix.Sys.Lib.Config;
 using Evvilix.Sys.Lib.Collection;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Utils;
-using Evvilix.Sys.Lib.Licensing.Utils;
 
 namespace Evvilix.Sys.Lib.Licensing
 {

@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 namespace Evvilix.Sys.Lib.Log;
 
-public delegate void CustomLogDelegate(LogMessageBody body);
 
 /// <summary>
 /// A class to log messages to the custom event

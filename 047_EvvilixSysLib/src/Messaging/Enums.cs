@@ -27,7 +27,8 @@ namespace Evvilix.Sys.Lib.Messaging
     public enum ConnectionFormatter
     {
         Binary,
-        Soap
+        Soap,
+        XML = Soap
     }
 
     #endregion
@@ -38,7 +39,10 @@ namespace Evvilix.Sys.Lib.Messaging
     public enum ConnectionEncryption
     {
         Auto,
-        Always
+        Always,
+        /// <summary>Nothing forced: as Auto, only secure-delivery messages are encrypted.</summary>
+        None = Auto,
+        Buzz = Auto
     }
 
     #endregion
@@ -68,7 +72,11 @@ namespace Evvilix.Sys.Lib.Messaging
         None,
         OneWay,
         Request,
-        Response
+        Response,
+        // Names the callers use: those waiting for a reply are requests, the others one-way.
+        Reply = Response,
+        DataOut = Request, Command = Request, ActionRequest = Request,
+        Send = OneWay, Inform = OneWay, Action = OneWay, Task = OneWay, Notification = OneWay
     }
 
     #endregion
@@ -113,7 +121,8 @@ namespace Evvilix.Sys.Lib.Messaging
         None            = 0x00,
         FileCopy        = 0x01,
         OriginalFile    = 0x02,
-        CloseStream     = 0x04
+        CloseStream     = 0x04,
+        Save            = CloseStream
     }
 
     /// <summary>
@@ -126,7 +135,27 @@ namespace Evvilix.Sys.Lib.Messaging
         Stream,
         Filepath,
         Bytearray,
-        String
+        String,
+        // Other names of the forms above
+        ByteArray = Bytearray, Byte = Bytearray, Binary = Bytearray, xml = Bytearray,
+        FilePath = Filepath, File = Filepath, videofile = Filepath,
+        plaintext = Stream, html = String
+    }
+
+    #endregion
+
+    #region WelcomeResponse
+
+    /// <summary>
+    /// The byte the listener answers a connecting transporter with.
+    /// </summary>
+    public static class WelcomeResponse
+    {
+        public enum Value : byte
+        {
+            OK      = 0,
+            BadName = 1
+        }
     }
 
     #endregion

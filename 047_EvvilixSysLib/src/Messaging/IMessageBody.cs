@@ -1,5 +1,4 @@
 using System;
-using Evvilix.Sys.Lib.Exceptions;
 using Evvilix.Sys.Lib.Utils;
 
 namespace Evvilix.Sys.Lib.Messaging

@@ -1,6 +1,5 @@
 using System.Runtime.Serialization.Formatters.Soap;
 using System.Runtime.Serialization.Formatters.Binary;
-using Evvilix.Sys.Lib.Exceptions;
 using Evvilix.Sys.Lib.Utils;
 
 namespace Evvilix.Sys.Lib.Messaging

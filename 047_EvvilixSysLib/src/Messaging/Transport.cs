@@ -583,5 +583,10 @@ public static class Transport
         {
             return false;
         }
+        catch (PlatformNotSupportedException)
+        {
+            // Mono on Unix has no ACLs; the folder was just created, so it is writable.
+            return true;
+        }
     }
 } 

@@ -180,6 +180,11 @@ namespace Evvilix.Sys.Lib.Template
                         }
                         // AbortTag skips the whole body and the closing tag, so the closing tag
                         // never gets to pop. The tag is popped here to keep the stack balanced.
+                        if (ret == ProviderRetval.SkipToClosing)
+                        {
+                            i = ((TagItem)objScriptItem).ClosingTag;
+                            continue;
+                        }
                         if (ret == ProviderRetval.AbortTag)
                         {
                             i = ((TagItem)objScriptItem).ClosingTag + 1;
@@ -215,7 +220,7 @@ namespace Evvilix.Sys.Lib.Template
                         // Only AbortTag pops the block on a closing tag. ContinueModified leaves
                         // it on the stack for the next pass of the loop, so the provider must end
                         // a loop with AbortTag.
-                        if (ret == ProviderRetval.AbortTag)
+                        if (ret == ProviderRetval.AbortTag || ret == ProviderRetval.SkipToClosing)
                         {
                             runctx.TagStack.Pop();
                             i++;

@@ -1,4 +1,3 @@
-using Evvilix.Sys.Lib.Constants;
 using Evvilix.Sys.Lib.Collection;
 
 namespace Evvilix.Sys.Lib.Template
@@ -32,6 +31,11 @@ namespace Evvilix.Sys.Lib.Template
         ZOP_MULT                        = 1020,
         ZOP_DIV                         = 1021,
         ZOP_MOD                         = 1022,
+        ZOP_BITOR                       = 1023,
+        ZOP_LEFT_SHIFT                  = 1024,
+        ZOP_RIGHT_SHIFT                 = 1025,
+        TOKEN_OR = ZOP_OR, TOKEN_AND = ZOP_AND, TOKEN_BITOR = ZOP_BITOR, TOKEN_EQ = ZOP_EQ, TOKEN_NEQ = ZOP_NE,
+        TOKEN_GT = ZOP_GT, TOKEN_LEFT_SHIFT = ZOP_LEFT_SHIFT, TOKEN_RIGHT_SHIFT = ZOP_RIGHT_SHIFT,
         ZOP_ERROR                       = 9990,
         ZOP_UNDEF                       = 9999
     }
@@ -44,6 +48,14 @@ namespace Evvilix.Sys.Lib.Template
     {
         ContinuePage    = 0,
         AbortPage       = 1,
-        AbortTag        = 2
+        AbortTag        = 2,
+        /// <summary>Entity: append Result; block tag: enter the body; closing tag: run the body again.</summary>
+        ContinueModified = 3,
+        /// <summary>Block tag: go on at its closing tag; closing tag: end the block.</summary>
+        SkipToClosing   = 4,
+        ProviderNotFound = 5,
+        // Names the providers use
+        Ok = ContinueModified, Found = ContinueModified, Done = ContinueModified,
+        SkipAll = AbortTag, Failed = AbortTag
     }
 }

@@ -73,13 +73,13 @@ namespace Evvilix.Sys.Lib.Utils
                     return null;
                 }
 
-                // The split dropped leading separators, so a UNC prefix "\\" or a rooted "\" is
-                // put back here. A leading "/" is not put back.
+                // The split dropped leading separators, so a UNC prefix "\\" or a rooted "\" (or
+                // "/", a rooted path on Unix) is put back here.
                 if (tBase.StartsWith(@"\\"))
                 {
                     tBuilder.Insert(0, @"\\");
                 }
-                else if (tBase.StartsWith(@"\"))
+                else if (tBase.StartsWith(@"\") || tBase.StartsWith("/"))
                 {
                     tBuilder.Insert(0, @"\");
                 }

@@ -88,7 +88,7 @@ namespace Evvilix.Sys.Lib.Utils
             return sb.ToString();
         }
 
-        public static void DisposeObject(object obj)
+        public static void DisposeObject(this object obj)
         {
             try
             {

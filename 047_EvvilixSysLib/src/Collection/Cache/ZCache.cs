@@ -18,7 +18,7 @@ namespace Evvilix.Sys.Lib.Collection.Cache
         /// One runtime cache is shared by the whole application domain; all instances read and
         /// write the same store.
         /// </summary>
-        private static readonly Cache _cache = HttpRuntime.Cache;
+        private static readonly System.Web.Caching.Cache _cache = HttpRuntime.Cache;
 
         /// <summary>
         /// Maps local keys to their removal callbacks; it also serves as the list of keys this
@@ -195,7 +195,7 @@ namespace Evvilix.Sys.Lib.Collection.Cache
         {
             get
             {
-                return Cache.NoAbsoluteExpiration;
+                return System.Web.Caching.Cache.NoAbsoluteExpiration;
             }
         }
 
@@ -203,7 +203,7 @@ namespace Evvilix.Sys.Lib.Collection.Cache
         {
             get
             {
-                return Cache.NoSlidingExpiration;
+                return System.Web.Caching.Cache.NoSlidingExpiration;
             }
         }
 

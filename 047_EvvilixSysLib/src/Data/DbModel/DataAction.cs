@@ -1,7 +1,5 @@
 using System.Data.OleDb;
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.Sys.Lib.Constants;
-using Evvilix.Sys.Lib.Exceptions;
 
 namespace Evvilix.Sys.Lib.Data.DbModel
 {

@@ -1,5 +1,4 @@
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.Sys.Lib.Constants;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Utils;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Data.OleDb;
-using Evvilix.Sys.Lib.Exceptions;
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.Sys.Lib.Data.Validations;
 
 namespace Evvilix.Sys.Lib.Data.DbModel
 {
@@ -14,7 +12,10 @@ namespace Evvilix.Sys.Lib.Data.DbModel
     {
         MSSQL,
         Oracle,
-        DB2
+        DB2,
+        // Other spellings of MSSQL used by the callers
+        SqlServer = MSSQL, MsSQL = MSSQL, MSSql = MSSQL, SqlClient = MSSQL, Microsoft = MSSQL,
+        None = -1
     }
 
     public enum DatabaseType

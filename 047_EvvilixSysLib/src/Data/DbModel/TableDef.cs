@@ -115,7 +115,7 @@ namespace Evvilix.Sys.Lib.Data.DbModel
                 // Returns the first key marked as primary key, or null when there is none.
                 foreach (Key key in m_Keys)
                 {
-                    if (key.Type == Key.KeyType.PrimaryKey)
+                    if (key.Type == KeyType.Primary)
                         return key;
                 }
                 return null;
@@ -125,7 +125,7 @@ namespace Evvilix.Sys.Lib.Data.DbModel
                 Key old = null;
                 foreach (Key key in m_Keys)
                 {
-                    if (key.Type == Key.KeyType.PrimaryKey)
+                    if (key.Type == KeyType.Primary)
                     {
                         old = key;
                         break;
@@ -143,7 +143,7 @@ namespace Evvilix.Sys.Lib.Data.DbModel
                 {
                     // A replacement is only stored when it has a name and is really a primary key;
                     // otherwise the old one is still removed and nothing replaces it.
-                    if (value.Name != null && value.Type == Key.KeyType.PrimaryKey)
+                    if (value.Name != null && value.Type == KeyType.Primary)
                     {
                         try
                         {
