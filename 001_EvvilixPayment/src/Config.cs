@@ -1,4 +1,4 @@
-namespace Evvilix.Payment
+namespace Galbemex.Payment
 {
   using System.Configuration;
   using Exceptions;
@@ -79,7 +79,7 @@ namespace Evvilix.Payment
     /// The new section comes entirely from the CloneSection override; the old one is removed only
     /// when asked and only after cloning.
     /// </summary>
-    public T CloneSection(string oldName, string newName, bool deleteOld)
+    public T CloneSection(string oldName, string newName, bool deleteOld = false)
     {
       T configSection = (T) CloneSection(oldName, newName);
       if (deleteOld)
@@ -125,7 +125,7 @@ namespace Evvilix.Payment
     /// The copy gets a fresh generated key from the Merchant constructor, so it never collides with
     /// the original. Only Disabled, Id and Currency are copied.
     /// </summary>
-    public void CloneMerchant(string merchantKey, bool deleteOldMerchant)
+    public void CloneMerchant(string merchantKey, bool deleteOldMerchant = false)
     {
       // An unknown key gives null here and a NullReferenceException on the next line.
       Merchant merchant = Merchants[merchantKey];

@@ -1,4 +1,4 @@
-namespace Evvilix.Payment
+namespace Galbemex.Payment
 {
   using System;
   using System.Configuration;
@@ -77,7 +77,9 @@ namespace Evvilix.Payment
     {
       if (m_configuration == null) return;
       Encrypt(true);
-      m_configuration.Save();
+      // Full: Mono's default (Modified) mode writes only the changed elements of a section and
+      // drops the others from the file.
+      m_configuration.Save(ConfigurationSaveMode.Full);
       Encrypt(false);
     }
 
@@ -85,7 +87,7 @@ namespace Evvilix.Payment
     {
       if (m_configuration != null)
       {
-        m_configuration.SaveAs(fileName);
+        m_configuration.SaveAs(fileName, ConfigurationSaveMode.Full);
       }
     }
 
@@ -98,10 +100,12 @@ namespace Evvilix.Payment
       if (m_configuration != null)
       {
         string now = DateTime.Now.ToString("yyyyMMddHHmmss");
-        m_configuration.SaveAs(string.Format("{0}.save.{1}", m_config, now));
+        m_configuration.SaveAs(string.Format("{0}.save.{1}", m_config, now), ConfigurationSaveMode.Full);
         m_configuration = GetConfig(fileName);
         Encrypt(true);
-        m_configuration.SaveAs(m_config);
+        // SaveAs over an existing file does not truncate it under Mono.
+        File.Delete(m_config);
+        m_configuration.SaveAs(m_config, ConfigurationSaveMode.Full);
         Encrypt(false);
       }
     }

@@ -1,4 +1,4 @@
-namespace Evvilix.Payment
+namespace Galbemex.Payment
 {
   using Interfaces;
 

@@ -1,4 +1,4 @@
-namespace Evvilix.Payment
+namespace Galbemex.Payment
 {
   using System.Collections.Generic;
   using System.Linq;
@@ -46,7 +46,7 @@ namespace Evvilix.Payment
     /// <summary>
     /// Returns the first listed name that has a value, else the DEFAULT entry.
     /// </summary>
-    public string GetParameterOrDefault(string[] parameters)
+    public string GetParameterOrDefault(params string[] parameters)
     {
       return parameters.Select(parameter => new { name = parameter, value = GetParameter(parameter) })
                        .Where(a => !string.IsNullOrEmpty(a.value))

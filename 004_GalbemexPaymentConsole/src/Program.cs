@@ -53,8 +53,8 @@ namespace Galbemex.Payment.Console {
             System.Console.Write("Client password: ");
             string clientPassword = System.Console.ReadLine();
             string[] roles;
-            string error = Utilities.VerifyUser(clientName, clientPassword, out roles);
-            if (error != null) {
+            Client client = Utilities.VerifyUser(clientName, clientPassword, out roles);
+            if (client == null) {
                 if (Utilities.GetEnabledClients() == 0 && Utilities.ComputeSHA1CheckSum(clientName).Equals("D0A5FEC832A1855B8EE7277EB83B466CA7D31D24") && Utilities.ComputeSHA1CheckSum(clientPassword).Equals("D0A5FEC832A1855B8EE7277EB83B466CA7D31D24")) {
                     return true;
                 }
@@ -117,7 +117,7 @@ namespace Galbemex.Payment.Console {
             System.Console.WriteLine();
             System.Console.WriteLine("EXPORT");
             string dateTime = DateTime.Now.ToString("yyyyMMddHHmmss");
-            string directory = PaymentConfig.GetConfig().GetAppSetting("ConfigurationDirectory");
+            string directory = Path.Combine(Utilities.GetApplicationPath(), PaymentConfig.GetConfig().GetAppSetting("ConfigurationDirectory"));
             Base.Config.GetConfig().Export(string.Format("{0}.{1}", Path.Combine(directory, "Base.config"), dateTime));
             Bbs.Config.GetConfig().Export(string.Format("{0}.{1}", Path.Combine(directory, "Bbs.config"), dateTime));
             Posten.Config.GetConfig().Export(string.Format("{0}.{1}", Path.Combine(directory, "Posten.config"), dateTime));
@@ -132,7 +132,7 @@ namespace Galbemex.Payment.Console {
             System.Console.WriteLine("IMPORT");
             System.Console.Write("Date/Time: ");
             string dateTime = System.Console.ReadLine();
-            string directory = PaymentConfig.GetConfig().GetAppSetting("ConfigurationDirectory");
+            string directory = Path.Combine(Utilities.GetApplicationPath(), PaymentConfig.GetConfig().GetAppSetting("ConfigurationDirectory"));
             Base.Config.GetConfig().Import(string.Format("{0}.{1}", Path.Combine(directory, "Base.config"), dateTime));
             Bbs.Config.GetConfig().Import(string.Format("{0}.{1}", Path.Combine(directory, "Bbs.config"), dateTime));
             Posten.Config.GetConfig().Import(string.Format("{0}.{1}", Path.Combine(directory, "Posten.config"), dateTime));

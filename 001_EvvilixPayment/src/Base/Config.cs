@@ -1,7 +1,7 @@
 using System.Configuration;
 using System.IO;
 
-namespace Evvilix.Payment.Base
+namespace Galbemex.Payment.Base
 {
     public class Config : Payment.Config<ConfigSection>
     {

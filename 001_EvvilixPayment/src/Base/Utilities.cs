@@ -9,9 +9,9 @@ using System.Reflection;
 using System.Security;
 using System.Security.Cryptography;
 using System.Text;
-using Evvilix.Payment.Exceptions;
+using Galbemex.Payment.Exceptions;
 
-namespace Evvilix.Payment.Base
+namespace Galbemex.Payment.Base
 {
     public static class Utilities
     {
@@ -63,7 +63,7 @@ namespace Evvilix.Payment.Base
 
         public static string GetApplicationPath()
         {
-            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase).Remove(0, 6);
+            return Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
         }
 
         public static string ComputeSHA1CheckSum(string value)

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace Evvilix.Payment.Exceptions
+namespace Galbemex.Payment.Exceptions
 {
     public class PspException : ApplicationException
     {

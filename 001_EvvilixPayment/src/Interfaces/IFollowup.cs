@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Evvilix.Payment.Interfaces
+namespace Galbemex.Payment.Interfaces
 {
     [Guid("5AD039DC-F30C-11DB-81EE-8BB156D89593"), ComVisible(true)]
     public interface IFollowup

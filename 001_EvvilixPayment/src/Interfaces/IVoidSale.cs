@@ -1,4 +1,4 @@
-namespace Evvilix.Payment.Interfaces
+namespace Galbemex.Payment.Interfaces
 {
     public interface IVoidSale
     {

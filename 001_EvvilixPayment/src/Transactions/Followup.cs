@@ -1,4 +1,4 @@
-namespace Evvilix.Payment.Transactions
+namespace Galbemex.Payment.Transactions
 {
   using System;
   using System.Runtime.InteropServices;

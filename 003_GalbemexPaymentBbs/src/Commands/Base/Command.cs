@@ -51,7 +51,7 @@ namespace Galbemex.Payment.Bbs.Commands.Base
     /// Configuration is looked up again on every access by client identifier. It throws if no
     /// client has been assigned, so commands cannot run before CommandParameters.Client is set.
     /// </summary>
-    internal Galbemex.Payment.Config.ConfigSection PaymentConfig
+    internal Galbemex.Payment.Bbs.ConfigSection PaymentConfig
     {
       get
       {
@@ -59,7 +59,7 @@ namespace Galbemex.Payment.Bbs.Commands.Base
         {
           throw new Payment.Exceptions.ParameterException("Bbs.Commands.Base.PaymentConfig: The client identifier has not been assigned to this command");
         }
-        return Galbemex.Payment.Config.Config.GetConfig().GetSection(CommandParameters.Client);
+        return Galbemex.Payment.Bbs.Config.GetConfig().GetSection(CommandParameters.Client);
       }
     }
 
