@@ -319,7 +319,7 @@ namespace Galbemex.Payment.Admin
 					Bbs.Config.GetConfig().CloneSection(client, client + "_Cloned");
 					break;
 			}
-			Base.Config.GetConfig().GetSection().CloneClient(clientKey, client + "_Cloned");
+			Base.Config.GetConfig().GetSection().CloneClient(clientKey, client + "_Cloned", false);
 		}
 
 		private bool DeleteClient(string clientKey)

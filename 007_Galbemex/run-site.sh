@@ -1,0 +1,23 @@
+#!/bin/sh
+# Starts the payment web administration (007, with the terminal 006) under xsp4 on port ${PORT:-18460}, with the
+# Netaxept and Posten stand-ins on the ports the terminal configuration and Web.config name (18462, 18461).
+# The web root is assembled in $SITE (default /tmp/evvilix-paymentweb; not under a bin/ folder, which ASP.NET on Mono refuses to serve). Stop with Ctrl+C (or kill the process group).
+set -e
+cd "$(dirname "$0")/.."
+root=$PWD
+dotnet build 007_Galbemex/Galbemex.csproj -nologo -v q >/dev/null
+dotnet build stubs/Netaxept/Netaxept.csproj -nologo -v q >/dev/null
+dotnet build stubs/PostenFollowup/PostenFollowup.csproj -nologo -v q >/dev/null
+site=${SITE:-/tmp/evvilix-paymentweb}
+mkdir -p $site/bin $site/App_Data $site/UI/Controls
+cp -r 007_Galbemex/Site/. $site/
+cp 007_Galbemex/bin/Debug/*.dll $site/bin/
+cp 006_GalbemexPaymentTerminal/src/UI/Controls/ConfigurationControl.ascx $site/UI/Controls/
+[ -f $site/App_Data/TerminalConfiguration.xml ] || cp 006_GalbemexPaymentTerminal/Config/TerminalConfiguration.xml $site/App_Data/
+(cd stubs/Netaxept/bin/Debug && exec mono Netaxept.exe --port 18462 --merchant 12002835:Netaxept-token) &
+(cd stubs/PostenFollowup/bin/Debug && exec mono PostenFollowup.exe --port 18461 --merchant 1234:Posten-secret) &
+sleep 3
+# xsp4's process trusts the Netaxept stand-in's self-signed certificate.
+cert-sync --quiet --user stubs/Netaxept/bin/Debug/netaxept-standin.cer >/dev/null 2>&1 || true
+cd $site
+exec $root/stubs/Xsp4/xsp4 --address 127.0.0.1 --port ${PORT:-18460} --root $site --nonstop

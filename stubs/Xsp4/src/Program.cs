@@ -1,0 +1,47 @@
+// Makes Debian's xsp4 (mono-xsp4 4.2) start under Mono 6.8: writes a copy of xsp4.exe whose references to
+// Mono.Security.Protocol.Tls point at this assembly (src/Tls.cs) instead, and puts that copy and this assembly in a
+// private GAC. Run xsp4 with MONO_GAC_PREFIX=<that folder> so both the server and the web application's domain
+// load the copy (the script ./xsp4 beside this file does it).
+// Usage: mono Xsp4Fix.exe <gac prefix folder> [<xsp4.exe>]
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Mono.Cecil;
+
+namespace Xsp4Fix
+{
+    internal static class Program
+    {
+        private static int Main(string[] args)
+        {
+            string prefix = Path.GetFullPath(args[0]);
+            string source = args.Length > 1 ? args[1] : "/usr/lib/mono/4.5/xsp4.exe";
+
+            AssemblyName self = typeof(Program).Assembly.GetName();
+            var shim = new AssemblyNameReference(self.Name, self.Version) { PublicKeyToken = self.GetPublicKeyToken() };
+
+            using (ModuleDefinition module = ModuleDefinition.ReadModule(source))
+            {
+                module.AssemblyReferences.Add(shim);
+                foreach (TypeReference type in module.GetTypeReferences().Where(t => t.Namespace == "Mono.Security.Protocol.Tls"))
+                    type.Scope = shim;
+
+                AssemblyNameDefinition name = module.Assembly.Name;
+                module.Write(Path.Combine(GacFolder(prefix, name.Name, name.Version, name.PublicKeyToken), "xsp4.exe"));
+            }
+
+            File.Copy(typeof(Program).Assembly.Location,
+                Path.Combine(GacFolder(prefix, self.Name, self.Version, self.GetPublicKeyToken()), self.Name + ".dll"), true);
+            return 0;
+        }
+
+        private static string GacFolder(string prefix, string name, Version version, byte[] token)
+        {
+            string folder = Path.Combine(prefix, "lib", "mono", "gac", name,
+                version + "__" + string.Concat(token.Select(b => b.ToString("x2"))));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+    }
+}
