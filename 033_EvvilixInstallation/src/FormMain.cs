@@ -243,7 +243,7 @@ namespace Evvilix.Installation
         public void InstallationCompleted(bool success, bool finishButton)
         {
             // Any state other than Active lets the window close without the quit confirmation.
-            _InstallState = success ? InstallState.Success : InstallState.Failure;
+            _InstallState = success ? InstallState.FinishedOk : InstallState.FinishedError;
             if (finishButton)
             {
                 ButtonCancel.Text = "Finish";
@@ -459,7 +459,7 @@ namespace Evvilix.Installation
         /// </summary>
         private void _FormClosing(object sender, CancelEventArgs e)
         {
-            if (_InstallState == InstallState.Active &&
+            if (_InstallState == InstallState.InProgress &&
                 new FormQuit().ShowDialog(this) != DialogResult.OK)
             {
                 e.Cancel = true;

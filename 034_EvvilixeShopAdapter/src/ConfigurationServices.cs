@@ -273,7 +273,7 @@ namespace Evvilix.eShop.Adapter
                 {
                     string fileName = null;
                     string workingCustomFileName = string.Format(@"{0}\eShop\Config\working.eshop.custom.config", session.CurrentUser.Homepath);
-                    string customFileName = string.Format(@"{0}\eShop\Config\eshop.custom.config", session.CurrentUser.Homepath);
+                    string customFileName = string.Format(@"{0}\eShop\Config\eShop.custom.config", session.CurrentUser.Homepath);
                     // A working request falls back to the saved custom file when there is no
                     // working file.
                     if (working && FileUtil.FileExist(workingCustomFileName))
@@ -333,7 +333,7 @@ namespace Evvilix.eShop.Adapter
 
                 string path = session.CurrentUser.Homepath + @"\eShop\Config";
                 string workingFilePath = path + @"\working.eshop.custom.config";
-                string filePath = path + @"\eshop.custom.config";
+                string filePath = path + @"\eShop.custom.config";
 				ConfigFile<eShopConfiguration> configFile;
 
                 if (working)
@@ -463,7 +463,7 @@ namespace Evvilix.eShop.Adapter
 
                 if (config == null)
                 {
-                    string fileName = string.Format(@"{0}\eShop\Config\eshop.system.config", session.CurrentUser.Homepath);
+                    string fileName = string.Format(@"{0}\eShop\Config\eShop.system.config", session.CurrentUser.Homepath);
 
                     ConfigFile<eShopConfiguration> configFile = new ConfigFile<eShopConfiguration>(fileName);
                     config = configFile.LoadConfiguration();
@@ -491,8 +491,6 @@ namespace Evvilix.eShop.Adapter
 				    throw new UnauthorizedAccessException(eShopError.Get(eShopErrorCode.AccessDenied, null, "System Configuration"));
                 }
 
-                // The file name spelling differs from "eshop.system.config" used for reading. That
-                // only matches on a file system that ignores case, such as the usual Windows one.
                 string fileName = session.CurrentUser.Homepath + @"\eShop\Config\eShop.system.config";
 
                 ConfigFile<eShopConfiguration> configFile = new ConfigFile<eShopConfiguration>(fileName);

@@ -525,7 +525,7 @@ namespace Evvilix.eShop.Adapter
             }
 
             string receivingAddress;
-            if (configuration.GeneralConfiguration.ClientType == ErpClientType.Business)
+            if (configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
             {
                 receivingAddress = "Business.System";
             }
@@ -554,7 +554,7 @@ namespace Evvilix.eShop.Adapter
                 return;
             }
 
-            if (configuration.GeneralConfiguration.ClientType == ErpClientType.Business)
+            if (configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
             {
                 bool customerCreditBlock = creditResponse.Body.Get<bool>("CustomerCreditBlock", false);
                 decimal customerCreditLimit = creditResponse.Body.Get<decimal>("CustomerCreditLimit", 0);
@@ -678,7 +678,7 @@ namespace Evvilix.eShop.Adapter
                     }
                 }
             }
-            else if (configuration.GeneralConfiguration.ClientType == ErpClientType.Personal)
+            else if (configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal)
             {
                 bool customerCreditBlock = creditResponse.Body.Get<bool>("CustomerCreditBlock", false);
                 decimal customerCreditLimit = creditResponse.Body.Get<decimal>("CustomerCreditLimit", 0);

@@ -48,10 +48,10 @@ namespace Evvilix.eShop.Adapter
 
             switch (a_OptErpSystem)
             {
-                case ErpClientType.Business:
+                case ErpClientType.GalbemexBusiness:
                     result = _GetBusinessProductGroups(response, session);
                     break;
-                case ErpClientType.Global:
+                case ErpClientType.GalbemexGlobal:
                     result = _GetGlobalProductGroups(response, session);
                     break;
                 default:

@@ -4,7 +4,6 @@ using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Data.DbModel;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Messaging;
-using Evvilix.Sys.Lib.Threading;
 using Evvilix.Sys.Lib.Utils;
 using Evvilix.Sys.Lib.Xml;
 using Evvilix.eShop.Lib;

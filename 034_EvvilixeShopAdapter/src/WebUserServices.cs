@@ -566,11 +566,11 @@ namespace Evvilix.eShop.Adapter
 						data.Current.AcceptChanges();
 						if (insertUserRow || (int)data.GetValue(WebUserFields.CustomerNo) > 0)
 						{
-							if (configuration.GeneralConfiguration.ClientType == ErpClientType.GlobalErp)
+							if (configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal)
 							{
 								saved = _SaveUserInGlobal(session, data.Current);
 							}
-							else if (configuration.GeneralConfiguration.ClientType == ErpClientType.BusinessErp)
+							else if (configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
 							{
 								saved = _SaveUserInBusiness(session, data.Current, inheritFromWebUser);
 							}
@@ -925,7 +925,7 @@ namespace Evvilix.eShop.Adapter
 			{
 				request.Body["Profiles"] = configuration.ImportProfiles;
 			}
-			if (configuration.GeneralConfiguration.ClientType == ErpClientType.BusinessErp)
+			if (configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
 			{
 				if (!this.SyncBusinessImportProfile(request, session))
 				{
@@ -936,7 +936,7 @@ namespace Evvilix.eShop.Adapter
 					return;
 				}
 			}
-			else if (configuration.GeneralConfiguration.ClientType == ErpClientType.GlobalErp && 
+			else if (configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal && 
 				!this.SyncGlobalImportProfile(request, session))
 			{
 				eShopError.SetError(response, eShopErrorCode.NoSuchValueInType, new object[]
@@ -1173,11 +1173,11 @@ namespace Evvilix.eShop.Adapter
 				}
 				else
 				{
-					if (configuration.GeneralConfiguration.ClientType == ErpClientType.GlobalErp)
+					if (configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal)
 					{
 						this.SyncDeletedGlobalUsers(database, response, session);
 					}
-					else if (configuration.GeneralConfiguration.ClientType == ErpClientType.BusinessErp)
+					else if (configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
 					{
 						this.SyncDeletedBusinessUsers(database, response, session);
 					}
@@ -1477,12 +1477,12 @@ namespace Evvilix.eShop.Adapter
 				eShopError.SetError(response, eShopErrorCode.NoConfigurationType, new object[0]);
 				return;
 			}
-			if (configuration.GeneralConfiguration.ClientType == ErpClientType.GlobalErp)
+			if (configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal)
 			{
 				this.ImportWebUsersFromGlobal(database, request, response, session);
 				return;
 			}
-			if (configuration.GeneralConfiguration.ClientType == ErpClientType.BusinessErp)
+			if (configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
 			{
 				this.ImportWebUsersFromBusiness(database, request, response, session);
 			}
@@ -1685,27 +1685,27 @@ namespace Evvilix.eShop.Adapter
 									overrideCredentials = !importProfile.UseCurrentCredentials;
 									if (isNewUser || overrideCredentials)
 									{
-										if (importProfile.LogonIdType == LogonIdType.UserName)
+										if (importProfile.LogonIdType == LogonIdType.GenerateLogonId)
 										{
 											generateLoginId = true;
 										}
-										else if (importProfile.LogonIdType == LogonIdType.ErpNumber)
+										else if (importProfile.LogonIdType == LogonIdType.UseCustomerNo)
 										{
 											loginId = customerNo.ToString();
 										}
-										else if (importProfile.LogonIdType == LogonIdType.EmailAddress)
+										else if (importProfile.LogonIdType == LogonIdType.UseEmail)
 										{
 											loginId = webUserAddress.Email;
 										}
-										if (importProfile.PasswordType == PasswordType.NoPassword)
+										if (importProfile.PasswordType == PasswordType.BlankPassword)
 										{
 											password = null;
 										}
-										else if (importProfile.PasswordType == PasswordType.RandomPassword)
+										else if (importProfile.PasswordType == PasswordType.GeneratePassword)
 										{
 											password = RandomPassword.Generate(4, 6);
 										}
-										else if (importProfile.PasswordType == PasswordType.ErpPassword)
+										else if (importProfile.PasswordType == PasswordType.UseErpPassword)
 										{
 											password = customerReader["Password"].Convert<string>(null);
 										}
@@ -1996,24 +1996,24 @@ namespace Evvilix.eShop.Adapter
 									overrideCredentials = !importProfile.UseCurrentCredentials;
 									if (isNewUser || overrideCredentials)
 									{
-										if (importProfile.LogonIdType == LogonIdType.UserName || 
-											importProfile.LogonIdType == LogonIdType.ErpNumber)
+										if (importProfile.LogonIdType == LogonIdType.GenerateLogonId || 
+											importProfile.LogonIdType == LogonIdType.UseCustomerNo)
 										{
 											generateLoginId = true;
 										}
-										else if (importProfile.LogonIdType == LogonIdType.EmailAddress)
+										else if (importProfile.LogonIdType == LogonIdType.UseEmail)
 										{
 											loginId = webUserAddress2.Email;
 										}
-										if (importProfile.PasswordType == PasswordType.NoPassword)
+										if (importProfile.PasswordType == PasswordType.BlankPassword)
 										{
 											password = null;
 										}
-										else if (importProfile.PasswordType == PasswordType.RandomPassword)
+										else if (importProfile.PasswordType == PasswordType.GeneratePassword)
 										{
 											password = RandomPassword.Generate(4, 6);
 										}
-										else if (importProfile.PasswordType == PasswordType.ErpPassword)
+										else if (importProfile.PasswordType == PasswordType.UseErpPassword)
 										{
 											password = contactReader["Password"].Convert<string>(null);
 										}
@@ -2295,27 +2295,27 @@ namespace Evvilix.eShop.Adapter
 									overrideCredentials = !importProfile.UseCurrentCredentials;
 									if (isNewUser || overrideCredentials)
 									{
-										if (importProfile.LogonIdType == LogonIdType.UserName)
+										if (importProfile.LogonIdType == LogonIdType.GenerateLogonId)
 										{
 											generateLoginId = true;
 										}
-										else if (importProfile.LogonIdType == LogonIdType.ErpNumber)
+										else if (importProfile.LogonIdType == LogonIdType.UseCustomerNo)
 										{
 											loginId = customerNo.ToString();
 										}
-										else if (importProfile.LogonIdType == LogonIdType.EmailAddress)
+										else if (importProfile.LogonIdType == LogonIdType.UseEmail)
 										{
 											loginId = webUserAddress.Email;
 										}
-										if (importProfile.PasswordType == PasswordType.NoPassword)
+										if (importProfile.PasswordType == PasswordType.BlankPassword)
 										{
 											password = null;
 										}
-										else if (importProfile.PasswordType == PasswordType.RandomPassword)
+										else if (importProfile.PasswordType == PasswordType.GeneratePassword)
 										{
 											password = RandomPassword.Generate(4, 6);
 										}
-										else if (importProfile.PasswordType == PasswordType.ErpPassword)
+										else if (importProfile.PasswordType == PasswordType.UseErpPassword)
 										{
 											password = null;
 										}
@@ -2597,27 +2597,27 @@ namespace Evvilix.eShop.Adapter
 									overrideCredentials = !importProfile.UseCurrentCredentials;
 									if (isNewUser || overrideCredentials)
 									{
-										if (importProfile.LogonIdType == LogonIdType.UserName)
+										if (importProfile.LogonIdType == LogonIdType.GenerateLogonId)
 										{
 											generateLoginId = true;
 										}
-										else if (importProfile.LogonIdType == LogonIdType.ErpNumber)
+										else if (importProfile.LogonIdType == LogonIdType.UseCustomerNo)
 										{
 											generateLoginId = true;
 										}
-										else if (importProfile.LogonIdType == LogonIdType.EmailAddress)
+										else if (importProfile.LogonIdType == LogonIdType.UseEmail)
 										{
 											loginId = webUserAddress2.Email;
 										}
-										if (importProfile.PasswordType == PasswordType.NoPassword)
+										if (importProfile.PasswordType == PasswordType.BlankPassword)
 										{
 											password = null;
 										}
-										else if (importProfile.PasswordType == PasswordType.RandomPassword)
+										else if (importProfile.PasswordType == PasswordType.GeneratePassword)
 										{
 											password = RandomPassword.Generate(4, 6);
 										}
-										else if (importProfile.PasswordType == PasswordType.ErpPassword)
+										else if (importProfile.PasswordType == PasswordType.UseErpPassword)
 										{
 											password = null;
 										}
@@ -2746,7 +2746,7 @@ namespace Evvilix.eShop.Adapter
 			eShopConfiguration configuration = ConfigurationServices.GetConfiguration(session, false);
 			if (configuration != null)
 			{
-				if (configuration.GeneralConfiguration.ClientType == ErpClientType.BusinessErp)
+				if (configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
 				{
 					IMessage message = new Message(
 						MessageType.Request, 
@@ -2759,7 +2759,7 @@ namespace Evvilix.eShop.Adapter
 					IMessage reply = base.MyEndpoint.SendMessage(message, 5000);
 					return reply != null && reply.Head.ErrorCode == 0;
 				}
-				if (configuration.GeneralConfiguration.ClientType == ErpClientType.GlobalErp)
+				if (configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal)
 				{
 					IMessage message = new Message(
 						MessageType.Request, 

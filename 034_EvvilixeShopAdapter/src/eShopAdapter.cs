@@ -19,6 +19,7 @@ namespace Evvilix.eShop.Adapter
 	{
 		private bool m_disposed = false;
 		private ConfigurationServices m_configService = null;
+		private DocumentServices m_documentService = null;
 		private FileServices m_fileService = null;
 		private LicenseServices m_licenseService = null;
 		private OrderServices m_orderService = null;
@@ -66,6 +67,7 @@ namespace Evvilix.eShop.Adapter
 			m_productService = new ProductServices(this.FusionServer, this);
 			m_licenseService = new LicenseServices(this.FusionServer, this);
 			m_configService = new ConfigurationServices(this.FusionServer, this);
+			m_documentService = new DocumentServices(this.FusionServer, this);
 			return true;
 		}
 
@@ -109,6 +111,7 @@ namespace Evvilix.eShop.Adapter
 					Utilities.DisposeObject(m_fileService);
 					Utilities.DisposeObject(m_productService);
 					Utilities.DisposeObject(m_licenseService);
+					Utilities.DisposeObject(m_documentService);
 
 					m_configService = null;
 					m_orderService = null;
@@ -117,6 +120,7 @@ namespace Evvilix.eShop.Adapter
 					m_fileService = null;
 					m_productService = null;
 					m_licenseService = null;
+					m_documentService = null;
 				}
 				m_disposed = true;         
 			}

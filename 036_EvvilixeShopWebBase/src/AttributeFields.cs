@@ -44,6 +44,7 @@ namespace Evvilix.eShop.Web.Base
 		Sortable,
 		SortFields,
 		WebAttribute,
+		KeyAttribute,
 	}
 	#endregion
 	#endregion

@@ -6,7 +6,6 @@ using System.Dynamic;
 using System.Linq;
 using System.Text;
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.Sys.Lib.Constants;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Messaging;
 using Evvilix.Sys.Lib.Utils;
@@ -454,6 +453,35 @@ namespace Evvilix.eShop.Web.Base
                 Logging.LogError(Severity.Medium, "Invalid column name {0}", columnName);
             }
         }
+
+        /// <summary>
+        /// Sets the value of a column given by a field enum member.
+        /// </summary>
+        /// <param name="keyword">Field enum member: a member of KeywordEnum by its id, of another enum by its name.</param>
+        /// <param name="value">Value of column</param>
+        public void bdSetValue(System.Enum keyword, object value)
+        {
+            if (keyword.GetType() == KeywordEnum)
+                bdSetValue(Convert.ToInt32(keyword), value);
+            else
+                bdSetValue(keyword.ToString(), value);
+        }
+
+        /// <summary>
+        /// Gets the field id of a field enum member: a member of KeywordEnum by its id, of another enum by its name.
+        /// </summary>
+        private Int32 _GetFieldId(System.Enum keyword)
+        {
+            return keyword.GetType() == KeywordEnum ? Convert.ToInt32(keyword) : GetObjectIdFromKeyword(keyword.ToString());
+        }
+
+        public object bdGetValue(System.Enum keyword) => bdGetValue(_GetFieldId(keyword));
+        public DateTime bdGetDateTime(System.Enum keyword) => bdGetDateTime(_GetFieldId(keyword));
+        public String bdGetString(System.Enum keyword) => bdGetString(_GetFieldId(keyword));
+        public Int32 bdGetInt(System.Enum keyword) => bdGetInt(_GetFieldId(keyword));
+        public Double bdGetDouble(System.Enum keyword) => bdGetDouble(_GetFieldId(keyword));
+        public Decimal bdGetDecimal(System.Enum keyword) => bdGetDecimal(_GetFieldId(keyword));
+        public Boolean bdGetBool(System.Enum keyword) => bdGetBool(_GetFieldId(keyword));
 
         /// <summary>
         /// Special request to post a value to a dataclass/field from a query string or a form post.<br/>

@@ -4,6 +4,7 @@ using Evvilix.Sys.Lib;
 using Evvilix.Sys.Lib.Collection;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Messaging;
+using Evvilix.Sys.Lib.Utils;
 
 
 namespace Evvilix.eShop.Web.Base

@@ -18,6 +18,10 @@ namespace Evvilix.eShop.Web.Base
 		Description,
 		Role,
 		SecurityToken,
+		CheckID,
+		CustomerChainKeyField,
+		DisplayString,
+		DisplayString2,
 	}
 	#endregion
 	#endregion

@@ -17,6 +17,10 @@ namespace Evvilix.eShop.Web.Base
 		PhoneCode = 4502,
 		Country = 4503,
 		Enabled = 4504,
+		DisplayName,
+		EnableState,
+		LanguageCode,
+		RegionCode,
 	}
 	#endregion
 	#endregion

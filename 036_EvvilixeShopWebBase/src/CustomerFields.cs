@@ -100,6 +100,13 @@ namespace Evvilix.eShop.Web.Base
 		WarehouseNo,
 		YourRef,
 		ZipCode,
+		CartAttestation,
+		CartAttestationTotal,
+		CompanyName,
+		CustomerNo,
+		DeliveryEmail,
+		EcomVAT,
+		InvoiceEmail,
 	}
 	#endregion
 	#endregion

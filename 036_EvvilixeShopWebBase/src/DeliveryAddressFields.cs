@@ -30,6 +30,11 @@ namespace Evvilix.eShop.Web.Base
 		LocalGovernmentNo,
 		GAN,
 		DeliveryToActor,
+		DeliveryCity,
+		DeliveryName2,
+		DeliveryName3,
+		DeliveryName_2,
+		DeliveryPostcode,
 	}
 	#endregion
 	#endregion

@@ -31,7 +31,13 @@ namespace Evvilix.eShop.Web.Base
 		ImageRef,
 		ImageRefFileArea,
 		ImageRefName,
-		FileName
+		FileName,
+		Comment,
+		Contents,
+		DocumentArea,
+		NotificationText,
+		OriginalFileName,
+		Preamble,
 	}
 	#endregion
 	#endregion

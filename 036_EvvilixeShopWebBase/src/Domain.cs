@@ -17,6 +17,7 @@ using Evvilix.Sys.Lib.Messaging;
 using Evvilix.Sys.Lib.Utils;
 using static System.String;
 using Module = Evvilix.eShop.Lib.Configuration.Module;
+using Page = System.Web.UI.Page;
 
 namespace Evvilix.eShop.Web.Base
 {

@@ -61,6 +61,10 @@ namespace Evvilix.eShop.Web.Base
         /// Implicitly 1614, the next value after IsBonusYesNo.
         /// </summary>
         DeleteButton,           
+        AddQuantity,
+        CustomerPriceIncludingTax,
+        LineNo,
+        PriceIncludingTax,
     }
 
     [ComVisible(true)]
@@ -136,7 +140,30 @@ namespace Evvilix.eShop.Web.Base
         /// <summary>
         /// Implicitly 1153; add new members after this one to keep existing codes stable.
         /// </summary>
-        UnitNo, // 1153
+        UnitNo, // 1153,
+        CartOrderstockstatus,
+        CartRequireTermCondition,
+        CustomerUnitGrossPrice,
+        CustomerUnitPrice,
+        Description,
+        Dimension,
+        DimensionHeight,
+        DimensionWidth,
+        EvvilixOrderLine,
+        IsAttestCart,
+        IsProtected,
+        LastSaveNo,
+        Loaded,
+        ManufacturerNo,
+        PackageAmount,
+        PickArticle,
+        PurchaseName,
+        SearchDescription,
+        StackableOrder,
+        TotalDiscount,
+        TotalGrossDiscount,
+        UnitQuantity,
+        UnitWeight,
     }
 
 
@@ -240,7 +267,25 @@ namespace Evvilix.eShop.Web.Base
         /// <summary>
         /// Implicitly 6089; append only below this line.
         /// </summary>
-        ContactNo, // 6089
+        ContactNo, // 6089,
+        AcceptReplacementArticleYesNo,
+        BuyerNote,
+        CardCompanyCustomerNo,
+        CardNo,
+        CardReservedAmount,
+        CardTransactionId,
+        CardTypeName,
+        ContactNoInvoice,
+        CustomerNo,
+        EinvoiceYesNo,
+        FreightCostPer,
+        NameContactNoInvoice,
+        NoAutoAdditionsAndDiscountsYesNo,
+        OrderStatus,
+        PaymentTypeNo,
+        ShoppingCartID,
+        SummaryInvoiceYesNo,
+        TermsOfPayment,
     }
 
     [ComVisible(true)]
@@ -292,6 +337,8 @@ namespace Evvilix.eShop.Web.Base
         VatPercent, 	
         VatAmount, 	
         Volume, 	
-        YourRef, //7041        
+        YourRef, //7041        ,
+        ArticleNo,
+        Price,
     }
 }

@@ -1,6 +1,5 @@
 using System.Data;
 using Evvilix.eShop.Lib;
-using Evvilix.Sys.Lib.Data.DataAccess;
 
 namespace Evvilix.eShop.Web.Base
 {

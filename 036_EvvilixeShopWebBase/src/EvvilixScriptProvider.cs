@@ -8,14 +8,12 @@ using System.Web;
 
 using Evvilix.Sys.Lib.Convert;
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.Sys.Lib.Configuration;
 using Evvilix.Sys.Lib.Cryptography;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Template;
 using Evvilix.Sys.Lib.Utils;
 using Evvilix.Sys.Lib.Xml;
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.Fusion.Lib.FilesystemElements;
 using Evvilix.eShop.Web.Base.Extensions;
 using Evvilix.eShop.Web.Base.Plugins;
 using Evvilix.eShop.Web.Base.Plugins.Providers;
@@ -1627,7 +1625,7 @@ namespace Evvilix.eShop.Web.Base
 			return retval.ToString();
 		}
 
-		public static string VisualEditLink(string guid, string loadPage, string module, string page, string type, string select, string target)
+		public static string VisualEditLink(string guid, string loadPage, string module, string page, string type, string select, string target = "_top")
 		{
 			if (loadPage != null)
 			{

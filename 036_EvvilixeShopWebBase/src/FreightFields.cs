@@ -25,6 +25,10 @@ namespace Evvilix.eShop.Web.Base
 		CustomerPriceIncVat = 4310,
 		ShippingMethod = 4311,
 		SortOrder = 4312,
+        ArticleNo,
+        CustomerGrossPrice,
+        CustomerPrice,
+        FreightName,
 	}
 	#endregion
 	#endregion

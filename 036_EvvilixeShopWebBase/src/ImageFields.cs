@@ -20,6 +20,9 @@ namespace Evvilix.eShop.Web.Base
         Style,
 		ErpArticleNumber,
 		Src,
+        MultimediaUrl,
+        OutputFullPath,
+        UseGallery,
 	}
 	#endregion
 	#endregion

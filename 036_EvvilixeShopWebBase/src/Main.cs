@@ -841,7 +841,7 @@ namespace Evvilix.eShop.Web.Base
 
 				if (implementation != null)
 				{
-					if (implementation.Type == ImplementationType.Dll_CSharp)
+					if (implementation.Type == ImplementationType.ASCX)
 					{
 						result = EvvilixScriptProvider.GetControlIncludeScript(implementation.FileName);
 					}
@@ -1184,7 +1184,7 @@ namespace Evvilix.eShop.Web.Base
 
 				// GetWebUser returns null when no row matches, and that null is still stored as
 				// Library.WebUser and in session scope.
-				Library.WebUser = GetWebUser(WebUserFields.WebUserNo, session.User.UserId);
+				Library.WebUser = GetWebUser(WebUserFields.WebuserNo, session.User.UserId);
 
 				OnLogonUser();
 
@@ -1234,7 +1234,7 @@ namespace Evvilix.eShop.Web.Base
 				var authEntry = GuestAuthenticationCache.GetOrAdd(guestWebUser, (guestUserNo) =>
 				{
 					var body = new MessageBody { ["GuestWebUser"] = guestUserNo };
-					var responseAuth = Domain.eShopClient.SendRequestMessage(body, "eShop.WebUser", "Authenticate");
+					var responseAuth = Domain.eShopClient.SendRequestMessage(body, "eShop.WebUser", "Authenticate", 15000);
 
 					if (responseAuth == null)
 					{
@@ -1303,7 +1303,7 @@ namespace Evvilix.eShop.Web.Base
 					{
 						// If GetWebUser returns null here, the next line throws and the guest
 						// cache stores nothing.
-						var dataClass = GetWebUser(WebUserFields.WebUserNo, userId);
+						var dataClass = GetWebUser(WebUserFields.WebuserNo, userId);
 						dataClass.SharedDataClass = true;
 						return dataClass;
 					});
@@ -1336,7 +1336,7 @@ namespace Evvilix.eShop.Web.Base
 				}
 				else
 				{
-					Library.WebUser = GetWebUser(WebUserFields.WebUserNo, session.User.UserId);
+					Library.WebUser = GetWebUser(WebUserFields.WebuserNo, session.User.UserId);
 				}
 
 				// Guests are flagged after the web user and customer are set, so a throw from the

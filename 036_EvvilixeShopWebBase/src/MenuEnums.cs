@@ -33,7 +33,16 @@ namespace Evvilix.eShop.Web.Base
 		Guid,
 		IsLastOnLevel,
 		Description,
-		MenuName
+		MenuName,
+		ContentType,
+		ContentValue,
+		CurrentNode,
+		Image,
+		ItemType,
+		LinkType,
+		LinkUri,
+		ParentNo,
+		ProductNo,
 	}
 	#endregion
 	#region MenuType Enum

@@ -28,5 +28,11 @@ namespace Evvilix.eShop.Web.Base
         GroupImageFile,
         MemoFile,
         IsLastOnLevel,
+        CurrentNode,
+        GroupImageId,
+        HasStandardIcon,
+        IconImageId,
+        IsRoot,
+        Memo,
     }
 }

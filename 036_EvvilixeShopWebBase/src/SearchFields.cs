@@ -9,7 +9,8 @@ namespace Evvilix.eShop.Web.Base
     {
         Name = 4700,
         Title,
-        Field
+        Field,
+        SearchName,
     }
     
 }

@@ -42,6 +42,25 @@ namespace Evvilix.eShop.Web.Base
         /// <summary>
         /// Implicitly 826; adding members above this line renumbers it.
         /// </summary>
-        Guid,	//826
+        Guid,	//826,
+        BodyStyles,
+        EnglishName,
+        FusionServerVersion,
+        GuestOrder,
+        GuestOrderDirectOrder,
+        IsGuest,
+        LanguageCode,
+        LinkRel,
+        ProductGroupIntermediateGroupAdd,
+        ProductGroupSubGroupAdd,
+        RandomGuid,
+        ShowWindowConfigurationColumns,
+        ShowWindowConfigurationEnabled,
+        ShowWindowConfigurationRows,
+        UseErpProductGroupLogic,
+        UserCulture,
+        WebServerFilePath,
+        WebServerPath,
+        WebServerVersion,
     }
 }

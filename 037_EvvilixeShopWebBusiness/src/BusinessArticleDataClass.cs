@@ -97,7 +97,7 @@ namespace Evvilix.eShop.Web.Business
                             // Country code is only sent when a web user exists; without one the
                             // addon lookup runs without it.
                             if (base.MainClass.Library.WebUser != null)
-                                body["CountryCode"] = base.MainClass.Library.WebUser.bdGetString((int)WebUserFields.CountryCode);
+                                body["CountryCode"] = base.MainClass.Library.WebUser.bdGetString((int)WebUserFields.Country);
                             body["AddonArticle"] = pair.Value;
                             break;
                         case "filter":
@@ -177,7 +177,7 @@ namespace Evvilix.eShop.Web.Business
                     string zipcode = this.GetProperty("ZIPCODE");
                     // Assumes a web user exists whenever ZIPCODE is supplied.
                     if (zipcode != null)
-                        base.MainClass.Library.WebUser.bdSetValue((int)WebUserFields.Zipcode, zipcode);
+                        base.MainClass.Library.WebUser.bdSetValue((int)WebUserFields.ZipCode, zipcode);
 
                     if (base.BrowseTable != null)
                     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.Sys.Lib.Convert;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Messaging;

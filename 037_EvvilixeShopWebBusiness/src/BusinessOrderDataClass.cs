@@ -4,7 +4,7 @@ using System.Data;
 using System.Runtime.InteropServices;
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.Sys.Lib.Convert;
 using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Data.Sql;

@@ -128,23 +128,23 @@ namespace Evvilix.eShop.Web.Business
       switch (component)
       {
         case "article":
-          return ComponentID.Article;
+          return ComponentID.ArticleComponent;
         case "customer":
-          return ComponentID.Customer;
+          return ComponentID.CustomerComponent;
         case "contact":
-          return ComponentID.Contact;
+          return ComponentID.ContactComponent;
         case "order":
-          return ComponentID.Order;
+          return ComponentID.OrderComponent;
         case "orderline":
-          return ComponentID.OrderLine;
+          return ComponentID.OrderLineComponent;
         case "articlediscount":
-          return ComponentID.DiscountGroup;
+          return ComponentID.ArticleDiscountComponent;
         case "erpdocument":
-          return ComponentID.Document;
+          return ComponentID.ErpDocumentComponent;
         case "chaincustomer":
-          return ComponentID.Chain;
+          return ComponentID.ChainCustomerComponent;
         case "deliveryaddress":
-          return ComponentID.DeliveryAddress;
+          return ComponentID.DeliveryAddressComponent;
         default:
           return base.NameToComponentId(component);
       }
@@ -162,31 +162,31 @@ namespace Evvilix.eShop.Web.Business
       // base server.
       switch (compId)
       {
-        case ComponentID.Article:
+        case ComponentID.ArticleComponent:
           oResult = new BusinessArticleDataClass(this, compId);
           break;
-        case ComponentID.Customer:
+        case ComponentID.CustomerComponent:
           oResult = new BusinessCustomerDataClass(this, compId);
           break;
-        case ComponentID.Contact:
+        case ComponentID.ContactComponent:
           oResult = new BusinessContactDataClass(this, compId);
           break;
-        case ComponentID.Order:
+        case ComponentID.OrderComponent:
           oResult = new BusinessOrderDataClass(this, compId);
           break;
-        case ComponentID.OrderLine:
+        case ComponentID.OrderLineComponent:
           oResult = new BusinessOrderLineDataClass(this, compId);
           break;
-        case ComponentID.DiscountGroup:
+        case ComponentID.ArticleDiscountComponent:
           oResult = new BusinessDiscountDataClass(this, compId);
           break;
-        case ComponentID.Chain:
+        case ComponentID.ChainCustomerComponent:
           oResult = new BusinessChainCustomerDataClass(this, compId);
           break;
-        case ComponentID.Document:
+        case ComponentID.ErpDocumentComponent:
           oResult = new BusinessDocumentDataClass(this, compId);
           break;
-        case ComponentID.DeliveryAddress:
+        case ComponentID.DeliveryAddressComponent:
           oResult = new BusinessDeliveryAddressDataClass(this, compId);
           break;
         default:
@@ -266,18 +266,18 @@ namespace Evvilix.eShop.Web.Business
           // number, so contacts order on their customer's account.
           if (webuser.IsCustomer == false && webuser.HasParent == true)
             webuser = webuser.WebUserParent;
-          orderTable.SetValue("CustomerNo", webuser.bdGetInt((int)WebUserFields.ErpCustomerNo), true);
+          orderTable.SetValue("CustomerNo", webuser.bdGetInt((int)WebUserFields.CustomerNo), true);
         }
         else
         {
           // Check if this is a Web order
-          if (evvilixOrder.bdGetInt((int)EvvilixOrderFields.CustomerNoForWeb) == 0)
+          if (evvilixOrder.bdGetInt((int)EvvilixOrderFields.ErpCustomerNo) == 0)
           {
             Logging.Log(LogContent.Error, "A webuser cannot be found or doesn't have a customer number assigned. Impossible to save the order in ERP System.");
             return ErrorCodes.DataAccessError;
           }
           // Set the customer no from the web order
-          orderTable.SetValue("CustomerNo", evvilixOrder.bdGetInt((int)EvvilixOrderFields.CustomerNoForWeb));
+          orderTable.SetValue("CustomerNo", evvilixOrder.bdGetInt((int)EvvilixOrderFields.ErpCustomerNo));
         }
         BusinessIntegration config = Domain.Configuration.BusinessIntegration;
 
@@ -347,7 +347,7 @@ namespace Evvilix.eShop.Web.Business
         orderTable.SetValue("TrTp", 1, true);
 
         string ptcode = order.bdGetString((int)EvvilixOrderFields.PaymentTypeCode);
-        string cardTypeName = order.bdGetString((int)EvvilixOrderFields.CardTypeName);
+        string cardTypeName = order.bdGetString((int)EvvilixOrderFields.CreditCardType);
         // A card payment needs both a payment type code and a card type name. It then overwrites
         // the OrderType from configuration and any InvoiceCustomerNo set above with the card
         // holder's customer number.
@@ -357,11 +357,11 @@ namespace Evvilix.eShop.Web.Business
           orderTable.SetValue("OrderType", 9, true);
           orderTable.SetValue("InvoiceReference", ptcode, true);
           orderTable.SetValue("ContractAmount", order.bdGetDouble((int)EvvilixOrderFields.TransactionAmount), true);
-          orderTable.SetValue("InvoiceCustomerNo", order.bdGetInt((int)EvvilixOrderFields.CardHolderCustomerNo), true);
+          orderTable.SetValue("InvoiceCustomerNo", order.bdGetInt((int)EvvilixOrderFields.CreditCardCustomerNo), true);
           orderTable.SetValue("PaymentMethod", order.bdGetInt((int)EvvilixOrderFields.PaymentMethod), true);
-          orderTable.SetValue("TermsOfPayment", order.bdGetInt((int)EvvilixOrderFields.TermsOfPaymentNumber), true);
-          orderTable.SetValue("CardTypeName", order.bdGetString((int)EvvilixOrderFields.CardTypeName), true);
-          orderTable.SetValue("CardNo", order.bdGetString((int)EvvilixOrderFields.CardNo), true);
+          orderTable.SetValue("TermsOfPayment", order.bdGetInt((int)EvvilixOrderFields.PaymentTerm), true);
+          orderTable.SetValue("CardTypeName", order.bdGetString((int)EvvilixOrderFields.CreditCardType), true);
+          orderTable.SetValue("CardNo", order.bdGetString((int)EvvilixOrderFields.CreditCardVisibleNo), true);
         }
 
         // Delivery Method
@@ -391,7 +391,7 @@ namespace Evvilix.eShop.Web.Business
         if (config.OrderSellerInfoColumn != null)
           orderTable.SetValue(config.OrderSellerInfoColumn, order.bdGetString((int)EvvilixOrderFields.SellerInfo), true);
         if (config.ShoppingCartIdColumn != null)
-          orderTable.SetValue(config.ShoppingCartIdColumn, order.bdGetString((int)EvvilixOrderFields.OrderNo), true);
+          orderTable.SetValue(config.ShoppingCartIdColumn, order.bdGetString((int)EvvilixOrderFields.EvvilixOrderNo), true);
         if (config.DeliveryPhoneColumn != null)
           orderTable.SetValue(config.DeliveryPhoneColumn, order.bdGetString((int)EvvilixOrderFields.DeliveryPhone), true);
         // The card holder e-mail is used only when the delivery e-mail is null. An empty delivery
@@ -428,14 +428,14 @@ namespace Evvilix.eShop.Web.Business
                 orderLineTable.SetValue(config.OrderLineSellerInfoColumn, orderLines.bdGetString((int)EvvilixOrderLineFields.ArticleUserDefinedInfo2), true);
 
               orderLineTable.SetValue("ArticleNo", orderLines.bdGetString((int)EvvilixOrderLineFields.ArticleNumber), true);
-              orderLineTable.SetValue("Description", orderLines.bdGetString((int)EvvilixOrderLineFields.ArticleName), true);
+              orderLineTable.SetValue("Description", orderLines.bdGetString((int)EvvilixOrderLineFields.Name), true);
               // Unit number and unit amount are sent only when the configuration supports unit
               // amounts and both values are positive.
-              if (eShop.Web.Base.Domain.Configuration.GeneralConfiguration.SupportUnitAmount == true &&
-                  orderLines.bdGetInt((int)EvvilixOrderLineFields.UnitNumber) > 0 &&
+              if (Evvilix.eShop.Web.Base.Domain.Configuration.GeneralConfiguration.SupportUnitAmount == true &&
+                  orderLines.bdGetInt((int)EvvilixOrderLineFields.UnitNo) > 0 &&
                   orderLines.bdGetDecimal((int)EvvilixOrderLineFields.UnitAmount) > 0)
               {
-                orderLineTable.SetValue("UnitNo", orderLines.bdGetInt((int)EvvilixOrderLineFields.UnitNumber), true);
+                orderLineTable.SetValue("UnitNo", orderLines.bdGetInt((int)EvvilixOrderLineFields.UnitNo), true);
                 orderLineTable.SetValue("UnitAmount", orderLines.bdGetDecimal((int)EvvilixOrderLineFields.UnitAmount), true);
               }
 
@@ -474,7 +474,7 @@ namespace Evvilix.eShop.Web.Business
           while (orderLines.bdFetchNext() == ErrorCodes.NoError);
         }
 
-        IMessage sendMessage = eShop.Web.Base.Domain.eShopClient.CreateRequestMessage("Business.Order", "SaveOrder");
+        IMessage sendMessage = Evvilix.eShop.Web.Base.Domain.eShopClient.CreateRequestMessage("Business.Order", "SaveOrder");
         // The save request asks for guaranteed delivery and waits up to 30000 for an answer,
         // longer than the 5000 used for currency lookups.
         sendMessage.Head.GuaranteeDelivery = true;
@@ -482,7 +482,7 @@ namespace Evvilix.eShop.Web.Business
         sendMessage.Body["EdiPath1"] = config.EdiPath1;
         sendMessage.Body["Order"] = orderTable.SourceTable;
         sendMessage.Body["OrderLines"] = orderLineTable.SourceTable;
-        sendMessage.Body["OrderNo"] = order.bdGetString((int)EvvilixOrderFields.OrderNo);
+        sendMessage.Body["OrderNo"] = order.bdGetString((int)EvvilixOrderFields.EvvilixOrderNo);
         IMessage answerMessage = Domain.eShopClient.SendRequestMessage(sendMessage, 30000);
         // No answer and a non-zero error code in the head both count as DataAccessError. The error
         // message from the head is only logged.
@@ -526,20 +526,20 @@ namespace Evvilix.eShop.Web.Business
     private WebUserDataClass _FetchWebUserForOrder(BaseDataClass zpiderorder)
     {
       // Check for a different webuser than the current one
-      int loginWebuser = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebUser);
-      int orderWebuser = zpiderorder.bdGetInt((int)EvvilixOrderFields.WebUserNumber);
+      int loginWebuser = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebuserNo);
+      int orderWebuser = zpiderorder.bdGetInt((int)EvvilixOrderFields.WebUserNo);
       if (orderWebuser > 0 && loginWebuser != orderWebuser)
       {
         // A separate data class instance is prepared here so that the session's logged-in WebUser
         // is not refiltered.
-        WebUserDataClass webuser = (WebUserDataClass)eShop.Web.Base.Domain.MainClass.PrepareDataClassForTable("webuser");
+        WebUserDataClass webuser = (WebUserDataClass)Evvilix.eShop.Web.Base.Domain.MainClass.PrepareDataClassForTable("webuser");
         webuser.bdResetFilterCondition();
-        webuser.bdSetFilterCondition(WebUserFields.WebUser, orderWebuser);
+        webuser.bdSetFilterCondition(WebUserFields.WebuserNo, orderWebuser);
         webuser.bdRequeryFilterCondition();
         if (webuser.bdFetchFirst() == ErrorCodes.NoError)
           return webuser;
       }
-      return (WebUserDataClass)eShop.Web.Base.Domain.MainClass.Library.WebUser;
+      return (WebUserDataClass)Evvilix.eShop.Web.Base.Domain.MainClass.Library.WebUser;
     }
 
     #endregion

@@ -124,7 +124,7 @@ public class AttributesDataClass : BaseDataClass
         // fetched item until the next fetch.
         m_attributesList = null;
         m_position = -1;
-        m_moduleName = bdGetFilterCondition(AttributeFields.ENUM_ATTRIBUTE_MODULE_NAME) as string;
+        m_moduleName = bdGetFilterCondition(AttributeFields.ModuleName) as string;
         Lib.Configuration.Module module = (Lib.Configuration.Module)Domain.Configuration.Modules[m_moduleName];
         if (module != null)
         {
@@ -151,68 +151,68 @@ public class AttributesDataClass : BaseDataClass
         {
             switch (objectId)
             {
-                case (int)AttributeFields.ENUM_ATTRIBUTE_NAME:
+                case (int)AttributeFields.Name:
                     return m_webAttribute.Name;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_NAME2:
+                case (int)AttributeFields.FullName:
                     // Combines attribute and module name with "¤", for example "Email¤Checkout",
                     // so form field names stay distinct across modules.
                     return m_webAttribute.Name + "¤" + m_moduleName;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_TITLE:
+                case (int)AttributeFields.HtmlText:
                     return m_webAttribute.GetTitle(true).ToString();
-                case (int)AttributeFields.ENUM_ATTRIBUTE_TITLE2:
+                case (int)AttributeFields.Text:
                     return m_webAttribute.GetTitle(false).ToString();
-                case (int)AttributeFields.ENUM_ATTRIBUTE_KEY_ATTR:
-                case (int)AttributeFields.ENUM_ATTRIBUTE_KEYATTRIBUTE:
+                case (int)AttributeFields.Keyword:
+                case (int)AttributeFields.KeyAttribute:
                     return m_webAttribute.KeyAttribute;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_MANDATORY:
+                case (int)AttributeFields.Mandatory:
                     return m_webAttribute.Mandatory ? 1 : 0;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_TEXTBOXMAXLENGTH:
+                case (int)AttributeFields.MaxInputLength:
                     return m_webAttribute.MaxInputLength;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_TEXTBOXMINLENGTH:
+                case (int)AttributeFields.MinInputLength:
                     return m_webAttribute.MinInputLength;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_TEXTLENGTH:
+                case (int)AttributeFields.TextLength:
                     return m_webAttribute.TextLength;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_INPUTLENGTH:
+                case (int)AttributeFields.InputLength:
                     return m_webAttribute.InputLength;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_NOBREAK:
+                case (int)AttributeFields.NoBreak:
                     return m_webAttribute.NoBreak ? 1 : 0;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_HEADER_STYLE:
+                case (int)AttributeFields.HeaderStyle:
                     // A leading dot is removed, so ".price" becomes the class name "price".
                     return string.IsNullOrEmpty(m_webAttribute.HeaderStyle) ? null : m_webAttribute.HeaderStyle.TrimStart('.');
-                case (int)AttributeFields.ENUM_ATTRIBUTE_CONTENT_STYLE:
+                case (int)AttributeFields.ContentStyle:
                     return string.IsNullOrEmpty(m_webAttribute.ContentStyle) ? null : m_webAttribute.ContentStyle.TrimStart('.');
-                case (int)AttributeFields.ENUM_ATTRIBUTE_MODULE_NAME:
+                case (int)AttributeFields.ModuleName:
                     return m_moduleName;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_ATTRIBUTE_NAME:
+                case (int)AttributeFields.HtmlName:
                     // Reuses the combined field name, giving for example ' name="Email¤Checkout"'.
-                    return string.Format(" name=\"{0}\"", bdGetValue((int)AttributeFields.ENUM_ATTRIBUTE_NAME2));
-                case (int)AttributeFields.ENUM_ATTRIBUTE_ATTRIBUTE_WIDTH:
+                    return string.Format(" name=\"{0}\"", bdGetValue((int)AttributeFields.FullName));
+                case (int)AttributeFields.HtmlTextLength:
                     // The markup-fragment fields return null when the value is zero or less, so
                     // templates can insert them without adding an empty attribute.
                     return m_webAttribute.TextLength > 0 ? string.Format(" width=\"{0}\"", m_webAttribute.TextLength) : null;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_ATTRIBUTE_SIZE:
+                case (int)AttributeFields.HtmlInputLength:
                     return m_webAttribute.InputLength > 0 ? string.Format(" size=\"{0}\"", m_webAttribute.InputLength) : null;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_ATTRIBUTE_HEADER_STYLE:
+                case (int)AttributeFields.HtmlHeaderStyle:
                     return string.IsNullOrEmpty(m_webAttribute.HeaderStyle) ? null : string.Format(" class=\"{0}\"", m_webAttribute.HeaderStyle.TrimStart('.'));
-                case (int)AttributeFields.ENUM_ATTRIBUTE_ATTRIBUTE_CONTENT_STYLE:
+                case (int)AttributeFields.HtmlContentStyle:
                     return string.IsNullOrEmpty(m_webAttribute.ContentStyle) ? null : string.Format(" class=\"{0}\"", m_webAttribute.ContentStyle.TrimStart('.'));
-                case (int)AttributeFields.ENUM_ATTRIBUTE_ATTRIBUTE_MAX_LENGTH:
+                case (int)AttributeFields.HtmlMaxLength:
                     return m_webAttribute.MaxInputLength > 0 ? string.Format(" maxlength=\"{0}\"", m_webAttribute.MaxInputLength) : null;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_ATTRIBUTE_FORMATTYPE:
+                case (int)AttributeFields.FormatType:
                     return (int)m_webAttribute.FormatType;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_ATTRIBUTE_DECIMALS:
+                case (int)AttributeFields.Decimals:
                     return m_webAttribute.Decimals;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_ATTRIBUTE_DEFALTVALUE:
+                case (int)AttributeFields.DefaultValue:
                     return m_webAttribute.DefaultValue;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_ATTRIBUTE_PLACEHOLDER_TEXT:
+                case (int)AttributeFields.PlaceholderText:
                     return m_webAttribute.PlaceholderText;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_ATTRIBUTE_WEBTYPE:
+                case (int)AttributeFields.AttributeType:
                     return m_webAttribute.WebAttributeType;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_SORTABLE:
+                case (int)AttributeFields.Sortable:
                     return m_webAttribute.Sortable ?? false;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_ATTRIBUTE_OBJECT:
+                case (int)AttributeFields.WebAttribute:
                     return m_webAttribute;
-                case (int)AttributeFields.ENUM_ATTRIBUTE_ATTRIBUTE_SORTFIELDS:
+                case (int)AttributeFields.SortFields:
                     // With no explicit sort fields, the attribute sorts on its own name.
                     return !string.IsNullOrEmpty(m_webAttribute.SortFields) ? m_webAttribute.SortFields : m_webAttribute.Name;
             }

@@ -101,7 +101,7 @@ namespace Evvilix.eShop.Web.Config
       PriceCalculationMethod calculationMethod = Domain.MainClass.Library.IsGuest ? Domain.Configuration.GeneralConfiguration.GuestUserPriceMethod : PriceCalculationMethod.Gross;
       // The cache key includes the zip code only when the client type is Off, so under any other
       // client type customers with different zip codes share one cached price.
-      string key = Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.Off ? string.Format("__articlePrice_{0}|{1}|{2}|{3}|{4}", (object) customerNo, (object) articleNo, (object) bonusValue, (object) zipCode, (object) calculationMethod) : string.Format("__articlePrice_{0}|{1}|{2}|{3}", (object) customerNo, (object) articleNo, (object) bonusValue, (object) calculationMethod);
+      string key = Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness ? string.Format("__articlePrice_{0}|{1}|{2}|{3}|{4}", (object) customerNo, (object) articleNo, (object) bonusValue, (object) zipCode, (object) calculationMethod) : string.Format("__articlePrice_{0}|{1}|{2}|{3}", (object) customerNo, (object) articleNo, (object) bonusValue, (object) calculationMethod);
       // Only single-unit prices are read from or written to the cache; any other quantity always
       // goes to the ERP, because quantity is not part of the key.
       if (quantity == Decimal.One)
@@ -174,10 +174,9 @@ namespace Evvilix.eShop.Web.Config
 
     private static string _GetErpService(string internalServiceName)
     {
-      // The ERP service name is the client type name without its first five characters plus "."
-      // and the internal service name; a client type name shorter than five characters makes
-      // Substring throw.
-      return Domain.Configuration.GeneralConfiguration.ClientType.ToString().Substring(5) + (object) '.' + internalServiceName;
+      // The ERP service name is the client type name without its "Galbemex" prefix plus "."
+      // and the internal service name, e.g. GalbemexBusiness gives "Business.Article".
+      return Domain.Configuration.GeneralConfiguration.ClientType.ToString().Substring(8) + (object) '.' + internalServiceName;
     }
 
     private static object _GetArticleValue(string columnName, string articleNumber, int showOnWeb)

@@ -10,12 +10,10 @@ using Evvilix.Sys.Lib.Convert;
 using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Messaging;
-using Evvilix.Sys.Lib.Transaction;
 using Evvilix.Sys.Lib.Utils;
 using Evvilix.eShop.Lib;
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Configuration;
 
 namespace Evvilix.eShop.Web.Config
 {
@@ -160,43 +158,43 @@ namespace Evvilix.eShop.Web.Config
             if(GetProperty("LASTORDER") != null)
             {
                 msgBody["FetchLastOrder"] = true;
-                msgBody["WebUserNo"] = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebUserNo);
+                msgBody["WebUserNo"] = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebuserNo);
             }
             else
             {
                 if(GetProperty("PURCHASELIST") != null)
                 {
-                    filter.Add(new FilterCondition("WebUserNo", MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebUserNo)));
-                    filter.Add(new FilterCondition("OrderState", (int)OrderState.Saved));
+                    filter.Add(new FilterCondition("WebUserNo", MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebuserNo)));
+                    filter.Add(new FilterCondition("OrderState", (int)EvvilixOrderState.PurchaseList));
                 }
                 else if(GetProperty("REJECTEDLIST") != null)
                 {
-                    filter.Add(new FilterCondition("WebUserNo", MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebUserNo)));
-                    filter.Add(new FilterCondition("OrderState", (int)OrderState.Decline));
+                    filter.Add(new FilterCondition("WebUserNo", MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebuserNo)));
+                    filter.Add(new FilterCondition("OrderState", (int)EvvilixOrderState.AttestRejected));
                 }
                 else if(GetProperty("ATTESTLIST") != null)
                 {
-                    filter.Add(new FilterCondition("OrderState", (int)OrderState.Attest));
-                    filter.Add(new FilterCondition("ErpCustomerNo", MainClass.Library.WebUser.bdGetInt((int)WebUserFields.ErpCustomerNo)));
+                    filter.Add(new FilterCondition("OrderState", (int)EvvilixOrderState.AttestPending));
+                    filter.Add(new FilterCondition("ErpCustomerNo", MainClass.Library.WebUser.bdGetInt((int)WebUserFields.CustomerNo)));
                 }
                 else if(GetProperty("SHAREDPURCHASELIST") != null)
                 {
-                    filter.Add(new FilterCondition("OrderState", (int)OrderState.SavedByCompany));
-                    filter.Add(new FilterCondition("ErpCustomerNo", MainClass.Library.WebUser.bdGetInt((int)WebUserFields.ErpCustomerNo)));
+                    filter.Add(new FilterCondition("OrderState", (int)EvvilixOrderState.SharedForContacts));
+                    filter.Add(new FilterCondition("ErpCustomerNo", MainClass.Library.WebUser.bdGetInt((int)WebUserFields.CustomerNo)));
                 }
 
                 if(GetProperty("PURCHASELISTS") != null)
                 {
-                    string sqlExp = string.Format("OrderState = {0} OR OrderState = {1} OR OrderState = {2}", (int)OrderState.Saved, (int)OrderState.Decline, (int)OrderState.SavedByCompany);
+                    string sqlExp = string.Format("OrderState = {0} OR OrderState = {1} OR OrderState = {2}", (int)EvvilixOrderState.PurchaseList, (int)EvvilixOrderState.AttestRejected, (int)EvvilixOrderState.SharedForContacts);
                     FilterElements purchaselists = new FilterElements(
                         new FilterElements(
                             FilterPredicates.And,
-                            new FilterCondition("WebUserNo", MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebUserNo)),
+                            new FilterCondition("WebUserNo", MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebuserNo)),
                             new FilterExpression(sqlExp)),
                         new FilterElements(
                             FilterPredicates.Or,
-                            new FilterCondition("OrderState", (int)OrderState.SavedByCompany),
-                            new FilterCondition("ErpCustomerNo", MainClass.Library.WebUser.bdGetInt((int)WebUserFields.ErpCustomerNo)))
+                            new FilterCondition("OrderState", (int)EvvilixOrderState.SharedForContacts),
+                            new FilterCondition("ErpCustomerNo", MainClass.Library.WebUser.bdGetInt((int)WebUserFields.CustomerNo)))
                             );
                     filter.Add(purchaselists);
                 }
@@ -381,12 +379,12 @@ namespace Evvilix.eShop.Web.Config
                     bdSetValue((int)EvvilixOrderFields.DeliveryTerm, objValue);
                     break;
                 case "buyernote":
-                    SetFieldError((int)EvvilixOrderFields.BuyersRemark, error);
-                    bdSetValue((int)EvvilixOrderFields.BuyersRemark, objValue);
+                    SetFieldError((int)EvvilixOrderFields.BuyerNote, error);
+                    bdSetValue((int)EvvilixOrderFields.BuyerNote, objValue);
                     break;
                 case "internalnote":
-                    SetFieldError((int)EvvilixOrderFields.InternalRemark, error);
-                    bdSetValue((int)EvvilixOrderFields.InternalRemark, objValue);
+                    SetFieldError((int)EvvilixOrderFields.InternalNote, error);
+                    bdSetValue((int)EvvilixOrderFields.InternalNote, objValue);
                     break;
                 case "address1":
                     SetFieldError((int)EvvilixOrderFields.BuyerAddress1, error);
@@ -409,12 +407,12 @@ namespace Evvilix.eShop.Web.Config
                     bdSetValue((int)EvvilixOrderFields.BuyerZipCode, objValue);
                     break;
                 case "city":
-                    SetFieldError((int)EvvilixOrderFields.BuyerCity, error);
-                    bdSetValue((int)EvvilixOrderFields.BuyerCity, objValue);
+                    SetFieldError((int)EvvilixOrderFields.BuyerPlace, error);
+                    bdSetValue((int)EvvilixOrderFields.BuyerPlace, objValue);
                     break;
                 case "region":
-                    SetFieldError((int)EvvilixOrderFields.BuyerRegion, error);
-                    bdSetValue((int)EvvilixOrderFields.BuyerRegion, objValue);
+                    SetFieldError((int)EvvilixOrderFields.BuyerStateRegion, error);
+                    bdSetValue((int)EvvilixOrderFields.BuyerStateRegion, objValue);
                     break;
                 case "name"    :
                     SetFieldError((int)EvvilixOrderFields.BuyerName, error);
@@ -433,7 +431,7 @@ namespace Evvilix.eShop.Web.Config
                     SetFieldError((int)EvvilixOrderFields.BuyerEmail, error);
                     if(!string.IsNullOrEmpty(keyValue) && error == 0 && !Utility.IsEmailSyntaxValid(keyValue))
                     {
-                        SetFieldError((int)EvvilixOrderFields.BuyerEmail, (int)ValidationCodes.SyntaxError);
+                        SetFieldError((int)EvvilixOrderFields.BuyerEmail, (int)FieldErrorCodes.InvalidEMailFormat);
                     }
                     bdSetValue((int)EvvilixOrderFields.BuyerEmail, keyValue);
                     break;
@@ -485,7 +483,7 @@ namespace Evvilix.eShop.Web.Config
                     SetFieldError((int)EvvilixOrderFields.DeliveryEmail, error);
                     if(!string.IsNullOrEmpty(keyValue) && error == 0 && !Utility.IsEmailSyntaxValid(keyValue))
                     {
-                        SetFieldError((int)EvvilixOrderFields.DeliveryEmail, (int)ValidationCodes.SyntaxError);
+                        SetFieldError((int)EvvilixOrderFields.DeliveryEmail, (int)FieldErrorCodes.InvalidEMailFormat);
                     }
                     bdSetValue((int)EvvilixOrderFields.DeliveryEmail, keyValue);
                     break;
@@ -537,7 +535,7 @@ namespace Evvilix.eShop.Web.Config
                     SetFieldError((int)EvvilixOrderFields.InvoiceEmail, error);
                     if(!string.IsNullOrEmpty(keyValue) && error == 0 && !Utility.IsEmailSyntaxValid(keyValue))
                     {
-                        SetFieldError((int)EvvilixOrderFields.InvoiceEmail, (int)ValidationCodes.SyntaxError);
+                        SetFieldError((int)EvvilixOrderFields.InvoiceEmail, (int)FieldErrorCodes.InvalidEMailFormat);
                     }
                     bdSetValue((int)EvvilixOrderFields.InvoiceEmail, keyValue);
                     break;
@@ -554,12 +552,12 @@ namespace Evvilix.eShop.Web.Config
                             DateTime d = (DateTime)objValue;
                             if(d < GetFirstAvailableDeliveryDate())
                             {
-                                error = (int)ValidationCodes.BelowMinValue;
+                                error = (int)FieldErrorCodes.InvalidDateTime;
                                 objValue = GetFirstAvailableDeliveryDate();
                             }
                             else if(Domain.Configuration.GeneralConfiguration.SkipDeliveryOnWeekends && d.IsWeekend())
                             {
-                                error = (int)ValidationCodes.BelowMinValue;
+                                error = (int)FieldErrorCodes.InvalidDateTime;
                                 objValue = d.AddWorkingDays(1);
                             }
                         }
@@ -637,7 +635,7 @@ namespace Evvilix.eShop.Web.Config
                         WebUser = CompanyUser;
                     else if (WebUser.IsContact && CompanyUser != null)
                         WebUser = CompanyUser;
-                    return WebUser.bdGetString((int)WebUserFields.Email);
+                    return WebUser.bdGetString((int)WebUserFields.EmailAddress);
 
                 case (int)EvvilixOrderFields.TotalPrice:
                 case (int)EvvilixOrderFields.TotalGrossPrice:
@@ -673,7 +671,7 @@ namespace Evvilix.eShop.Web.Config
             switch(fieldId)
             {
                 case (int)EvvilixOrderFields.PaymentMethod:      // EvvilixOrderData.PaymentMethod
-                    if (_GetCreditControl() != CreditControlCodes.OrderRequired)
+                    if (_GetCreditControl() != CreditControlCodes.OnlyCreditCardAsPayment)
                     {
                         selectlist["0"] = MainClass.GetLanguageText("TXT_PAYMENT_METHOD_0_NAME");
                     }
@@ -727,7 +725,7 @@ namespace Evvilix.eShop.Web.Config
                     }
                     else
                     {
-                        yourRef = WebUser.bdGetString((int)WebUserFields.ContactName);
+                        yourRef = WebUser.bdGetString((int)WebUserFields.Name);
                         base.BrowseTable.SetValue(EvvilixOrderFields.YourRef, yourRef);
                     }
                 }
@@ -869,23 +867,23 @@ namespace Evvilix.eShop.Web.Config
                 }
                 if (!hasAddresses)
                 {
-                    if (WebUser.IsContact && WebUser.HasParent && ((WebUserDataClass)WebUser.WebUserParent).bdGetString((int)WebUserFields.WebUserNo) != GuestWebUser)
+                    if (WebUser.IsContact && WebUser.HasParent && ((WebUserDataClass)WebUser.WebUserParent).bdGetString((int)WebUserFields.WebuserNo) != GuestWebUser)
                         WebUser = WebUser.WebUserParent;
 
                     if (WebUser != null)
                     {
-                        base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryName, WebUser.bdGetString((int)WebUserFields.ContactName));
+                        base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryName, WebUser.bdGetString((int)WebUserFields.Name));
                         base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryAddress1, WebUser.bdGetString((int)WebUserFields.Address1));
                         base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryAddress2, WebUser.bdGetString((int)WebUserFields.Address2));
                         base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryAddress3, WebUser.bdGetString((int)WebUserFields.Address3));
                         base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryAddress4, WebUser.bdGetString((int)WebUserFields.Address4));
                         base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryCountry, WebUser.bdGetString((int)WebUserFields.Country));
-                        base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryZipCode, WebUser.bdGetString((int)WebUserFields.Zip));
-                        base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryCity, WebUser.bdGetString((int)WebUserFields.City));
+                        base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryZipCode, WebUser.bdGetString((int)WebUserFields.ZipCode));
+                        base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryCity, WebUser.bdGetString((int)WebUserFields.Place));
                         base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryPhone, WebUser.bdGetString((int)WebUserFields.Phone));
-                        base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryEmail, WebUser.bdGetString((int)WebUserFields.Email));
+                        base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryEmail, WebUser.bdGetString((int)WebUserFields.EmailAddress));
                         base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryCulture, WebUser.bdGetString((int)WebUserFields.Culture));
-                        base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryRegion, WebUser.bdGetString((int)WebUserFields.State));
+                        base.BrowseTable.SetValue(EvvilixOrderFields.DeliveryRegion, WebUser.bdGetString((int)WebUserFields.Region));
                     }
                 }
             }
@@ -933,7 +931,7 @@ namespace Evvilix.eShop.Web.Config
                             base.BrowseTable.SetValue(EvvilixOrderFields.InvoicePhone, contact.bdGetString((int)ContactFields.InvoicePhone));
                             base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceEmail, contact.bdGetString((int)ContactFields.InvoiceEmail));
                             base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceCulture, contact.bdGetString((int)ContactFields.InvoiceCulture));
-                            base.BrowseTable.SetValue(EvvilixOrderFields.CustomerNo, contact.bdGetInt((int)ContactFields.CustomerNo));
+                            base.BrowseTable.SetValue(EvvilixOrderFields.ErpCustomerNo, contact.bdGetInt((int)ContactFields.CustomerNo));
                             hasAddresses = true;
                         }
                     }
@@ -956,29 +954,29 @@ namespace Evvilix.eShop.Web.Config
                         base.BrowseTable.SetValue(EvvilixOrderFields.InvoicePhone, customer.bdGetString((int)CustomerFields.InvoicePhone));
                         base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceEmail, customer.bdGetString((int)CustomerFields.InvoiceEmail));
                         base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceCulture, customer.bdGetString((int)CustomerFields.InvoiceCulture));
-                        base.BrowseTable.SetValue(EvvilixOrderFields.CustomerNo, customer.bdGetInt((int)CustomerFields.CustomerNo));
+                        base.BrowseTable.SetValue(EvvilixOrderFields.ErpCustomerNo, customer.bdGetInt((int)CustomerFields.CustomerNo));
                         hasAddresses = true;
                     }
                 }
                 if (!hasAddresses)
                 {
-                    if (WebUser.IsContact && WebUser.HasParent && ((WebUserDataClass)WebUser.WebUserParent).bdGetString((int)WebUserFields.WebUserNo) != GuestWebUser)
+                    if (WebUser.IsContact && WebUser.HasParent && ((WebUserDataClass)WebUser.WebUserParent).bdGetString((int)WebUserFields.WebuserNo) != GuestWebUser)
                         WebUser = WebUser.WebUserParent;
 
                     if (WebUser != null)
                     {
-                        base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceName, WebUser.bdGetString((int)WebUserFields.ContactName));
+                        base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceName, WebUser.bdGetString((int)WebUserFields.Name));
                         base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceAddress1, WebUser.bdGetString((int)WebUserFields.Address1));
                         base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceAddress2, WebUser.bdGetString((int)WebUserFields.Address2));
                         base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceAddress3, WebUser.bdGetString((int)WebUserFields.Address3));
                         base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceAddress4, WebUser.bdGetString((int)WebUserFields.Address4));
                         base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceCountry, WebUser.bdGetString((int)WebUserFields.Country));
-                        base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceZipCode, WebUser.bdGetString((int)WebUserFields.Zip));
-                        base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceCity, WebUser.bdGetString((int)WebUserFields.City));
+                        base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceZipCode, WebUser.bdGetString((int)WebUserFields.ZipCode));
+                        base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceCity, WebUser.bdGetString((int)WebUserFields.Place));
                         base.BrowseTable.SetValue(EvvilixOrderFields.InvoicePhone, WebUser.bdGetString((int)WebUserFields.Phone));
-                        base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceEmail, WebUser.bdGetString((int)WebUserFields.Email));
+                        base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceEmail, WebUser.bdGetString((int)WebUserFields.EmailAddress));
                         base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceCulture, WebUser.bdGetString((int)WebUserFields.Culture));
-                        base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceRegion, WebUser.bdGetString((int)WebUserFields.State));
+                        base.BrowseTable.SetValue(EvvilixOrderFields.InvoiceRegion, WebUser.bdGetString((int)WebUserFields.Region));
                     }
                 }
             }
@@ -1004,22 +1002,22 @@ namespace Evvilix.eShop.Web.Config
                 hasAddresses = (!string.IsNullOrEmpty(name) || !string.IsNullOrEmpty(address));
             }
 
-            if (WebUser.IsContact && WebUser.HasParent && ((WebUserDataClass)WebUser.WebUserParent).bdGetString((int)WebUserFields.WebUserNo) != GuestWebUser)
+            if (WebUser.IsContact && WebUser.HasParent && ((WebUserDataClass)WebUser.WebUserParent).bdGetString((int)WebUserFields.WebuserNo) != GuestWebUser)
                 WebUser = WebUser.WebUserParent;
 
             if (!hasAddresses && WebUser != null)
             {
-                base.BrowseTable.SetValue(EvvilixOrderFields.BuyerName,     WebUser.bdGetString((int)WebUserFields.ContactName));
+                base.BrowseTable.SetValue(EvvilixOrderFields.BuyerName,     WebUser.bdGetString((int)WebUserFields.Name));
                 base.BrowseTable.SetValue(EvvilixOrderFields.BuyerAddress1, WebUser.bdGetString((int)WebUserFields.Address1));
                 base.BrowseTable.SetValue(EvvilixOrderFields.BuyerAddress2, WebUser.bdGetString((int)WebUserFields.Address2));
                 base.BrowseTable.SetValue(EvvilixOrderFields.BuyerAddress3, WebUser.bdGetString((int)WebUserFields.Address3));
                 base.BrowseTable.SetValue(EvvilixOrderFields.BuyerAddress4, WebUser.bdGetString((int)WebUserFields.Address4));
                 base.BrowseTable.SetValue(EvvilixOrderFields.BuyerCountry,  WebUser.bdGetString((int)WebUserFields.Country));
-                base.BrowseTable.SetValue(EvvilixOrderFields.BuyerZipCode,  WebUser.bdGetString((int)WebUserFields.Zip));
-                base.BrowseTable.SetValue(EvvilixOrderFields.BuyerCity,     WebUser.bdGetString((int)WebUserFields.City));
+                base.BrowseTable.SetValue(EvvilixOrderFields.BuyerZipCode,  WebUser.bdGetString((int)WebUserFields.ZipCode));
+                base.BrowseTable.SetValue(EvvilixOrderFields.BuyerPlace,     WebUser.bdGetString((int)WebUserFields.Place));
                 base.BrowseTable.SetValue(EvvilixOrderFields.BuyerPhone,    WebUser.bdGetString((int)WebUserFields.Phone));
-                base.BrowseTable.SetValue(EvvilixOrderFields.BuyerEmail,    WebUser.bdGetString((int)WebUserFields.Email));
-                base.BrowseTable.SetValue(EvvilixOrderFields.BuyerRegion,   WebUser.bdGetString((int)WebUserFields.State));
+                base.BrowseTable.SetValue(EvvilixOrderFields.BuyerEmail,    WebUser.bdGetString((int)WebUserFields.EmailAddress));
+                base.BrowseTable.SetValue(EvvilixOrderFields.BuyerStateRegion,   WebUser.bdGetString((int)WebUserFields.Region));
             }
         }
 
@@ -1027,14 +1025,14 @@ namespace Evvilix.eShop.Web.Config
         {
             if (Domain.Site.CreditCardEnabled && !string.IsNullOrEmpty(Domain.MainClass.GetAttribute<string>("session", "OnlyCreditCardAsPayment", null)))
             {
-                _creditControlCode = CreditControlCodes.OrderRequired;
+                _creditControlCode = CreditControlCodes.OnlyCreditCardAsPayment;
                 return _creditControlCode;
             }
 
             if (_creditControlCode == CreditControlCodes.None)
             {
                 IMessageBody msgBody = new MessageBody();
-                msgBody["CustomerNo"] = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.ErpCustomerNo);
+                msgBody["CustomerNo"] = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.CustomerNo);
                 msgBody["CreditCardEnabled"] = Domain.Site.CreditCardEnabled;
                 msgBody["OrderTotal"] = base.bdGetDecimal((int)EvvilixOrderFields.TotalCustomerPrice);
                 IMessage result = Domain.eShopClient.SendRequestMessage(msgBody, "eShop.Order", "OrderCreditControl", 10000);
@@ -1059,9 +1057,9 @@ namespace Evvilix.eShop.Web.Config
 
         private bool _RequireOrderAttestation()
         {
-            if (Domain.Configuration.GeneralConfiguration.OrderAttestation && MainClass.Library.WebUser.bdGetBool((int)WebUserFields.AttestOverLimit))
+            if (Domain.Configuration.GeneralConfiguration.OrderAttestation && MainClass.Library.WebUser.bdGetBool((int)WebUserFields.AttestOrdersYesNo))
             {
-                double attestLimit = MainClass.Library.WebUser.bdGetDouble((int)WebUserFields.AttestLimit);
+                double attestLimit = MainClass.Library.WebUser.bdGetDouble((int)WebUserFields.AttestationLimit);
                 if (bdGetDouble((int)EvvilixOrderFields.TotalCustomerPrice) > attestLimit)
                 {
                     return true;
@@ -1109,7 +1107,7 @@ namespace Evvilix.eShop.Web.Config
                     {
                         do
                         {
-                            if (EvvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.OrderLineType) == (int)EvvilixOrderLineType.Freight)
+                            if (EvvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.EvvilixOrderLineProperty) == (int)EvvilixOrderLinePropertyEnum.Freight)
                                 EvvilixOrderLine.bdDeleteRecord();
                         }
                         while (EvvilixOrderLine.bdFetchNext() == ErrorCodes.NoError);
@@ -1141,8 +1139,8 @@ namespace Evvilix.eShop.Web.Config
 
                         EvvilixOrderLine.bdInitNewRecord();
                         EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.EvvilixOrderNo, evvilixOrderNo);
-                        EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.OrderLineType, (int)EvvilixOrderLineType.Freight);
-                        EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.Quantity, 1);
+                        EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.EvvilixOrderLineProperty, (int)EvvilixOrderLinePropertyEnum.Freight);
+                        EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.Amount, 1);
                         EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.PricingFactor, article.bdGetDouble((int)ArticleFields.PriceFactor));
                         EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.SalesPriceQuantity, article.bdGetString((int)ArticleFields.AlternativeSQTY));
                         EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.Price, article.bdGetDouble((int)ArticleFields.NetPrice));
@@ -1153,8 +1151,8 @@ namespace Evvilix.eShop.Web.Config
                         EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.VatAmount, article.bdGetDouble((int)ArticleFields.VAT));
                         EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.CustomerVatAmount, article.bdGetDouble((int)ArticleFields.VATAmount));
                         EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.ArticleText, article.bdGetString((int)ArticleFields.ArticleName));
-                        EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.ArticleNo, article.bdGetString((int)ArticleFields.ArticleNo));
-                        EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.UnitName, article.bdGetString((int)ArticleFields.SalesUnit));
+                        EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.ArticleNumber, article.bdGetString((int)ArticleFields.ArticleNo));
+                        EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.Unit, article.bdGetString((int)ArticleFields.SalesUnit));
                         EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.ConversionFactor, article.bdGetString((int)ArticleFields.SalesConvRate));
                         EvvilixOrderLine.bdSaveRecord();
                     }
@@ -1179,8 +1177,8 @@ namespace Evvilix.eShop.Web.Config
             _totalPricesCalculated = false;
             EvvilixOrderLine.bdInitNewRecord();
             EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.EvvilixOrderNo, evvilixOrderNo);
-            EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.OrderLineType, (int)EvvilixOrderLineType.CustomFreight);
-            EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.Quantity, amount);
+            EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.EvvilixOrderLineProperty, (int)EvvilixOrderLinePropertyEnum.CustomFreight);
+            EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.Amount, amount);
             EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.PricingFactor, 1);
             EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.Price, price);
             EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.GrossPrice, grossPrice);
@@ -1188,7 +1186,7 @@ namespace Evvilix.eShop.Web.Config
             EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.CustomerGrossPrice, grossPrice);
             EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.Currency, currency);
             EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.ArticleText, articleText);
-            EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.ArticleNo, articleNo);
+            EvvilixOrderLine.bdSetValue(EvvilixOrderLineFields.ArticleNumber, articleNo);
             return EvvilixOrderLine.bdSaveRecord() == ErrorCodes.NoError;
         }
 
@@ -1199,8 +1197,8 @@ namespace Evvilix.eShop.Web.Config
             {
                 do
                 {
-                    if(EvvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.ArticleNo) == articleNo
-                        && EvvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.OrderLineType) == (int)EvvilixOrderLineType.CustomFreight)
+                    if(EvvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.ArticleNumber) == articleNo
+                        && EvvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.EvvilixOrderLineProperty) == (int)EvvilixOrderLinePropertyEnum.CustomFreight)
                     {
                         _totalPricesCalculated = false;
                         EvvilixOrderLine.bdDeleteRecord();

@@ -105,7 +105,7 @@ namespace Evvilix.eShop.Web.Config
             // successful save.
             if (BrowseTable == null || BrowseTable.GetChangedColumns() == null)
             {
-                ErrorValue = (int) Evvilix.eShop.Web.Base.BaseClass.eMessageType.NoError;
+                ErrorValue = (int) Evvilix.eShop.Web.Base.DataError.NoError;
                 return Evvilix.eShop.Web.Base.ErrorCodes.NoError;
             }
 
@@ -123,7 +123,7 @@ namespace Evvilix.eShop.Web.Config
                 return Evvilix.eShop.Web.Base.ErrorCodes.SystemError;
             }
 
-            if (response.Head.ErrorCode != (int) Evvilix.eShop.Web.Base.BaseClass.eMessageType.NoError)
+            if (response.Head.ErrorCode != (int) Evvilix.eShop.Web.Base.DataError.NoError)
             {
                 Evvilix.Sys.Lib.Log.Logging.Log(Evvilix.Sys.Lib.Log.LogContent.Internal, "Error in response. ErrorCode: " + response.Head.ErrorCode, response.Head.ErrorMessage);
                 ErrorValue = 3;
@@ -136,7 +136,7 @@ namespace Evvilix.eShop.Web.Config
             // Accepting only the current row leaves pending changes on other rows untouched.
             BrowseTable.Current.AcceptChanges();
 
-            ErrorValue = (int) Evvilix.eShop.Web.Base.BaseClass.eMessageType.NoError;
+            ErrorValue = (int) Evvilix.eShop.Web.Base.DataError.NoError;
             return Evvilix.eShop.Web.Base.ErrorCodes.NoError;
         }
         
@@ -180,7 +180,7 @@ namespace Evvilix.eShop.Web.Config
                     ErrorValue = 1;
                     res = Evvilix.eShop.Web.Base.ErrorCodes.SystemError;
                 }
-                else if (response.Head.ErrorCode != (int) Evvilix.eShop.Web.Base.BaseClass.eMessageType.NoError)
+                else if (response.Head.ErrorCode != (int) Evvilix.eShop.Web.Base.DataError.NoError)
                 {
                     Evvilix.Sys.Lib.Log.Logging.Log(Evvilix.Sys.Lib.Log.LogContent.Internal, "Error in response. ErrorCode: " + response.Head.ErrorCode, response.Head.ErrorMessage);
                     ErrorValue = 2;
@@ -208,7 +208,7 @@ namespace Evvilix.eShop.Web.Config
                 return res;
             }
 
-            ErrorValue = (int) Evvilix.eShop.Web.Base.BaseClass.eMessageType.NoError;
+            ErrorValue = (int) Evvilix.eShop.Web.Base.DataError.NoError;
             return base.bdDeleteSelection();
         }
         

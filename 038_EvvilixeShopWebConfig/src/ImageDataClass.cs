@@ -26,17 +26,17 @@ public class ImageDataClass : BaseTableDataClass
         // The column set fixes which ImageFields keywords the table can return; a keyword without
         // a column here has no stored value.
         BrowseTable = new BrowseDataTable(MainClass.Library.CultureInfo);
-        BrowseTable.Columns.Add(ImageFields.ENUM_IMAGE_MODULE.ToString(), typeof(string));
-        BrowseTable.Columns.Add(ImageFields.ENUM_IMAGE_NAME.ToString(), typeof(string));
-        BrowseTable.Columns.Add(ImageFields.ENUM_IMAGE_OUTPUT_FULL_PATH.ToString(), typeof(bool));
-        BrowseTable.Columns.Add(ImageFields.ENUM_IMAGE_DESCRIPTION.ToString(), typeof(string));
-        BrowseTable.Columns.Add(ImageFields.ENUM_IMAGE_URL.ToString(), typeof(string));
-        BrowseTable.Columns.Add(ImageFields.ENUM_IMAGE_LINK_TYPE.ToString(), typeof(string));
-        BrowseTable.Columns.Add(ImageFields.ENUM_IMAGE_TARGET.ToString(), typeof(string));
-        BrowseTable.Columns.Add(ImageFields.ENUM_IMAGE_GUID.ToString(), typeof(string));
-        BrowseTable.Columns.Add(ImageFields.ENUM_IMAGE_STYLE.ToString(), typeof(string));
-        BrowseTable.Columns.Add(ImageFields.ENUM_IMAGE_MULTIMEDIA_URL.ToString(), typeof(string));
-        BrowseTable.Columns.Add(ImageFields.ENUM_IMAGE_USE_GALLERY.ToString(), typeof(string));
+        BrowseTable.Columns.Add(ImageFields.Module.ToString(), typeof(string));
+        BrowseTable.Columns.Add(ImageFields.Name.ToString(), typeof(string));
+        BrowseTable.Columns.Add(ImageFields.OutputFullPath.ToString(), typeof(bool));
+        BrowseTable.Columns.Add(ImageFields.Description.ToString(), typeof(string));
+        BrowseTable.Columns.Add(ImageFields.LinkUrl.ToString(), typeof(string));
+        BrowseTable.Columns.Add(ImageFields.LinkType.ToString(), typeof(string));
+        BrowseTable.Columns.Add(ImageFields.LinkTarget.ToString(), typeof(string));
+        BrowseTable.Columns.Add(ImageFields.Guid.ToString(), typeof(string));
+        BrowseTable.Columns.Add(ImageFields.Style.ToString(), typeof(string));
+        BrowseTable.Columns.Add(ImageFields.MultimediaUrl.ToString(), typeof(string));
+        BrowseTable.Columns.Add(ImageFields.UseGallery.ToString(), typeof(string));
     }
 
     public override Type KeywordEnum
@@ -70,9 +70,9 @@ public class ImageDataClass : BaseTableDataClass
 
         try
         {
-            var module = bdGetFilterCondition(ImageFields.ENUM_IMAGE_MODULE) as string;
+            var module = bdGetFilterCondition(ImageFields.Module) as string;
             // A missing full-path filter counts as false.
-            var outputFullName = (bool?)bdGetFilterCondition(ImageFields.ENUM_IMAGE_OUTPUT_FULL_PATH) ?? false;
+            var outputFullName = (bool?)bdGetFilterCondition(ImageFields.OutputFullPath) ?? false;
             IEnumerable<Image> images = null;            
 
             bool moduleValid = false;
@@ -100,10 +100,10 @@ public class ImageDataClass : BaseTableDataClass
                 moduleValid = true;
             }
 
-            if (!string.IsNullOrEmpty(bdGetFilterCondition(ImageFields.ENUM_IMAGE_NAME) as string))
+            if (!string.IsNullOrEmpty(bdGetFilterCondition(ImageFields.Name) as string))
             {
                 // Unlike the prefix filter, the name match is ordinal and case-sensitive.
-                images = images.Where(x => string.Equals(x.Name, bdGetFilterCondition(ImageFields.ENUM_IMAGE_NAME) as string));
+                images = images.Where(x => string.Equals(x.Name, bdGetFilterCondition(ImageFields.Name) as string));
                 moduleValid = true;
             }
 
@@ -122,24 +122,24 @@ public class ImageDataClass : BaseTableDataClass
                     DataRow currentRow = BrowseTable.AddNewRow();
 
                     // Fyll kolumner
-                    BrowseTable.SetValue(ImageFields.ENUM_IMAGE_MODULE, module);
-                    BrowseTable.SetValue(ImageFields.ENUM_IMAGE_NAME, item.Name);
-                    BrowseTable.SetValue(ImageFields.ENUM_IMAGE_DESCRIPTION, item.Description);
+                    BrowseTable.SetValue(ImageFields.Module, module);
+                    BrowseTable.SetValue(ImageFields.Name, item.Name);
+                    BrowseTable.SetValue(ImageFields.Description, item.Description);
                     if (item.Link != null)
                     {
-                        BrowseTable.SetValue(ImageFields.ENUM_IMAGE_URL, Domain.Resolve<Plugins.Providers.IUrlProvider>().GetUri(item.Link));
-                        BrowseTable.SetValue(ImageFields.ENUM_IMAGE_LINK_TYPE, item.Link?.LinkType.ToString());
-                        BrowseTable.SetValue(ImageFields.ENUM_IMAGE_TARGET, item.Link?.Target);
+                        BrowseTable.SetValue(ImageFields.LinkUrl, Domain.Resolve<Evvilix.eShop.Web.Base.Plugins.Providers.IUrlProvider>().GetUri(item.Link));
+                        BrowseTable.SetValue(ImageFields.LinkType, item.Link?.LinkType.ToString());
+                        BrowseTable.SetValue(ImageFields.LinkTarget, item.Link?.Target);
                         if (item.Link?.LinkType == LinkType.Multimedia)
                         {
                             // The extra true argument is passed only for the multimedia URL; what
                             // it changes lives in the table class.
-                            BrowseTable.SetValue(ImageFields.ENUM_IMAGE_MULTIMEDIA_URL, item.Link?.Url, true);
+                            BrowseTable.SetValue(ImageFields.MultimediaUrl, item.Link?.Url, true);
                         }
                     }
-                    BrowseTable.SetValue(ImageFields.ENUM_IMAGE_GUID, item.Guid);
-                    BrowseTable.SetValue(ImageFields.ENUM_IMAGE_STYLE, item.Style);
-                    BrowseTable.SetValue(ImageFields.ENUM_IMAGE_OUTPUT_FULL_PATH, outputFullName);
+                    BrowseTable.SetValue(ImageFields.Guid, item.Guid);
+                    BrowseTable.SetValue(ImageFields.Style, item.Style);
+                    BrowseTable.SetValue(ImageFields.OutputFullPath, outputFullName);
 
                     // Marks the row as unchanged after filling it.
                     currentRow.AcceptChanges();
@@ -163,18 +163,18 @@ public class ImageDataClass : BaseTableDataClass
         {
             if (BrowseTable != null)
             {
-                if (objectId == (int)ImageFields.ENUM_IMAGE_DESCRIPTION)
+                if (objectId == (int)ImageFields.Description)
                 {
                     // The description is stored HTML-encoded; it is decoded before being formatted
                     // as memo text for the current culture.
-                    return Utility.GetMemoText(HttpUtility.HtmlDecode(BrowseTable.GetValue(ImageFields.ENUM_IMAGE_DESCRIPTION) as string), Domain.MainClass.Library.CurrentCulture);                    
+                    return Utility.GetMemoText(HttpUtility.HtmlDecode(BrowseTable.GetValue(ImageFields.Description) as string), Domain.MainClass.Library.CurrentCulture);                    
                 }
-                else if(objectId == (int)ImageFields.ENUM_IMAGE_USE_GALLERY)
+                else if(objectId == (int)ImageFields.UseGallery)
                 {
                     // Gallery markup is built on demand from the image guid rather than kept in
                     // the table, which is why that column is never set.
-                    var guid = BrowseTable.GetValue(ImageFields.ENUM_IMAGE_GUID) as string;
-                    var appendPath = (bool?)BrowseTable.GetValue(ImageFields.ENUM_IMAGE_OUTPUT_FULL_PATH) == true;
+                    var guid = BrowseTable.GetValue(ImageFields.Guid) as string;
+                    var appendPath = (bool?)BrowseTable.GetValue(ImageFields.OutputFullPath) == true;
                     return EvvilixScriptProvider.ImageTag(null, null, null, null, null, null, guid, null, true, false, appendPath, null);
                 }
 

@@ -15,6 +15,7 @@ using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Data.Sql;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Utils;
+using Module = Evvilix.eShop.Lib.Configuration.Module;
 
 #endregion
 

@@ -11,7 +11,6 @@ namespace Evvilix.eShop.Web.Config
 
     using Evvilix.eShop.Lib;
     using Evvilix.eShop.Lib.Configuration;
-    using Evvilix.eShop.Lib.Interface;
     using Evvilix.eShop.Web.Base;
     using Evvilix.eShop.Web.Base.Plugins;
     using Evvilix.eShop.Web.Base.Plugins.Events;
@@ -48,7 +47,7 @@ namespace Evvilix.eShop.Web.Config
         public override void OnLogonUser()
         {
             this.ShoppingCartLogic.RestoreShoppingCart();
-            this.ShoppingCartLogic.RecalculateCart(CartTypes.Default);
+            this.ShoppingCartLogic.RecalculateCart(CartTypes.ShoppingCart);
         }
 
         /// <summary>
@@ -72,10 +71,10 @@ namespace Evvilix.eShop.Web.Config
                     result = _ProcessShoppingCartActions(pageName);
                     if (String.Equals(httpMethod, "post", StringComparison.OrdinalIgnoreCase))
                     {
-                        ShoppingCartLogic.PostCart(CartTypes.Default);
+                        ShoppingCartLogic.PostCart(CartTypes.ShoppingCart);
                     }
                     ShoppingCartLogic.RestoreShoppingCart();
-                    ShoppingCartLogic.RecalculateCart(CartTypes.Default);
+                    ShoppingCartLogic.RecalculateCart(CartTypes.ShoppingCart);
                     break;
                 case "saveaspurchase":
                 case "shoppingcart":
@@ -139,7 +138,7 @@ namespace Evvilix.eShop.Web.Config
             }
 
             // Order for attestation if needed
-            if (evvilixOrder.bdGetBool((int)EvvilixOrderFields.NeedsAttestation))
+            if (evvilixOrder.bdGetBool((int)EvvilixOrderFields.RequireAttestation))
             {
                 if (_SendOrderForAttestation(evvilixOrder))
                 {
@@ -155,7 +154,7 @@ namespace Evvilix.eShop.Web.Config
             {
                 dc.bdSetFilterCondition(EvvilixOrderFields.EvvilixOrderNo, evvilixOrder.bdGetInt((int)EvvilixOrderFields.EvvilixOrderNo));
                 if (dc.bdRequeryFilterCondition() == ErrorCodes.NoError && dc.bdFetchFirst() == ErrorCodes.NoError &&
-                    evvilixOrder.bdGetInt((int)EvvilixOrderFields.OrderState) == (int)EvvilixOrderState.Placed)
+                    evvilixOrder.bdGetInt((int)EvvilixOrderFields.OrderState) == (int)EvvilixOrderState.Sent)
                 {
                     MainClass.SetAttribute("page", "disposeorder", true);
                     return false;
@@ -164,7 +163,7 @@ namespace Evvilix.eShop.Web.Config
 
             if (Domain.MainClass.Library.IsGuest && Domain.Configuration.GeneralConfiguration.DirectOrder)
             {
-                if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.Bylanda)
+                if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
                 {
                     // Bylanda
                     evvilixOrder.bdPostValue("Nm", evvilixOrder.bdGetString((int)EvvilixOrderFields.DeliveryName) ??
@@ -178,7 +177,7 @@ namespace Evvilix.eShop.Web.Config
                 }
             }
 
-            int selectedPaymentMethod = evvilixOrder.bdGetInt((int)EvvilixOrderFields.PaymentMethodCode);
+            int selectedPaymentMethod = evvilixOrder.bdGetInt((int)EvvilixOrderFields.PaymentMethod);
             int orderNo = evvilixOrder.bdGetInt((int)EvvilixOrderFields.EvvilixOrderNo);
 
             if (MainClass.GetAttribute<string>("request", "terminal") == "res")
@@ -192,14 +191,14 @@ namespace Evvilix.eShop.Web.Config
                 }
                 string logMsg = String.Format("Payment terminal, order: {0}, transactionId: {1}, status: {2}.", orderNo, transaction.TransactionId, transaction.TransactionStatus);
 
-                if (transaction.TransactionStatus == TransactionStatus.OK && transaction.Validated)
+                if (transaction.TransactionStatus == TransactionStatus.Approved && transaction.Validated)
                 {
-                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.Ccnameshown, transaction.CreditCardType.ToString().ToUpperInvariant());
-                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.Ccnumbershown, transaction.CreditCardVisibleNumber);
-                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.TerminalPaymentStatusCode, (int)transaction.TransactionStatus);
-                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.TerminalPaymentRef, transaction.TransactionId);
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.CreditCardType, transaction.CreditCardType.ToString().ToUpperInvariant());
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.CreditCardVisibleNo, transaction.CreditCardVisibleNumber);
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.CreditCardTransactionStatus, (int)transaction.TransactionStatus);
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.CreditCardTransactionId, transaction.TransactionId);
                     evvilixOrder.bdSetValue((int)EvvilixOrderFields.ErpPaymentMethod, ((DataRow)TerminalContext.Current.TerminalPaymentMethodDetails)["ErpPaymentMethod"]);
-                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.ErpPaymentTerms, ((DataRow)TerminalContext.Current.TerminalPaymentMethodDetails)["ErpPaymentTerms"]);
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.PaymentTerm, ((DataRow)TerminalContext.Current.TerminalPaymentMethodDetails)["ErpPaymentTerms"]);
                     evvilixOrder.bdSetValue((int)EvvilixOrderFields.InvoiceCustomerNo, ((DataRow)TerminalContext.Current.TerminalPaymentMethodDetails)["InvoiceCustomerNo"]);
                     evvilixOrder.bdSaveRecord();
                     Logging.Assert(true, logMsg, transaction.StatusMessage);
@@ -209,7 +208,7 @@ namespace Evvilix.eShop.Web.Config
                     MainClass.SetAttribute("page", "error", "transaction_failed");
                     MainClass.SetAttribute("page", "transaction_statuscode", transaction.StatusCode);
                     MainClass.SetAttribute("page", "transaction_statusmessage", transaction.StatusMessage);
-                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.TerminalPaymentRef, null);
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.CreditCardTransactionId, null);
                     evvilixOrder.bdSaveRecord();
                     Logging.Log(LogContent.Critical, logMsg + transaction.StatusMessage, TerminalContext.Current.Error, Severity.Error);
 
@@ -239,7 +238,7 @@ namespace Evvilix.eShop.Web.Config
                     {
                         Email = evvilixOrder.bdGetString((int)EvvilixOrderFields.ContactEmail),
                         Name = evvilixOrder.bdGetString((int)EvvilixOrderFields.CustomerName),
-                        Number = evvilixOrder.bdGetString((int)EvvilixOrderFields.CustomerNo),
+                        Number = evvilixOrder.bdGetString((int)EvvilixOrderFields.ErpCustomerNo),
                         Phone = evvilixOrder.bdGetString((int)EvvilixOrderFields.ContactMobilephone),
                     };
 
@@ -276,7 +275,7 @@ namespace Evvilix.eShop.Web.Config
 
                     p.TransactionId = tmp2 + tmp;
 
-                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.TerminalPaymentRef, p.TransactionId);
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.CreditCardTransactionId, p.TransactionId);
                     evvilixOrder.bdSaveRecord();
 
                     TerminalContext.Current.SelectTerminalPaymentMethod(selectedPaymentMethod);
@@ -286,7 +285,7 @@ namespace Evvilix.eShop.Web.Config
                 }
                 else
                 {
-                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.TerminalPaymentRef, null);
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.CreditCardTransactionId, null);
                     evvilixOrder.bdSaveRecord();
 
                     if ((selectedPaymentMethod < 1000) || (selectedPaymentMethod > 1100))
@@ -318,7 +317,7 @@ namespace Evvilix.eShop.Web.Config
 
                 int webOrder = orderNoResults.Convert<int>(0);
                 evvilixOrder.bdSetValue((int)EvvilixOrderFields.WebOrder, webOrder);
-                evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderState, EvvilixOrderState.Placed);
+                evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderState, EvvilixOrderState.Sent);
                 evvilixOrder.bdSaveRecord();
 
                 SendConfirmationEmail(evvilixOrder, Domain.Configuration.GeneralConfiguration.OrderConfirmationDisableUserControlIncludes);
@@ -333,15 +332,15 @@ namespace Evvilix.eShop.Web.Config
                     PaymentRequest transactionRequest = currentContext.PaymentRequest;
                     PaymentResponse transactionResponse = currentContext.PaymentResponse;
 
-                    if (transactionResponse.TransactionStatus == TransactionStatus.OK && transactionResponse.Validated)
+                    if (transactionResponse.TransactionStatus == TransactionStatus.Approved && transactionResponse.Validated)
                     {
                         try
                         {
                             transactionResponse = currentContext.VoidTransaction();
-                            if (transactionResponse.TransactionStatus == TransactionStatus.Void && transactionResponse.Validated)
+                            if (transactionResponse.TransactionStatus == TransactionStatus.Voided && transactionResponse.Validated)
                             {
-                                evvilixOrder.bdSetValue((int)EvvilixOrderFields.TerminalPaymentStatusCode, (int)transactionResponse.TransactionStatus);
-                                evvilixOrder.bdSetValue((int)EvvilixOrderFields.TerminalPaymentRef, transactionResponse.TransactionId);
+                                evvilixOrder.bdSetValue((int)EvvilixOrderFields.CreditCardTransactionStatus, (int)transactionResponse.TransactionStatus);
+                                evvilixOrder.bdSetValue((int)EvvilixOrderFields.CreditCardTransactionId, transactionResponse.TransactionId);
                                 evvilixOrder.bdSaveRecord();
                             }
                             else
@@ -372,7 +371,7 @@ namespace Evvilix.eShop.Web.Config
 
             if (evvilixOrder != null)
             {
-                evvilixOrder.bdSetValue((int)EvvilixOrderFields.TerminalPaymentRef, null);
+                evvilixOrder.bdSetValue((int)EvvilixOrderFields.CreditCardTransactionId, null);
                 evvilixOrder.bdSaveRecord();
 
                 int deliveryAddress = MainClass.GetAttribute<int>("request", "dadr");
@@ -395,7 +394,7 @@ namespace Evvilix.eShop.Web.Config
                             evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryName, daData.bdGetValue((int)DeliveryAddressFields.DeliveryName));
                             evvilixOrder.bdSetValue((int)EvvilixOrderFields.CompanyEmail, daData.bdGetValue((int)DeliveryAddressFields.DeliveryName_2));
                             evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryCity, daData.bdGetValue((int)DeliveryAddressFields.DeliveryCity));
-                            evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryPostcode, daData.bdGetValue((int)DeliveryAddressFields.DeliveryPostcode));
+                            evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryZipCode, daData.bdGetValue((int)DeliveryAddressFields.DeliveryPostcode));
                             evvilixOrder.bdSetValue((int)EvvilixOrderFields.ContactMobilephone, daData.bdGetValue((int)DeliveryAddressFields.DeliveryCountry));
                         }
                     }
@@ -425,14 +424,14 @@ namespace Evvilix.eShop.Web.Config
         /// </summary>
         private void _ProcessOrderStep1()
         {
-            BaseDataClass cartDataClass = ShoppingCartLogic.GetCart(CartTypes.Default);
+            BaseDataClass cartDataClass = ShoppingCartLogic.GetCart(CartTypes.ShoppingCart);
             if (cartDataClass is null || cartDataClass.Count == 0)
             {
                 MainClass.SetAttribute("page", "error", "no_articles_in_cart");
                 return;
             }
 
-            ShoppingCartLogic.PostCart(CartTypes.Default);
+            ShoppingCartLogic.PostCart(CartTypes.ShoppingCart);
 
             if (MainClass.Library.IsGuest && Domain.Configuration.GeneralConfiguration.OpenWebShop &&
                 !Domain.Configuration.GeneralConfiguration.DirectOrder)
@@ -444,7 +443,7 @@ namespace Evvilix.eShop.Web.Config
                 MainClass.RemoveDataClass("session", "zpiderorder");
                 MainClass.RemoveDataClass("session", "zpiderorderline");
 
-                BaseDataClass dc = PrepareEvvilixOrderForState(EvvilixOrderState.AwaitingCompletion);
+                BaseDataClass dc = PrepareEvvilixOrderForState(EvvilixOrderState.ShoppingCart);
                 Domain.Resolve<IEventPublisher>().Publish(new OrderStep1Event(dc));
 
                 if (!_AttestPurchaseLimit(dc))
@@ -454,7 +453,7 @@ namespace Evvilix.eShop.Web.Config
                 }
             }
 
-            ShoppingCartLogic.RecalculateCart(CartTypes.Default);
+            ShoppingCartLogic.RecalculateCart(CartTypes.ShoppingCart);
         }
 
         private bool _SendOrderForAttestation(BaseDataClass evvilixOrder)
@@ -465,16 +464,16 @@ namespace Evvilix.eShop.Web.Config
                 WebUserDataClass webUser = (WebUserDataClass)MainClass.Library.WebUser;
 
                 string orderNo = evvilixOrder.bdGetString((int)EvvilixOrderFields.EvvilixOrderNo);
-                string attestLabel = webUser.bdGetString((int)WebUserFields.UserName);
+                string attestLabel = webUser.bdGetString((int)WebUserFields.Name);
 
-                evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderState, EvvilixOrderState.AttestationPending);
+                evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderState, EvvilixOrderState.AttestPending);
                 evvilixOrder.bdSetValue((int)EvvilixOrderFields.Label, orderNo + " - " + attestLabel);
 
                 IMessageBody attestRequest = new MessageBody();
                 attestRequest["EvvilixOrderNo"] = evvilixOrder.bdGetValue((int)EvvilixOrderFields.EvvilixOrderNo);
                 attestRequest["Label"] = evvilixOrder.bdGetValue((int)EvvilixOrderFields.Label);
                 attestRequest["AttesterNo"] = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.EmployeeNo);
-                attestRequest["OrderState"] = EvvilixOrderState.AttestationPending;
+                attestRequest["OrderState"] = EvvilixOrderState.AttestPending;
                 attestRequest["Culture"] = MainClass.Library.CurrentCulture;
 
                 IMessage attestResponse = ((FusionClient)Domain.eShopClient).SendRequestMessage(
@@ -546,22 +545,22 @@ namespace Evvilix.eShop.Web.Config
                 if (orderNo > 0)
                 {
                     ShoppingCartLogic.RestoreAttestCart(orderNo);
-                    ShoppingCartLogic.RecalculateCart(CartTypes.Attest);
+                    ShoppingCartLogic.RecalculateCart(CartTypes.AttestCart);
                 }
                 else if (action == "deleteline")
                 {
                     int lineNo = MainClass.GetAttribute<int>("request", "lineno");
-                    ShoppingCartLogic.DeleteCartLine(CartTypes.Attest, lineNo);
+                    ShoppingCartLogic.DeleteCartLine(CartTypes.AttestCart, lineNo);
                 }
                 else
                 {
-                    ShoppingCartLogic.PostCart(CartTypes.Attest);
+                    ShoppingCartLogic.PostCart(CartTypes.AttestCart);
 
                     if (action == "reject")
                     {
                         IMessageBody orderStatus = new MessageBody();
-                        orderStatus["OrderState"] = EvvilixOrderState.Cancelled;
-                        orderStatus["AttesterNo"] = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebUserNo);
+                        orderStatus["OrderState"] = EvvilixOrderState.AttestRejected;
+                        orderStatus["AttesterNo"] = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebuserNo);
                         orderStatus["EvvilixOrderNo"] = MainClass.GetAttribute("request", "orderno");
                         orderStatus["AttestationNote"] = MainClass.GetAttribute("request", "attestationnote");
 
@@ -579,13 +578,13 @@ namespace Evvilix.eShop.Web.Config
                     }
                     else if (action == "attest")
                     {
-                        ShoppingCartDataClass shoppingCart = (ShoppingCartDataClass)ShoppingCartLogic.GetCart(CartTypes.Attest);
+                        ShoppingCartDataClass shoppingCart = (ShoppingCartDataClass)ShoppingCartLogic.GetCart(CartTypes.AttestCart);
                         BaseDataClass order = shoppingCart.EvvilixOrder;
                         orderNo = order.bdGetInt((int)EvvilixOrderFields.EvvilixOrderNo);
 
                         // Validate that the order can be attested by the current user
                         IMessageBody orderStatus = new MessageBody();
-                        orderStatus["AttesterNo"] = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebUserNo);
+                        orderStatus["AttesterNo"] = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebuserNo);
                         orderStatus["EvvilixOrderNo"] = orderNo;
 
                         IMessage response = ((FusionClient)Domain.eShopClient).SendRequestMessage(
@@ -601,7 +600,7 @@ namespace Evvilix.eShop.Web.Config
                         if (currentCustomerInvoiceType == (int)InvoiceType.OnAccount)
                         {
                             MainClass.SetAttribute("page", "error", "credit_control_unauthorized");
-                            Logging.Log(LogContent.Critical, "Unauthorized order. Invalid credit control state.", CreditControlCodes.InternalError);
+                            Logging.Log(LogContent.Critical, "Unauthorized order. Invalid credit control state.", CreditControlCodes.Unknown);
                             return false;
                         }
 
@@ -610,7 +609,7 @@ namespace Evvilix.eShop.Web.Config
                             return false;
                         }
 
-                        order.bdSetValue((int)EvvilixOrderFields.OrderState, EvvilixOrderState.ErpIn);
+                        order.bdSetValue((int)EvvilixOrderFields.OrderState, EvvilixOrderState.Confirmed);
 
                         Domain.Resolve<IEventPublisher>().Publish(new PlaceOrderBeforeSaveEvent(order));
 
@@ -630,8 +629,8 @@ namespace Evvilix.eShop.Web.Config
                             // Send OrderStatus message
                             orderStatus = new MessageBody();
                             orderStatus["EvvilixOrderNo"] = orderNo;
-                            orderStatus["OrderState"] = EvvilixOrderState.Placed;
-                            orderStatus["AttesterNo"] = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebUserNo);
+                            orderStatus["OrderState"] = EvvilixOrderState.Sent;
+                            orderStatus["AttesterNo"] = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebuserNo);
                             ((FusionClient)Domain.eShopClient).SendRequestMessage(
                                 orderStatus, "eShop.Order", "AttestOrder", 5000);
 
@@ -662,12 +661,12 @@ namespace Evvilix.eShop.Web.Config
             if (listNo > 0)
             {
                 ShoppingCartLogic.RestorePurchaseCart(listNo);
-                ShoppingCartLogic.RecalculateCart(CartTypes.Purchase);
+                ShoppingCartLogic.RecalculateCart(CartTypes.PurchaseCart);
             }
             else if (String.Equals(action, "deletepurchase", StringComparison.OrdinalIgnoreCase))
             {
                 int orderNo = MainClass.GetAttribute<int>("request", "order");
-                int webUser = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebUserNo);
+                int webUser = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebuserNo);
 
                 using (BaseDataClass purchaseList = MainClass.CreateDataClass("zpiderorder"))
                 {
@@ -680,14 +679,14 @@ namespace Evvilix.eShop.Web.Config
             }
             else if (String.Equals(action, "addline", StringComparison.OrdinalIgnoreCase))
             {
-                ShoppingCartLogic.PostCart(CartTypes.Purchase);
+                ShoppingCartLogic.PostCart(CartTypes.PurchaseCart);
                 decimal amount = MainClass.GetAttribute<decimal>("request", "amount", 0, MainClass.Library.CultureInfo);
                 int lineNo = MainClass.GetAttribute<int>("request", "cartlineno");
                 ShoppingCartLogic.AddPurchaseToShoppingCart(lineNo, amount);
             }
             else if (String.Equals(action, "addall", StringComparison.OrdinalIgnoreCase))
             {
-                ShoppingCartLogic.PostCart(CartTypes.Purchase);
+                ShoppingCartLogic.PostCart(CartTypes.PurchaseCart);
                 ShoppingCartLogic.AddPurchaseToShoppingCart();
             }
             else if (String.Equals(action, "deleteall", StringComparison.OrdinalIgnoreCase))
@@ -697,12 +696,12 @@ namespace Evvilix.eShop.Web.Config
                     return false;
                 }
 
-                ShoppingCartLogic.DeleteCart(CartTypes.Purchase);
+                ShoppingCartLogic.DeleteCart(CartTypes.PurchaseCart);
             }
             else if (String.Equals(action, "deleteline", StringComparison.OrdinalIgnoreCase))
             {
                 int lineNo = MainClass.GetAttribute<int>("request", "cartlineno");
-                ShoppingCartLogic.DeleteCartLine(CartTypes.Purchase, lineNo);
+                ShoppingCartLogic.DeleteCartLine(CartTypes.PurchaseCart, lineNo);
             }
             else if (String.Equals(action, "add", StringComparison.OrdinalIgnoreCase) ||
                 String.Equals(action, "edit", StringComparison.OrdinalIgnoreCase))
@@ -710,11 +709,11 @@ namespace Evvilix.eShop.Web.Config
                 string artNo = MainClass.GetAttribute<string>("request", "artno");
                 decimal amount = MainClass.GetAttribute<decimal>("request", "amount", 0, MainClass.Library.CultureInfo);
 
-                ShoppingCartLogic.AddToCart(CartTypes.Purchase, artNo.Trim(), amount, false);
+                ShoppingCartLogic.AddToCart(CartTypes.PurchaseCart, artNo.Trim(), amount, false);
             }
             else
             {
-                ShoppingCartLogic.PostCart(CartTypes.Purchase);
+                ShoppingCartLogic.PostCart(CartTypes.PurchaseCart);
             }
 
             return false;
@@ -754,21 +753,21 @@ namespace Evvilix.eShop.Web.Config
                                 HttpUtility.UrlDecode(MainClass.GetAttribute<string>("request", "unittext")));
                         }
 
-                        ShoppingCartLogic.AddToCart(CartTypes.Default, artNo.Trim(), amount, false, null, field);
+                        ShoppingCartLogic.AddToCart(CartTypes.ShoppingCart, artNo.Trim(), amount, false, null, field);
                     }
                     else
                     {
-                        ShoppingCartLogic.AddToCart(CartTypes.Default, artNo.Trim(), amount, false);
+                        ShoppingCartLogic.AddToCart(CartTypes.ShoppingCart, artNo.Trim(), amount, false);
                     }
                 }
                 else if (action == "deleteall")
                 {
-                    ShoppingCartLogic.DeleteCart(CartTypes.Default);
+                    ShoppingCartLogic.DeleteCart(CartTypes.ShoppingCart);
                 }
                 else if (action == "deleteline")
                 {
                     int lineNo = MainClass.GetAttribute<int>("request", "cartlineno");
-                    ShoppingCartLogic.DeleteCartLine(CartTypes.Default, lineNo);
+                    ShoppingCartLogic.DeleteCartLine(CartTypes.ShoppingCart, lineNo);
                 }
             }
 
@@ -782,9 +781,9 @@ namespace Evvilix.eShop.Web.Config
 
                 if (doSave != null && doSave.ToLower() == "yes")
                 {
-                    ShoppingCartLogic.PostCart(CartTypes.Default);
+                    ShoppingCartLogic.PostCart(CartTypes.ShoppingCart);
 
-                    ShoppingCartDataClass shoppingCart = (ShoppingCartDataClass)ShoppingCartLogic.GetCart(CartTypes.Default);
+                    ShoppingCartDataClass shoppingCart = (ShoppingCartDataClass)ShoppingCartLogic.GetCart(CartTypes.ShoppingCart);
 
                     if (shoppingCart.ErrorValue == 0)
                     {
@@ -792,12 +791,12 @@ namespace Evvilix.eShop.Web.Config
 
                         if (shoppingCart.bdGetInt((int)ShoppingCartFields.Loaded) == 0)
                         {
-                            msgBody["OrderState"] = (int)EvvilixOrderState.Saved;
-                            msgBody["WebUserNo"] = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebUserNo);
+                            msgBody["OrderState"] = (int)EvvilixOrderState.PurchaseList;
+                            msgBody["WebUserNo"] = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebuserNo);
                         }
                         else
                         {
-                            msgBody["OrderState"] = (int)EvvilixOrderState.Purchase;
+                            msgBody["OrderState"] = (int)EvvilixOrderState.PurchaseList;
                         }
                         msgBody["Label"] = shoppingCart.bdGetString((int)ShoppingCartFields.Label);
 
@@ -813,7 +812,7 @@ namespace Evvilix.eShop.Web.Config
                         if (!isFound)
                         {
                             // Save as a Purchase in EvvilixOrder
-                            ShoppingCartLogic.SaveCart(CartTypes.Default, false);
+                            ShoppingCartLogic.SaveCart(CartTypes.ShoppingCart, false);
                         }
                         else
                         {
@@ -837,12 +836,12 @@ namespace Evvilix.eShop.Web.Config
             EvvilixOrderDataClass evvilixOrderDataClass = (EvvilixOrderDataClass)MainClass.GetOrCreateSetDataClass("zpiderorder", "session", "zpiderorder");
             if (evvilixOrderDataClass != null)
             {
-                int webUser = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebUserNo);
+                int webUser = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebuserNo);
 
                 evvilixOrderDataClass.bdResetFilterCondition();
                 evvilixOrderDataClass.bdSetFilterCondition(EvvilixOrderFields.WebUserNo, webUser);
                 evvilixOrderDataClass.bdSetFilterCondition(EvvilixOrderFields.OrderState, (int)orderState);
-                BaseDataClass cartDataClass = ShoppingCartLogic.GetCart(CartTypes.Default);
+                BaseDataClass cartDataClass = ShoppingCartLogic.GetCart(CartTypes.ShoppingCart);
                 if (cartDataClass.bdGetInt((int)ShoppingCartFields.LastSaveNo) > 0)
                 {
                     evvilixOrderDataClass.bdSetFilterCondition(
@@ -938,13 +937,13 @@ namespace Evvilix.eShop.Web.Config
                     {
                         do
                         {
-                            string artNo = quickOrder.bdGetString((int)QuickOrderFields.ArticleNo);
+                            string artNo = quickOrder.bdGetString((int)QuickOrderFields.Artno);
                             decimal amount = quickOrder.bdGetDecimal((int)QuickOrderFields.AddQuantity);
-                            string buyerNote = quickOrder.bdGetString((int)QuickOrderFields.Buyernote);
-                            bool bonusProduct = quickOrder.bdGetBool((int)QuickOrderFields.Bonusproduct);
+                            string buyerNote = quickOrder.bdGetString((int)QuickOrderFields.BuyerNote);
+                            bool bonusProduct = quickOrder.bdGetBool((int)QuickOrderFields.IsBonusYesNo);
                             if (!String.IsNullOrEmpty(artNo))
                             {
-                                if (!ShoppingCartLogic.AddToCart(CartTypes.Default, artNo, amount, bonusProduct, buyerNote, null))
+                                if (!ShoppingCartLogic.AddToCart(CartTypes.ShoppingCart, artNo, amount, bonusProduct, buyerNote, null))
                                 {
                                     quickOrder.ErrorValue = 3;
                                 }
@@ -1061,23 +1060,23 @@ namespace Evvilix.eShop.Web.Config
 
                     if (artPrice != null && artName != null)
                     {
-                        quickOrder.bdSetValue((int)QuickOrderFields.Buyernote, buyerNote);
-                        quickOrder.bdSetValue((int)QuickOrderFields.ArticleName, artName);
+                        quickOrder.bdSetValue((int)QuickOrderFields.BuyerNote, buyerNote);
+                        quickOrder.bdSetValue((int)QuickOrderFields.Name, artName);
                         quickOrder.bdSetValue((int)QuickOrderFields.Price, artPrice.Price);
                         quickOrder.bdSetValue((int)QuickOrderFields.PriceIncludingTax, artPrice.GrossPrice);
                         quickOrder.bdSetValue((int)QuickOrderFields.CustomerPrice, artPrice.CustomerPrice);
                         quickOrder.bdSetValue((int)QuickOrderFields.CustomerPriceIncludingTax, artPrice.CustomerGrossPrice);
-                        quickOrder.bdSetValue((int)QuickOrderFields.ArticleNo, artNo);
+                        quickOrder.bdSetValue((int)QuickOrderFields.Artno, artNo);
                         quickOrder.bdSetValue((int)QuickOrderFields.AddQuantity, amount);
-                        quickOrder.bdSetValue((int)QuickOrderFields.Bonusproduct, bonus);
-                        quickOrder.bdSetValue((int)QuickOrderFields.Error, 0);
+                        quickOrder.bdSetValue((int)QuickOrderFields.IsBonusYesNo, bonus);
+                        quickOrder.bdSetValue((int)QuickOrderFields.RowError, 0);
                     }
                     else
                     {
-                        quickOrder.bdSetValue((int)QuickOrderFields.Buyernote, buyerNote);
-                        quickOrder.bdSetValue((int)QuickOrderFields.ArticleNo, artNo);
+                        quickOrder.bdSetValue((int)QuickOrderFields.BuyerNote, buyerNote);
+                        quickOrder.bdSetValue((int)QuickOrderFields.Artno, artNo);
                         quickOrder.bdSetValue((int)QuickOrderFields.AddQuantity, amount);
-                        quickOrder.bdSetValue((int)QuickOrderFields.Error, 1);
+                        quickOrder.bdSetValue((int)QuickOrderFields.RowError, 1);
                         quickOrder.ErrorValue = 1;
                     }
 
@@ -1243,12 +1242,12 @@ namespace Evvilix.eShop.Web.Config
                 return false;
             }
 
-            if (!order.bdGetBool((int)EvvilixOrderFields.NeedsAttestation))
+            if (!order.bdGetBool((int)EvvilixOrderFields.RequireAttestation))
             {
                 return true;
             }
 
-            double userMaxLimit = MainClass.Library.WebUser.bdGetDouble((int)WebUserFields.MaxPurchaseLimit);
+            double userMaxLimit = MainClass.Library.WebUser.bdGetDouble((int)WebUserFields.PurchaseLimit);
             if (userMaxLimit <= 0)
             {
                 return true;

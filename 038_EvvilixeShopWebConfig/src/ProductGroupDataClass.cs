@@ -8,14 +8,10 @@ using Evvilix.Sys.Lib.Utils;
 using Evvilix.Sys.Lib.Convert;
 using Evvilix.Sys.Lib.Data.Sql;
 using Evvilix.Sys.Lib.Log;
-using Evvilix.Sys.Lib.Xpost.Base;
 
 using Evvilix.Fusion.Lib;
 using Evvilix.eShop.Lib;
-using Evvilix.eShop.Lib.Base;
-using Evvilix.eShop.Lib.Cart;
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Lib.Cart.Coupon;
 using Evvilix.eShop.Web.Base;
 using Evvilix.Sys.Lib;
 

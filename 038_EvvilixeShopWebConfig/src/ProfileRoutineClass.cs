@@ -79,15 +79,15 @@ namespace Evvilix.eShop.Web.Config
                 int templateUserNo = Domain.eShopClient.NewUserTemplate.Convert(0);
                 if (templateUserNo == 0)
                 {
-                    templateUserNo = webUser.bdGetInt((int)WebUserFields.WebUserNoField);
+                    templateUserNo = webUser.bdGetInt((int)WebUserFields.WebuserNo);
                 }
 
                 ErrorCodes err = ErrorCodes.NoError;
-                if(templateUserNo != webUser.bdGetInt((int)WebUserFields.WebUserNoField))
+                if(templateUserNo != webUser.bdGetInt((int)WebUserFields.WebuserNo))
                 {
                     template = (WebUserDataClass) MainClass.PrepareDataClassForTable("webuser");
                     template.bdResetFilterCondition();
-                    template.bdSetFilterCondition(WebUserFields.WebUserNoField, templateUserNo);
+                    template.bdSetFilterCondition(WebUserFields.WebuserNo, templateUserNo);
                     err = template.bdRequeryFilterCondition();
                     if(err == ErrorCodes.NoError)
                     {
@@ -103,30 +103,30 @@ namespace Evvilix.eShop.Web.Config
                     if(!Domain.Configuration.GeneralConfiguration.CreateCustomerYesNo)
                     {
                         var baseUser = webUser.WebUserParent ?? webUser;
-                        parentNo = baseUser.bdGetInt((int)WebUserFields.CompanyNoField);
-                        origUserNo = baseUser.bdGetInt((int)WebUserFields.WebUserNoField);
+                        parentNo = baseUser.bdGetInt((int)WebUserFields.CompanyNo);
+                        origUserNo = baseUser.bdGetInt((int)WebUserFields.WebuserNo);
                     }
-                    newUser.bdSetValue((int)WebUserFields.ParentWebUserNoField, parentNo);
-                    newUser.bdSetValue((int)WebUserFields.OriginalWebUserNoField, origUserNo);
+                    newUser.bdSetValue((int)WebUserFields.ParentWebuserNo, parentNo);
+                    newUser.bdSetValue((int)WebUserFields.OriginalWebUserNo, origUserNo);
                     
-                    newUser.bdSetValue((int)WebUserFields.WebUserNoField, 0);
-                    newUser.bdSetValue((int)WebUserFields.ContactUserYesNoField, 0);
-                    newUser.bdSetValue((int)WebUserFields.DeletedYesNoField, 0);
+                    newUser.bdSetValue((int)WebUserFields.WebuserNo, 0);
+                    newUser.bdSetValue((int)WebUserFields.ContactUserYesNo, 0);
+                    newUser.bdSetValue((int)WebUserFields.IsDisabledYesNo, 0);
                     
                     //Copy settings from template
-                    newUser.bdSetValue((int)WebUserFields.UserGroupIdsField, template.bdGetValue((int)WebUserFields.UserGroupIdsField));
-                    newUser.bdSetValue((int)WebUserFields.DesignField, template.bdGetValue((int)WebUserFields.DesignField));
-                    newUser.bdSetValue((int)WebUserFields.CustomerNoField, template.bdGetString((int)WebUserFields.CustomerNoField));
+                    newUser.bdSetValue((int)WebUserFields.UserGroups, template.bdGetValue((int)WebUserFields.UserGroups));
+                    newUser.bdSetValue((int)WebUserFields.Design, template.bdGetValue((int)WebUserFields.Design));
+                    newUser.bdSetValue((int)WebUserFields.CustomerNo, template.bdGetString((int)WebUserFields.CustomerNo));
 
-                    newUser.bdSetValue((int)WebUserFields.ImportProfileIdField, Domain.eShopClient.NewUserImportProfile);
+                    newUser.bdSetValue((int)WebUserFields.ImportProfile, Domain.eShopClient.NewUserImportProfile);
 
                     Domain.Resolve<IEventPublisher>().Publish(new NewUserBeforeSaveEvent(newUser));
                     if (newUser.ErrorValue == 0 && newUser.bdSaveRecord() == ErrorCodes.NoError)
                     {
                         //Have to set and leave these so that login happens correctly
                         MainClass.SetSecurityToken();
-                        string newUserName = newUser.bdGetString((int)WebUserFields.LoginIdField);
-                        string newPassword = newUser.bdGetString((int)WebUserFields.PasswordField);
+                        string newUserName = newUser.bdGetString((int)WebUserFields.LoginID);
+                        string newPassword = newUser.bdGetString((int)WebUserFields.Password);
 
                         MainClass.SetAttribute("session", "newsession", true);
                         MainClass.SetAttribute("session", "userid", newUserName);
@@ -169,11 +169,11 @@ namespace Evvilix.eShop.Web.Config
                     {
                         WebUserDataClass user = (WebUserDataClass)MainClass.PrepareDataClassForTable("webuser");
                         user.bdResetFilterCondition();
-                        user.bdSetFilterCondition(WebUserFields.CustomerChainKeyField, customer);
+                        user.bdSetFilterCondition(WebUserFields.CustomerChainKey, customer);
                         if (user.bdRequeryFilterCondition() == ErrorCodes.NoError && user.bdFetchFirst() == ErrorCodes.NoError)
                         {
-                            string userName = user.bdGetString((int)WebUserFields.LoginIdField);
-                            string password = user.bdGetString((int)WebUserFields.PasswordField);
+                            string userName = user.bdGetString((int)WebUserFields.LoginID);
+                            string password = user.bdGetString((int)WebUserFields.Password);
 
                             MainClass.SetAttribute("session", "newsession", true);
                             MainClass.SetAttribute("session", "userid", userName);
@@ -242,9 +242,9 @@ namespace Evvilix.eShop.Web.Config
             int userNo = MainClass.GetAttribute<int>("request", "userno");
             if (userNo > 0 && thisUser != null)
             {
-                if (thisUser.bdGetInt((int)WebUserFields.WebUserNoField) == userNo)
+                if (thisUser.bdGetInt((int)WebUserFields.WebuserNo) == userNo)
                 {
-                    thisUser.bdSetValue((int)WebUserFields.DeletedYesNoField, 1);
+                    thisUser.bdSetValue((int)WebUserFields.IsDisabledYesNo, 1);
                     err = thisUser.bdSaveRecord();
                 }
                 else
@@ -263,7 +263,7 @@ namespace Evvilix.eShop.Web.Config
             if (userNo > 0)
             {
                 WebUserDataClass thisUser = (WebUserDataClass)MainClass.GetDataClass("session", "contactuser");
-                if (thisUser != null && thisUser.bdGetInt((int)WebUserFields.WebUserNoField) == userNo)
+                if (thisUser != null && thisUser.bdGetInt((int)WebUserFields.WebuserNo) == userNo)
                 {
                     PostFormValuesToDataClass(thisUser);
                     if (thisUser.ErrorValue == 0)
@@ -315,37 +315,37 @@ namespace Evvilix.eShop.Web.Config
                     webUser = webUser.WebUserParent;
                 }
 
-                newContact.bdSetValue((int)WebUserFields.ParentWebUserNoField, webUser.bdGetInt((int)WebUserFields.CompanyNoField));
-                newContact.bdSetValue((int)WebUserFields.OriginalWebUserNoField, webUser.bdGetInt((int)WebUserFields.WebUserNoField));
+                newContact.bdSetValue((int)WebUserFields.ParentWebuserNo, webUser.bdGetInt((int)WebUserFields.CompanyNo));
+                newContact.bdSetValue((int)WebUserFields.OriginalWebUserNo, webUser.bdGetInt((int)WebUserFields.WebuserNo));
 
-                newContact.bdSetValue((int)WebUserFields.WebUserNoField, 0);
-                newContact.bdSetValue((int)WebUserFields.ContactUserYesNoField, 0);
-                newContact.bdSetValue((int)WebUserFields.DeletedYesNoField, 0);
+                newContact.bdSetValue((int)WebUserFields.WebuserNo, 0);
+                newContact.bdSetValue((int)WebUserFields.ContactUserYesNo, 0);
+                newContact.bdSetValue((int)WebUserFields.IsDisabledYesNo, 0);
 
                 ImportProfile profile = null;
-                int ipId = webUser.bdGetInt((int)WebUserFields.ContactImportProfileIdField);
+                int ipId = webUser.bdGetInt((int)WebUserFields.NewContactProfile);
                 if(ipId > 0) profile = Domain.Configuration.ImportProfiles.GetProfile(ipId);
                 if (profile != null)
                 {
                     string usergroups = profile.UserGroups != null ? string.Join(";", profile.UserGroups) : null;
-                    newContact.bdSetValue((int)WebUserFields.UserGroupIdsField, usergroups);
-                    newContact.bdSetValue((int)WebUserFields.DesignField, profile.Design);
-                    newContact.bdSetValue((int)WebUserFields.ImportProfileIdField, ipId);                
+                    newContact.bdSetValue((int)WebUserFields.UserGroups, usergroups);
+                    newContact.bdSetValue((int)WebUserFields.Design, profile.Design);
+                    newContact.bdSetValue((int)WebUserFields.ImportProfile, ipId);                
                 }
                 else
                 {
-                     newContact.bdSetValue((int)WebUserFields.UserGroupIdsField, webUser.bdGetValue((int)WebUserFields.UserGroupIdsField));
-                     newContact.bdSetValue((int)WebUserFields.DesignField, webUser.bdGetValue((int)WebUserFields.DesignField));
-                     newContact.bdSetValue((int)WebUserFields.ImportProfileIdField, webUser.bdGetValue((int)WebUserFields.ImportProfileIdField));
+                     newContact.bdSetValue((int)WebUserFields.UserGroups, webUser.bdGetValue((int)WebUserFields.UserGroups));
+                     newContact.bdSetValue((int)WebUserFields.Design, webUser.bdGetValue((int)WebUserFields.Design));
+                     newContact.bdSetValue((int)WebUserFields.ImportProfile, webUser.bdGetValue((int)WebUserFields.ImportProfile));
                 }
 
-                if (string.IsNullOrEmpty(newContact.bdGetString((int)WebUserFields.CustomerNoField)))
+                if (string.IsNullOrEmpty(newContact.bdGetString((int)WebUserFields.CustomerNo)))
                 {
-                    newContact.bdSetValue((int)WebUserFields.CustomerNoField, webUser.bdGetValue((int)WebUserFields.CustomerNoField));
+                    newContact.bdSetValue((int)WebUserFields.CustomerNo, webUser.bdGetValue((int)WebUserFields.CustomerNo));
                 }
-                if (string.IsNullOrEmpty(newContact.bdGetString((int)WebUserFields.CountryNoField)))
+                if (string.IsNullOrEmpty(newContact.bdGetString((int)WebUserFields.Country)))
                 {
-                    newContact.bdSetValue((int)WebUserFields.CountryNoField, webUser.bdGetValue((int)WebUserFields.CountryNoField));
+                    newContact.bdSetValue((int)WebUserFields.Country, webUser.bdGetValue((int)WebUserFields.Country));
                 }
 
                 if (newContact.bdSaveRecord() == ErrorCodes.NoError)
@@ -362,8 +362,8 @@ namespace Evvilix.eShop.Web.Config
             WebUserDataClass dataClass = (WebUserDataClass)MainClass.GetDataClass("session", "currentwebuser");
             if (dataClass != null)
             {
-                int userNo = thisUser.bdGetInt((int)WebUserFields.WebUserNoField);
-                if (dataClass.bdGetInt((int)WebUserFields.WebUserNoField) == userNo)
+                int userNo = thisUser.bdGetInt((int)WebUserFields.WebuserNo);
+                if (dataClass.bdGetInt((int)WebUserFields.WebuserNo) == userNo)
                 {
                     PostFormValuesToDataClass(dataClass);
                     if (dataClass.ErrorValue == 0)

@@ -149,15 +149,15 @@ namespace Evvilix.eShop.Web.Config
         public override ErrorCodes bdInitNewRecord()
         {
             m_browseTable.AddNewRow();
-            bdSetValue((int)QuickOrderFields.ArtnoField, string.Empty);
-            bdSetValue((int)QuickOrderFields.ArtNameField, string.Empty);
-            bdSetValue((int)QuickOrderFields.PriceField, 0);
-            bdSetValue((int)QuickOrderFields.GrossPriceField, 0);
-            bdSetValue((int)QuickOrderFields.CustPriceField, 0);
-            bdSetValue((int)QuickOrderFields.CustomerGrossPriceField, 0);
-            bdSetValue((int)QuickOrderFields.QuantityField, 1d);
-            bdSetValue((int)QuickOrderFields.BuyerNoteField, string.Empty);
-            bdSetValue((int)QuickOrderFields.IsBonusYesNoField, false);
+            bdSetValue((int)QuickOrderFields.Artno, string.Empty);
+            bdSetValue((int)QuickOrderFields.Name, string.Empty);
+            bdSetValue((int)QuickOrderFields.Price, 0);
+            bdSetValue((int)QuickOrderFields.GrossPrice, 0);
+            bdSetValue((int)QuickOrderFields.CustomerPrice, 0);
+            bdSetValue((int)QuickOrderFields.CustomerGrossPrice, 0);
+            bdSetValue((int)QuickOrderFields.Amount, 1d);
+            bdSetValue((int)QuickOrderFields.BuyerNote, string.Empty);
+            bdSetValue((int)QuickOrderFields.IsBonusYesNo, false);
             return base.bdInitNewRecord();
         }
 
@@ -298,7 +298,7 @@ namespace Evvilix.eShop.Web.Config
              {
                  if(m_browseTable.IndexOf(columnName) == -1 || !m_browseTable.IsColumnChanged(columnName))
                  {
-                      string artno = bdGetString((int)QuickOrderFields.ArtnoField);
+                      string artno = bdGetString((int)QuickOrderFields.Artno);
                       if(!string.IsNullOrEmpty(artno))
                       {
                           ret = ErpServerCommon.GetArticleValue(columnName, artno);

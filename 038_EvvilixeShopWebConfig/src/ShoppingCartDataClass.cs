@@ -12,21 +12,11 @@ using Evvilix.Sys.Lib.Collection;
 using Evvilix.Sys.Lib.Convert;
 using Evvilix.Sys.Lib.Data.Sql;
 using Evvilix.Sys.Lib.Utils;
-using Evvilix.Sys.Lib.Client.JobManager;
-using Evvilix.Sys.Lib.Enum;
-using Evvilix.Sys.Lib.Web;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Xml;
-using Evvilix.Sys.Lib.Files;
-using Evvilix.Sys.Lib.Xsl;
-using Evvilix.Sys.Lib.Web.Session;
 
 using Evvilix.eShop.Lib;
-using Evvilix.eShop.Lib.Erp;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.eShopWeb.Session;
-using Evvilix.eShop.Web.Base.Web.eCommerceWeb;
-using Evvilix.eShop.Lib.MasterData;
 using Evvilix.eShop.Lib.Configuration;
 
 namespace Evvilix.eShop.Web.Config
@@ -343,7 +333,7 @@ namespace Evvilix.eShop.Web.Config
                     _CalculateTotalPrices();
                     return m_totalVolume;
 
-                case ShoppingCartFields.CustomerDiscount:
+                case ShoppingCartFields.CustomerDiscountPercent:
                     return m_customerDiscount;
 
                 case ShoppingCartFields.TotalDiscount:
@@ -353,7 +343,7 @@ namespace Evvilix.eShop.Web.Config
                     _CalculateTotalPrices();
                     return m_totalCustomerGrossDiscount;
 
-                case ShoppingCartFields.TotalLinesCount:
+                case ShoppingCartFields.TotalLines:
                     return Count;
 
                 case ShoppingCartFields.TotalVat:
@@ -362,13 +352,13 @@ namespace Evvilix.eShop.Web.Config
 
                 // Stock values are looked up live for the current line's article number and are
                 // null when the ERP returns no stock.
-                case ShoppingCartFields.AvailableStock:
+                case ShoppingCartFields.AvailableInStock:
                     stock = ErpServerCommon.GetStock(m_dataTable.GetValue("Number") as string);
                     if (stock == null)
                         return null;
                     return stock.AvailableStock;
 
-                case ShoppingCartFields.PhysicalStock:
+                case ShoppingCartFields.PhysicalInStock:
                     stock = ErpServerCommon.GetStock(m_dataTable.GetValue("Number") as string);
                     if (stock == null)
                         return null;
@@ -380,13 +370,13 @@ namespace Evvilix.eShop.Web.Config
                         return null;
                     return stock.StockInChanges;
 
-                case ShoppingCartFields.CartLabel:
+                case ShoppingCartFields.Label:
                     return m_headerTable.GetValue("Label");
-                case ShoppingCartFields.CartReadOnly:
+                case ShoppingCartFields.ReadOnly:
                     return m_headerTable.GetValue("ReadOnly");
                 case ShoppingCartFields.EvvilixOrderNo:
                     return m_headerTable.GetValue("EvvilixOrderNo");
-                case ShoppingCartFields.CartShared:
+                case ShoppingCartFields.Shared:
                     return m_headerTable.GetValue("Shared");
                 case ShoppingCartFields.CartOrderstockstatus:
                     // Without a linked order the stock status reads as 0.
@@ -417,13 +407,13 @@ namespace Evvilix.eShop.Web.Config
             {
                 switch ((ShoppingCartFields)field)
                 {
-                    case ShoppingCartFields.CartLabel:
+                    case ShoppingCartFields.Label:
                         m_headerTable.SetValue("Label", objValue);
                         break;
-                    case ShoppingCartFields.CartReadOnly:
+                    case ShoppingCartFields.ReadOnly:
                         m_headerTable.SetValue("ReadOnly", objValue);
                         break;
-                    case ShoppingCartFields.CartShared:
+                    case ShoppingCartFields.Shared:
                         m_headerTable.SetValue("Shared", objValue);
                         break;
                     case ShoppingCartFields.EvvilixOrderNo:
@@ -554,7 +544,7 @@ namespace Evvilix.eShop.Web.Config
             object objValue = keyValue;
 
             // Default result
-            int result = (int)ValidationResults.Ok;
+            int result = (int)FieldErrorCodes.None;
 
 
 
@@ -569,7 +559,7 @@ namespace Evvilix.eShop.Web.Config
             if (m != null)
             {
                 string[] groups = MainClass.Library.eShopSession.User.UserGroups;
-                DataFormat df = m.WebAttributes.GetAttribute(key, groups);
+                WebAttribute df = m.WebAttributes.GetAttribute(key, groups);
 
                 // objValue receives the converted value, which replaces the raw posted string when
                 // a module format exists.
@@ -583,21 +573,21 @@ namespace Evvilix.eShop.Web.Config
             {
                 // The value is written only when it differs, so reposting the same value leaves
                 // the row unchanged and HasChanges stays false.
-                if ((string)objValue != bdGetString((int)ShoppingCartFields.CartShared))
+                if ((string)objValue != bdGetString((int)ShoppingCartFields.Shared))
                 {
-                    bdSetValue((int)ShoppingCartFields.CartShared, objValue);
+                    bdSetValue((int)ShoppingCartFields.Shared, objValue);
                 }
-                SetFieldError((int)ShoppingCartFields.CartShared, result);
+                SetFieldError((int)ShoppingCartFields.Shared, result);
 
                 return;
             }
             if (String.Equals(key, "label", StringComparison.OrdinalIgnoreCase))
             {
-                if ((string)objValue != bdGetString((int)ShoppingCartFields.CartLabel))
+                if ((string)objValue != bdGetString((int)ShoppingCartFields.Label))
                 {
-                    bdSetValue((int)ShoppingCartFields.CartLabel, objValue);
+                    bdSetValue((int)ShoppingCartFields.Label, objValue);
                 }
-                SetFieldError((int)ShoppingCartFields.CartLabel, result);
+                SetFieldError((int)ShoppingCartFields.Label, result);
 
                 return;
             }

@@ -59,9 +59,9 @@ namespace Evvilix.eShop.Web.Config
                         if (cart.bdFetchFirst() == ErrorCodes.NoError)
                         {
                             var priceGroup3 = article.bdGetInt((int)ArticleFields.PriceGrp3WD);
-                            if(extraValues?.ContainsKey(ShoppingCartFields.PriceGroup3) == true)
+                            if(extraValues?.ContainsKey(ShoppingCartFields.vbusProdPrG3) == true)
                             {
-                                priceGroup3 = extraValues[ShoppingCartFields.PriceGroup3].Convert(0);
+                                priceGroup3 = extraValues[ShoppingCartFields.vbusProdPrG3].Convert(0);
                             }                             
 
                             var erpDimension = article.bdGetInt((int)ArticleFields.Dimension);
@@ -71,9 +71,9 @@ namespace Evvilix.eShop.Web.Config
                             }
                             do
                             {
-                                if (String.Equals(cart.bdGetString((int)ShoppingCartFields.ArticleNo), articleNo, StringComparison.OrdinalIgnoreCase)
-                                    && cart.bdGetInt((int)ShoppingCartFields.PriceGroup3) == priceGroup3
-                                    && cart.bdGetInt((int)ShoppingCartFields.IsBonus) == isBonus 
+                                if (String.Equals(cart.bdGetString((int)ShoppingCartFields.ArticleNumber), articleNo, StringComparison.OrdinalIgnoreCase)
+                                    && cart.bdGetInt((int)ShoppingCartFields.vbusProdPrG3) == priceGroup3
+                                    && cart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo) == isBonus 
                                     && cart.bdGetInt((int)ShoppingCartFields.Dimension) == erpDimension)
                                 {
                                     alreadyExist = true;
@@ -93,7 +93,7 @@ namespace Evvilix.eShop.Web.Config
 
                         cart.bdSetValue((int)ShoppingCartFields.UnitQuantity, amount);
 
-                        cart.bdSetValue((int)ShoppingCartFields.ArticleNo, article.bdGetString((int)ArticleFields.ItemNo));
+                        cart.bdSetValue((int)ShoppingCartFields.ArticleNumber, article.bdGetString((int)ArticleFields.ItemNo));
                         cart.bdSetValue((int)ShoppingCartFields.Description, article.bdGetString((int)ArticleFields.Description));
                         cart.bdSetValue((int)ShoppingCartFields.StackableOrder, article.bdGetString((int)ArticleFields.InstallmentItemNo));
                         cart.bdSetValue((int)ShoppingCartFields.DimensionWidth, article.bdGetDecimal((int)ArticleFields.PackDepth));
@@ -107,14 +107,14 @@ namespace Evvilix.eShop.Web.Config
                             cart.bdSetValue((int)ShoppingCartFields.Dimension, article.bdGetInt((int)ArticleFields.Dimension));
                         }
 
-                        cart.bdSetValue((int)ShoppingCartFields.PriceGroup3, article.bdGetInt((int)ArticleFields.PriceGrp3WD));
-                        cart.bdSetValue((int)ShoppingCartFields.ArticleOnWeb, ErpServerCommon.GetShowOnWeb(articleNo));
+                        cart.bdSetValue((int)ShoppingCartFields.vbusProdPrG3, article.bdGetInt((int)ArticleFields.PriceGrp3WD));
+                        cart.bdSetValue((int)ShoppingCartFields.ShowOnWeb, ErpServerCommon.GetShowOnWeb(articleNo));
 
                         // Set agreed price
                         ArticlePrice ap = ErpServerCommon.GetAgreedPrice(articleNo, amount, bonusArticle);
                         if (ap != null)
                         {
-                            cart.bdSetValue((int)ShoppingCartFields.IsBonus, ap.IsBonus ? 1 : 0);
+                            cart.bdSetValue((int)ShoppingCartFields.BonusProductYesNo, ap.IsBonus ? 1 : 0);
                             cart.bdSetValue((int)ShoppingCartFields.Price, ap.Price);
                             cart.bdSetValue((int)ShoppingCartFields.GrossPrice, ap.GrossPrice);
                             cart.bdSetValue((int)ShoppingCartFields.CustomerUnitPrice, ap.CustomerPrice);
@@ -125,7 +125,7 @@ namespace Evvilix.eShop.Web.Config
                         }
                         else
                         {
-                            cart.bdSetValue((int)ShoppingCartFields.IsBonus, article.bdGetInt((int)ArticleFields.PriceUnitType));  // default value to indicate regular article
+                            cart.bdSetValue((int)ShoppingCartFields.BonusProductYesNo, article.bdGetInt((int)ArticleFields.PriceUnitType));  // default value to indicate regular article
                             cart.bdSetValue((int)ShoppingCartFields.Price, article.bdGetDecimal((int)ArticleFields.NetPrice));
                             cart.bdSetValue((int)ShoppingCartFields.GrossPrice, article.bdGetDecimal((int)ArticleFields.GrossPrice));
                             cart.bdSetValue((int)ShoppingCartFields.CustomerUnitPrice, article.bdGetDecimal((int)ArticleFields.CustomerPrice));
@@ -193,9 +193,9 @@ namespace Evvilix.eShop.Web.Config
                     do
                     {
                         ArticlePrice ap = new ArticlePrice();
-                        ap.ArticleNo = cart.bdGetString((int)ShoppingCartFields.ArticleNo);
+                        ap.ArticleNo = cart.bdGetString((int)ShoppingCartFields.ArticleNumber);
                         ap.Quantity = cart.bdGetDecimal((int)ShoppingCartFields.UnitQuantity);
-                        ap.IsBonus = (cart.bdGetInt((int)ShoppingCartFields.IsBonus) == 0) ? false : true;
+                        ap.IsBonus = (cart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo) == 0) ? false : true;
                         prices[cart.bdGetInt((int)ShoppingCartFields.ShoppingCartNo)] = ap;
                         cart.CurrentRow.RowError = "NOTFOUND";
                     } while (cart.bdFetchNext() == ErrorCodes.NoError);
@@ -212,8 +212,8 @@ namespace Evvilix.eShop.Web.Config
                             ArticlePrice ap = prices[cart.bdGetInt((int)ShoppingCartFields.ShoppingCartNo)] as ArticlePrice;
                             if (ap != null)
                             {
-                                var cartPriceGroup = cart.bdGetInt((int)ShoppingCartFields.PriceGroup3);
-                                var cartIsBonus = cart.bdGetInt((int)ShoppingCartFields.IsBonus);
+                                var cartPriceGroup = cart.bdGetInt((int)ShoppingCartFields.vbusProdPrG3);
+                                var cartIsBonus = cart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo);
 
                                 var erpIsBonus = ap.IsBonus ? 1 : 0;
                                 var erpPriceGroup = ap.PriceGroup3;
@@ -222,7 +222,7 @@ namespace Evvilix.eShop.Web.Config
                                 {
                                     cart.CurrentRow.ClearErrors();
 
-                                    var webArticleOn = ErpServerCommon.GetShowOnWeb(cart.bdGetString((int) ShoppingCartFields.ArticleNo));
+                                    var webArticleOn = ErpServerCommon.GetShowOnWeb(cart.bdGetString((int) ShoppingCartFields.ArticleNumber));
                                     var days = cart.bdGetString((int)ShoppingCartFields.PickArticle).Convert(0);
 
 
@@ -234,7 +234,7 @@ namespace Evvilix.eShop.Web.Config
                                         || cart.bdGetDecimal((int) ShoppingCartFields.Discount1) != ap.Discount1
                                         || cart.bdGetDecimal((int) ShoppingCartFields.Discount2) != ap.Discount2
                                         || cart.bdGetString((int) ShoppingCartFields.Currency) != ap.Currency
-                                        || cart.bdGetInt((int) ShoppingCartFields.ArticleOnWeb) !=
+                                        || cart.bdGetInt((int) ShoppingCartFields.ShowOnWeb) !=
                                         (webArticleOn.Convert(0)))
                                         {
                                             if (days != 2)
@@ -249,7 +249,7 @@ namespace Evvilix.eShop.Web.Config
                                                     ap.CustomerGrossPrice);
                                                 cart.bdSetValue((int) ShoppingCartFields.Discount1, ap.Discount1);
                                                 cart.bdSetValue((int) ShoppingCartFields.Discount2, ap.Discount2);
-                                                cart.bdSetValue((int) ShoppingCartFields.ArticleOnWeb,
+                                                cart.bdSetValue((int) ShoppingCartFields.ShowOnWeb,
                                                     webArticleOn);
                                                 cart.bdSaveRecord();
 
@@ -275,7 +275,7 @@ namespace Evvilix.eShop.Web.Config
                     {
                         do
                         {
-                            var webArticleOn = ErpServerCommon.GetShowOnWeb(cart.bdGetString((int)ShoppingCartFields.ArticleNo)).Convert(0);
+                            var webArticleOn = ErpServerCommon.GetShowOnWeb(cart.bdGetString((int)ShoppingCartFields.ArticleNumber)).Convert(0);
                             var days = cart.bdGetString((int)ShoppingCartFields.PickArticle).Convert(0);
 
                             if (!webArticleOn.Convert(false) && days == 0)
@@ -379,16 +379,16 @@ namespace Evvilix.eShop.Web.Config
                 if (genCart.Count > 0)
                 {
                     evvilixOrder.bdInitNewRecord();
-                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.CustomerNo, genUser.bdGetInt((int)WebUserFields.ErpCustomerNo));
-                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.WebUserNo, genUser.bdGetInt((int)WebUserFields.WebUserNo));
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.ErpCustomerNo, genUser.bdGetInt((int)WebUserFields.CustomerNo));
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.WebUserNo, genUser.bdGetInt((int)WebUserFields.WebuserNo));
                     evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderNameHeading, genCart.bdGetString((int)ShoppingCartFields.PurchaseName));
                     if (genCart.bdGetInt((int)ShoppingCartFields.IsAttestCart) > 0)
                     {
-                        evvilixOrder.bdSetValue((int)EvvilixOrderFields.Mode, EvvilixOrderModes.Attest);
+                        evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderState, (int)EvvilixOrderState.AttestPending);
                     }
                     else
                     {
-                        evvilixOrder.bdSetValue((int)EvvilixOrderFields.Mode, 10);
+                        evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderState, 10);
                     }
 
                     if (evvilixOrder.bdSaveRecord() == ErrorCodes.NoError)
@@ -431,11 +431,11 @@ namespace Evvilix.eShop.Web.Config
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Discount2, genCart.bdGetDouble((int)ShoppingCartFields.Discount2));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Description, genCart.bdGetString((int)ShoppingCartFields.Description));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.BuyerNote, genCart.bdGetString((int)ShoppingCartFields.BuyerNote));
-                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ArticleNo, genCart.bdGetString((int)ShoppingCartFields.ArticleNo));
+                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ArticleNumber, genCart.bdGetString((int)ShoppingCartFields.ArticleNumber));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ManufacturerNo, genCart.bdGetString((int)ShoppingCartFields.ManufacturerNo));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.SearchDescription, genCart.bdGetString((int)ShoppingCartFields.SearchDescription));
-                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.PriceGrp3Wd, genCart.bdGetInt((int)ShoppingCartFields.PriceGroup3));
-                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.IsBonus, genCart.bdGetInt((int)ShoppingCartFields.IsBonus));
+                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.vbusProdPrG3, genCart.bdGetInt((int)ShoppingCartFields.vbusProdPrG3));
+                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.BonusProductYesNo, genCart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.UnitQuantity, unitQuantity);
                             evvilixOrderLine.bdSaveRecord();
 
@@ -504,10 +504,10 @@ namespace Evvilix.eShop.Web.Config
             {
                 evvilixOrder = (EvvilixOrderDataClass)MainClass.PrepareDataClassForTable("zpiderorder");
                 evvilixOrder.bdInitNewRecord();
-                evvilixOrder.bdSetValue((int)EvvilixOrderFields.CustomerNo, genUser.bdGetInt((int)WebUserFields.ErpCustomerNo));
-                evvilixOrder.bdSetValue((int)EvvilixOrderFields.WebUserNo, genUser.bdGetInt((int)WebUserFields.WebUserNo));
+                evvilixOrder.bdSetValue((int)EvvilixOrderFields.ErpCustomerNo, genUser.bdGetInt((int)WebUserFields.CustomerNo));
+                evvilixOrder.bdSetValue((int)EvvilixOrderFields.WebUserNo, genUser.bdGetInt((int)WebUserFields.WebuserNo));
                 evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderNameHeading, genCart.bdGetString((int)ShoppingCartFields.PurchaseName));
-                evvilixOrder.bdSetValue((int)EvvilixOrderFields.Mode, EvvilixOrderModes.Temporary);
+                evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderState, (int)EvvilixOrderState.ShoppingCart);
                 if (evvilixOrder.bdSaveRecord() == ErrorCodes.NoError)
                 {
                     // Save evvilix order no on cart
@@ -520,9 +520,9 @@ namespace Evvilix.eShop.Web.Config
             EvvilixOrderLineDataClass evvilixOrderLine = evvilixOrder.EvvilixOrderLine;
             if (cartResult)
             {
-                string articleNo = genCart.bdGetString((int)ShoppingCartFields.ArticleNo);
-                var priceGroup3 = genCart.bdGetInt((int) ShoppingCartFields.PriceGroup3);
-                var isBonus = genCart.bdGetInt((int)ShoppingCartFields.IsBonus);
+                string articleNo = genCart.bdGetString((int)ShoppingCartFields.ArticleNumber);
+                var priceGroup3 = genCart.bdGetInt((int) ShoppingCartFields.vbusProdPrG3);
+                var isBonus = genCart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo);
                 var dimension = genCart.bdGetInt((int)ShoppingCartFields.Dimension);
                 
 
@@ -530,11 +530,11 @@ namespace Evvilix.eShop.Web.Config
                 {
                     do
                     {
-                        if ((evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.ArticleNo) == articleNo) &&
+                        if ((evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.ArticleNumber) == articleNo) &&
                             (evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.EvvilixOrderNo) == storageOrderNo) && 
-                            (evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.PriceGrp3Wd) == priceGroup3) &&
+                            (evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.vbusProdPrG3) == priceGroup3) &&
                             (evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.Dimension) == dimension) &&
-                            (evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.IsBonus) == isBonus))
+                            (evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.BonusProductYesNo) == isBonus))
                         {
                             rowResult = true;
                             break;
@@ -575,7 +575,7 @@ namespace Evvilix.eShop.Web.Config
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ManufacturerNo, genCart.bdGetString((int)ShoppingCartFields.ManufacturerNo));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.SearchDescription, genCart.bdGetString((int)ShoppingCartFields.SearchDescription));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.UnitQuantity, unitQuantity);
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ArticleOnWeb, genCart.bdGetString((int)ShoppingCartFields.ArticleOnWeb));
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ShowOnWeb, genCart.bdGetString((int)ShoppingCartFields.ShowOnWeb));
                         evvilixOrderLine.bdSaveRecord();
                     }
                     else
@@ -596,12 +596,12 @@ namespace Evvilix.eShop.Web.Config
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Discount2, genCart.bdGetDouble((int)ShoppingCartFields.Discount2));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Description, genCart.bdGetString((int)ShoppingCartFields.Description));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.BuyerNote, genCart.bdGetString((int)ShoppingCartFields.BuyerNote));
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ArticleNo, genCart.bdGetString((int)ShoppingCartFields.ArticleNo));
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ArticleNumber, genCart.bdGetString((int)ShoppingCartFields.ArticleNumber));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ManufacturerNo, genCart.bdGetString((int)ShoppingCartFields.ManufacturerNo));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.SearchDescription, genCart.bdGetString((int)ShoppingCartFields.SearchDescription));
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.PriceGrp3Wd, genCart.bdGetInt((int)ShoppingCartFields.PriceGroup3));
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.IsBonus, genCart.bdGetInt((int)ShoppingCartFields.IsBonus));
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ArticleOnWeb, genCart.bdGetString((int)ShoppingCartFields.ArticleOnWeb));
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.vbusProdPrG3, genCart.bdGetInt((int)ShoppingCartFields.vbusProdPrG3));
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.BonusProductYesNo, genCart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo));
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ShowOnWeb, genCart.bdGetString((int)ShoppingCartFields.ShowOnWeb));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.UnitQuantity, unitQuantity);
                         evvilixOrderLine.bdSaveRecord();
                     }
@@ -640,21 +640,21 @@ namespace Evvilix.eShop.Web.Config
                     if (evvilixOrder != null)
                     {
                         EvvilixOrderLineDataClass evvilixOrderLine = evvilixOrder.EvvilixOrderLine;
-                        articleNo = genCart.bdGetString((int)ShoppingCartFields.ArticleNo);
+                        articleNo = genCart.bdGetString((int)ShoppingCartFields.ArticleNumber);
                         storageOrderNo = evvilixOrder.bdGetInt((int)EvvilixOrderFields.EvvilixOrderNo);
-                        priceGroup3 = genCart.bdGetInt((int) ShoppingCartFields.PriceGroup3);
-                        isBonus = genCart.bdGetInt((int)ShoppingCartFields.IsBonus);
+                        priceGroup3 = genCart.bdGetInt((int) ShoppingCartFields.vbusProdPrG3);
+                        isBonus = genCart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo);
                         dimension = genCart.bdGetInt((int)ShoppingCartFields.Dimension);
 
                         if (evvilixOrderLine.bdFetchFirst() == ErrorCodes.NoError)
                         {
                             do
                             {
-                                if ((evvilixOrderLine.bdGetString((int) EvvilixOrderLineFields.ArticleNo) == articleNo) &&
+                                if ((evvilixOrderLine.bdGetString((int) EvvilixOrderLineFields.ArticleNumber) == articleNo) &&
                                     (evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.EvvilixOrderNo) == storageOrderNo) &&
-                                    (evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.PriceGrp3Wd) == priceGroup3) &&
+                                    (evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.vbusProdPrG3) == priceGroup3) &&
                                     (evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.Dimension) == dimension) &&
-                                    (evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.IsBonus) == isBonus))
+                                    (evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.BonusProductYesNo) == isBonus))
                                 {
                                     if (evvilixOrderLine.bdDeleteRecord() != ErrorCodes.NoError)
                                     {
@@ -840,13 +840,13 @@ namespace Evvilix.eShop.Web.Config
                 do
                 {
                     bool bonusArticle = false;
-                    int isBonus = genCart.bdGetInt((int)ShoppingCartFields.IsBonus);
+                    int isBonus = genCart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo);
                     if (isBonus == 1)
                     {
                         bonusArticle = true;
                     }
                     decimal amount = genCart.bdGetDecimal((int)ShoppingCartFields.UnitQuantity);
-                    string articleNo = genCart.bdGetString((int)ShoppingCartFields.ArticleNo);
+                    string articleNo = genCart.bdGetString((int)ShoppingCartFields.ArticleNumber);
                     string buyerNote = genCart.bdGetString((int)ShoppingCartFields.BuyerNote);
 
                     AddToCart(CartTypes.ShoppingCart, articleNo, amount, bonusArticle, buyerNote);
@@ -864,7 +864,7 @@ namespace Evvilix.eShop.Web.Config
                 if (genCart.bdGetInt((int)ShoppingCartFields.ShoppingCartNo) == purchaseLineNo)
                 {
                     bool bonusArticle = false;
-                    int isBonus = genCart.bdGetInt((int)ShoppingCartFields.IsBonus);
+                    int isBonus = genCart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo);
                     if (isBonus == 1)
                     {
                         bonusArticle = true;
@@ -873,7 +873,7 @@ namespace Evvilix.eShop.Web.Config
                     {
                         amount = genCart.bdGetDecimal((int)ShoppingCartFields.UnitQuantity);
                     }
-                    string articleNo = genCart.bdGetString((int)ShoppingCartFields.ArticleNo);
+                    string articleNo = genCart.bdGetString((int)ShoppingCartFields.ArticleNumber);
                     string buyerNote = genCart.bdGetString((int)ShoppingCartFields.BuyerNote);
 
                     AddToCart(CartTypes.ShoppingCart, articleNo, amount, bonusArticle, buyerNote);
@@ -912,7 +912,7 @@ namespace Evvilix.eShop.Web.Config
             {
                 EvvilixOrderLineDataClass evvilixOrderLine = evvilixOrder.EvvilixOrderLine;
                 WebUserDataClass currentWebUser = (WebUserDataClass)MainClass.GetDataClass("session", "currentwebuser") ?? (WebUserDataClass)MainClass.Library.WebUser;
-                int mode = evvilixOrder.bdGetInt((int)EvvilixOrderFields.Mode);
+                int mode = evvilixOrder.bdGetInt((int)EvvilixOrderFields.OrderState);
 
                 if ((cart != null) && (evvilixOrderLine != null) && (currentWebUser != null))
                 {
@@ -920,13 +920,13 @@ namespace Evvilix.eShop.Web.Config
 
                     switch (mode)
                     {
-                        case EvvilixOrderModes.Normal:
-                        case EvvilixOrderModes.Normal_Confirmed:
-                        case EvvilixOrderModes.Normal_Sent:
+                        case (int)EvvilixOrderState.Approved:
+                        case (int)EvvilixOrderState.Confirmed:
+                        case (int)EvvilixOrderState.Sent:
                             cart.bdSetValue((int)ShoppingCartFields.IsProtected, 1); // force it to be protected
                             break;
 
-                        case EvvilixOrderModes.Attest:
+                        case (int)EvvilixOrderState.AttestPending:
                             // Force shopping cart to be unchangeable if the user isnt allowed to
                             // make changes in the cart
                             if (currentWebUser.bdGetInt((int)WebUserFields.CanMakePurchase) == 0)
@@ -948,7 +948,7 @@ namespace Evvilix.eShop.Web.Config
                             if (cartType == CartTypes.AttestCart || evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.PickArticle) == 0)
                             {
                                 cart.bdInitNewRecord();
-                                cart.bdSetValue((int)ShoppingCartFields.ArticleNo, evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.ArticleNo));
+                                cart.bdSetValue((int)ShoppingCartFields.ArticleNumber, evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.ArticleNumber));
                                 cart.bdSetValue((int)ShoppingCartFields.Description, evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.Description));
                                 cart.bdSetValue((int)ShoppingCartFields.StackableOrder, evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.StackableOrder));
                                 cart.bdSetValue((int)ShoppingCartFields.Price, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.Price));
@@ -967,9 +967,9 @@ namespace Evvilix.eShop.Web.Config
                                 cart.bdSetValue((int)ShoppingCartFields.UnitQuantity, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.UnitQuantity));
                                 cart.bdSetValue((int)ShoppingCartFields.EvvilixOrderLine, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.EvvilixOrderLine));
                                 cart.bdSetValue((int)ShoppingCartFields.BuyerNote, evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.BuyerNote));
-                                cart.bdSetValue((int)ShoppingCartFields.PriceGroup3, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.PriceGrp3Wd));
-                                cart.bdSetValue((int)ShoppingCartFields.IsBonus, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.IsBonus));
-                                cart.bdSetValue((int)ShoppingCartFields.ArticleOnWeb, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.ArticleOnWeb));
+                                cart.bdSetValue((int)ShoppingCartFields.vbusProdPrG3, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.vbusProdPrG3));
+                                cart.bdSetValue((int)ShoppingCartFields.BonusProductYesNo, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.BonusProductYesNo));
+                                cart.bdSetValue((int)ShoppingCartFields.ShowOnWeb, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.ShowOnWeb));
                                 cart.bdSetValue((int)ShoppingCartFields.PickArticle, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.PickArticle));
                                 cart.bdAddNewRecord();
                             }
@@ -986,11 +986,11 @@ namespace Evvilix.eShop.Web.Config
             EvvilixOrderDataClass evvilixOrder = (EvvilixOrderDataClass)MainClass.PrepareDataClassForTable("zpiderorder");
             if (evvilixOrder != null)
             {
-                int customerNo = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.ErpCustomerNo);
+                int customerNo = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.CustomerNo);
 
                 evvilixOrder.bdResetFilterCondition();
-                evvilixOrder.bdSetFilterCondition(EvvilixOrderFields.CustomerNo, customerNo);
-                evvilixOrder.bdSetFilterCondition(EvvilixOrderFields.Mode, EvvilixOrderModes.Temporary);
+                evvilixOrder.bdSetFilterCondition(EvvilixOrderFields.ErpCustomerNo, customerNo);
+                evvilixOrder.bdSetFilterCondition(EvvilixOrderFields.OrderState, (int)EvvilixOrderState.ShoppingCart);
                 if (evvilixOrder.bdRequeryFilterCondition() == ErrorCodes.NoError)
                 {
                     if (evvilixOrder.bdFetchFirst() == ErrorCodes.NoError)
@@ -1008,11 +1008,11 @@ namespace Evvilix.eShop.Web.Config
             EvvilixOrderDataClass evvilixOrder = (EvvilixOrderDataClass)MainClass.PrepareDataClassForTable("zpiderorder");
             if (evvilixOrder != null)
             {
-                int customerNo = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.ErpCustomerNo);
+                int customerNo = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.CustomerNo);
 
                 evvilixOrder.bdResetFilterCondition();
                 evvilixOrder.bdSetFilterCondition(EvvilixOrderFields.EvvilixOrderNo, iEvvilixOrderNo);
-                evvilixOrder.bdSetFilterCondition(EvvilixOrderFields.CustomerNo, customerNo);
+                evvilixOrder.bdSetFilterCondition(EvvilixOrderFields.ErpCustomerNo, customerNo);
                 if (evvilixOrder.bdRequeryFilterCondition() == ErrorCodes.NoError)
                 {
                     if (evvilixOrder.bdFetchFirst() == ErrorCodes.NoError)

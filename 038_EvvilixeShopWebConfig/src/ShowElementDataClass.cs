@@ -271,7 +271,7 @@ namespace Evvilix.eShop.Web.Config
 
                     // For article links, the link URL is the article number. ERP stock, price and
                     // article values are looked up by it.
-                    if (showElement.Link.LinkType == LinkType.Article)
+                    if (showElement.Link.LinkType == LinkType.Product)
                         BrowseTable.SetValue(ShowElementFields.ArticleNumber, showElement.Link.Url, true);
                 }
 

@@ -300,11 +300,11 @@ namespace Evvilix.eShop.Web.Config
             {
                 switch (configuration.GeneralConfiguration.ClientType)
                 {
-                    case ErpClientType.BusinessEdition:
+                    case ErpClientType.GalbemexBusiness:
                         return configuration.BusinessIntegration.ErpFilePath;
 
                     // Global Edition
-                    case ErpClientType.GlobalEdition:
+                    case ErpClientType.GalbemexGlobal:
                         return configuration.GlobalIntegration.ErpFilePath;
                 }
             }
@@ -321,7 +321,7 @@ namespace Evvilix.eShop.Web.Config
             {
                 switch (configuration.GeneralConfiguration.ClientType)
                 {
-                    case ErpClientType.BusinessEdition:
+                    case ErpClientType.GalbemexBusiness:
                         return configuration.BusinessIntegration.UseBusinessProductGroup;
                 }
             }

@@ -41,22 +41,22 @@ namespace Evvilix.eShop.Web.Config
             return Enum.TryParse(keyword, true, out fieldValue) ? (int) fieldValue : 0;
         }
 
-        public bool IsContact => bdGetInt((int) WebUserFields.ParentWebUserNo) > 0;
+        public bool IsContact => bdGetInt((int) WebUserFields.ParentWebuserNo) > 0;
 
-        public bool IsCustomer => bdGetInt((int) WebUserFields.ParentWebUserNo) == 0;
+        public bool IsCustomer => bdGetInt((int) WebUserFields.ParentWebuserNo) == 0;
 
         public WebUserDataClass WebUserParent
         {
             get
             {
-                int parentNo = bdGetInt((int) WebUserFields.ParentWebUserNo);
+                int parentNo = bdGetInt((int) WebUserFields.ParentWebuserNo);
                 // The parent is fetched once and cached; a user without a parent number returns
                 // null without a query, and a failed fetch returns null but keeps the instance
                 // cached.
                 if (m_webUserParent != null || parentNo <= 0) return m_webUserParent;
 
                 m_webUserParent = (WebUserDataClass) MainClass.CreateDataClass("webuser");
-                m_webUserParent.bdSetFilterCondition(WebUserFields.WebUserNo, parentNo);
+                m_webUserParent.bdSetFilterCondition(WebUserFields.WebuserNo, parentNo);
                 m_webUserParent.bdRequeryFilterCondition();
                 return m_webUserParent.bdFetchFirst() != ErrorCodes.NoError ? null : m_webUserParent;
             }
@@ -69,7 +69,7 @@ namespace Evvilix.eShop.Web.Config
         /// </summary>
         public ICollection<string> UserGroups
             => BrowseTable != null
-                ? Utilities.GetArray(BrowseTable.GetValue(WebUserFields.UserGroupIds) as string)
+                ? Utilities.GetArray(BrowseTable.GetValue(WebUserFields.UserGroups) as string)
                 : null;
 
         #region Methods
@@ -114,8 +114,8 @@ namespace Evvilix.eShop.Web.Config
                 object value = bdGetValue(columnName);
                 // Any non-empty password column is returned as the fixed mask so no stored hash
                 // reaches a page; the mask is what bdPostValue later recognises and skips.
-                if ((columnName == (int) WebUserFields.LoginPassword ||
-                     columnName == (int) WebUserFields.VerifyPassword) && value != null &&
+                if ((columnName == (int) WebUserFields.Password ||
+                     columnName == (int) WebUserFields.RetypedPassword) && value != null &&
                     ((string) value).Length > 0)
                 {
                     return DisplayPassword;
@@ -255,7 +255,7 @@ namespace Evvilix.eShop.Web.Config
                     bdSetValue((int) WebUserFields.Culture, statusValue);
                     return;
                 case "loginid":
-                    bdSetValue((int) WebUserFields.LoginId, statusValue);
+                    bdSetValue((int) WebUserFields.LoginID, statusValue);
                     if (statusCode == (int) ErrorCodes.NoError)
                     {
                         // Login ids must pass the same rule as passwords; a failure here skips the
@@ -269,7 +269,7 @@ namespace Evvilix.eShop.Web.Config
                         }
                     }
 
-                    SetFieldError((int) WebUserFields.LoginId, statusCode);
+                    SetFieldError((int) WebUserFields.LoginID, statusCode);
                     return;
 
                 case "password":
@@ -278,16 +278,16 @@ namespace Evvilix.eShop.Web.Config
                     // anything else replaces the stored password.
                     if (keyValue.Length == 0 || string.Compare(keyValue, 0, DisplayPassword, 0, keyValue.Length) != 0)
                     {
-                        SetFieldError((int) WebUserFields.LoginPassword, statusCode);
-                        bdSetValue((int) WebUserFields.LoginPassword, statusValue);
+                        SetFieldError((int) WebUserFields.Password, statusCode);
+                        bdSetValue((int) WebUserFields.Password, statusValue);
                     }
 
                     return;
                 case "retypedpassword":
                     if (keyValue.Length == 0 || string.Compare(keyValue, 0, DisplayPassword, 0, keyValue.Length) != 0)
                     {
-                        SetFieldError((int) WebUserFields.VerifyPassword, statusCode);
-                        bdSetValue((int) WebUserFields.VerifyPassword, statusValue);
+                        SetFieldError((int) WebUserFields.RetypedPassword, statusCode);
+                        bdSetValue((int) WebUserFields.RetypedPassword, statusValue);
                     }
 
                     return;
@@ -324,8 +324,8 @@ namespace Evvilix.eShop.Web.Config
                     bdSetValue((int) WebUserFields.Place, statusValue);
                     return;
                 case "country":
-                    SetFieldError((int) WebUserFields.CountryCode, statusCode);
-                    bdSetValue((int) WebUserFields.CountryCode, statusValue);
+                    SetFieldError((int) WebUserFields.Country, statusCode);
+                    bdSetValue((int) WebUserFields.Country, statusValue);
                     return;
                 case "phone":
                     SetFieldError((int) WebUserFields.Phone, statusCode);
@@ -363,8 +363,8 @@ namespace Evvilix.eShop.Web.Config
                     bdSetValue((int) WebUserFields.Homepage, statusValue);
                     return;
                 case "islockedyesno":
-                    SetFieldError((int) WebUserFields.IsLockyedYesNo, statusCode);
-                    bdSetValue((int) WebUserFields.IsLockyedYesNo, statusValue);
+                    SetFieldError((int) WebUserFields.IsLockedYesNo, statusCode);
+                    bdSetValue((int) WebUserFields.IsLockedYesNo, statusValue);
                     return;
                 case "companynumber":
                     SetFieldError((int) WebUserFields.CompanyNumber, statusCode);
@@ -424,7 +424,7 @@ namespace Evvilix.eShop.Web.Config
                 case (int) WebUserFields.RequireAttestation:
                     _LoadOrderAttesterInfo();
                     return  BrowseTable.GetValue((WebUserFields) objectId);
-                case (int) WebUserFields.Title_:
+                case (int) WebUserFields.Title:
                     return BrowseTable.GetValue(WebUserFields.Name);
                 default:
                     return BrowseTable.GetValue((WebUserFields) objectId);
@@ -441,7 +441,7 @@ namespace Evvilix.eShop.Web.Config
                 return;
 
             // Title_ is an alias for Name on both read and write.
-            if (objectId == (int) WebUserFields.Title_)
+            if (objectId == (int) WebUserFields.Title)
                 BrowseTable.SetValue(WebUserFields.Name, value);
             else
                 BrowseTable.SetValue((WebUserFields) objectId, value);
@@ -463,7 +463,7 @@ namespace Evvilix.eShop.Web.Config
             {
                 BrowseTable.AddNewRow();
                 // A new user defaults to the country and culture of the current session culture.
-                BrowseTable.SetValue(WebUserFields.CountryCode,
+                BrowseTable.SetValue(WebUserFields.Country,
                     Domain.LanguageMappings.FindByLanguageIsoCode(MainClass.Library.CultureInfo.Name));
                 BrowseTable.SetValue(WebUserFields.Culture, MainClass.Library.CultureInfo.Name);
                 _LoadAdditionalData();
@@ -480,21 +480,21 @@ namespace Evvilix.eShop.Web.Config
 
             if (BrowseTable != null)
             {
-                string loginId = BrowseTable.GetValue(WebUserFields.LoginId) as string;
+                string loginId = BrowseTable.GetValue(WebUserFields.LoginID) as string;
                 // A missing login id is filled from the e-mail address, or else generated, before
                 // the changed-column check so the new value is saved with the row.
                 if (string.IsNullOrEmpty(loginId))
                 {
                     if (!string.IsNullOrEmpty(BrowseTable.GetValue(WebUserFields.EmailAddress) as string))
-                        BrowseTable.SetValue(WebUserFields.LoginId, BrowseTable.GetValue(WebUserFields.EmailAddress));
+                        BrowseTable.SetValue(WebUserFields.LoginID, BrowseTable.GetValue(WebUserFields.EmailAddress));
                     else
-                        BrowseTable.SetValue(WebUserFields.LoginId, _GenerateLoginId(loginId));
+                        BrowseTable.SetValue(WebUserFields.LoginID, _GenerateLoginId(loginId));
                 }
 
                 // Nothing is sent when no column changed, and the method still reports NoError.
                 if (BrowseTable.GetChangedColumns() != null)
                 {
-                    BrowseTable.SerializationMode = DataSerializationMode.XmlSerialization;
+                    BrowseTable.SerializationMode = Evvilix.Sys.Lib.Collection.DataSerializationMode.XmlSerialization;
                     MessageBody body = new MessageBody();
                     body.Add("Data", BrowseTable);
                     body.Add("InheritFromWebUser", Domain.eShopClient.NewUserTemplate);
@@ -527,7 +527,7 @@ namespace Evvilix.eShop.Web.Config
         /// </summary>
         public override ErrorCodes GetSelectList(int fieldId, IDictionary filter, IDictionary selectlist)
         {
-            if (fieldId == (int) WebUserFields.CountryCode)
+            if (fieldId == (int) WebUserFields.Country)
             {
                 // An empty entry is added first so the country list allows no selection.
                 selectlist[string.Empty] = string.Empty;
@@ -544,21 +544,21 @@ namespace Evvilix.eShop.Web.Config
         public bool CheckPasswords()
         {
             bool passwordValid = true;
-            if (BrowseTable.IsColumnChanged(WebUserFields.LoginPassword) ||
-                BrowseTable.IsColumnChanged(WebUserFields.VerifyPassword))
+            if (BrowseTable.IsColumnChanged(WebUserFields.Password) ||
+                BrowseTable.IsColumnChanged(WebUserFields.RetypedPassword))
             {
-                var loginPassword = BrowseTable.GetValue(WebUserFields.LoginPassword) as string;
-                var verifyPassword = BrowseTable.GetValue(WebUserFields.VerifyPassword) as string;
+                var loginPassword = BrowseTable.GetValue(WebUserFields.Password) as string;
+                var verifyPassword = BrowseTable.GetValue(WebUserFields.RetypedPassword) as string;
                 // Mismatch is checked before the password rule, so only one error is set on
                 // LoginPassword at a time.
                 if (loginPassword != verifyPassword)
                 {
-                    SetFieldError((int) WebUserFields.LoginPassword, (int) ErrorCodes.FieldValueMismatch);
+                    SetFieldError((int) WebUserFields.Password, (int) ErrorCodes.FieldValueMismatch);
                     passwordValid = false;
                 }
                 else if (!string.IsNullOrEmpty(loginPassword) && !Utility.IsPasswordValid(loginPassword))
                 {
-                    SetFieldError((int) WebUserFields.LoginPassword, (int) ErrorCodes.InvalidValue);
+                    SetFieldError((int) WebUserFields.Password, (int) ErrorCodes.InvalidValue);
                     passwordValid = false;
                 }
                 
@@ -570,30 +570,30 @@ namespace Evvilix.eShop.Web.Config
                     // instead of the last saved password.
                     if (BrowseTable.Current.HasVersion(DataRowVersion.Original))
                         oldPassword =
-                            BrowseTable.Current[nameof(WebUserFields.LoginPassword), DataRowVersion.Original] as
+                            BrowseTable.Current[nameof(WebUserFields.Password), DataRowVersion.Original] as
                                 string;
                     else
-                        oldPassword = BrowseTable.Columns[nameof(WebUserFields.LoginPassword)].DefaultValue as string;
+                        oldPassword = BrowseTable.Columns[nameof(WebUserFields.Password)].DefaultValue as string;
 
                     // Both columns get the old value so a later CheckPasswords call sees them
                     // equal and no rejected entry remains in the row.
-                    BrowseTable.SetValue(WebUserFields.LoginPassword, oldPassword);
-                    BrowseTable.SetValue(WebUserFields.VerifyPassword, oldPassword);
+                    BrowseTable.SetValue(WebUserFields.Password, oldPassword);
+                    BrowseTable.SetValue(WebUserFields.RetypedPassword, oldPassword);
                 }
                 // hash password before save
-                else if (BrowseTable.IsColumnChanged(WebUserFields.LoginPassword))
+                else if (BrowseTable.IsColumnChanged(WebUserFields.Password))
                 {
                     // The hash input is the lower-cased login id followed by the plain password,
                     // so the same password under a different login id gives a different hash;
                     // changing the login id without re-entering the password would leave a stored
                     // hash that no longer matches, which is why CheckLoginId requires a password
                     // change alongside it.
-                    var userLoginPassword = BrowseTable.GetValue(WebUserFields.LoginId) as string;
+                    var userLoginPassword = BrowseTable.GetValue(WebUserFields.LoginID) as string;
                     string shaHash = Crypto.GetShaHash((string.IsNullOrEmpty(userLoginPassword)
                                                            ? string.Empty
                                                            : userLoginPassword.ToLowerInvariant()) + loginPassword);
-                    BrowseTable.SetValue(WebUserFields.LoginPassword, shaHash);
-                    BrowseTable.SetValue(WebUserFields.VerifyPassword, shaHash);
+                    BrowseTable.SetValue(WebUserFields.Password, shaHash);
+                    BrowseTable.SetValue(WebUserFields.RetypedPassword, shaHash);
                 }
             }
 
@@ -604,10 +604,10 @@ namespace Evvilix.eShop.Web.Config
         {
             // Changing the login id alone is refused because the stored hash is salted with the
             // login id and must be rebuilt from a newly entered password.
-            if (BrowseTable.IsColumnChanged(WebUserFields.LoginId) &&
-                !BrowseTable.IsColumnChanged(WebUserFields.LoginPassword))
+            if (BrowseTable.IsColumnChanged(WebUserFields.LoginID) &&
+                !BrowseTable.IsColumnChanged(WebUserFields.Password))
             {
-                SetFieldError((int) WebUserFields.LoginPassword, (int) ErrorCodes.PasswordNeededForChangingLoginId);
+                SetFieldError((int) WebUserFields.Password, (int) ErrorCodes.PasswordNeededForChangingLoginId);
                 return false;
             }
 
@@ -622,10 +622,10 @@ namespace Evvilix.eShop.Web.Config
         {
             // Only a changed login id is checked, so an unchanged id belonging to this same user
             // does not report a clash with itself.
-            if (BrowseTable.IsColumnChanged(WebUserFields.LoginId))
+            if (BrowseTable.IsColumnChanged(WebUserFields.LoginID))
             {
                 IMessageBody body = new MessageBody();
-                body["LoginId"] = BrowseTable.GetValue(WebUserFields.LoginId);
+                body["LoginId"] = BrowseTable.GetValue(WebUserFields.LoginID);
                 IMessage message = Domain.eShopClient.SendRequestMessage(body,
                     "eShop.WebUser", "VerifyLoginId", 5000);
                 // The server answers NoError when the login id is already taken, so success means
@@ -678,10 +678,10 @@ namespace Evvilix.eShop.Web.Config
             // The verify column is primed with the stored password so that CheckPasswords sees a
             // match when only other fields were edited; a verify value the user already changed is
             // kept.
-            if (!BrowseTable.IsColumnChanged(WebUserFields.VerifyPassword))
+            if (!BrowseTable.IsColumnChanged(WebUserFields.RetypedPassword))
             {
-                string pwd = BrowseTable.GetValue(WebUserFields.LoginPassword) as string;
-                BrowseTable.SetValue(WebUserFields.VerifyPassword, pwd);
+                string pwd = BrowseTable.GetValue(WebUserFields.Password) as string;
+                BrowseTable.SetValue(WebUserFields.RetypedPassword, pwd);
             }
 
             _additionalDataLoaded = true;
@@ -695,7 +695,7 @@ namespace Evvilix.eShop.Web.Config
                 if (BrowseTable.GetValue(WebUserFields.RequireAttestation) == null)
                 {
                     IMessageBody body = new MessageBody();
-                    body["WebUserNo"] = BrowseTable.GetValue(WebUserFields.WebUserNo);
+                    body["WebUserNo"] = BrowseTable.GetValue(WebUserFields.WebuserNo);
                     IMessage message = Domain.eShopClient.SendRequestMessage(body,
                         "eShop.WebUser", "GetOrderAttester", 10000);
                     // On timeout or error the attester columns stay null, so the next read of any

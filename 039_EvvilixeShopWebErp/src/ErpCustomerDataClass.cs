@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.Sys.Lib.Data;
-using Evvilix.Sys.Lib.Extensions;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Messaging;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.Sys.Lib.Convert;
 using Evvilix.Sys.Lib.Messaging;
 

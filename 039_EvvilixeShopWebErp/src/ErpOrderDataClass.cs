@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.Sys.Lib.Convert;
 using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Log;

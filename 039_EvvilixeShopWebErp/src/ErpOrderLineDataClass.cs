@@ -1,6 +1,6 @@
 using System;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Messaging;

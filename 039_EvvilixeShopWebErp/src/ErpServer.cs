@@ -109,25 +109,25 @@ namespace Evvilix.eShop.Web.Erp
       switch (component)
       {
         case TableNames.ArticleTable:
-          compId = ComponentID.Article;
+          compId = ComponentID.ArticleComponent;
           break;
         case TableNames.ContactTable:
-          compId = ComponentID.Contact;
+          compId = ComponentID.ContactComponent;
           break;
         case TableNames.CustomerTable:
-          compId = ComponentID.Customer;
+          compId = ComponentID.CustomerComponent;
           break;
         case TableNames.OrderTable:
-          compId = ComponentID.Order;
+          compId = ComponentID.OrderComponent;
           break;
         case TableNames.ERPDocumentTable:
-          compId = ComponentID.ERPDocument;
+          compId = ComponentID.ErpDocumentComponent;
           break;
         case TableNames.OrderLineTable:
-          compId = ComponentID.OrderLine;
+          compId = ComponentID.OrderLineComponent;
           break;
         case TableNames.DeliveryAddressTable:
-          compId = ComponentID.DeliveryAddress;
+          compId = ComponentID.DeliveryAddressComponent;
           break;
         default:
           compId = base.NameToComponentId(component);
@@ -142,25 +142,25 @@ namespace Evvilix.eShop.Web.Erp
 
       switch (compId)
       {
-        case ComponentID.Article:
+        case ComponentID.ArticleComponent:
           dc = new ErpArticleDataClass(this, compId);
           break;
-        case ComponentID.Contact:
+        case ComponentID.ContactComponent:
           dc = new ErpContactDataClass(this, compId);
           break;
-        case ComponentID.Customer:
+        case ComponentID.CustomerComponent:
           dc = new ErpCustomerDataClass(this, compId);
           break;
-        case ComponentID.Order:
+        case ComponentID.OrderComponent:
           dc = new ErpOrderDataClass(this, compId);
           break;
-        case ComponentID.OrderLine:
+        case ComponentID.OrderLineComponent:
           dc = new ErpOrderLineDataClass(this, compId);
           break;
-        case ComponentID.DeliveryAddress:
+        case ComponentID.DeliveryAddressComponent:
           dc = new ErpDeliveryAddressDataClass(this, compId);
           break;
-        case ComponentID.ERPDocument:
+        case ComponentID.ErpDocumentComponent:
           dc = new ErpDocumentDataClass(this, compId);
           break;
         default:
@@ -288,24 +288,24 @@ namespace Evvilix.eShop.Web.Erp
         galaxyOrder.SetValue(OrderFields.InvoiceEmailAddress, notificationEmail, true);
 
 
-        string cardTransactionId = dc.bdGetString(EvvilixOrderFields.CardTransactionId);
-        string cardTypeName = dc.bdGetString(EvvilixOrderFields.CardTypeDescription);
+        string cardTransactionId = dc.bdGetString(EvvilixOrderFields.CreditCardTransactionId);
+        string cardTypeName = dc.bdGetString(EvvilixOrderFields.CreditCardType);
         // Card fields, payment terms and the fixed payment settings below are written only when
         // both a card transaction id and a card type name are present. Without them, the ERP order
         // gets none of these values.
         if (!string.IsNullOrEmpty(cardTransactionId) && !string.IsNullOrEmpty(cardTypeName))
         {
           galaxyOrder.SetValue(OrderFields.CardTransactionId, cardTransactionId, true);
-          galaxyOrder.SetValue(OrderFields.CardTypeName, dc.bdGetString(EvvilixOrderFields.CardTypeDescription), true);
-          galaxyOrder.SetValue(OrderFields.CardCompanyCustomerNo, dc.bdGetString(EvvilixOrderFields.CardCompanyCustomerNo), true);
+          galaxyOrder.SetValue(OrderFields.CardTypeName, dc.bdGetString(EvvilixOrderFields.CreditCardType), true);
+          galaxyOrder.SetValue(OrderFields.CardCompanyCustomerNo, dc.bdGetString(EvvilixOrderFields.CreditCardCustomerNo), true);
 
           // The the amount consiering the amount reserved and the value of the order
           double reservedAmount = dc.BrowseTable.Rows.Cast<DataRow>().Sum(row => row.GetValue("TotalCustomerLineGrossPrice").Convert<double>());
           double orderTotal = dc.bdGetDouble(EvvilixOrderFields.AmountReserved);
           galaxyOrder.SetValue(OrderFields.CardReservedAmount, Math.Max(reservedAmount, orderTotal), true);
-          galaxyOrder.SetValue(OrderFields.CardNo, dc.bdGetString(EvvilixOrderFields.CardNumber), true);
+          galaxyOrder.SetValue(OrderFields.CardNo, dc.bdGetString(EvvilixOrderFields.CreditCardVisibleNo), true);
 
-          galaxyOrder.SetValue(OrderFields.TermsOfPayment, dc.bdGetInt(EvvilixOrderFields.TermsOfPaymentNumber), true);
+          galaxyOrder.SetValue(OrderFields.TermsOfPayment, dc.bdGetInt(EvvilixOrderFields.PaymentTerm), true);
           galaxyOrder.SetValue(OrderFields.PaymentTypeNo, 43, true);
           galaxyOrder.SetValue(OrderFields.EinvoiceYesNo, 0, true);
           galaxyOrder.SetValue(OrderFields.SummaryInvoiceYesNo, 0, true);
@@ -314,9 +314,9 @@ namespace Evvilix.eShop.Web.Erp
           galaxyOrder.SetValue(OrderFields.NoAutoAdditionsAndDiscountsYesNo, 1, true);
         }
 
-        galaxyOrder.SetValue(OrderFields.ShoppingCartID, dc.bdGetString(EvvilixOrderFields.ShoppingCartID), true);
+        galaxyOrder.SetValue(OrderFields.ShoppingCartID, dc.bdGetString(EvvilixOrderFields.EvvilixOrderNo), true);
         galaxyOrder.SetValue(OrderFields.OrderType, (int)OrderTypes.Order_EShop, true);
-        galaxyOrder.SetValue(OrderFields.OrderStatus, (int)OrderStatus.Created, true);
+        galaxyOrder.SetValue(OrderFields.OrderStatus, (int)ErpOrderStatus.Created, true);
         // User-defined columns are copied by name as strings, so the ERP order table must accept
         // columns with those names.
         foreach (string udc in dc.UserDefinedColumns)
@@ -335,9 +335,9 @@ namespace Evvilix.eShop.Web.Erp
           do
           {
             galaxyOrderLine.AddNewRow();
-            galaxyOrderLine.SetValue(OrderLineFields.ArticleNo, zOrderLine.bdGetString(EvvilixOrderLineFields.ArticleNo), true);
+            galaxyOrderLine.SetValue(OrderLineFields.ArticleNo, zOrderLine.bdGetString(EvvilixOrderLineFields.ArticleNumber), true);
             galaxyOrderLine.SetValue("Amount", zOrderLine.bdGetDouble(EvvilixOrderLineFields.Amount), true);
-            galaxyOrderLine.SetValue(OrderLineFields.BuyerNote, zOrderLine.bdGetString(EvvilixOrderLineFields.BuyerOrderLineNote), true);
+            galaxyOrderLine.SetValue(OrderLineFields.BuyerNote, zOrderLine.bdGetString(EvvilixOrderLineFields.BuyerNote), true);
 
             if (zOrderLine.bdGetInt(EvvilixOrderLineFields.LineCategory) == (int)OrderLineCategory.Dimensional)
             {
@@ -353,7 +353,7 @@ namespace Evvilix.eShop.Web.Erp
               galaxyOrderLine.SetValue("UnitNo", zOrderLine.bdGetDouble(EvvilixOrderLineFields.UnitPerItem), true);
             }
 
-            string currIso = zOrderLine.bdGetString(EvvilixOrderLineFields.CurrencyIso);
+            string currIso = zOrderLine.bdGetString(EvvilixOrderLineFields.Currency);
             CurrencyInfo cInfo = GetCurrencyInfo(currIso);
             // A currency that cannot be resolved is sent as currency number 0 rather than failing
             // the order.
@@ -411,13 +411,13 @@ namespace Evvilix.eShop.Web.Erp
     /// </summary>
     private WebUserDataClass FetchWebUserForOrder(BaseDataClass zpiderorder)
     {
-      int currentUserNo = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.UserNo);
-      int userNo = zpiderorder.bdGetInt(EvvilixOrderFields.UserNumber);
+      int currentUserNo = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.WebuserNo);
+      int userNo = zpiderorder.bdGetInt(EvvilixOrderFields.WebUserNo);
       if (userNo > 0 && currentUserNo != userNo)
       {
         WebUserDataClass webuser = Domain.MainClass.PrepareDataClassForTable(TableNames.WebUserTable) as WebUserDataClass;
         webuser.bdResetFilterCondition();
-        webuser.bdSetFilterCondition(WebUserFields.UserNo, userNo);
+        webuser.bdSetFilterCondition(WebUserFields.WebuserNo, userNo);
         webuser.bdRequeryFilterCondition();
         if (webuser.bdFetchFirst() == ErrorCodes.NoError)
         {

@@ -15,5 +15,9 @@ namespace Evvilix.Fusion.Lib
         NotFound = 1,
         Failed = 2,
         Connected = 3,
+        /// <summary>
+        /// No reply came from the adapter in time.
+        /// </summary>
+        Disconnected = 4,
     }
 }

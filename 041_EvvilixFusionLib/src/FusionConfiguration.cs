@@ -50,7 +50,7 @@ namespace Evvilix.Fusion.Lib
         [XmlElement]
         public string DefaultCulture { get; set; }
 
-        public void SaveConfiguration(string configFile)
+        public void SaveConfiguration(string configFile = null)
         {
             if (string.IsNullOrEmpty(configFile))
             {
@@ -63,7 +63,7 @@ namespace Evvilix.Fusion.Lib
             cf.SaveConfiguration(this);
         }
 
-        public static FusionConfiguration LoadConfiguration(string configFile)
+        public static FusionConfiguration LoadConfiguration(string configFile = null)
         {
             if (string.IsNullOrEmpty(configFile))
             {

@@ -132,5 +132,59 @@ namespace Evvilix.Fusion.Lib
         SmtpError = -1022,
         SetupConnectionFailed = -1023,
 
+        /// <summary>
+        ///     A failure with no closer code
+        /// </summary>
+        Unknown = -1024,
+
+        /// <summary>
+        ///     Logon succeeded but one or more of the user's connections failed
+        /// </summary>
+        ExternalAdaptorFailure = -1025,
+
+        /// <summary>
+        ///     Reading, writing or copying a file or folder failed
+        /// </summary>
+        IOException = -1026,
+
+        // Other names the callers use for the codes above.
+        ConnectFailed = ConnectionFailed,
+        ConnectToServiceFailed = ConnectionFailed,
+        InvalidLogin = AuthenticationFailed,
+        InvalidLoginProperties = MissingBody,
+        NoBody = MissingBody,
+        InvalidRequest = MissingSessionId,
+        InvalidSession = InvalidSessionId,
+        UnsupportedMethod = MethodNotSupported,
+        MissingParameter = ErrorInParameters,
+        PROT_INV_PARAM = ErrorInParameters,
+        RequiredFieldIsMissing = ErrorInParameters,
+        MissingInputParameter = ErrorInParameters,
+        MissingOptionalParameters = ErrorInParameters,
+        TagNotFound = ErrorInParameters,
+        ConnectionNoObject = ErrorInParameters,
+        OP_INSUFFICIENT_PRIV = NotAdministrator,
+        RepositoryAlreadyExists = DocsCreate,
+        RepositoryCreationFailed = DocsCreate,
+        DeleteFailed = DocsDelete,
+        ItemNotFound = NotFound,
+        DB_ENTRY_NOT_FOUND = NotFound,
+        CouldNotFindConnection = NotFound,
+        DirectoryDoesNotExist = NotFound,
+        BodyNoObject = NotFound,
+        CreateFailed = Create,
+        DeserializeFailed = LoadConfigError,
+        CouldNotLoadFile = LoadConfigError,
+        TimeOut = TimedOut,
+        TimedOutError = TimedOut,
+        NoResponse = TimedOut,
+        NoAnswerFromAddress = TimedOut,
+        InvalidDatabaseProvider = NotSupported,
+        SmtpException = SmtpError,
+        MailFailure = SmtpError,
+        SetupConnectionError = SetupConnectionFailed,
+        GENERAL = Unknown,
+        APP_GENERAL = Unknown,
+
     }
 }

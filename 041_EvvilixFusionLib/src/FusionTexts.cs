@@ -83,7 +83,7 @@ namespace Evvilix.Fusion.Lib {
         /// Returns the text even when message is null, so callers without a reply still have
         /// something to log.
         /// </summary>
-        public static string SetError(IMessage message, FusionErrorCode errorCode, params object[] parameters) {
+        public static string SetError(this IMessage message, FusionErrorCode errorCode, params object[] parameters) {
             string errorText = Get(errorCode, parameters);
             if (message != null) {
                 message.Head.ErrorCode = (int)errorCode;

@@ -815,7 +815,7 @@ namespace Evvilix.Fusion.Server
 								filename = Utilities.SetString( nameString );
 							else
 								filename = Path.GetFileNameWithoutExtension( attachment.Name );
-							extension = FileUtil.GetFileExtension( attachment.Name );
+							extension = FileUtil.GetFileExtension( attachment.Name, false );
 						}
 						else
 						{

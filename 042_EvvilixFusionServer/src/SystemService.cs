@@ -381,6 +381,7 @@ namespace Evvilix.Fusion.Server
                     }
 
                     sqlServers.Sort();
+                    body["SqlServers"] = sqlServers.ToArray();
 
                     response.Body = body;
                 }

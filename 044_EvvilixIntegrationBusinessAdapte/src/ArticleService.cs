@@ -777,7 +777,7 @@ namespace Evvilix.Integration.Business.Adapter
                 // Call service
                 Service510.GetPriceOutput result = utilityService.GetPrice(request);
 
-                if (result.OperationResult == Service510.OperationResult.Succeeded)
+                if (result.OperationResult == Service510.ServiceOperationResultStatusCode.Ok)
                 {
                     articlePrice.Price = (result.SuggestedPriceExclVat > 0 ? result.SuggestedPriceExclVat : result.PriceExclVat);
                     articlePrice.GrossPrice = (result.SuggestedPriceInclVat > 0 ? result.SuggestedPriceInclVat : result.PriceInclVat);

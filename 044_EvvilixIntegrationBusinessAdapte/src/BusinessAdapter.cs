@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Evvilix.Fusion.Lib;
 using Evvilix.Fusion.Lib.Utils;
-using Evvilix.Sys.Lib.Logging;
 using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Utils;
-using Evvilix.Sys.Lib.Utils.IO;
 using LanguageMapping = Evvilix.Sys.Lib.Globalization.LanguageMapping;
 using LanguageMappings = Evvilix.Sys.Lib.Globalization.LanguageMappings;
 

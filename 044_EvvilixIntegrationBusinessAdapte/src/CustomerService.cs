@@ -8,7 +8,6 @@ using Evvilix.Sys.Lib.Collection;
 using Evvilix.Sys.Lib.Convert;
 using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Data.DbModel;
-using Evvilix.Sys.Lib.Data.Params;
 using Evvilix.Sys.Lib.Data.Sql;
 using Evvilix.Sys.Lib.Globalization;
 using Evvilix.Sys.Lib.Log;

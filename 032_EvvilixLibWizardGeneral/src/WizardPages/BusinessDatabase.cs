@@ -27,7 +27,7 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 		private System.Windows.Forms.Label lblDBPassword;
 		private System.Windows.Forms.Label lblDBServerName;
 		private System.Windows.Forms.Label lblInfo;
-		private Evvilix.Fusion.Lib.FusionConnectionClient m_FusionClient = null;
+		private FusionConnectionClient m_FusionClient = null;
 		/// <summary>
 		/// True only after the last test succeeded and no field has been edited since.
 		/// </summary>

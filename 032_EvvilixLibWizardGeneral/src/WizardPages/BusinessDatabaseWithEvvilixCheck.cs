@@ -5,9 +5,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Threading;
 using Evvilix.Sys.Lib.Messaging;
-using Evvilix.Sys.Lib.Db;
 using Evvilix.Sys.Lib.Xml;
-using Evvilix.Sys.Lib.Code;
 using System.Data.SqlClient;
 using Microsoft.Win32;
 

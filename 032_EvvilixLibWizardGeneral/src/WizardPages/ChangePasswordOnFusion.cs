@@ -175,13 +175,14 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
         public Button Cancel { get; set; }
 
         /// <summary>
-        /// The click handler is added every time this runs. If it runs more than once, each click
-        /// starts that many handlers.
+        /// Runs each time the page is shown; the click handler is subscribed once.
         /// </summary>
         public void InitializeComponents()
         {
             btnNext.Enabled = false;
             btnFinish.Enabled = true;
+            // Shown again on Back/Next: drop the earlier subscription so one click runs Finish once.
+            btnFinish.Click -= btnFinish_Click;
             btnFinish.Click += new EventHandler(btnFinish_Click);
 
             txtNewPassword.Focus();

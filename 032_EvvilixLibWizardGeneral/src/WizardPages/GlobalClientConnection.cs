@@ -5,11 +5,9 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Evvilix.Lib.WizardGeneral.WizardPages.Update;
 
 using Evvilix.Lib.WizardGeneral.WizardPages;
 using System.Threading;
-using Evvilix.Sys.Lib.ExtensionMethods;
 using Evvilix.Sys.Lib.Messaging;
 
 namespace Evvilix.Lib.WizardGeneral.WizardPages

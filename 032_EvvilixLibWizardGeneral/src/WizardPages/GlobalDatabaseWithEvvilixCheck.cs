@@ -1,9 +1,6 @@
 using System.Windows.Forms;
 
 using Evvilix.Sys.Lib.Messaging;
-using Evvilix.Sys.Lib.Security.Encrypting;
-using Evvilix.Lib.WizardGeneral.DbAccessGeneral;
-using Evvilix.Fusion.Lib.Client;
 
 namespace Evvilix.Lib.WizardGeneral.WizardPages
 {

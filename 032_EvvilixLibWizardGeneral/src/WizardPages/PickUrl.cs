@@ -609,9 +609,9 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
         {
             try
             {
-                Evvilix.Lib.Install.CustomActions.WebServerTools MyWebManager = new Install.CustomActions.WebServerTools();
+                Install.CustomActions.WebServerTools MyWebManager = new Install.CustomActions.WebServerTools();
 
-                List<Evvilix.Lib.Install.CustomActions.WebServerTools.WebSiteEntry> listOfWebSites = MyWebManager.GetWebSites();
+                List<Install.CustomActions.WebServerTools.WebSiteEntry> listOfWebSites = MyWebManager.GetWebSites();
 
                 // The client name is reduced to the same character set as a virtual directory, so
                 // each suggested URL ends in a valid folder name.
@@ -619,7 +619,7 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 
                 m_strArrUrls.Clear();
 
-                foreach (Evvilix.Lib.Install.CustomActions.WebServerTools.WebSiteEntry webServer in listOfWebSites)
+                foreach (Install.CustomActions.WebServerTools.WebSiteEntry webServer in listOfWebSites)
                 {
                     foreach (var binding in webServer.Bindings)
                     {

@@ -8,8 +8,6 @@ using System.IO;
 using Install.CustomActions;
 using Evvilix.Sys.Lib.Utils;
 using Evvilix.Sys.Lib;
-using Evvilix.Sys.Lib.Threads;
-using Evvilix.Sys.Lib.Encryption;
 using Evvilix.Sys.Lib.Messaging;
 using Evvilix.Sys.Lib.Xml;
 using MessageBody=Evvilix.Sys.Lib.Messaging.MessageBody;
@@ -441,6 +439,8 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 		{
 			this.btnNext.Enabled = false;
 			this.btnFinish.Enabled = true;
+			// Shown again on Back/Next: drop the earlier subscription so one click runs Finish once.
+			btnFinish.Click -= btnFinish_Click;
 			this.btnFinish.Click+=new EventHandler(btnFinish_Click);
 			this.btnBack.Enabled = true;
 
@@ -907,10 +907,10 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 								{
 									ts.WriteLine("Creating virtual dir " + m_host + "/" + this.VirtualDir);
 									// The site comes from the new site if one was just created,
-									// then the host header, then the default web site id. A
+									// then the host header if any, then the default web site id. A
 									// virtual directory is therefore placed under the new host
 									// when CreateHost is set.
-									string siteId = webApp?.SiteId ?? this.m_host ?? iDefaultWebSite.ToString();
+									string siteId = webApp?.SiteId ?? (string.IsNullOrEmpty(this.m_host) ? null : this.m_host) ?? iDefaultWebSite.ToString();
 									webApp = webServerTools.CreateVirtualDirectory(siteId, this.VirtualDir, serverPath);
 								}
 							}

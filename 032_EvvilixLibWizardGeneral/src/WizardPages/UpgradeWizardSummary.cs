@@ -96,7 +96,7 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 		private string TXT_DESCRIPTION = "Press Finish to upgrade the eShop. Files will be copied and login information will be updated.";
 		private string TXT_CLOSE = "Close";
 
-		private Evvilix.Fusion.Lib.FusionConnectionClient m_FusionClient;
+		private FusionConnectionClient m_FusionClient;
 
 		private System.Windows.Forms.Button btnBack;
 		private System.Windows.Forms.Button btnCancel;
@@ -405,6 +405,8 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 			btnNext.Enabled = false;
 			btnFinish.Enabled = true;
 
+			// Shown again on Back/Next: drop the earlier subscription so one click runs Finish once.
+			btnFinish.Click -= btnFinish_Click;
 			btnFinish.Click+= new EventHandler(btnFinish_Click);
 
 			lblSummary.Text = "Summary:\n";

@@ -1068,6 +1068,47 @@ namespace Evvilix.eShop.Adapter.Services
             return true;
         }
 
+        /// <summary>
+        /// Gives the eShop user the adapter's scheduled tasks (see eShopAdapter.Tasks), run once a
+        /// day; a task that exists already is replaced.
+        /// </summary>
+        public bool AddScheduledTasks(IMessage response)
+        {
+            var tasks = new List<ScheduledTask>
+            {
+                new ScheduledTask("Import_Users_From_Erp", "eShop", "d", 1, DateTime.Today.AddHours(2)),
+                new ScheduledTask("Sync_Deleted_Erp_Users", "eShop", "d", 1, DateTime.Today.AddHours(3))
+            };
+            Message request = new Message(MessageType.Request,
+                new MessageBody(),
+                _myAddress,
+                new Address("Fusion.User")) { Head = { SessionId = _sessionId, Method = "SaveScheduledTask" } };
+            request.Body["userid"] = UserId;
+            request.Body["tasks"] = tasks;
+            request.Head.SameThread = true;
+            var resp = _myEndpoint.SendMessage(request, 60000);
+            if (resp == null)
+            {
+                var message = FusionTexts.SetError(response, FusionErrorCode.TimedOutError, "Could not save the scheduled tasks.");
+                Logging.Log(LogContent.Error, message);
+                return false;
+            }
+
+            if (resp.Head.ErrorCode != 0)
+            {
+                if (response != null)
+                {
+                    response.Head.ErrorCode = resp.Head.ErrorCode;
+                    response.Head.ErrorMessage = resp.Head.ErrorMessage;
+                }
+
+                return false;
+            }
+
+            Report.AppendLine("Scheduled tasks Import_Users_From_Erp and Sync_Deleted_Erp_Users added.");
+            return true;
+        }
+
         public bool CreateDatabase(IMessage response)
         {
             // Load the database model configuration.
@@ -1496,13 +1537,13 @@ namespace Evvilix.eShop.Adapter.Services
                 eShopConf.GeneralConfiguration.Repository = _repository;
                 if (ErpSystem == "Business")
                 {
-                    eShopConf.GeneralConfiguration.ClientType = ErpClientType.Business;
+                    eShopConf.GeneralConfiguration.ClientType = ErpClientType.GalbemexBusiness;
                 }
                 else
                 {
                     if (ErpSystem == "Global")
                     {
-                        eShopConf.GeneralConfiguration.ClientType = ErpClientType.Global;
+                        eShopConf.GeneralConfiguration.ClientType = ErpClientType.GalbemexGlobal;
                     }
                 }
 
@@ -1596,13 +1637,13 @@ namespace Evvilix.eShop.Adapter.Services
                 new Address("eShop.Product"), "GetProductGroups", _userSessionId);
             if (string.Compare(ErpSystem, "Business", true, CultureInfo.InvariantCulture) == 0)
             {
-                request.Body["ErpSystem"] = ErpClientType.Business;
+                request.Body["ErpSystem"] = ErpClientType.GalbemexBusiness;
             }
             else
             {
                 if (string.Compare(ErpSystem, "Global", true, CultureInfo.InvariantCulture) == 0)
                 {
-                    request.Body["ErpSystem"] = ErpClientType.Global;
+                    request.Body["ErpSystem"] = ErpClientType.GalbemexGlobal;
                 }
                 else
                 {

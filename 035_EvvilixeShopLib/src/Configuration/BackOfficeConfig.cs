@@ -21,6 +21,17 @@ namespace Evvilix.eShop.Lib.Configuration
         Accurate = Standard,
         Fast = 1,
         Fastest = 2,
+        Gross = 3,
+        TotalClassDiscount = 4,
+        /// <summary>
+        /// The ERP computes the price itself (the Business adapter asks the ERP's UtilityService when a ServiceUrl is given).
+        /// </summary>
+        Internal = 5,
+        /// <summary>
+        /// The Global ERP computes the price: through its article component, or its price lookup component from build 750.
+        /// </summary>
+        Price = 6,
+        Price750 = 7,
     }
 
 
@@ -64,6 +75,11 @@ namespace Evvilix.eShop.Lib.Configuration
         MainGroup = 1,
         IntermediateGroup = 2,
         SubGroup = 3,
+        MainGroups = MainGroup,
+        IntermediateGroups = IntermediateGroup,
+        Intermediate = IntermediateGroup,
+        SubGroups = SubGroup,
+        Sub = SubGroup,
     }
 
     /// <summary>
@@ -77,7 +93,9 @@ namespace Evvilix.eShop.Lib.Configuration
         Default = 0,
         Enabled = 1,
         OnlyCreditCardAsPayment = 2,
-        BlockedCustomersToErp = 4
+        BlockedCustomersToErp = 4,
+        OnlyAllowAtCreditCarded = OnlyCreditCardAsPayment,
+        CustomerCreditOverrided = 8
     }
 
     [Serializable]
@@ -153,6 +171,7 @@ namespace Evvilix.eShop.Lib.Configuration
         ASCX = 2,
         HTML = 3,
         ASPX = 4,
+        HtmlModule = HTX,
     }
 
     [Serializable]
@@ -203,7 +222,8 @@ namespace Evvilix.eShop.Lib.Configuration
         /// <summary>
         /// Open product group
         /// </summary>
-        ProductGroup = 9
+        ProductGroup = 9,
+        Multimedia = 10
     }
 
     [Serializable]

@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using Evvilix.Sys.Lib;
 using Evvilix.Sys.Lib.Collection;
 using Evvilix.Sys.Lib.Convert;
-using Evvilix.Sys.Lib.IO;
 using Evvilix.Sys.Lib.Utils;
 using Evvilix.Sys.Lib.Xml;
 
@@ -492,12 +491,12 @@ namespace Evvilix.eShop.Lib.Configuration
         private string m_Guid = System.Guid.NewGuid().ToString();
 
         public ModuleCollection()
-            : base(typeof(Module), "Name", isReadOnly: true, isSynchronizationMode: true)
+            : base(typeof(Module), "Name", ignoreKeyCase: true, synchronized: true)
         {
         }
 
         public ModuleCollection(bool synchronization)
-            : base(typeof(Module), "Name", isReadOnly: true, synchronization)
+            : base(typeof(Module), "Name", ignoreKeyCase: true, synchronization)
         {
         }
 
@@ -796,11 +795,11 @@ namespace Evvilix.eShop.Lib.Configuration
         private string m_Guid = System.Guid.NewGuid().ToString();
 
         public ModuleGroupCollection()
-            : base(typeof(ModuleGroup), "Name", isReadOnly: true, isSynchronizationMode: true)
+            : base(typeof(ModuleGroup), "Name", ignoreKeyCase: true, synchronized: true)
         {
         }
         public ModuleGroupCollection(bool synchronization)
-            : base(typeof(ModuleGroup), "Name", isReadOnly: true, synchronization)
+            : base(typeof(ModuleGroup), "Name", ignoreKeyCase: true, synchronization)
         {
         }
 
@@ -1142,12 +1141,12 @@ namespace Evvilix.eShop.Lib.Configuration
 		/// repeat.
 		/// </summary>
 		public ModuleImplementationCollection()
-			: base(typeof(ModuleImplementation), "UniqueId", isReadOnly: true, isSynchronizationMode: true)
+			: base(typeof(ModuleImplementation), "UniqueId", ignoreKeyCase: true, synchronized: true)
 		{
 		}
 
 		public ModuleImplementationCollection(bool synchronization)
-			: base(typeof(ModuleImplementation), "UniqueId", isReadOnly: true, synchronization)
+			: base(typeof(ModuleImplementation), "UniqueId", ignoreKeyCase: true, synchronization)
 		{
 		}
 

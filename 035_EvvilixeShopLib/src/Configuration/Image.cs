@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using Evvilix.Sys.Lib;
 using Evvilix.Sys.Lib.Utils;
+using Evvilix.Sys.Lib.Collection;
 
 namespace Evvilix.eShop.Lib.Configuration
 {
@@ -346,6 +347,12 @@ namespace Evvilix.eShop.Lib.Configuration
         public ImageCollection(bool synchronization)
             : base(typeof(Image), "Name", true, synchronization)
         {
+        }
+
+        public new Image this[string name]
+        {
+            get { return (Image)base[name]; }
+            set { base[name] = value; }
         }
 
         [XmlIgnore()]

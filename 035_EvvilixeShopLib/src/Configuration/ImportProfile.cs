@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Xml.Serialization;
 using Evvilix.Sys.Lib;
 using Evvilix.Sys.Lib.Utils;
-using Evvilix.Sys.Lib.Xml.Serialization;
 
 namespace Evvilix.eShop.Lib.Configuration
 {

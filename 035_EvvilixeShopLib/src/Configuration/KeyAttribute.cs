@@ -6,8 +6,6 @@ using System.Xml.Serialization;
 using Evvilix.Sys.Lib;
 using Evvilix.Sys.Lib.Collection;
 using Evvilix.Sys.Lib.Utils;
-using Evvilix.Sys.Lib.Xml.Serialization;
-using Evvilix.Sys.Lib.Attribute.Specific;
 
 namespace Evvilix.eShop.Lib.Configuration
 {

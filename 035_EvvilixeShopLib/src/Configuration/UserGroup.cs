@@ -208,6 +208,12 @@ namespace Evvilix.eShop.Lib.Configuration
         {
         }
 
+        public new UserGroup this[string name]
+        {
+            get { return (UserGroup)base[name]; }
+            set { base[name] = value; }
+        }
+
         [XmlIgnore()]
         public string Guid
         {

@@ -43,6 +43,19 @@ namespace Evvilix.eShop.Lib.Configuration
             }
         }
 
+        public object GetObjectByGuid(string guid)
+        {
+            if (Guid == guid)
+                return this;
+            foreach (MenuItem item in this)
+            {
+                object obj = item.GetObjectByGuid(guid);
+                if (obj != null)
+                    return obj;
+            }
+            return null;
+        }
+
         #endregion
 
         /// <summary>

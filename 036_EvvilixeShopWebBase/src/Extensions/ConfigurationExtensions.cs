@@ -121,9 +121,9 @@ namespace Evvilix.eShop.Web.Base.Extensions
 				// Client types other than Business and Global return null.
 				switch (eShopConfig.GeneralConfiguration.ClientType)
 				{
-					case ErpClientType.Business:
+					case ErpClientType.GalbemexBusiness:
 						return eShopConfig.BusinessIntegration.ErpFilePath;
-					case ErpClientType.Global:
+					case ErpClientType.GalbemexGlobal:
 						return eShopConfig.GlobalIntegration.ErpFilePath;
 				}
 			}

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using System.Web;
-using Evvilix.eShop.Lib.APIDecleration;
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Lib.Controllers;
 using Evvilix.Sys.Lib.Licensing;
 
 namespace Evvilix.eShop.Web.Base.Plugins

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using System.Web.Mvc;
 using System.Web.Routing;
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Web.Base.Models;
 
 namespace Evvilix.eShop.Web.Base.Plugins
 {

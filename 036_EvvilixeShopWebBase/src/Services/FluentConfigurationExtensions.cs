@@ -161,7 +161,7 @@ namespace Evvilix.eShop.Web.Base.Services
                 }
             }
 
-            module.IncludeModules.Add(new IncludeModule(moduleName));
+            module.IncludeModules.Add(new IncludeModule(moduleName, null));
             return module;
         }
 
@@ -280,7 +280,7 @@ namespace Evvilix.eShop.Web.Base.Services
             var moduleImplementation = new ModuleImplementation()
             {
                 Design = design,
-                Type = ImplementationType.Template,
+                Type = ImplementationType.HTX,
                 FileName = templateName,
                 Description = description ?? "",
                 Culture = culture

@@ -1,4 +1,3 @@
-using Evvilix.eShop.Lib.Web;
 using Evvilix.Sys.Lib;
 
 namespace Evvilix.eShop.Web.Base.Services

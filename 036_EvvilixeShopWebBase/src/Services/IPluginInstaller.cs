@@ -1,6 +1,5 @@
 using System;
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Lib.Data.Cdn;
 
 namespace Evvilix.eShop.Web.Base.Services
 {

@@ -2,16 +2,7 @@ using System.Runtime.Remoting.Messaging;
 using System.Threading.Tasks;
 using System.Web.Routing;
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Lib.Data.Cdn;
-using Evvilix.eShop.Lib.Data.Evvilix;
-using Evvilix.eShop.Lib.Web.Tracking;
 using Evvilix.Sys.Lib;
-using Evvilix.Sys.Lib.Database;
-using Evvilix.Sys.Lib.Enums;
-using Evvilix.Sys.Lib.Helpers;
-using Evvilix.Sys.Lib.Logging;
-using Evvilix.Sys.Lib.Settings;
-using Evvilix.Sys.Lib.UriTools;
 
 namespace Evvilix.eShop.Web.Base.Services
 {

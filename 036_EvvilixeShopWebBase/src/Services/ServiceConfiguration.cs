@@ -101,9 +101,9 @@ namespace Evvilix.eShop.Web.Base.Services
 
 		private static void LoadThemes(ServiceContainer container)
 		{
-			// Every theme.json under ~/themes, at any depth, becomes one theme. The name of its
+			// Every theme.json under ~/Themes, at any depth, becomes one theme. The name of its
 			// containing folder is the theme name.
-			foreach (var jsonFile in Directory.GetFiles(HostingEnvironment.MapPath("~/themes"), "theme.json", SearchOption.AllDirectories))
+			foreach (var jsonFile in Directory.GetFiles(HostingEnvironment.MapPath("~/Themes"), "theme.json", SearchOption.AllDirectories))
 			{
 				var json = File.ReadAllText(jsonFile);
 				var themeName = Path.GetFileName(Path.GetDirectoryName(jsonFile));

@@ -1,4 +1,4 @@
-namespace Service1401 {
+namespace Evvilix.Integration.Business.Adapter.Service1401 {
     using System.CodeDom.Compiler;
     using System.Runtime.Serialization;
     using System.ServiceModel;

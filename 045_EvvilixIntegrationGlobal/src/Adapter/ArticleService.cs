@@ -28,12 +28,12 @@ namespace Evvilix.Integration.Global.Adapter
 
         public ArticleService(IFusionServer server, GlobalAdapter parent) : base("Global.Article", server)
         {
-            AddMethod("GetPrice", "GlobalReader", typeof (IMessageBody), GetPrice, enabled: true);
-            AddMethod("GetStock", "GlobalReader", typeof (IMessageBody), GetStock, enabled: true);
-            AddMethod("GetArticles", "GlobalReader", typeof (IMessageBody), GetArticles, enabled: true);
-            AddMethod("GetProductGroups", "GlobalReader", null, GetProductGroups, enabled: true);
-            AddMethod("GetCurrencyInfo", "GlobalReader", typeof (IMessageBody), GetCurrencyInfo, enabled: true);
-            AddMethod("GetArticleValue", "GlobalReader", typeof (IMessageBody), GetArticleValue, enabled: true);
+            AddMethod("GetPrice", "GlobalReader", typeof (IMessageBody), GetPrice, requireRequest: true);
+            AddMethod("GetStock", "GlobalReader", typeof (IMessageBody), GetStock, requireRequest: true);
+            AddMethod("GetArticles", "GlobalReader", typeof (IMessageBody), GetArticles, requireRequest: true);
+            AddMethod("GetProductGroups", "GlobalReader", null, GetProductGroups, requireRequest: true);
+            AddMethod("GetCurrencyInfo", "GlobalReader", typeof (IMessageBody), GetCurrencyInfo, requireRequest: true);
+            AddMethod("GetArticleValue", "GlobalReader", typeof (IMessageBody), GetArticleValue, requireRequest: true);
         }
 
         private static void GetPrice(IMessage request, IMessage response, AdapterService adapterService, IFusionSession session)

@@ -239,14 +239,14 @@ namespace Evvilix.Integration.Global.Adapter
                             // A column that fails to set is only logged; the loop continues and
                             // the save proceeds, so retCode is overwritten before bcAddNew or
                             // bcSaveRecord decides the result.
-                            retCode = Utilities.SetValue(typeof(ComServer), comCustomer,
+                            retCode = ComServer.SetValue(comCustomer,
                                 cdef.ColumnId,
                                 cdef.Type, value);
                             if (retCode != 0)
                                 Logging.Log(LogContent.Error,
                                     "Cannot set value '" + value + "' to column '" + cdef.Name + "'.",
                                     "Error code: " + retCode + ", Error message: " +
-                                    Utilities.GetErrorMessage(typeof(ComServer), comCustomer, retCode));
+                                    ComServer.GetErrorMessage(comCustomer, retCode));
                         }
                     }
                 }
@@ -436,14 +436,14 @@ namespace Evvilix.Integration.Global.Adapter
                         {
                             // Failures on single columns are logged and skipped; only the final
                             // add or save decides success.
-                            resVafReturnCode = Utilities.SetValue(typeof(ComServer), comContact,
+                            resVafReturnCode = ComServer.SetValue(comContact,
                                 cdef.ColumnId,
                                 cdef.Type, value);
                             if (resVafReturnCode != 0)
                                 Logging.Log(LogContent.Error,
                                     "Cannot set value '" + value + "' to column '" + cdef.Name + "'.",
                                     "Error code: " + resVafReturnCode + ", Error message: " +
-                                    Utilities.GetErrorMessage(typeof(ComServer), comContact, resVafReturnCode));
+                                    ComServer.GetErrorMessage(comContact, resVafReturnCode));
                         }
                     }
                 }

@@ -5,6 +5,7 @@ namespace Evvilix.Integration.Global.Adapter
     public enum ErrorCodes
     {
         None = 0,
+        NoError = None,
         General = 1,
         InvalidOrUnknownFormat = 2,
         NullObjectReference = 3,

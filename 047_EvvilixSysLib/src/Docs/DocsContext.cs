@@ -122,10 +122,10 @@ namespace Evvilix.Sys.Lib.Docs
             string[] dirs = Directory.GetDirectories(DocsPath, "*.repository");
             foreach (string s in dirs)
             {
-                // Takes the name between the last backslash and ".repository". IndexOf finds the
-                // first occurrence, so a parent folder containing ".repository" breaks this
-                // extraction.
-                int start = s.LastIndexOf("\\");
+                // Takes the name between the last separator (backslash, or the slash Mono puts
+                // between folder and entry) and ".repository". IndexOf finds the first occurrence,
+                // so a parent folder containing ".repository" breaks this extraction.
+                int start = s.LastIndexOfAny(new[] { '\\', '/' });
                 int end = s.IndexOf(".repository");
                 if( end > -1 && start > -1 && start < end)
                 {

@@ -16,7 +16,7 @@ namespace Evvilix.Sys.Lib.Utils
         /// <param name="path">The path.</param>
         /// <param name="file">The file.</param>
         /// <returns>The joined path.</returns>
-        public static string JoinPath(string path, string file)
+        public static string JoinPath(this string path, string file)
         {
             // null and whitespace both count as empty, so JoinPath(null, " ") returns null.
             string tPath = path == null ? string.Empty : path.Trim();
@@ -293,7 +293,7 @@ namespace Evvilix.Sys.Lib.Utils
         /// </summary>
         /// <param name="fileName">The file name.</param>
         /// <param name="replacement">An optional character to replace invalid file name characters.</param>
-        public static string CleanFileName(string fileName, char? replacement = null)
+        public static string CleanFileName(this string fileName, char? replacement = null)
         {
             // null, empty or whitespace-only input is returned unchanged.
             if (string.IsNullOrWhiteSpace(fileName))

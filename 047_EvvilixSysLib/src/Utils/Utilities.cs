@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Globalization;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace Evvilix.Sys.Lib.Utils
@@ -149,9 +150,13 @@ namespace Evvilix.Sys.Lib.Utils
 
         public static object CreateServerComponent(string progId, string server)
         {
-            // throwOnError makes an unknown ProgID throw instead of passing null to
-            // CreateInstance; a null server means the local machine.
-            Type type = Type.GetTypeFromProgID(progId, server, throwOnError: true);
+            // A class loaded in this process that carries the ProgID is used first (Mono cannot
+            // activate COM by ProgID). Otherwise throwOnError makes an unknown ProgID throw
+            // instead of passing null to CreateInstance; a null server means the local machine.
+            Type type = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                .SelectMany(a => { try { return a.GetExportedTypes(); } catch { return Type.EmptyTypes; } })
+                .FirstOrDefault(t => string.Equals((Attribute.GetCustomAttribute(t, typeof(ProgIdAttribute)) as ProgIdAttribute)?.Value, progId, StringComparison.OrdinalIgnoreCase))
+                ?? Type.GetTypeFromProgID(progId, server, throwOnError: true);
             return Activator.CreateInstance(type);
         }
 

@@ -546,7 +546,18 @@ namespace Install.CustomActions
 			var directory = new DirectoryInfo(physicalPath);
 
 			Log("Setting web application permissions for '{0}'...", directory.FullName);
-			DirectorySecurity security = directory.GetAccessControl();
+			DirectorySecurity security;
+			try
+			{
+				security = directory.GetAccessControl();
+			}
+			catch (PlatformNotSupportedException)
+			{
+				// No NTFS access control lists on this host (Mono on Linux): the folder keeps the
+				// file system's own permissions.
+				Log("Access rights cannot be set on this platform; '{0}' keeps its permissions", directory.FullName);
+				return;
+			}
 			string machineName = System.Environment.MachineName.ToUpperInvariant();
 			var users = _GetWindowsUsers();
 

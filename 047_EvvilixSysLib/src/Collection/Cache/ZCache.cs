@@ -328,6 +328,14 @@ namespace Evvilix.Sys.Lib.Collection.Cache
             Insert(key, value, null, NoAbsoluteExpiration, NoSlidingExpiration, ZCacheItemPriority.NotRemovable, null);
         }
 
+        /// <summary>
+        /// Caches the value for the given lifetime from now; a zero lifetime keeps nothing.
+        /// </summary>
+        public void Insert(string key, object value, TimeSpan lifetime)
+        {
+            Insert(key, value, DateTime.Now.Add(lifetime), ZCacheItemPriority.Normal);
+        }
+
         public void Insert(string key, object value, DateTime absoluteExpiration, ZCacheItemPriority priority)
         {
             Insert(key, value, null, absoluteExpiration, NoSlidingExpiration, priority, null);

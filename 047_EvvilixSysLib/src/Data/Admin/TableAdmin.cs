@@ -17,7 +17,12 @@ namespace Evvilix.Sys.Lib.Data.Admin
         Functions = 0x04,
         StoredProcedures = 0x08,
         Database = 0x10,
-        All = Tables | Views | Functions | StoredProcedures | Database
+        All = Tables | Views | Functions | StoredProcedures | Database,
+        UpgradeTables = 0x20,
+        UpgradeSystemData = 0x40,
+        EnsureLatestFunctions = 0x80,
+        EnsureLatestViews = 0x100,
+        EnsureLatestStoredProcedures = 0x200
     }
 
     /// <summary>

@@ -5,7 +5,6 @@ using System.Linq;
 using Evvilix.Sys.Lib.Convert;
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Base.Extensions;
-using Evvilix.eShop.Web.Base.Plugins.Providers.Interfaces;
 
 namespace Evvilix.eShop.Web.Base.Plugins.Providers.Implementations
 {
