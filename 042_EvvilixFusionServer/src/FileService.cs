@@ -874,7 +874,7 @@ namespace Evvilix.Fusion.Server
 											{
 												var fatt = attachment.Content as string;
 												if ( fatt != null && !string.IsNullOrEmpty( fatt ) )
-													item.Write(Encoding.Default.GetBytes(fatt));
+													item.Write(fatt);
 												break;
 											}
 									}

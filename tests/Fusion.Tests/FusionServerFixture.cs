@@ -98,6 +98,7 @@ namespace Fusion.Tests
             {
                 if (!m_server.HasExited) m_server.Kill();
                 Smtp.Dispose();
+                try { Directory.Delete(WorkDir, true); } catch (IOException) { }
             }
         }
     }

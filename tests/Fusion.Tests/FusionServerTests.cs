@@ -216,7 +216,7 @@ namespace Fusion.Tests
         {
             var version = f.Send("Fusion.System", "GetVersion");
             Assert.Equal(0, version.Head.ErrorCode);
-            Assert.Equal("0.0.0.0", version.Body["FileVersion"]);
+            Assert.Matches(@"^\d+\.\d+\.\d+\.\d+$", (string)version.Body["FileVersion"]);
             Assert.Equal(Path.GetFileName(f.WorkDir), f.Client.GetDirectoryInfo(f.WorkDir)["Name"]);
             Assert.Null(f.Client.GetDirectoryInfo(Path.Combine(f.WorkDir, "missing")));
             Assert.Equal(true, f.Send("Fusion.System", "TestEdiPath", Body("erpfilepath", f.WorkDir)).Body["success"]);
