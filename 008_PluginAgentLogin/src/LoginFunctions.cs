@@ -27,10 +27,10 @@ namespace Plugin.AgentLogin {
 		{
 			WebUserDataClass webUser = (WebUserDataClass)mainClass.CreateDataClass("webuser");
 			webUser.bdResetFilterCondition();
-			webUser.bdSetFilterCondition(WebUserFields.CustomerNumber, customerNo);
+			webUser.bdSetFilterCondition(WebUserFields.CustomerNo, customerNo);
 			webUser.bdRequeryFilterCondition();
 			webUser.bdFetchFirst();
-			return String.Format("{0}-{1}-{2}-{3}", Domain.eShopClient.ConnectionConfig.PlainTextPassword, webUser.bdGetString((long)WebUserFields.WebUserNo), webUser.bdGetString((long)WebUserFields.WebUserKey), webUser.bdGetString((long)WebUserFields.WebPassword));
+			return String.Format("{0}-{1}-{2}-{3}", Domain.eShopClient.ConnectionConfig.PlainTextPassword, webUser.bdGetString((long)WebUserFields.WebUserNo), webUser.bdGetString((long)WebUserFields.WebUserKey), webUser.bdGetString((long)WebUserFields.Password));
 		}
 		private static string CreatePermanentPwdForActor(Main mainClass, string actorNo) {
             WebUserDataClass webUser = (WebUserDataClass)mainClass.CreateDataClass("webuser");
@@ -38,7 +38,7 @@ namespace Plugin.AgentLogin {
             webUser.bdSetFilterCondition(WebUserFields.ActorNo, actorNo);
             webUser.bdRequeryFilterCondition();
             webUser.bdFetchFirst();
-            return String.Format("{0}-{1}-{2}-{3}", Domain.eShopClient.ConnectionConfig.PlainTextPassword, webUser.bdGetString((long)WebUserFields.WebUserNo), webUser.bdGetString((long)WebUserFields.WebUserKey), webUser.bdGetString((long)WebUserFields.WebPassword));
+            return String.Format("{0}-{1}-{2}-{3}", Domain.eShopClient.ConnectionConfig.PlainTextPassword, webUser.bdGetString((long)WebUserFields.WebUserNo), webUser.bdGetString((long)WebUserFields.WebUserKey), webUser.bdGetString((long)WebUserFields.Password));
         }
 		public static string CreatePermanentHash(Main mainClass, string customerNo, string actorNo=null)
 		{
@@ -102,18 +102,18 @@ namespace Plugin.AgentLogin {
             cust.bdResetFilterCondition();
             cust.bdSetFilterCondition(WebUserFields.ActorNo, actorno);
             if ((cust.bdRequeryFilterCondition() == ErrorCodes.NoErrors) && (cust.bdFetchFirst() == ErrorCodes.NoErrors)) {
-                string userid = cust.bdGetString((long)WebUserFields.WebUsername);
-                string pwd = cust.bdGetString((long)WebUserFields.WebPassword);
+                string userid = cust.bdGetString((long)WebUserFields.LoginID);
+                string pwd = cust.bdGetString((long)WebUserFields.Password);
                 mainClass.SetAttribute("session", "newsession", true);
                 mainClass.SetAttribute("session", "userid", userid);
                 mainClass.SetAttribute("session", "pwd", pwd);
                 mainClass.SetAttribute("session", "ischaincustomer", true);
                 var seller = mainClass.GetDataClass("session", "seller");
                 if (seller != null) {
-                    HttpContext.Current.Session["SellerWebuserNo"] = seller.bdGetInt((long)WebUserFields.WebUserId);
+                    HttpContext.Current.Session["SellerWebuserNo"] = seller.bdGetInt((long)WebUserFields.WebUserNo);
                 }
                 else {
-                    HttpContext.Current.Session["SellerWebuserNo"] = mainClass.Library.WebUser.bdGetInt((long)WebUserFields.WebUserId);
+                    HttpContext.Current.Session["SellerWebuserNo"] = mainClass.Library.WebUser.bdGetInt((long)WebUserFields.WebUserNo);
                 }
                 if (!String.IsNullOrEmpty(returnUrl))
                 {
@@ -130,20 +130,20 @@ namespace Plugin.AgentLogin {
 		{
 			WebUserDataClass cust = (WebUserDataClass)mainClass.PrepareDataClassForTable("webuser");
 			cust.bdResetFilterCondition();
-			cust.bdSetFilterCondition(WebUserFields.CustomerNumber, custNo);
+			cust.bdSetFilterCondition(WebUserFields.CustomerNo, custNo);
 			if ((cust.bdRequeryFilterCondition() == ErrorCodes.NoErrors) && (cust.bdFetchFirst() == ErrorCodes.NoErrors)) {
-				string userid = cust.bdGetString((long)WebUserFields.WebUsername);
-				string pwd = cust.bdGetString((long)WebUserFields.WebPassword);
+				string userid = cust.bdGetString((long)WebUserFields.LoginID);
+				string pwd = cust.bdGetString((long)WebUserFields.Password);
 				mainClass.SetAttribute("session", "newsession", true);
 				mainClass.SetAttribute("session", "userid", userid);
 				mainClass.SetAttribute("session", "pwd", pwd);
 				mainClass.SetAttribute("session", "ischaincustomer", true);
 				var seller = mainClass.GetDataClass("session", "seller");
                 if (seller != null) {
-                    HttpContext.Current.Session["SellerWebuserNo"] = seller.bdGetInt((long)WebUserFields.WebUserId);
+                    HttpContext.Current.Session["SellerWebuserNo"] = seller.bdGetInt((long)WebUserFields.WebUserNo);
                 }
                 else {
-                    HttpContext.Current.Session["SellerWebuserNo"] = mainClass.Library.WebUser.bdGetInt((long)WebUserFields.WebUserId);
+                    HttpContext.Current.Session["SellerWebuserNo"] = mainClass.Library.WebUser.bdGetInt((long)WebUserFields.WebUserNo);
                 }
                 if (!String.IsNullOrEmpty(returnUrl))
                 {
@@ -174,7 +174,7 @@ namespace Plugin.AgentLogin {
       public static void LoginWithHmac(Main mainClass, string custno, string hmac, string url = "main.aspx")
       {
           BaseDataClass cust = mainClass.CreateDataClass("customer");
-          cust.bdSetFilterCondition(CustomerFields.CustomerNumber, custno);
+          cust.bdSetFilterCondition(CustomerFields.CustomerNo, custno);
           cust.bdRequeryFilterCondition();
           if (cust.bdFetchFirst() != ErrorCodes.NoErrors || cust.Count == 0)
               Domain.Context.Response.Redirect(Domain.GetApplicationPath(String.Format("logout.aspx")));

@@ -29,11 +29,11 @@ namespace Plugin.AgentLogin
             if (int.TryParse($"{HttpContext.Current.Session["SellerWebuserNo"]}", out var webuserNo)) {
                 HttpContext.Current.Session.Remove("SellerWebuserNo");
                 BaseDataClass seller = Domain.MainClass.GetOrCreateSetDataClass("webuser", "session", "seller");
-                seller.bdSetFilterCondition(WebUserFields.WebUserId, webuserNo);
+                seller.bdSetFilterCondition(WebUserFields.WebUserNo, webuserNo);
                 seller.bdRequeryFilterCondition();
                 seller.bdFetchFirst();
                 if (HttpContext.Current.Response.Cookies["Evvilix.eShop.Customer"] != null) {
-                    HttpContext.Current.Response.Cookies["Evvilix.eShop.Customer"].Value = seller.bdGetString((long)WebUserFields.WebUsername);
+                    HttpContext.Current.Response.Cookies["Evvilix.eShop.Customer"].Value = seller.bdGetString((long)WebUserFields.LoginID);
                 }
             }
         }

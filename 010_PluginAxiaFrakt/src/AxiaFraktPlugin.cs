@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Evvilix.eShop.Lib.Plugins;
 using Evvilix.eShop.Web.Base.Plugins;
 using Evvilix.eShop.Web.Base.Services;
 using Evvilix.Sys.Lib.Convert;
@@ -14,6 +13,9 @@ namespace Plugin.AxiaFrakt
     {
         public const string ModuleName = "AXIAFRAKT";
         public const string ApiKeyPropertyName = "ApiKey";
+        /// <summary>Module property with the address of the freight service (the public service when not set).</summary>
+        public const string ServiceUrlPropertyName = "ServiceUrl";
+        public const string DefaultServiceUrl = "https://axiafrakt.axia.no/wsaxiafrakt/AxiafraktPublic.asmx";
         readonly Func<IPluginInstaller> installer;
 
         public AxiaFraktPlugin(Func<IPluginInstaller> installer) => 

@@ -1,7 +1,7 @@
 using System;
 using Plugin.AxiaFrakt.AxiaFrakt;
 using System.ServiceModel;
-using Evvilix.eShop.Web.Base.Domain;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.Sys.Lib.Log;
 
 namespace Plugin.AxiaFrakt
@@ -35,8 +35,9 @@ namespace Plugin.AxiaFrakt
                 // If the AXIAFRAKT module is not configured, module is null and the catch below
                 // reports the error.
                 var module = Configuration.Modules[AxiaFraktPlugin.ModuleName] as Evvilix.eShop.Lib.Configuration.Module;
-                var binding = new BasicHttpsBinding();
-                var endpoint = new EndpointAddress("https://axiafrakt.axia.no/wsaxiafrakt/AxiafraktPublic.asmx");
+                var url = module.GetProperty(AxiaFraktPlugin.ServiceUrlPropertyName, AxiaFraktPlugin.DefaultServiceUrl);
+                var binding = url.StartsWith("https:", StringComparison.OrdinalIgnoreCase) ? new BasicHttpsBinding() : (System.ServiceModel.Channels.Binding)new BasicHttpBinding();
+                var endpoint = new EndpointAddress(url);
                 using (var service = new AxiafraktPublicSoapClient(binding, endpoint))
                 {
                     var r = service.getConsignments(new ConsignmentsRequest

@@ -17,7 +17,6 @@ using Evvilix.Sys.Lib.Convert;
 using Evvilix.eShop.Lib;
 using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.EvvilixEnums;
 using Evvilix.Sys.Lib.Collection;
 using Evvilix.eShop.Web.Config;
 
@@ -108,7 +107,7 @@ namespace Plugin.Clerk
                         // Earlier filters on a reused data set are cleared so only the recommended
                         // article numbers match.
                         setDataClass.bdResetFilterCondition();
-                        setDataClass.bdSetFilterCondition(ArticleFields.ArtNo, json.result);
+                        setDataClass.bdSetFilterCondition(ArticleFields.ArticleNo, json.result);
                         setDataClass.SetProperty("IgnoreGroups", "true");
 
                         setDataClass.InitPageControl();
@@ -305,7 +304,7 @@ namespace Plugin.Clerk
         /// </summary>
         private static HashSet<string> GetCartArticles()
         {
-            var cart = new ShoppingCartLogic() { MainClass = MainClass }.GetCart(CartTypes.Normal);
+            var cart = new ShoppingCartLogic() { MainClass = MainClass }.GetCart(CartTypes.ShoppingCart);
             var cartArticles = new HashSet<string>();
 
             foreach (BaseDataClass article in cart)

@@ -2,18 +2,14 @@ using System;
 using System.Text.RegularExpressions;
 
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
 using Evvilix.eShop.Web.Base.Plugins;
-using Evvilix.eShop.Web.Base.Repository;
 using Evvilix.eShop.Web.Base.Plugins.Events;
 using Module = Evvilix.eShop.Lib.Configuration.Module;
 using Evvilix.eShop.Lib;
-using Evvilix.Sys.Lib.Client.DBFactory;
 using Evvilix.Sys.Lib.Log;
 using RestSharp;
 using RestSharp.Serializers.NewtonsoftJson;
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.Sys.Lib.Client.Security;
 using RestSharp.Authenticators;
 using Newtonsoft.Json.Linq;
 using Evvilix.eShop.Web.Base.Services;
@@ -44,7 +40,7 @@ namespace Plugin.CreditSafe
             if (otherCompany.bdRequeryFilterCondition() == ErrorCodes.SUCCESS && otherCompany.bdFetchFirst() == ErrorCodes.SUCCESS && otherCompany["CompanyNo"] as string == orgNumber)
             {
                 // We have another company with same company number (Orgnummer)
-                newUser.SetFieldError(WebUserFields.CompanyNo, ErrorHandling.DUPLICATED);
+                newUser.SetFieldError(WebUserFields.CompanyNo, (int)FieldErrorCodes.AlreadyExist);
                 return;
             }
 
@@ -60,7 +56,7 @@ namespace Plugin.CreditSafe
             // number field.
             if (company == null)
             {
-                newUser.SetFieldError(WebUserFields.CompanyNo, ErrorHandling.INPUT);
+                newUser.SetFieldError(WebUserFields.CompanyNo, (int)FieldErrorCodes.InputFormat);
                 return;
             }
 
@@ -92,7 +88,7 @@ namespace Plugin.CreditSafe
                         "CrEval" : Module.GetProperty<string>("creditEvalField");
 
                     var user = Domain.MainClass.CreateDataClass("webuser");
-                    user.bdSetFilterCondition(WebUserFields.WEB_USER_ID, evvilixEvent.NewUser.bdGetString((int)WebUserFields.WEB_USER_ID));
+                    user.bdSetFilterCondition(WebUserFields.WebUserNo, evvilixEvent.NewUser.bdGetString((int)WebUserFields.WebUserNo));
                     user.bdRequeryFilterCondition();
                     user.bdFetchFirst();
                     try
@@ -119,7 +115,7 @@ namespace Plugin.CreditSafe
                         var company = FindCompany(client, companyNumber);
                         if (company == null)
                         {
-                            user.SetFieldError(WebUserFields.CompanyNo, ErrorHandling.INPUT); // 99
+                            user.SetFieldError(WebUserFields.CompanyNo, (int)FieldErrorCodes.InputFormat);
                             return;
                         }
 

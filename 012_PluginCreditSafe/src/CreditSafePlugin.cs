@@ -1,12 +1,8 @@
 using System;
 using System.Threading.Tasks;
-using Evvilix.Sys.Lib.Client.Protocol.REST.Lib;
 using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.Base.Plugins;
 using Evvilix.eShop.Web.Base.Plugins.Events;
-using Evvilix.Sys.Lib.Client.DBFactory;
-using Domain = Evvilix.eShop.Web.Base.Domain.MainClass;
-using Evvilix.eShop.Web.Base.Repository;
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Lib;
 using Evvilix.eShop.Web.Base.Services;

@@ -252,8 +252,8 @@ namespace Plugin.GoogleMerchantFeed
 
         private static string _GetErpService(eShopConfiguration configuration, string internalServiceName)
         {
-            // Drops the first five characters of the client type name to form the service prefix.
-            string serviceInterface = configuration.GeneralConfiguration.ClientType.ToString().Substring(5);
+            // Drops the "Galbemex" prefix (8 characters) of the client type name to form the service prefix.
+            string serviceInterface = configuration.GeneralConfiguration.ClientType.ToString().Substring(8);
             return $"{serviceInterface}.{internalServiceName}";
         }
 
@@ -264,7 +264,7 @@ namespace Plugin.GoogleMerchantFeed
                 IMessageBody bodyToSend = new MessageBody();
                 bodyToSend["PriceList"] = input;
                 bodyToSend["ServiceUrl"] = configuration?.BusinessIntegration?.ServiceUrl;
-                bodyToSend["Method"] = PriceCalculationMethod.Classic;
+                bodyToSend["Method"] = PriceCalculationMethod.Standard;
                 // Timeout is 600000 ms, which is ten minutes. Returns null when there is no
                 // response or the body holds no price list; callers above then throw and are
                 // caught.
@@ -291,9 +291,9 @@ namespace Plugin.GoogleMerchantFeed
             if (articles != null && articles.Rows.Count > 0)
             {
                 // These two flags are computed but not read in this method.
-                var includeUpdateFromModularDB = configuration.GeneralConfiguration.ClientType == ErpClientType.Modular && articles.Columns.Contains("ChDt");
+                var includeUpdateFromModularDB = configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness && articles.Columns.Contains("ChDt");
 
-                var includeUpdateFromXplusoneDB = configuration.GeneralConfiguration.ClientType == ErpClientType.XplusOne && articles.Columns.Contains("LastUpdate");
+                var includeUpdateFromXplusoneDB = configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal && articles.Columns.Contains("LastUpdate");
 
                 var x1PrGroups = configuration.ProductGroup.GetAllProductGroupItems();
 
@@ -313,7 +313,7 @@ namespace Plugin.GoogleMerchantFeed
 
                     // When several category columns match, the deepest level wins. Disabled or
                     // unnamed groups are skipped.
-                    if(configuration.GeneralConfiguration.ClientType == ErpClientType.Modular)
+                    if(configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
                     {
                         // get lowest level group
                         targetGroup = x1PrGroups.Where(x => x.Enabled && !string.IsNullOrEmpty(x.Name))
@@ -449,7 +449,7 @@ namespace Plugin.GoogleMerchantFeed
                     body["LanguageCode"] = culture;
 
                 var clientType = Domain.Resolve<eShopConfiguration>().GeneralConfiguration.ClientType;
-                if (clientType == ErpClientType.Modular)
+                if (clientType == ErpClientType.GalbemexBusiness)
                     return ExecuteDataRequest(body, "Business.Article", "GetArticles", 120000);
 
                 return ExecuteDataRequest(body, "Global.Article", "GetArticles", 120000);

@@ -46,7 +46,7 @@ namespace Plugin.GoogleMerchantFeed
                     module.SetProperty("CustomerNo", module.GetProperty("CustomerNo", 0));
                     module.SetProperty("StockField", module.GetProperty<string>("StockField"));
                     module.SetProperty("GtinField", module.GetProperty<string>("GtinField",
-                        Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.XplusOne ? "EANNo" : "EanItmNo"));
+                        Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal ? "EANNo" : "EanItmNo"));
                     module.SetProperty("BrandField", module.GetProperty<string>("BrandField"));
                     module.SetProperty("MpnField", module.GetProperty<string>("MpnField"));
                     module.SetProperty("IncludeShipping", module.GetProperty<bool>("IncludeShipping"));

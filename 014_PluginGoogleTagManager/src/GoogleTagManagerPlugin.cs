@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Evvilix.eShop.Lib.Extensions;
 using Evvilix.eShop.Web.Base.Plugins;
 using Evvilix.eShop.Web.Base.Services;
 

@@ -1,5 +1,4 @@
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Lib.Extensions;
 using Evvilix.eShop.Web.Base.Plugins;
 using Evvilix.eShop.Web.Base.Plugins.Events;
 using Evvilix.eShop.Web.Base.Services;
@@ -78,7 +77,7 @@ namespace Plugin.GoogleTagManager
 
             var products = dataLayer.ecommerce.purchase.products;
 
-            foreach (var item in evvilixEvent.EvvilixOrder.EvvilixOrderLine)
+            foreach (EvvilixOrderLineDataClass item in ((EvvilixOrderDataClass)evvilixEvent.EvvilixOrder).EvvilixOrderLine)
             {
                 products.Add(new Product
                 {

@@ -14,11 +14,11 @@ using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.Base.Extensions;
 using Evvilix.eShop.Web.Base.Plugins;
 using Evvilix.eShop.Web.Base.Services;
-using Evvilix.eShop.Web.Base.Types;
 using Evvilix.eShop.Web.Config;
 using Evvilix.Sys.Lib.Collection;
 using Evvilix.Sys.Lib.Convert;
 using Evvilix.Sys.Lib.Log;
+using Image = Evvilix.eShop.Lib.Configuration.Image;
 
 
 namespace Plugin.ImageUpload
@@ -175,7 +175,7 @@ namespace Plugin.ImageUpload
                 }
             }
 
-            if (eConfig.GeneralConfiguration.ClientType == ErpClientType.Gammal)
+            if (eConfig.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
             {
                 string source = null;
                 string pictureFile = ErpServerCommon.GetArticleValue("PictNo", config.ArticleNo) as string;

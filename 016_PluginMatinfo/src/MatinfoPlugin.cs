@@ -14,6 +14,11 @@ namespace Plugin.Matinfo
 
         public const string ApiKeyPropertyName = "api_key";
 
+        /// <summary>Module property with the service's base address (the public service when not set).</summary>
+        public const string ApiUrlPropertyName = "api_url";
+
+        public const string DefaultApiUrl = "https://api.matinfo.no/v2/";
+
         private readonly Func<IPluginInstaller> installer;
 
         public MatinfoPlugin(Func<IPluginInstaller> installer)

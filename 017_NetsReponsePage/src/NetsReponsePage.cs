@@ -6,10 +6,8 @@ using Galbemex.Payment.Terminal.No.Bbs.Service;
 using Galbemex.Payment.Terminal.Psp.Bbs;
 using Evvilix.eShop.Lib;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
 using Evvilix.eShop.Web.Config;
 using Evvilix.eShop.Web.eShop.Pages;
-using Evvilix.eShop.Web.Tools;
 using Evvilix.Sys.Lib.Log;
 using Newtonsoft.Json.Linq;
 
@@ -38,7 +36,7 @@ namespace NetsReponsePage
 
 				try
 				{
-					MainClass.SetCulture(Site.DefaultCulture);
+					MainClass.SetCulture(Domain.Site.DefaultCulture);
 				}
 				catch(Exception) { }
 				// Need to get authenticated user to get pricelist etc...
@@ -54,7 +52,7 @@ namespace NetsReponsePage
 					var webuser = MainClass.CreateDataClass("webuser");
 					// Field 2303 of the order selects the web user; a null order throws here and
 					// ends in the catch below.
-					webuser.bdSetFilterCondition(WebUserFields.WebuserNum, evvilixOrder.bdGetInt(2303));
+					webuser.bdSetFilterCondition(WebUserFields.WebuserNo, evvilixOrder.bdGetInt(2303));
 
 					if (webuser.bdRequeryFilterCondition() != ErrorCodes.Ok || webuser.bdFetchFirst() != ErrorCodes.Ok)
 					{
@@ -72,7 +70,7 @@ namespace NetsReponsePage
 					{
 						context.SelectTerminalPaymentMethod(evvilixOrder.bdGetInt(2363));
 
-						var webservice = Psp.Bbs.Common.GetWebService(context);
+						var webservice = Common.GetWebService(context);
 						var merchantId = context.TerminalPaymentMethodDetails.MerchantId;
 						var merchantSecret = context.TerminalPaymentMethodDetails.MerchantSecret;
 
@@ -186,7 +184,7 @@ namespace NetsReponsePage
 		private EvvilixOrderDataClass LoadEvvilixOrder(string transactionId)
 		{
 			EvvilixOrderDataClass dclass = MainClass.CreateDataClass("zpiderorder") as EvvilixOrderDataClass;
-			dclass.bdSetFilterCondition(EvvilixOrderFields.ComputopInvoiceNo, transactionId);
+			dclass.bdSetFilterCondition(EvvilixOrderFields.CreditCardTransactionId, transactionId);
 			// This first requery's result is unused; the condition below runs the query again.
 			dclass.bdRequeryFilterCondition();
 			if (dclass.bdRequeryFilterCondition() == ErrorCodes.Ok && dclass.bdFetchFirst() == ErrorCodes.Ok)

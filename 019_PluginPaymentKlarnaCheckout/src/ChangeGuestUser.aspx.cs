@@ -22,7 +22,7 @@ namespace Plugin.Payment.KlarnaCheckout
 				}
 				// Save cart values
 				var securityToken = MainClass.SecurityToken;
-				var shoppingCart = (ShoppingCartDataClass)new ShoppingCartLogic { MainClass = MainClass }.GetCart(CartTypes.Shopping);
+				var shoppingCart = (ShoppingCartDataClass)new ShoppingCartLogic { MainClass = MainClass }.GetCart(CartTypes.ShoppingCart);
 				// The cart is stored as XML in the transferable attributes so that its contents
 				// outlive disposing the current Main instance.
 				MainClass.Library.TransferableAttributes["ShoppingCart"] = shoppingCart.GetCartXml();
@@ -47,14 +47,14 @@ namespace Plugin.Payment.KlarnaCheckout
 					MainClass.SetCulture(MainClass.Library.CurrentCulture);
 					// Restore cart values
 					var shopping = new ShoppingCartLogic { MainClass = MainClass };
-					var shoppingCartNew = ((ShoppingCartDataClass)shopping.GetCart(CartTypes.Shopping));
+					var shoppingCartNew = ((ShoppingCartDataClass)shopping.GetCart(CartTypes.ShoppingCart));
 					Response.Write(MainClass.Library.TransferableAttributes["ShoppingCart"]);
 					// An empty or missing saved cart leaves the new guest's cart as it is, with no
 					// recalculation.
 					if (!string.IsNullOrEmpty(MainClass.Library.TransferableAttributes["ShoppingCart"]))
 					{
 						shoppingCartNew.SetCartXml(MainClass.Library.TransferableAttributes["ShoppingCart"]);
-						shopping.RecalculateCart(CartTypes.Shopping);
+						shopping.RecalculateCart(CartTypes.ShoppingCart);
 					}
 					// The attributes are cleared only after the cart is restored; clearing earlier
 					// would lose the saved cart XML.

@@ -5,13 +5,11 @@ using System.Reflection;
 using System.Web;
 using Evvilix.eShop.Lib;
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Lib.Ext;
 using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.Base.Extensions;
 using Evvilix.eShop.Web.Base.Plugins.Providers;
 using Evvilix.eShop.Web.Config;
 using Evvilix.eShop.Web.eShop.Pages;
-using Evvilix.eShop.Web.eShop.Providers;
 using Klarna.Rest.Core.Communication;
 using Evvilix.Sys.Lib.Convert;
 using Newtonsoft.Json;
@@ -87,13 +85,13 @@ namespace Plugin.Payment.KlarnaCheckout
         {
             if (Request.HttpMethod.Equals("POST", StringComparison.OrdinalIgnoreCase))
             {
-                ShoppingCartLogic.PostCart(CartTypes.Shopping);
+                ShoppingCartLogic.PostCart(CartTypes.ShoppingCart);
             }
 
             MainClass.SetAttribute("page", "title", "Kasse");
 
-            ShoppingCartLogic.RecalculateCart(CartTypes.Shopping);
-            var cart = ShoppingCartLogic.GetCart(CartTypes.Shopping);
+            ShoppingCartLogic.RecalculateCart(CartTypes.ShoppingCart);
+            var cart = ShoppingCartLogic.GetCart(CartTypes.ShoppingCart);
             // An empty cart clears the stored checkout id, so the next visit starts a new order
             // instead of updating a stale one.
             if (cart.bdGetInt(1124) == 0)
@@ -124,8 +122,8 @@ namespace Plugin.Payment.KlarnaCheckout
         {
             Klarna.Rest.Core.Model.CheckoutOrder order = null;
 
-            ShoppingCartLogic.RecalculateCart(CartTypes.Shopping);
-            var cart = ShoppingCartLogic.GetCart(CartTypes.Shopping);
+            ShoppingCartLogic.RecalculateCart(CartTypes.ShoppingCart);
+            var cart = ShoppingCartLogic.GetCart(CartTypes.ShoppingCart);
             cart.bdFetchFirst();
 
             // Currency comes from the cart first; the configured currency is used only when the
@@ -374,7 +372,7 @@ namespace Plugin.Payment.KlarnaCheckout
                 // configured ERP customer number, default "0", unless UseGuestCustomer is on.
                 order.MerchantData = JsonConvert.SerializeObject(new Dictionary<string, object> { { "Label", cart.bdGetString(CV.CRT_AgreementText) }, { "CustomerNo", !library.IsGuest || config.GetProperty<bool>("UseGuestCustomer", false) ? library.WebUser.bdGetString(Model.USR_ARA_ArticleNo) : config.GetProperty<string>("ErpCustomerNo", "0") } });
 
-                var shippingOptions = CreateShippingOptions(cart);
+                var shippingOptions = CreateShippingOptions((ShoppingCartDataClass)cart);
                 if (shippingOptions.Count > 0)
                 {
                     order.ShippingOptions = shippingOptions;
@@ -514,7 +512,7 @@ namespace Plugin.Payment.KlarnaCheckout
                         {
                             // An agreed ERP price for the freight product overrides the configured
                             // prices. A failed lookup keeps the configured ones.
-                            var agreed = ErpServerCommon.GetAgreedPrice(freight.ProductNo, 1m);
+                            var agreed = ErpServerCommon.GetAgreedPrice(freight.ProductNo, 1m, false);
                             if (agreed != null)
                             {
                                 customerPrice = agreed.CustomerPrice;
@@ -632,7 +630,7 @@ namespace Plugin.Payment.KlarnaCheckout
                 TotalTaxAmount = totalVat,
                 TotalDiscountAmount = 0,
                 ImageUrl = Request.Url.Scheme + "://" + Request.Url.Host + Domain.GetApplicationPath("/ErpImages/fff/500/" + imageNo),
-                ProductUrl = Request.Url.Scheme + "://" + Request.Url.Host + Domain.Resolve<IUrlProvider>().GetUri(productUrl, imageNo),
+                ProductUrl = Request.Url.Scheme + "://" + Request.Url.Host + Domain.Resolve<IUrlProvider>().GetUri(productUrl, imageNo, 0, "product"),
                 ProductIdentifiers = new Klarna.Rest.Core.Model.ProductIdentifiers
                 {
                     GlobalTradeItemNumber = line[gtinField] as string,

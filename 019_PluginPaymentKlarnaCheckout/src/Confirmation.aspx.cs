@@ -8,7 +8,6 @@ using Evvilix.eShop.Web.Config;
 using Evvilix.eShop.Web.Base.Plugins;
 using Evvilix.eShop.Web.Base.Plugins.Events;
 using Klarna.Rest.Core.Model;
-using Evvilix.eShop.Web.Base.Plugins.Payment.Terminal.Base;
 using Klarna.Rest.Core;
 
 namespace Plugin.Payment.KlarnaCheckout
@@ -21,7 +20,7 @@ namespace Plugin.Payment.KlarnaCheckout
         {
 
             var config = Request["config"];
-            var klarna = KlarnaHelper.GetKlarnaClient(config)?.Item1;
+            var klarna = KlarnaHelper.GetKlarnaClient(config).Item1;
             var order = klarna.Checkout.GetOrder(Request.QueryString["klarna_order_id"]).Result;
             Snippet = order.HtmlSnippet;
 

@@ -94,57 +94,57 @@ namespace Plugin.Payment.KlarnaCheckout
                     var webUser = GetWebUser(billingAddress, customerNo, module);
                     if (webUser == null) throw new Exception("WebUser is null");
 
-                    Logging.LogInfo("WebUser has id {0}", webUser.bdGetInt((int)WebUserFields.IntWebUserNo));
+                    Logging.LogInfo("WebUser has id {0}", webUser.bdGetInt((int)WebUserFields.WebuserNo));
 
                     // Clears the session order and order lines, then creates and saves an empty
                     // order in Shopping state. The order needs an OrderNo before any lines can
                     // reference it.
-                    var evvilixOrder = PrepareEvvilixOrderForState(EvvilixOrderState.Shopping, webUser.bdGetInt((int)WebUserFields.IntWebUserNo));
+                    var evvilixOrder = PrepareEvvilixOrderForState(EvvilixOrderState.ShoppingCart, webUser.bdGetInt((int)WebUserFields.WebuserNo));
                     if (evvilixOrder == null)
                     {
                         Logging.LogError(Severity.Error, "EvvilixOrder = null");
                         return;
                     }
 
-                    evvilixOrder.bdSetValue((int)OrderFields.WebUserNo, webUser.bdGetInt((int)WebUserFields.IntWebUserNo));
-                    evvilixOrder.bdSetValue((int)OrderFields.OrderStateNo, (int)EvvilixOrderState.Shopping);
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.WebUserNo, webUser.bdGetInt((int)WebUserFields.WebuserNo));
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderState, (int)EvvilixOrderState.ShoppingCart);
 
                     // Uses the shipping name, not the billing name, for the invoice contact, the
                     // delivery contact and the mail recipient's display name.
                     var contactName = shippingAddress.GivenName + " " + shippingAddress.FamilyName;
-                    evvilixOrder.bdSetValue((int)OrderFields.OrderTypeCode, merchantData?.Value<string>("Label"));
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.Label, merchantData?.Value<string>("Label"));
 
                     // For a company purchase, the organization goes in InvoiceName1 and the person
                     // goes in InvoiceContactName. For a private purchase, the person's name goes
                     // in InvoiceName1.
                     if (!string.IsNullOrEmpty(billingAddress?.OrganizationName))
                     {
-                        evvilixOrder.bdSetValue((int)OrderFields.InvoiceName1, billingAddress?.OrganizationName);
-                        evvilixOrder.bdSetValue((int)OrderFields.CorporateIDNo, klarnaOrder.CheckoutCustomer?.OrganizationRegistrationId);
-                        evvilixOrder.bdSetValue((int)OrderFields.InvoiceContactName, contactName);
+                        evvilixOrder.bdSetValue((int)EvvilixOrderFields.InvoiceName, billingAddress?.OrganizationName);
+                        evvilixOrder.bdSetValue((int)EvvilixOrderFields.CorporateIDNo, klarnaOrder.CheckoutCustomer?.OrganizationRegistrationId);
+                        evvilixOrder.bdSetValue((int)EvvilixOrderFields.InvoiceAddressee, contactName);
                     }
                     else
                     {
-                        evvilixOrder.bdSetValue((int)OrderFields.InvoiceName1, contactName);
+                        evvilixOrder.bdSetValue((int)EvvilixOrderFields.InvoiceName, contactName);
                     }
 
                     // A positive ErpCustomerNo on the module books every order on that single ERP
                     // customer. Otherwise the order goes to the web user's own user number.
                     if (module.GetProperty<int>("ErpCustomerNo", 0) > 0)
                     {
-                        evvilixOrder.bdSetValue((int)OrderFields.CustomerNo, module.GetProperty<int>("ErpCustomerNo", 0));
+                        evvilixOrder.bdSetValue((int)EvvilixOrderFields.ErpCustomerNo, module.GetProperty<int>("ErpCustomerNo", 0));
                     }
                     else
                     {
-                        evvilixOrder.bdSetValue((int)OrderFields.CustomerNo, webUser.bdGetInt((int)WebUserFields.IntUserNo));
+                        evvilixOrder.bdSetValue((int)EvvilixOrderFields.ErpCustomerNo, webUser.bdGetInt((int)WebUserFields.CustomerNo));
                     }
 
-                    evvilixOrder.bdSetValue((int)OrderFields.CurrencyIso, klarnaOrder.PurchaseCurrency);
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.Currency, klarnaOrder.PurchaseCurrency);
 
                     SetInvoiceAddressInfo(evvilixOrder, billingAddress, contactName);
                     SetDeliveryAddress(evvilixOrder, contactName, shippingAddress);
 
-                    evvilixOrder.bdSetValue((int)OrderFields.UserDef1, "KLARNACHECKOUT");
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.Free1, "KLARNACHECKOUT");
 
                     // The ERP fields differ per client type. The provider order id is stored in
                     // both a configurable field (default "Inf6") and OrderExternalNo, so the ERP
@@ -152,7 +152,7 @@ namespace Plugin.Payment.KlarnaCheckout
                     if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.Dynsaft4)
                     {
                         evvilixOrder.bdPostValue(module.GetProperty<string>("OrderIdField", "Inf6"), klarnaOrder.OrderId, string.Empty);
-                        evvilixOrder.bdSetValue((int)OrderFields.OrderExternalNo, klarnaOrder.OrderId);
+                        evvilixOrder.bdSetValue((int)EvvilixOrderFields.CreditCardTransactionId, klarnaOrder.OrderId);
 
                         // OrdTp is posted only when the module's value differs from the
                         // integration default. A module value of 0 that differs from the default
@@ -166,7 +166,7 @@ namespace Plugin.Payment.KlarnaCheckout
                     }
                     else if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.Crm4)
                     {
-                        evvilixOrder.bdSetValue((int)OrderFields.OrderExternalNo, klarnaOrder.OrderId);
+                        evvilixOrder.bdSetValue((int)EvvilixOrderFields.CreditCardTransactionId, klarnaOrder.OrderId);
                         evvilixOrder.bdPostValue("NoAutoAdditionsAndDiscountsYesNo", "1", string.Empty);
                         evvilixOrder.bdPostValue("CustomerName", klarnaOrder.BillingCheckoutAddress?.OrganizationName ?? contactName, string.Empty);
                     }
@@ -187,7 +187,7 @@ namespace Plugin.Payment.KlarnaCheckout
                     // Falls back to the site's default culture when the library has no current
                     // culture. If neither maps to a language, LanguageCode is set to null.
                     var languageCode = Domain.LanguageMappings.FindByLanguageIsoCode(Domain.MainClass?.Library?.CurrentCulture ?? Domain.Site?.DefaultCulture)?.LanguageCode;
-                    evvilixOrder.bdSetValue((int)OrderFields.LanguageCode, languageCode);
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.LanguageCode, languageCode);
 
                     // The order-info page's enabled "xml" attributes come first, then the module's
                     // own. For a key posted by both, the later post comes from the module.
@@ -243,7 +243,7 @@ namespace Plugin.Payment.KlarnaCheckout
                             {
                                 if (string.Equals(item.ProductNo, freight.Id, StringComparison.OrdinalIgnoreCase))
                                 {
-                                    evvilixOrder.bdSetValue((int)OrderFields.DeliveryMethod, item.DeliveryMethod);
+                                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryMethod, item.DeliveryMethod);
                                     break;
                                 }
                             }
@@ -257,7 +257,7 @@ namespace Plugin.Payment.KlarnaCheckout
                         {
                             if (string.Equals(item.ProductNo, freight.Id, StringComparison.OrdinalIgnoreCase))
                             {
-                                evvilixOrder.bdSetValue((int)OrderFields.DeliveryMethod, item.DeliveryMethod);
+                                evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryMethod, item.DeliveryMethod);
                                 break;
                             }
                         }
@@ -282,7 +282,7 @@ namespace Plugin.Payment.KlarnaCheckout
                         {
                             // chabge paymentmethod
                             evvilixOrder.bdPostValue("PaymentTypeNo", "43", string.Empty);
-                            evvilixOrder.bdSetValue((int)OrderFields.OrderUserIntField1, paymentMethod.Id);
+                            evvilixOrder.bdSetValue((int)EvvilixOrderFields.PaymentMethod, paymentMethod.Id);
                             evvilixOrder.bdSaveRecord();
 
                             // The order page that handles the terminal reads the order from
@@ -328,12 +328,12 @@ namespace Plugin.Payment.KlarnaCheckout
                         if (status == ErrorCodes.OK)
                         {
                             // Regjustrer webordernummeret på ordren i Klarna slik at ordren kan slåes opp i Klarnas administrasjonsportal
-                            evvilixOrder.bdSetValue((int)OrderFields.WebOrderNo, evvilixOrderNo);
+                            evvilixOrder.bdSetValue((int)EvvilixOrderFields.ErpOrderNo, evvilixOrderNo);
 
                             // Marking the order Settled and saving it happens before the provider
                             // calls, so a failing acknowledge does not leave the order in Shopping
                             // state.
-                            evvilixOrder.bdSetValue((int)OrderFields.OrderStateNo, (int)EvvilixOrderState.Settled);
+                            evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderState, (int)EvvilixOrderState.Sent);
                             evvilixOrder.bdSaveRecord();
 
                             // Acknowledging tells the provider the order was received. A non-OK
@@ -344,8 +344,8 @@ namespace Plugin.Payment.KlarnaCheckout
                             // OrderNo. Reference2 is always the shop OrderNo.
                             klarnaClient.OrderManagement.UpdateMerchantReferences(klarnaOrder.OrderId, new OrderManagementMerchantReferences()
                             {
-                                MerchantReference1 = evvilixOrderNo?.ToString() ?? evvilixOrder.bdGetString((int)OrderFields.OrderNo),
-                                MerchantReference2 = evvilixOrder.bdGetString((int)OrderFields.OrderNo)
+                                MerchantReference1 = evvilixOrderNo?.ToString() ?? evvilixOrder.bdGetString((int)EvvilixOrderFields.EvvilixOrderNo),
+                                MerchantReference2 = evvilixOrder.bdGetString((int)EvvilixOrderFields.EvvilixOrderNo)
                             }).Wait();
 
                             // Mail failures are caught and logged inside SendEmailForOrder, so
@@ -402,35 +402,35 @@ namespace Plugin.Payment.KlarnaCheckout
         /// </summary>
         private static void SetInvoiceAddressInfo(EvvilixOrderDataClass evvilixOrder, CheckoutAddressInfo billingAddress, string contactName)
         {
-            evvilixOrder.bdSetValue((int)OrderFields.InvoiceCountry, billingAddress.Country);
-            evvilixOrder.bdSetValue((int)OrderFields.InvoiceTelephoneNo, billingAddress.Phone);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.InvoiceCountry, billingAddress.Country);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.InvoicePhone, billingAddress.Phone);
 
             if (!string.IsNullOrEmpty(billingAddress.Email))
             {
-                evvilixOrder.bdSetValue((int)OrderFields.EmailMultiple, billingAddress.Email);
-                evvilixOrder.bdSetValue((int)OrderFields.InvoiceEmail, billingAddress.Email);
+                evvilixOrder.bdSetValue((int)EvvilixOrderFields.Email, billingAddress.Email);
+                evvilixOrder.bdSetValue((int)EvvilixOrderFields.InvoiceEmail, billingAddress.Email);
             }
 
-            evvilixOrder.bdSetValue((int)OrderFields.InvoiceAddress1, billingAddress.StreetAddress);
-            evvilixOrder.bdSetValue((int)OrderFields.InvoiceAddress2, billingAddress.StreetAddress2);
-            evvilixOrder.bdSetValue((int)OrderFields.InvoicePostNo, billingAddress.PostalCode);
-            evvilixOrder.bdSetValue((int)OrderFields.InvoicePostPlace, billingAddress.City);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.InvoiceAddress1, billingAddress.StreetAddress);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.InvoiceAddress2, billingAddress.StreetAddress2);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.InvoiceZipCode, billingAddress.PostalCode);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.InvoiceCity, billingAddress.City);
 
             if (!string.IsNullOrEmpty(billingAddress?.OrganizationName))
             {
-                evvilixOrder.bdSetValue((int)OrderFields.ContactPerson, billingAddress?.OrganizationName);
+                evvilixOrder.bdSetValue((int)EvvilixOrderFields.ContactName, billingAddress?.OrganizationName);
             }
             else
             {
-                evvilixOrder.bdSetValue((int)OrderFields.ContactPerson, contactName);
+                evvilixOrder.bdSetValue((int)EvvilixOrderFields.ContactName, contactName);
             }
 
-            evvilixOrder.bdSetValue((int)OrderFields.CustomerAddress1, billingAddress.StreetAddress);
-            evvilixOrder.bdSetValue((int)OrderFields.CustomerAddress2, billingAddress.StreetAddress2);
-            evvilixOrder.bdSetValue((int)OrderFields.CustomerPostNo, billingAddress.PostalCode);
-            evvilixOrder.bdSetValue((int)OrderFields.CustomerPostPlace, billingAddress.City);
-            evvilixOrder.bdSetValue((int)OrderFields.CustomerCountry, billingAddress.Country);
-            evvilixOrder.bdSetValue((int)OrderFields.CustomerTelephoneNo, billingAddress.Phone);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.Address1, billingAddress.StreetAddress);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.Address2, billingAddress.StreetAddress2);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.ZipCode, billingAddress.PostalCode);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.City, billingAddress.City);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.Country, billingAddress.Country);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.Phone, billingAddress.Phone);
         }
 
         /// <summary>
@@ -441,23 +441,23 @@ namespace Plugin.Payment.KlarnaCheckout
         {
             if (!string.IsNullOrEmpty(shippingAddress.OrganizationName))
             {
-                evvilixOrder.bdSetValue((int)OrderFields.DeliveryContactName, shippingAddress.OrganizationName);
+                evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryName, shippingAddress.OrganizationName);
             }
             else
             {
-                evvilixOrder.bdSetValue((int)OrderFields.DeliveryContactName, contactName);
+                evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryName, contactName);
             }
 
-            evvilixOrder.bdSetValue((int)OrderFields.DeliveryAddress1, shippingAddress.StreetAddress);
-            evvilixOrder.bdSetValue((int)OrderFields.DeliveryAddress2, shippingAddress.StreetAddress2);
-            evvilixOrder.bdSetValue((int)OrderFields.DeliveryPostNo, shippingAddress.PostalCode);
-            evvilixOrder.bdSetValue((int)OrderFields.DeliveryPostPlace, shippingAddress.City);
-            evvilixOrder.bdSetValue((int)OrderFields.DeliveryCountry, shippingAddress.Country);
-            evvilixOrder.bdSetValue((int)OrderFields.DeliveryTelephoneNo, shippingAddress.Phone);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryAddress1, shippingAddress.StreetAddress);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryAddress2, shippingAddress.StreetAddress2);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryZipCode, shippingAddress.PostalCode);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryCity, shippingAddress.City);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryCountry, shippingAddress.Country);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryPhone, shippingAddress.Phone);
 
             if (!string.IsNullOrEmpty(shippingAddress.Email))
             {
-                evvilixOrder.bdSetValue((int)OrderFields.DeliveryContactEmail, shippingAddress.Email);
+                evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryEmail, shippingAddress.Email);
             }
         }
 
@@ -469,16 +469,16 @@ namespace Plugin.Payment.KlarnaCheckout
         {
             var orderLine = evvilixOrder.EvvilixOrderLine;
 
-            Logging.LogInfo($"Adding lines to order {evvilixOrder.bdGetInt((int)OrderFields.OrderNo)}");
+            Logging.LogInfo($"Adding lines to order {evvilixOrder.bdGetInt((int)EvvilixOrderFields.EvvilixOrderNo)}");
 
             foreach (var item in cart)
             {
                 orderLine.bdInitNewRecord();
-                orderLine.bdSetValue((int)OrderLineFields.OrderNo, evvilixOrder.bdGetInt((int)OrderFields.OrderNo));
-                orderLine.bdSetValue((int)OrderLineFields.ProductNo, item.Reference);
-                orderLine.bdSetValue((int)OrderLineFields.Name1, item.Name);
-                orderLine.bdSetValue((int)OrderLineFields.Quantity, item.Quantity);
-                orderLine.bdSetValue((int)OrderLineFields.CurrencyCode, currency);
+                orderLine.bdSetValue((int)EvvilixOrderLineFields.EvvilixOrderNo, evvilixOrder.bdGetInt((int)EvvilixOrderFields.EvvilixOrderNo));
+                orderLine.bdSetValue((int)EvvilixOrderLineFields.ArticleNumber, item.Reference);
+                orderLine.bdSetValue((int)EvvilixOrderLineFields.Name, item.Name);
+                orderLine.bdSetValue((int)EvvilixOrderLineFields.Amount, item.Quantity);
+                orderLine.bdSetValue((int)EvvilixOrderLineFields.Currency, currency);
 
                 // TEMP PRICE FIX
 
@@ -489,31 +489,31 @@ namespace Plugin.Payment.KlarnaCheckout
                     var vatPercentAsDecimal = ((decimal)item.TaxRate / 100 + 100) / 100;
                     var unitPriceINVAT = (decimal)item.UnitPrice / 100 / (decimal)vatPercentAsDecimal;
 
-                    orderLine.bdSetValue((int)OrderLineFields.UnitPriceINVAT, unitPriceINVAT);
-                    orderLine.bdSetValue((int)OrderLineFields.ListPriceINVAT, unitPriceINVAT);
+                    orderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerPrice, unitPriceINVAT);
+                    orderLine.bdSetValue((int)EvvilixOrderLineFields.Price, unitPriceINVAT);
                 }
                 else
                 {
                     // Without tax, the minor-unit price is only divided by 100. For example, 12500
                     // becomes 125.00.
-                    orderLine.bdSetValue((int)OrderLineFields.UnitPriceINVAT, (Convert.ToDecimal(item.UnitPrice) / 100));
-                    orderLine.bdSetValue((int)OrderLineFields.ListPriceINVAT, (Convert.ToDecimal(item.UnitPrice) / 100));
+                    orderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerPrice, (Convert.ToDecimal(item.UnitPrice) / 100));
+                    orderLine.bdSetValue((int)EvvilixOrderLineFields.Price, (Convert.ToDecimal(item.UnitPrice) / 100));
                 }
                 
                 // The currency price fields always receive the provider's price including tax,
                 // whatever the tax rate.
-                orderLine.bdSetValue((int)OrderLineFields.UnitPriceINVATCurrency, (Convert.ToDecimal(item.UnitPrice) / 100));
-                orderLine.bdSetValue((int)OrderLineFields.ListPriceINVATCurrency,(Convert.ToDecimal(item.UnitPrice) / 100));
+                orderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerGrossPrice, (Convert.ToDecimal(item.UnitPrice) / 100));
+                orderLine.bdSetValue((int)EvvilixOrderLineFields.GrossPrice,(Convert.ToDecimal(item.UnitPrice) / 100));
                 // END TEMP PRICE FIX
 
-                orderLine.bdSetValue((int)OrderLineFields.ProductHandlingID, 2);
+                orderLine.bdSetValue((int)EvvilixOrderLineFields.ProductHandlingID, 2);
 
                 // Item MerchantData is optional. Missing or invalid JSON throws and is ignored,
                 // which leaves UserStringField1 unset.
                 try
                 {
                     var merchantData = JsonConvert.DeserializeObject<JObject>(item.MerchantData);
-                    orderLine.bdSetValue((int)OrderLineFields.UserStringField1, merchantData.Value<string>("BuyerNote"));
+                    orderLine.bdSetValue((int)EvvilixOrderLineFields.BuyerNote, merchantData.Value<string>("BuyerNote"));
                 }
                 catch (Exception) { }
 
@@ -656,20 +656,20 @@ namespace Plugin.Payment.KlarnaCheckout
 
                 if (!string.IsNullOrEmpty(customerNo))
                 {
-                    webUser.bdSetFilterCondition(WebUserFields.IntUserNo, customerNo);
+                    webUser.bdSetFilterCondition(WebUserFields.CustomerNo, customerNo);
                 }
                 else
                 {
-                    webUser.bdSetFilterCondition(WebUserFields.StrWebUserName, email);
+                    webUser.bdSetFilterCondition(WebUserFields.LoginID, email);
                 }
 
                 if (webUser.bdRequeryFilterCondition() == ErrorCodes.OK)
                 {
                     if (webUser.bdFetchFirst() == ErrorCodes.OK)
                     {
-                        if (webUser.bdGetInt((int)WebUserFields.IntUserNo) > 0)
+                        if (webUser.bdGetInt((int)WebUserFields.CustomerNo) > 0)
                         {
-                            Logging.LogInfo("Found " + webUser.bdGetString((int)WebUserFields.StrUserName));
+                            Logging.LogInfo("Found " + webUser.bdGetString((int)WebUserFields.Name));
                             return webUser;
                         }
                     }
@@ -718,17 +718,17 @@ namespace Plugin.Payment.KlarnaCheckout
 
             if (templateUserNo == 0)
             {
-                templateUserNo = currentUser.bdGetInt((int)WebUserFields.IntWebUserNo);
+                templateUserNo = currentUser.bdGetInt((int)WebUserFields.WebuserNo);
             }
 
             var tmpSearchStatus = ErrorCodes.OK;
             // The template is looked up only when it differs from the current user. If the lookup
             // fails, the method returns null and no user is created.
-            if (templateUserNo != currentUser.bdGetInt((int)WebUserFields.IntWebUserNo))
+            if (templateUserNo != currentUser.bdGetInt((int)WebUserFields.WebuserNo))
             {
                 createUserFromUser = (WebUserDataClass)MainClass.PrepareDataClassForTable("webuser");
                 createUserFromUser.bdResetFilterCondition();
-                createUserFromUser.bdSetFilterCondition(WebUserFields.IntWebUserNo, templateUserNo);
+                createUserFromUser.bdSetFilterCondition(WebUserFields.WebuserNo, templateUserNo);
                 tmpSearchStatus = createUserFromUser.bdRequeryFilterCondition();
 
                 if (tmpSearchStatus == ErrorCodes.OK)
@@ -751,38 +751,38 @@ namespace Plugin.Payment.KlarnaCheckout
                 var parent = currentUser.WebUserParent ?? currentUser;
 
                 agreementNo = parent.bdGetInt((int)WebUserFields.IntAgreementNo);
-                customerNo = parent.bdGetInt((int)WebUserFields.IntWebUserNo);
+                customerNo = parent.bdGetInt((int)WebUserFields.WebuserNo);
             }
 
-            webUser.bdSetValue((int)WebUserFields.StrEmail, billingAddress.Email);
-            webUser.bdSetValue((int)WebUserFields.StrUserName, billingAddress.GivenName + " " + billingAddress.FamilyName);
-            webUser.bdSetValue((int)WebUserFields.StrPostAddress, billingAddress.StreetAddress);
-            webUser.bdSetValue((int)WebUserFields.StrPostAddress2, billingAddress.StreetAddress2);
+            webUser.bdSetValue((int)WebUserFields.EmailAddress, billingAddress.Email);
+            webUser.bdSetValue((int)WebUserFields.Name, billingAddress.GivenName + " " + billingAddress.FamilyName);
+            webUser.bdSetValue((int)WebUserFields.Address1, billingAddress.StreetAddress);
+            webUser.bdSetValue((int)WebUserFields.Address2, billingAddress.StreetAddress2);
 
-            webUser.bdSetValue((int)WebUserFields.StrPostZip, billingAddress.PostalCode);
-            webUser.bdSetValue((int)WebUserFields.StrPostcity, billingAddress.City);
-            webUser.bdSetValue((int)WebUserFields.StrCountry, billingAddress.Country);
-            webUser.bdSetValue((int)WebUserFields.StrPhone, billingAddress.Phone);
-            webUser.bdSetValue((int)WebUserFields.StrPhoneMob, billingAddress.Phone);
-            webUser.bdSetValue((int)WebUserFields.StrWebUserName, billingAddress.Email);
+            webUser.bdSetValue((int)WebUserFields.ZipCode, billingAddress.PostalCode);
+            webUser.bdSetValue((int)WebUserFields.Place, billingAddress.City);
+            webUser.bdSetValue((int)WebUserFields.Country, billingAddress.Country);
+            webUser.bdSetValue((int)WebUserFields.Phone, billingAddress.Phone);
+            webUser.bdSetValue((int)WebUserFields.MobilePhone, billingAddress.Phone);
+            webUser.bdSetValue((int)WebUserFields.LoginID, billingAddress.Email);
 
             webUser.bdSetValue((int)WebUserFields.IntParentAgreementNo, agreementNo);
-            webUser.bdSetValue((int)WebUserFields.IntParentWebUserNo, customerNo);
+            webUser.bdSetValue((int)WebUserFields.ParentWebuserNo, customerNo);
 
             // A web user number of 0 lets the save assign a new number.
-            webUser.bdSetValue((int)WebUserFields.IntWebUserNo, 0);
+            webUser.bdSetValue((int)WebUserFields.WebuserNo, 0);
             webUser.bdSetValue((int)WebUserFields.IntCurrencyID, 0);
             webUser.bdSetValue((int)WebUserFields.BitFirmUser, 0);
 
             webUser.bdSetValue((int)WebUserFields.IntWebOwnerGrp, createUserFromUser.bdGetValue((int)WebUserFields.IntWebOwnerGrp));
-            webUser.bdSetValue((int)WebUserFields.IntWebAccessGrp, createUserFromUser.bdGetValue((int)WebUserFields.IntWebAccessGrp));
+            webUser.bdSetValue((int)WebUserFields.UserGroups, createUserFromUser.bdGetValue((int)WebUserFields.UserGroups));
 
             webUser.bdSetValue((int)WebUserFields.StrPaymentTerms, createUserFromUser.bdGetString((int)WebUserFields.StrPaymentTerms));
 
-            webUser.bdSetValue((int)WebUserFields.StrImportProfile, Domain.eShopClient.NewUserImportProfile);
+            webUser.bdSetValue((int)WebUserFields.ImportProfile, Domain.eShopClient.NewUserImportProfile);
             // Sets a random GUID as the password, so the account cannot be logged into until the
             // password is reset.
-            webUser.bdSetValue((int)WebUserFields.StrPasswordNew, Guid.NewGuid().ToString());
+            webUser.bdSetValue((int)WebUserFields.Password, Guid.NewGuid().ToString());
 
             // A positive currency number is posted, using "CurrencyNo" for Crm4 and "Cur" for
             // other clients. Crm4 also always gets payment terms "1".
@@ -806,20 +806,20 @@ namespace Plugin.Payment.KlarnaCheckout
 
             if (webUser.bdSaveRecord() == ErrorCodes.OK)
             {
-                Logging.LogInfo("KLARNA: Created " + webUser.bdGetString((int)WebUserFields.StrUserName) + " with username " + webUser.bdGetString((int)WebUserFields.StrEmail));
+                Logging.LogInfo("KLARNA: Created " + webUser.bdGetString((int)WebUserFields.Name) + " with username " + webUser.bdGetString((int)WebUserFields.EmailAddress));
                 webUser.ErrorValue = 0;
             }
 
             // The user is read back by e-mail whatever the save status was. If several users share
             // the e-mail, the first match is returned.
             var createdUser = (WebUserDataClass)MainClass.CreateDataClass("webuser");
-            createdUser.bdSetFilterCondition(WebUserFields.StrEmail, webUser.bdGetString((int)WebUserFields.StrEmail));
+            createdUser.bdSetFilterCondition(WebUserFields.EmailAddress, webUser.bdGetString((int)WebUserFields.EmailAddress));
 
             if (createdUser.bdRequeryFilterCondition() == ErrorCodes.OK)
             {
                 if (createdUser.bdFetchFirst() == ErrorCodes.OK)
                 {
-                    Logging.LogInfo("KLARNA: Found newly created " + createdUser.bdGetString((int)WebUserFields.StrUserName));
+                    Logging.LogInfo("KLARNA: Found newly created " + createdUser.bdGetString((int)WebUserFields.Name));
                     return createdUser;
                 }
             }
@@ -849,8 +849,8 @@ namespace Plugin.Payment.KlarnaCheckout
                 Logging.LogError(Severity.Error, string.Format("Klarna: Kunne ikke bdInitNewRecord zpiderorder ({0})", err));
             }
 
-            evvilixOrder.bdSetValue((int)OrderFields.WebUserNo, webUserNo);
-            evvilixOrder.bdSetValue((int)OrderFields.OrderStateNo, (int)orderState);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.WebUserNo, webUserNo);
+            evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderState, (int)orderState);
 
             err = evvilixOrder.bdSaveRecord();
             if (err != ErrorCodes.OK)

@@ -181,7 +181,7 @@ ORDER BY COUNT(COLC.ArticleNo) DESC, SUM(COLC.Quantity) DESC";
                     return name.Convert<T>();
                 case "excluded_filter":
 
-                    if (Configuration.GeneralConfiguration.ClientType == ErpClientType.galbemex_Global)
+                    if (Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal)
                     {
                         return $"ART.ArticleNo IN ({string.Join(",", userConfig.Exclude.Select(x =>$"'{x.Replace("'", "")}'"))})".Convert<T>();
                     }
@@ -202,13 +202,13 @@ ORDER BY COUNT(COLC.ArticleNo) DESC, SUM(COLC.Quantity) DESC";
         private static string GetProductFilter(string customerNo, int limit, PlankjopUserConfig userConfig,
             int monthsBack)
         {
-            if (Configuration.GeneralConfiguration.ClientType == ErpClientType.galbemex_Global)
+            if (Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal)
             {
                 var excludeProducts = Plankjop.GetExcludeString(userConfig);
                 var product = $"ART.ArticleNo IN ({Plankjop.GetGalbemexGlobalFilter(customerNo, monthsBack, excludeProducts, limit)})";
                 return product;
             }
-            else if (Configuration.GeneralConfiguration.ClientType == ErpClientType.galbemex_Business)
+            else if (Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
             {
                 var excludeProducts = Plankjop.GetExcludeString(userConfig);
                 var product =

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.Sys.Lib.Collection;
 namespace Plugin.SqlQuery;
 

@@ -5,8 +5,7 @@ using Newtonsoft.Json;
 
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
-using Evvilix.eShop.Web.Base.Domain.Configuration;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.eShop.Web.Base.Extensions;
 using Evvilix.eShop.Web.Base.Plugins;
 using Evvilix.eShop.Web.Base.Services;
@@ -80,7 +79,7 @@ public class SqlQueryExtension:HtxExtension
             ["Limit"] = Single?1:MaxRows,
             ["Parameters"] = Parameters,
         };
-        string serverGroup = GeneralConfiguration.ClientType == ErpClientType.Local ? "Business.Database":"Global.Database";
+        string serverGroup = Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness ? "Business.Database":"Global.Database";
         // Timeout attribute is in seconds; zero or negative falls back to 10000 ms. For example
         // timeout=30 gives 30000 ms.
         var retval = eShopClientAccessor.eShopClient.SendRequestMessage(requestMessage,serverGroup,"ExecuteQuery",Timeout > 0?(Timeout*1000):10000);

@@ -1,5 +1,5 @@
 using System.Web;
-using Evvilix.eShop.Lib.Configuration.CSF;
+using Evvilix.eShop.Lib;
 using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.Base.Plugins;
 using Evvilix.eShop.Web.Base.Plugins.Events;
@@ -29,9 +29,9 @@ namespace Plugin.Trustpilot
 
             var invitation = new TrustpilotInvitation
             {
-                recipientEmail = order.bdGetString(EvvilixOrderFields.InvoiceContactEmail),
-                recipientName = order.bdGetString(EvvilixOrderFields.InvoiceFullName),
-                referenceId = "ORDER" + order.bdGetString(EvvilixOrderFields.DocumentNo) ,
+                recipientEmail = order.bdGetString(EvvilixOrderFields.InvoiceEmail),
+                recipientName = order.bdGetString(EvvilixOrderFields.InvoiceName),
+                referenceId = "ORDER" + order.bdGetString(EvvilixOrderFields.EvvilixOrderNo) ,
                 source = "InvitationScript",
             };
 
@@ -41,7 +41,7 @@ namespace Plugin.Trustpilot
             {
                 foreach (EvvilixOrderLineDataClass item in items)
                 {
-                    j.bdSetFilterCondition(ArticleFields.ItemNo, item.bdGetString(EvvilixOrderLineFields.ItemNo));
+                    j.bdSetFilterCondition(ArticleFields.ItemNo, item.bdGetString(EvvilixOrderLineFields.ArticleNumber));
 
                     // Lines whose item number finds no article row are left out of the invitation,
                     // so the product list may be empty.
@@ -53,16 +53,16 @@ namespace Plugin.Trustpilot
 
                             var product = new Product
                             {
-                                name = item.bdGetString(EvvilixOrderLineFields.ItemDescription),
-                                sku = item.bdGetString(EvvilixOrderLineFields.ItemNo),
+                                name = item.bdGetString(EvvilixOrderLineFields.Name),
+                                sku = item.bdGetString(EvvilixOrderLineFields.ArticleNumber),
                                 imageUrl = "https://" + HttpContext.Current.Request.Url.Host + "/ErpImages/" +
-                                           item.bdGetString(EvvilixOrderLineFields.ItemNo),
+                                           item.bdGetString(EvvilixOrderLineFields.ArticleNumber),
                                 productUrl =
                                     "https://" + HttpContext.Current.Request.Url.Host +
                                     Domain.Resolve<IUrlProvider>()
-                                        .GetUri(item.bdGetString(EvvilixOrderLineFields.ItemNo),
-                                            item.bdGetString(EvvilixOrderLineFields.ItemDescription),
-                                            j.bdGetInt(ArticleFields.Brand), "product")
+                                        .GetUri(item.bdGetString(EvvilixOrderLineFields.Name),
+                                            item.bdGetString(EvvilixOrderLineFields.ArticleNumber),
+                                            j.bdGetInt(ArticleFields.GroupNumber), "product")
                             };
 
                             invitation.products.Add(product);

@@ -46,18 +46,18 @@ namespace Plugin.UnitSupport
                     }
 
                     shopp.AddToCart(
-                    CartTypes.Purchase,
+                    CartTypes.PurchaseCart,
                     Request["artno"],      // The articleno
                     amount,                   // The amount the user want to purchase
                     false,                    // If true let the purchase cart be the remaining available stock
                     Request["note"],       // This note is shown in the payment gateway
-                    new Dictionary<ShoppingCartFields, object> { { ShoppingCartFields.Unitno, unitno } }
+                    new Dictionary<ShoppingCartFields, object> { { ShoppingCartFields.UnitNo, unitno } }
                   );
                 }
                 catch (Exception)
                 {
                     shopp.AddToCart(
-                    CartTypes.Purchase,
+                    CartTypes.PurchaseCart,
                     Request["artno"],      // The articleno
                     amount,                   // The amount the user want to purchase
                     false,                    // If true let the purchase cart be the remaining available stock
@@ -78,7 +78,7 @@ namespace Plugin.UnitSupport
                 {
                     return;
                 }
-                restoreId = sessioncartdata.bdGetString((int)ShoppingCartFields.Note);
+                restoreId = sessioncartdata.bdGetString((int)ShoppingCartFields.BuyerNote);
             }
 
             var shopp = new ShoppingCartLogic { MainClass = MainClass };
@@ -86,19 +86,19 @@ namespace Plugin.UnitSupport
             if (order != null)
             {
                 order.bdResetFilterCondition();
-                order.bdSetFilterCondition(EvvilixOrderFields.EvvilixOrdNo, restoreId);
+                order.bdSetFilterCondition(EvvilixOrderFields.EvvilixOrderNo, restoreId);
                 if (order.bdRequeryFilterCondition() == 0 && order.bdFetchFirst() == 0)
                 {
                     foreach (EvvilixOrderLineDataClass line in order.EvvilixOrderLine)
                     {
-                        shopp.AddToCart(CartTypes.Purchase,
-                            line.bdGetString((int)EvvilixOrderLineFields.ArtNo),     // The articleno
-                            line.bdGetDecimal((int)EvvilixOrderLineFields.Numbers),  // The amount the user want to purchase
+                        shopp.AddToCart(CartTypes.PurchaseCart,
+                            line.bdGetString((int)EvvilixOrderLineFields.ArticleNumber),     // The articleno
+                            line.bdGetDecimal((int)EvvilixOrderLineFields.Amount),  // The amount the user want to purchase
                             false,                                                  // If true let the purchase cart be the remaining available stock
-                            line.bdGetString((int)EvvilixOrderLineFields.Notes),     // This note is shown in the payment gateway
+                            line.bdGetString((int)EvvilixOrderLineFields.BuyerNote),     // This note is shown in the payment gateway
                             new Dictionary<ShoppingCartFields, object>
                             {
-                            { ShoppingCartFields.Unitno, line.bdGetString((int)EvvilixOrderLineFields.UnitTypeNo) }
+                            { ShoppingCartFields.UnitNo, line.bdGetString((int)EvvilixOrderLineFields.UnitNo) }
                             }
                         );
                     }

@@ -5,7 +5,7 @@ using Evvilix.eShop.Web.Base;
 using Evvilix.Sys.Lib.Convert;
 using Evvilix.eShop.Web.Config;
 using System.Globalization;
-using Evvilix.eShop.Lib.Domain;
+using Evvilix.eShop.Lib;
 using System.Security.Cryptography;
 using Evvilix.eShop.Web.Base.Plugins;
 using Evvilix.eShop.Web.Base.Plugins.Events;
@@ -96,11 +96,11 @@ public class UnitSupportOnBeforePlaceOrder : IEventListener<PlaceOrderBeforeSave
         var before = (EvvilixOrderDataClass) evvilixEvent.EvvilixOrder;
         foreach (EvvilixOrderLineDataClass line in before.EvvilixOrderLine)
         {
-            int unitTypeNo = line.bdGetInt((int)EvvilixOrderLineFields.UnitTypeNo);
+            int unitTypeNo = line.bdGetInt((int)EvvilixOrderLineFields.UnitNo);
             if (unitTypeNo > 0)
             {
                 line.bdEditRecord();
-                line.bdPostValue("UnitTypeNo", unitTypeNo.ToString(CultureInfo.InvariantCulture));
+                line.bdPostValue("UnitNo", unitTypeNo.ToString(CultureInfo.InvariantCulture));
                 line.bdSaveRecord();
             }
         }

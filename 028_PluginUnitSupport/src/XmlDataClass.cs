@@ -179,4 +179,13 @@ namespace Plugin.UnitSupport
         }
     }
 
+    /// <summary>
+    /// The keywords XmlDataClass answers besides the current element's attributes.
+    /// </summary>
+    public enum XmlFields
+    {
+        XmlSource = 1,
+        TxtSource,
+        TxtError,
+    }
 }

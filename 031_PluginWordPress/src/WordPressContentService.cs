@@ -60,7 +60,7 @@ namespace Plugin.WordPress
 
         public bool AllowYoast()
         {
-            return Module.GetProperty("AllowYoast", false);
+            return Module.GetProperty("allow_yoast", false);
         }
 
         public HttpRequest Request
@@ -114,7 +114,7 @@ namespace Plugin.WordPress
                     .Select(x => x.Value<string>("slug"))
                     .ToList();
 
-                Domain.Cache.Add(slug_cache_key, validatedSlugs, TimeSpan.FromMinutes(10));
+                Domain.Cache.Add(slug_cache_key, validatedSlugs, TimeSpan.FromMinutes(10), ZCacheItemPriority.Default);
 
                 return validatedSlugs.Contains(slug);
             }

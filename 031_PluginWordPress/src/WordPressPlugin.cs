@@ -43,7 +43,7 @@ namespace Plugin.WordPress
 
             var page = contentService.GetPageForSlug(name);
             if (page == null)
-                return (name + " is not a valid WordPress slug at " + module.GetProperty<string>("api_url") + ".").CreateEvvilixHtmlWarning().Convert<T>();
+                return EvvilixScriptProvider.CreateEvvilixHtmlWarning(name + " is not a valid WordPress slug at " + module.GetProperty<string>("api_url") + ".").Convert<T>();
 
             pageBuilder.SetTitle(page["title"].Value<string>("rendered"));
 

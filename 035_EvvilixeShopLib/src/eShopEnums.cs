@@ -101,6 +101,14 @@ namespace Evvilix.eShop.Lib
         CanMakePurchase = 1356,
         PayerNo = 1357,
         DepartmentNumber = 1358,
+        WebUserKey = 1400,
+        // fields the Klarna checkout plug-in (019) copies from a template user; no column holds them here
+        BitFirmUser = 1401,
+        IntAgreementNo = 1402,
+        IntParentAgreementNo = 1403,
+        IntCurrencyID = 1404,
+        IntWebOwnerGrp = 1405,
+        StrPaymentTerms = 1406,
     }
 
     [Serializable]
@@ -247,6 +255,9 @@ namespace Evvilix.eShop.Lib
         TransactionAmount = 2450,
         VatPercent = 2451,
         WebOrder = 2452,
+        // order fields the Klarna checkout plug-in (019) writes; no column holds them here
+        CorporateIDNo = 2460,
+        LanguageCode = 2461,
     }
 
     [Serializable]
@@ -316,6 +327,7 @@ namespace Evvilix.eShop.Lib
         UnitPerItem = 2562,
         UnitQuantity = 2563,
         VatAmount = 2564,
+        ProductHandlingID = 2570,
     }
 
     /// <summary>

@@ -479,6 +479,8 @@ namespace Evvilix.eShop.Web.Base
         public DateTime bdGetDateTime(System.Enum keyword) => bdGetDateTime(_GetFieldId(keyword));
         public String bdGetString(System.Enum keyword) => bdGetString(_GetFieldId(keyword));
         public Int32 bdGetInt(System.Enum keyword) => bdGetInt(_GetFieldId(keyword));
+        public String bdGetString(Int64 objectId) => bdGetString((Int32)objectId);
+        public Int32 bdGetInt(Int64 objectId) => bdGetInt((Int32)objectId);
         public Double bdGetDouble(System.Enum keyword) => bdGetDouble(_GetFieldId(keyword));
         public Decimal bdGetDecimal(System.Enum keyword) => bdGetDecimal(_GetFieldId(keyword));
         public Boolean bdGetBool(System.Enum keyword) => bdGetBool(_GetFieldId(keyword));

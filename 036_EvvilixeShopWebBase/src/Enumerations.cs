@@ -32,7 +32,13 @@ namespace Evvilix.eShop.Web.Base
         /// </summary>
         MissingPaymentMethod = 20,
         MissingPaymentObject,
-        TransactionFailed
+        TransactionFailed,
+
+        /// <summary>
+        /// Forgotten password: no user has the e-mail address, or the server answered with another error.
+        /// </summary>
+        NoSuchEmail,
+        MessageQueueError
     }
 
     [ComVisible(true)]

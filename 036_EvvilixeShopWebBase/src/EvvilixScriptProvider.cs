@@ -1762,7 +1762,7 @@ namespace Evvilix.eShop.Web.Base
 				return linkContent;
 		}
 
-		public static string ImageTag(string pictureId, string path, string directory, string name, string source, string fileArea, string guid, string defPictureId,
+		public static string ImageTag(string pictureId, string path = null, string directory = null, string name = null, string source = null, string fileArea = null, string guid = null, string defPictureId = null,
 			bool buildSourceOnly = false, bool returnAbsoluteRef = false, bool asyncMode = false, IDictionary attributes = null)
 		{
 			Image image = null;

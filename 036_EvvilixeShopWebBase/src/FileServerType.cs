@@ -14,7 +14,9 @@ namespace Evvilix.eShop.Web.Base
 		/// </summary>
 		Config = 0,
 		File = 1,
-		Http = 2
+		Http = 2,
+		// Names the plug-ins use for a path of the file system (the ERP's file server, a local or UNC path)
+		ErpFileServer = File, LocalOrUNC = File
 	}
 	#endregion
 	#endregion

@@ -104,7 +104,7 @@ namespace Plugin.Api.JwtAuthentication.Controllers
                 .AddClaim("ContactNo", user.ContactNo)
                 .AddClaim("WebUserNo", user.WebUserNo)
                 .AddClaim("ActorNo", user.ActorNo)
-                .Build();
+                .Encode();
 
             return Ok(new LoginResponseModel { Token = token, IsSuccessful = true, ExpiresUtc = expires });
         }

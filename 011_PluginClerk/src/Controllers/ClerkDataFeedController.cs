@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using Plugin.Clerk.Models;
 using Evvilix.eShop.Lib;
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Lib.Page;
 using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.Base.Extensions;
 using Evvilix.eShop.Web.Base.Plugins.Providers;
@@ -62,7 +61,7 @@ public class ClerkDataFeedController(
     {
         var dt = GetAllProducts();
         if (dt == null || dt.Rows == null) yield break;
-        var isBusiness = eShopConfiguration.GeneralConfiguration.ClientType == ErpClientType.Business;
+        var isBusiness = eShopConfiguration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness;
         var categoryColumns = isBusiness
             ? dt.Columns.Cast<DataColumn>()
                 .Where(x => x.ColumnName.StartsWith("PrCatNo", StringComparison.InvariantCultureIgnoreCase))
@@ -123,7 +122,7 @@ public class ClerkDataFeedController(
 
     private int GetProductCategoryNumber(string column, DataRow row)
     {
-        if (eShopConfiguration.GeneralConfiguration.ClientType == ErpClientType.Business ||
+        if (eShopConfiguration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness ||
             column.Equals("MainGroupNo", StringComparison.InvariantCultureIgnoreCase))
             return row[column].Convert(0);
 
@@ -139,7 +138,7 @@ public class ClerkDataFeedController(
         {
             var body = new MessageBody();
 
-            if (eShopClient.Configuration.GeneralConfiguration.ClientType == ErpClientType.Business)
+            if (eShopClient.Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
                 return ExecuteDataRequest(body, "Business.Article", "GetArticles", 120000);
 
             return ExecuteDataRequest(body, "Global.Article", "GetArticles", 120000);

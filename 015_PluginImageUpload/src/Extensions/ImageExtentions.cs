@@ -53,7 +53,7 @@ namespace Plugin.ImageUpload.Extensions
 		/// <param name="filePath"></param>
 		/// <param name="config"></param>
 		/// <returns></returns>
-		public static Bitmap OpenImage(string filePath, ResizeConfig config = null)
+		public static Bitmap OpenImage(this string filePath, ResizeConfig config = null)
 		{
 			if (File.Exists(filePath))
 			using (var stream = CreateFileStream(filePath)){

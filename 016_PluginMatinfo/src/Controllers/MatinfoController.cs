@@ -32,7 +32,7 @@ namespace Plugin.Matinfo.Controllers
             }
             // Both the barcode and the key are escaped so a value with '/', '?' or '&' cannot
             // change the path or add query parameters.
-            var url = "https://api.matinfo.no/v2/product/gtin/" + Uri.EscapeDataString(gtin) + "?api_key=" + Uri.EscapeDataString(api_key);
+            var url = module.GetProperty(MatinfoPlugin.ApiUrlPropertyName, MatinfoPlugin.DefaultApiUrl) + "product/gtin/" + Uri.EscapeDataString(gtin) + "?api_key=" + Uri.EscapeDataString(api_key);
             var response = await httpClient.GetAsync(url);
             if (!response.IsSuccessStatusCode)
             {

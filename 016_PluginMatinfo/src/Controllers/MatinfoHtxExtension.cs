@@ -60,7 +60,7 @@ namespace Plugin.Matinfo.Controllers
                 var api_key = module.GetProperty<string>(MatinfoPlugin.ApiKeyPropertyName);
                 // A missing key is sent as empty rather than throwing, so the request fails and
                 // the barcode is cached as failed for a week.
-                var url = "https://api.matinfo.no/v2/product/gtin/" + Uri.EscapeDataString(gtin) + "?api_key=" + Uri.EscapeDataString(api_key ?? string.Empty);
+                var url = module.GetProperty(MatinfoPlugin.ApiUrlPropertyName, MatinfoPlugin.DefaultApiUrl) + "product/gtin/" + Uri.EscapeDataString(gtin) + "?api_key=" + Uri.EscapeDataString(api_key ?? string.Empty);
                 var json = new WebClient().DownloadString(url);
                 var data = Encoding.UTF8.GetBytes(json);
                 // Successful results are kept for one day with sliding expiration, so a barcode

@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Web.Base.Domain.Configuration;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.Sys.Lib.Log;
 
 namespace Plugin.OciPunchOut;
@@ -63,7 +63,7 @@ public class OciConfig
 
     static OciConfig CreateNewConfigFile()
     {
-        var eustatFieldName = GeneralConfiguration.ClientType == ErpClientType.Zeta ? "EuStatNo" : "UNSPSC";
+        var eustatFieldName = Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness ? "EuStatNo" : "UNSPSC";
         OciConfig createme = new()
         {
             OciKeyValue = new()

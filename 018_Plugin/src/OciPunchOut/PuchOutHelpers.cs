@@ -1,8 +1,7 @@
 using System.Data;
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
-using Evvilix.eShop.Web.Base.Domain.Configuration;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.Fusion.Lib;
 using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Log;
@@ -20,7 +19,7 @@ static class PuchOutHelpers
             ["LanguageCode"] = main.Library.CurrentCulture,
             ["Conditions"] = new FilterElements { new FilterCondition("Number", articleNo) }
         };
-        bool isZeta = GeneralConfiguration.ClientType == ErpClientType.Zeta;
+        bool isZeta = Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness;
         if (isZeta)
         {
             return ExecuteDataRequest(messageBody, "Business.Article", "GetArticles", 5000, null, null);

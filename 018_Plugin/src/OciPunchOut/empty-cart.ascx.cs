@@ -1,6 +1,6 @@
 using System;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.eShop.Web.Config;
 using Evvilix.eShop.Web.eShop.Controls;
 

@@ -2,7 +2,7 @@ using System;
 using System.Web;
 using System.Web.UI;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.eShop.Web.eShop.Pages;
 using Evvilix.Sys.Lib.Cryptography;
 using Evvilix.Sys.Lib.Log;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Web;
 using System.Web.UI.WebControls;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.eShop.Web.Config;
 using Evvilix.eShop.Web.eShop.Controls;
 using Evvilix.Sys.Lib.Log;

@@ -67,7 +67,7 @@ namespace Plugin.Search
 					{
 						// The default facet fields depend on the ERP client type. MSSQL gets one
 						// main-group facet, while the other types get two product-category facets.
-						if (eShopConfiguration.GeneralConfiguration.ClientType == ErpClientType.MSSQL)
+						if (eShopConfiguration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal)
 						{
 							module.SetWebAttribute("MainGroupName",
 								attr =>

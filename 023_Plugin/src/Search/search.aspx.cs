@@ -5,7 +5,7 @@ using System.Web.UI;
 using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.eShop;
 using Evvilix.eShop.Web.eShop.Pages;
-using Evvilix.eShop.Web.eShop.MasterContent;
+using static Evvilix.eShop.Web.eShop.MasterContent;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Convert;
 using System.Web.UI.WebControls;

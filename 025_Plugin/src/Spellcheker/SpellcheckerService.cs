@@ -101,7 +101,7 @@ namespace Plugin.Spellcheker
             try
             {
                 var body = new MessageBody();
-                if (eShopClient.Configuration.GeneralConfiguration.ClientType == Evvilix.eShop.Lib.Configuration.ErpClientType.StandardClient)
+                if (eShopClient.Configuration.GeneralConfiguration.ClientType == Evvilix.eShop.Lib.Configuration.ErpClientType.GalbemexBusiness)
                 {
                     return ExecuteDataRequest(
                         body,

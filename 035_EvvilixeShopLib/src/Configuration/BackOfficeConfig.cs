@@ -40,7 +40,14 @@ namespace Evvilix.eShop.Lib.Configuration
     public enum ErpClientType
     {
         GalbemexBusiness = 0,
+        Other = 1,
         GalbemexGlobal = 2,
+        // ERP client types the plug-ins (012 CreditSafe, 019 Klarna checkout) test for; no adapter here serves them
+        IQN = 10,
+        Axapta = 11,
+        Dynsaft4 = 12,
+        Crm4 = 13,
+        Winner = 14,
     }
 
     /// <summary>
@@ -95,7 +102,8 @@ namespace Evvilix.eShop.Lib.Configuration
         OnlyCreditCardAsPayment = 2,
         BlockedCustomersToErp = 4,
         OnlyAllowAtCreditCarded = OnlyCreditCardAsPayment,
-        CustomerCreditOverrided = 8
+        CustomerCreditOverrided = 8,
+        SELF_REGISTRATION = 16
     }
 
     [Serializable]

@@ -19,7 +19,6 @@ namespace ASP
     using Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers;
     using Evvilix.eShop.Web.eShop.Areas.ZAdmin.Helpers;
     using Evvilix.eShop.Web.eShop.Areas.ZAdmin.Models;
-    using Evvilix.eShop.Web.eShop.Helpers;
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("RazorGenerator", "2.0.0.0")]
     [System.Web.WebPages.PageVirtualPathAttribute("~/Areas/ZAdmin/Views/Templates/Index.cshtml")]

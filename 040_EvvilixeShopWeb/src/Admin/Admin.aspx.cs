@@ -6,9 +6,7 @@ using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.Admin.Controls;
 using Evvilix.Fusion.Lib;
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.Sys.Lib.Configuration;
 using Evvilix.Sys.Lib.Messaging;
-using Evvilix.eShop.Web.Base.Data;
 using System.Web.UI.WebControls;
 using System.Diagnostics;
 using System.Reflection;
@@ -22,7 +20,7 @@ namespace Evvilix.eShop.Web.Admin
 	/// <summary>
 	/// Summary description for Admin.
 	/// </summary>
-	public class Admin : Page
+	public class Admin : System.Web.UI.Page
 	{
 		#region Consts
 		/// <summary>

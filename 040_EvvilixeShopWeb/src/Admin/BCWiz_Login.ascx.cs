@@ -4,13 +4,11 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Evvilix.eShop.Lib;
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Lib.Parameters;
 using Evvilix.eShop.Web.Admin.Controls;
 using Evvilix.eShop.Web.Admin.DataClasses;
 using Evvilix.eShop.Web.Admin.HtmlBuilder;
 using Evvilix.eShop.Web.Base;
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.Sys.Lib.Core;
 using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Messaging;
@@ -314,9 +312,9 @@ namespace Evvilix.eShop.Web.Admin
                 var priceMethods = new string[2, 2];
                 // The dropdown values are the enum's integer values, so SelectedItem compares
                 // against the stored method cast to int.
-                priceMethods[0, 0] = ((int)eUserPriceMethodEnum.ErpServer).ToString();
+                priceMethods[0, 0] = ((int)PriceCalculationMethod.Standard).ToString();
                 priceMethods[0, 1] = "Standard - Erp Server";
-                priceMethods[1, 0] = ((int)eUserPriceMethodEnum.DBDirect).ToString();
+                priceMethods[1, 0] = ((int)PriceCalculationMethod.Fast).ToString();
                 priceMethods[1, 1] = "Fast - DBDirect Access";
                 BCGuestUserPriceMethod.ValueNameItems = priceMethods;
                 BCGuestUserPriceMethod.SelectedItem = ((int)m_ThisData.GuestUserPriceMethod).ToString();

@@ -3174,7 +3174,7 @@ namespace Evvilix.eShop.Web.Admin
         /// </summary>
         /// <param name="id">The id of the element.</param>
         /// <param name="oItem">The Text object to edit.</param>
-        public static bool SaveTextValues(string id, Text oItem, string defaultCulture, bool htmlEncode = true)
+        public static bool SaveTextValues(string id, Text oItem, string defaultCulture = null, bool htmlEncode = true)
         {
             if (id == null) return false;
 

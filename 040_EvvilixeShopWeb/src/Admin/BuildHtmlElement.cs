@@ -10,10 +10,8 @@ using System.Text;
 
 using Evvilix.eShop.Web.Base;
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.eShop.Lib.Layouting;
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Lib;
-using Evvilix.eShop.Lib.Data;
 using Evvilix.Sys.Lib.Xml;
 using Evvilix.eShop.Web.Admin.HtmlBuilder;
 

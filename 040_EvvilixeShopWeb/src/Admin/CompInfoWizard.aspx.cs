@@ -176,7 +176,7 @@ namespace Evvilix.eShop.Web.Admin
 
                 // An absolute link means the page points to an outside URL; any other link type is
                 // read as the built-in text module whose title and description are edited instead.
-                if (lItem.Link.LinkType == LinkType.Absolute)
+                if (lItem.Link.LinkType == LinkType.Url)
                 {
                     m_ThisData.AboutType = "Url";
                     m_ThisData.AboutUrl = lItem.Link.Url;
@@ -210,7 +210,7 @@ namespace Evvilix.eShop.Web.Admin
             lItem = lMenu.GetMenuItem("CompanyDeliveryTerms");
             if (lItem != null)
             {
-                if (lItem.Link.LinkType == LinkType.Absolute)
+                if (lItem.Link.LinkType == LinkType.Url)
                 {
                     m_ThisData.ShippingType = "Url";
                     m_ThisData.ShippingUrl = lItem.Link.Url;
@@ -232,7 +232,7 @@ namespace Evvilix.eShop.Web.Admin
             lItem = lMenu.GetMenuItem("CompanyPaymentTerms");
             if (lItem != null)
             {
-                if (lItem.Link.LinkType == LinkType.Absolute)
+                if (lItem.Link.LinkType == LinkType.Url)
                 {
                     m_ThisData.PaymentType = "Url";
                     m_ThisData.PaymentUrl = lItem.Link.Url;
@@ -254,7 +254,7 @@ namespace Evvilix.eShop.Web.Admin
             lItem = lMenu.GetMenuItem("CompanyReturnTerms");
             if (lItem != null)
             {
-                if (lItem.Link.LinkType == LinkType.Absolute)
+                if (lItem.Link.LinkType == LinkType.Url)
                 {
                     m_ThisData.ReturnsType = "Url";
                     m_ThisData.ReturnsUrl = lItem.Link.Url;
@@ -782,12 +782,12 @@ namespace Evvilix.eShop.Web.Admin
 
                 if (m_ThisData.AboutType.ToLower() == "url")
                 {
-                    lItem.Link.LinkType = LinkType.Absolute;
+                    lItem.Link.LinkType = LinkType.Url;
                     lItem.Link.Url = m_ThisData.AboutUrl;
                 }
                 else
                 {
-                    lItem.Link.LinkType = LinkType.Module;
+                    lItem.Link.LinkType = LinkType.Page;
                     // A module link stores the module key as its URL, pointing the item at the
                     // built-in text page edited below.
                     lItem.Link.Url = "CompanyAbout";
@@ -823,12 +823,12 @@ namespace Evvilix.eShop.Web.Admin
                 {
                     if (m_ThisData.ShippingType.ToLower() == "url")
                     {
-                        lItem.Link.LinkType = LinkType.Absolute;
+                        lItem.Link.LinkType = LinkType.Url;
                         lItem.Link.Url = m_ThisData.ShippingUrl;
                     }
                     else
                     {
-                        lItem.Link.LinkType = LinkType.Module;
+                        lItem.Link.LinkType = LinkType.Page;
                         lItem.Link.Url = "CompanyDeliveryTerms";
                         Module lTextModule = m_ThisConfig.Modules["CompanyDeliveryTerms"] as Module;
                         if (lTextModule != null)
@@ -849,12 +849,12 @@ namespace Evvilix.eShop.Web.Admin
                 {
                     if (m_ThisData.PaymentType.ToLower() == "url")
                     {
-                        lItem.Link.LinkType = LinkType.Absolute;
+                        lItem.Link.LinkType = LinkType.Url;
                         lItem.Link.Url = m_ThisData.PaymentUrl;
                     }
                     else
                     {
-                        lItem.Link.LinkType = LinkType.Module;
+                        lItem.Link.LinkType = LinkType.Page;
                         lItem.Link.Url = "CompanyPaymentTerms";
                         Module lTextModule = m_ThisConfig.Modules["CompanyPaymentTerms"] as Module;
                         if (lTextModule != null)
@@ -874,12 +874,12 @@ namespace Evvilix.eShop.Web.Admin
                 {
                     if (m_ThisData.ReturnsType.ToLower() == "url")
                     {
-                        lItem.Link.LinkType = LinkType.Absolute;
+                        lItem.Link.LinkType = LinkType.Url;
                         lItem.Link.Url = m_ThisData.ReturnsUrl;
                     }
                     else
                     {
-                        lItem.Link.LinkType = LinkType.Module;
+                        lItem.Link.LinkType = LinkType.Page;
                         lItem.Link.Url = "CompanyReturnTerms";
                         Module lTextModule = m_ThisConfig.Modules["CompanyReturnTerms"] as Module;
                         if (lTextModule != null)

@@ -1,7 +1,7 @@
 using Evvilix.eShop.Lib.Configuration;
 
 namespace Evvilix.eShop.Web.Admin {
-	public class ConfigClassHelper {
+	public static class ConfigClassHelper {
 
 
 		/// <summary>
@@ -10,7 +10,7 @@ namespace Evvilix.eShop.Web.Admin {
 		/// <param name="thisModule"></param>
 		/// <param name="textElement"></param>
 		/// <returns></returns>
-		public static string GetTextValue (Module thisModule, string textElement) {
+		public static string GetTextValue (this Module thisModule, string textElement) {
 			string returnValue = string.Empty;
 			if (thisModule != null) {
 				Text thisText = thisModule.Texts[textElement] as Text;

@@ -6,16 +6,11 @@ using System.Web.UI;
 using Evvilix.eShop.Lib;
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Lib.Product;
-using Evvilix.eShop.Lib.WebUsrProfiling;
 using Evvilix.eShop.Web.Config;
 using Evvilix.Sys.Lib.Utils;
-using Evvilix.eShop.Web.Erp.ProductHistory;
-using Evvilix.eShop.Web.Erp.CreditLimitControl;
 using Evvilix.Sys.Lib;
 using Evvilix.Sys.Lib.Collection;
 using Evvilix.Sys.Lib.Xml;
-using Evvilix.Sys.Lib.Resource;
 using Evvilix.eShop.Web.Erp;
 using Evvilix.Sys.Lib.Messaging;
 using Evvilix.Sys.Lib.Convert;
@@ -821,7 +816,7 @@ namespace Evvilix.eShop.Web.Admin
             cntScript.Text = html.ToString();
             if (m_action == "save")
             {
-                if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.vBusiness)
+                if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
                 {
                     string outputData = Request.Params.Get("erppath");
                     if (outputData != null)
@@ -839,7 +834,7 @@ namespace Evvilix.eShop.Web.Admin
                         Domain.Configuration.BusinessIntegration.EdiPath1 = outputData;
                     }
                 }
-                else if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.Global)
+                else if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal)
                 {
                     string outputData = Request.Params.Get("erppath");
                     if (outputData != null)
@@ -907,7 +902,7 @@ namespace Evvilix.eShop.Web.Admin
             }
             html = new StringBuilder();
             c_detailsCol1Width = "200px";
-            if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.vBusiness)
+            if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
             {
                 html.Append("<tr>\n");
                 html.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol1Width + "'>");
@@ -946,7 +941,7 @@ namespace Evvilix.eShop.Web.Admin
                 html.Append("</td>");
                 html.Append("</tr>");
             }
-            else if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.Global)
+            else if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal)
             {
                 html.Append("<tr>\n");
                 html.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol1Width + "'>");
@@ -3030,7 +3025,7 @@ namespace Evvilix.eShop.Web.Admin
                 {
                     if (!string.IsNullOrEmpty(m_itemSelected))
                     {
-                        dataClass.bdSetFilterCondition(WebUserFields.WebUser_Guid, m_itemSelected);
+                        dataClass.bdSetFilterCondition(WebUserFields.LoginID, m_itemSelected);
                         if (dataClass.bdRequeryFilterCondition() == ErrorCodes.NoError)
                         {
                             if (dataClass.Count > 0)
@@ -3042,34 +3037,34 @@ namespace Evvilix.eShop.Web.Admin
                                     value = Request.Params.Get("enabled");
                                     if (value != null && value == "on")
                                     {
-                                        dataClass.bdSetValue((int)WebUserFields.WebUser_IsDisabled, 0);
+                                        dataClass.bdSetValue((int)WebUserFields.IsDisabledYesNo, 0);
                                     }
                                     else
                                     {
-                                        dataClass.bdSetValue((int)WebUserFields.WebUser_IsDisabled, 1);
+                                        dataClass.bdSetValue((int)WebUserFields.IsDisabledYesNo, 1);
                                     }
                                     //--User name
                                     value = Request.Params.Get("username");
                                     if (!string.IsNullOrEmpty(value))
                                     {
-                                        dataClass.bdSetValue((int)WebUserFields.WebUser_Name, value);
+                                        dataClass.bdSetValue((int)WebUserFields.Name, value);
                                     }
                                     //--User password
                                     bool newPassword = false;
                                     value = Request.Params.Get("password");
                                     if (value != null && value != "********")
                                     {
-                                        dataClass.bdSetValue((int)WebUserFields.WebUser_Password, value);
+                                        dataClass.bdSetValue((int)WebUserFields.Password, value);
                                         newPassword = true;
                                     }
                                     //--User logon id
                                     value = Request.Params.Get("logonid");
                                     if (value != null && value.Length > 0)
                                     {
-                                        bool newLogonId = dataClass.bdGetString((int)WebUserFields.WebUser_LogonId) != value;
+                                        bool newLogonId = dataClass.bdGetString((int)WebUserFields.LoginID) != value;
                                         if (newPassword || !newLogonId)
                                         {
-                                            dataClass.bdSetValue((int)WebUserFields.WebUser_LogonId, value);
+                                            dataClass.bdSetValue((int)WebUserFields.LoginID, value);
                                         }
                                         else
                                         {
@@ -3081,13 +3076,13 @@ namespace Evvilix.eShop.Web.Admin
                                     if (value != null && DataValidation.IsInt32(value))
                                     {
                                         int importProfNo = Convert.ToInt32(value);
-                                        dataClass.bdSetValue((int)WebUserFields.WebUser_ImportProfile, importProfNo);
+                                        dataClass.bdSetValue((int)WebUserFields.ImportProfile, importProfNo);
                                     }
                                     //--Email
                                     value = Request.Params.Get("email");
                                     if (value != null && (value.Length == 0 || Utility.IsEmailSyntaxValid(value)))
                                     {
-                                        dataClass.bdSetValue((int)WebUserFields.WebUser_Email, value);
+                                        dataClass.bdSetValue((int)WebUserFields.EmailAddress, value);
                                     }
                                     else
                                     {
@@ -3097,23 +3092,23 @@ namespace Evvilix.eShop.Web.Admin
                                     value = Request.Params.Get("design");
                                     if (value != null)
                                     {
-                                        dataClass.bdSetValue((int)WebUserFields.WebUser_Design, value);
+                                        dataClass.bdSetValue((int)WebUserFields.Design, value);
                                     }
                                     //Usergroups
                                     value = Request.Params.Get("usergroups");
                                     if (value != null)
                                     {
-                                        dataClass.bdSetValue((int)WebUserFields.WebUser_UserGroups, value);
+                                        dataClass.bdSetValue((int)WebUserFields.UserGroups, value);
                                     }
                                     //New contact import profile
                                     value = Request.Params.Get("newcontactimportprofile");
                                     if (string.IsNullOrEmpty(value))
                                     {
-                                        dataClass.bdSetValue((int)WebUserFields.WebUser_NewContactImportProfile, 0);
+                                        dataClass.bdSetValue((int)WebUserFields.NewContactProfile, 0);
                                     }
                                     else
                                     {
-                                        dataClass.bdSetValue((int)WebUserFields.WebUser_NewContactImportProfile, value);
+                                        dataClass.bdSetValue((int)WebUserFields.NewContactProfile, value);
                                     }
                                     //Save User if no error
                                     if (m_actionError.Length == 0)
@@ -3130,17 +3125,17 @@ namespace Evvilix.eShop.Web.Admin
                                     //Send En-mail to user
                                     if (m_action == "sendemail")
                                     {
-                                        if (!string.IsNullOrEmpty(dataClass.bdGetString((int)WebUserFields.WebUser_Email)))
+                                        if (!string.IsNullOrEmpty(dataClass.bdGetString((int)WebUserFields.EmailAddress)))
                                         {
                                             MessageBody msgBody = new MessageBody();
-                                            msgBody["Name"] = dataClass.bdGetString((int)WebUserFields.WebUser_Name);
-                                            msgBody["Email"] = dataClass.bdGetString((int)WebUserFields.WebUser_Email);
-                                            msgBody["Password"] = dataClass.bdGetString((int)WebUserFields.WebUser_Password);
+                                            msgBody["Name"] = dataClass.bdGetString((int)WebUserFields.Name);
+                                            msgBody["Email"] = dataClass.bdGetString((int)WebUserFields.EmailAddress);
+                                            msgBody["Password"] = dataClass.bdGetString((int)WebUserFields.Password);
                                             msgBody["UserGroups"] = dataClass.UserGroups;
                                             msgBody["GeneratePassword"] = true.ToString();
                                             msgBody["LoginID"] = null;
                                             // Add Culture value. Should not be null so if the culture is not set it will be set to the default webshop culture
-                                            string cultureValue = dataClass.bdGetString((int)WebUserFields.WebUser_Culture);
+                                            string cultureValue = dataClass.bdGetString((int)WebUserFields.Culture);
                                             if (string.IsNullOrEmpty(cultureValue))
                                             {
                                                 cultureValue = Domain.Site.DefaultCulture;
@@ -3180,7 +3175,7 @@ namespace Evvilix.eShop.Web.Admin
                                 html.Append("</td>\n");
                                 html.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol2Width + "'>");
                                 html.Append("<input type=\"checkbox\" id=\"enabled\" name=\"enabled\" value=\"on\"");
-                                if (dataClass.bdGetInt((int)WebUserFields.WebUser_IsDisabled) == 0)
+                                if (dataClass.bdGetInt((int)WebUserFields.IsDisabledYesNo) == 0)
                                 {
                                     html.Append(" checked=\"true\"");
                                 }
@@ -3189,8 +3184,8 @@ namespace Evvilix.eShop.Web.Admin
                                 html.Append("</tr>");
                                 if (dataClass.IsContact && dataClass.HasParent)
                                 {
-                                    object guid = dataClass.WebUserParent.bdGetValue((int)WebUserFields.WebUser_Guid);
-                                    object name = dataClass.WebUserParent.bdGetValue((int)WebUserFields.WebUser_Name);
+                                    object guid = dataClass.WebUserParent.bdGetValue((int)WebUserFields.LoginID);
+                                    object name = dataClass.WebUserParent.bdGetValue((int)WebUserFields.Name);
                                     html.Append("<tr>\n");
                                     html.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol1Width + "'>");
                                     html.Append("Company");
@@ -3205,7 +3200,7 @@ namespace Evvilix.eShop.Web.Admin
                                 html.Append("Name");
                                 html.Append("</td>\n");
                                 html.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol2Width + "'>");
-                                html.Append(BuildControl.InputBox("username", dataClass.bdGetString((int)WebUserFields.WebUser_Name)));
+                                html.Append(BuildControl.InputBox("username", dataClass.bdGetString((int)WebUserFields.Name)));
                                 html.Append("</td>");
                                 html.Append("</tr>");
                                 html.Append("<tr>\n");
@@ -3213,7 +3208,7 @@ namespace Evvilix.eShop.Web.Admin
                                 html.Append("Login ID");
                                 html.Append("</td>\n");
                                 html.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol2Width + "'>");
-                                html.Append(BuildControl.InputBox("logonid", dataClass.bdGetString((int)WebUserFields.WebUser_LogonId)));
+                                html.Append(BuildControl.InputBox("logonid", dataClass.bdGetString((int)WebUserFields.LoginID)));
                                 html.Append("</td>");
                                 html.Append("</tr>");
                                 html.Append("<tr>\n");
@@ -3231,7 +3226,7 @@ namespace Evvilix.eShop.Web.Admin
                                 html.Append("Email");
                                 html.Append("</td>\n");
                                 html.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol2Width + "'>");
-                                html.Append(BuildControl.InputBox("email", dataClass.bdGetString((int)WebUserFields.WebUser_Email)));
+                                html.Append(BuildControl.InputBox("email", dataClass.bdGetString((int)WebUserFields.EmailAddress)));
                                 html.Append("</td>");
                                 html.Append("</tr>");
                                 html.Append("<tr>\n");
@@ -3239,7 +3234,7 @@ namespace Evvilix.eShop.Web.Admin
                                 html.Append("Import profile");
                                 html.Append("</td>\n");
                                 html.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol2Width + "'>");
-                                html.Append(BuildControl.ImportProfileSelect("importprofile", dataClass.bdGetInt((int)WebUserFields.WebUser_ImportProfile).ToString(), Domain.MainClass.Library.eShopSession.ImportProfileSupported));
+                                html.Append(BuildControl.ImportProfileSelect("importprofile", dataClass.bdGetInt((int)WebUserFields.ImportProfile).ToString(), Domain.MainClass.Library.eShopSession.ImportProfileSupported));
                                 html.Append("</td>");
                                 html.Append("</tr>");
                                 html.Append("<tr>\n");
@@ -3247,7 +3242,7 @@ namespace Evvilix.eShop.Web.Admin
                                 html.Append("Design");
                                 html.Append("</td>\n");
                                 html.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol2Width + "'>");
-                                html.Append(BuildControl.DesignSelect("design", dataClass.bdGetString((int)WebUserFields.WebUser_Design)));
+                                html.Append(BuildControl.DesignSelect("design", dataClass.bdGetString((int)WebUserFields.Design)));
                                 html.Append("</td>");
                                 html.Append("</tr>");
                                 html.Append("<tr>\n");
@@ -3283,7 +3278,7 @@ namespace Evvilix.eShop.Web.Admin
                                 html.Append("New contact import profile");
                                 html.Append("</td>\n");
                                 html.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol2Width + "'>");
-                                html.Append(BuildControl.ImportProfileSelect("newcontactimportprofile", dataClass.bdGetInt((int)WebUserFields.WebUser_NewContactImportProfile).ToString(), false));
+                                html.Append(BuildControl.ImportProfileSelect("newcontactimportprofile", dataClass.bdGetInt((int)WebUserFields.NewContactProfile).ToString(), false));
                                 html.Append("</td>");
                                 html.Append("</tr>");
                                 html.AppendFormat("<tr><td /><td align=\"left\" height=\"{0}\">", c_detailsRowHeight);
@@ -3931,7 +3926,7 @@ namespace Evvilix.eShop.Web.Admin
                 attribHtmlString.Append("Decimals");
                 attribHtmlString.Append("</td>\n");
                 attribHtmlString.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol2Width + "'>");
-                if (webAttribute.FormatType != FormatType.Integer && webAttribute.FormatType != FormatType.String && webAttribute.FormatType != FormatType.MultilingualText)
+                if (webAttribute.FormatType != FormatType.Number && webAttribute.FormatType != FormatType.Money && webAttribute.FormatType != FormatType.EmptyForZero)
                 {
                     attribHtmlString.Append(BuildControl.InputBox("decimals", webAttribute.Decimals.ToString(), null, null, true));
                 }
@@ -4092,15 +4087,15 @@ namespace Evvilix.eShop.Web.Admin
             if (webAttributeCol != null)
             {
                 // Sort to enabled and disabled groups using a temporary collections
-                AttributeCategory category = AttributeCategory.None;
+                AttributeCategory category = AttributeCategory.Default;
                 ErpClientType clientType = Domain.Configuration.GeneralConfiguration.ClientType;
-                if (clientType == ErpClientType.vBusiness)
+                if (clientType == ErpClientType.GalbemexBusiness)
                 {
-                    category |= AttributeCategory.vBusinessMetaData;
+                    category |= AttributeCategory.VB;
                 }
-                else if (clientType == ErpClientType.Global)
+                else if (clientType == ErpClientType.GalbemexGlobal)
                 {
-                    category |= AttributeCategory.GlobalMetaData;
+                    category |= AttributeCategory.VG;
                 }
 
                 foreach (WebAttribute tmp in webAttributeCol)
@@ -4374,15 +4369,15 @@ namespace Evvilix.eShop.Web.Admin
                 Domain.Configuration.GeneralConfiguration.CreditControlFlags = 0;
                 if (tmpEnableCreditControl != null && tmpEnableCreditControl == "on")
                 {
-                    Domain.Configuration.GeneralConfiguration.CreditControlFlags |= CreditControl.EnableCreditControl;
+                    Domain.Configuration.GeneralConfiguration.CreditControlFlags |= CreditControl.Enabled;
                 }
                 if (tmpOnlyCreditCardAsPayment != null && tmpOnlyCreditCardAsPayment == "on")
                 {
-                    Domain.Configuration.GeneralConfiguration.CreditControlFlags |= CreditControl.OnlyCreaditCardAsPayment;
+                    Domain.Configuration.GeneralConfiguration.CreditControlFlags |= CreditControl.OnlyCreditCardAsPayment;
                 }
                 if (tmpBlockedCustomerToErp != null && tmpBlockedCustomerToErp == "on")
                 {
-                    Domain.Configuration.GeneralConfiguration.CreditControlFlags |= CreditControl.BlockedCustomerToERPPlatform;
+                    Domain.Configuration.GeneralConfiguration.CreditControlFlags |= CreditControl.BlockedCustomersToErp;
                 }
 
                 Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration(false);
@@ -4399,7 +4394,7 @@ namespace Evvilix.eShop.Web.Admin
                 configHtmlString.Append("</td>\n");
                 configHtmlString.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol2Width + "'>");
                 configHtmlString.Append("<input type='checkbox' name='enablecreditcontrol'");
-                if (((int)tmpFlags & (int)CreditControl.EnableCreditControl) == (int)CreditControl.EnableCreditControl)
+                if (((int)tmpFlags & (int)CreditControl.Enabled) == (int)CreditControl.Enabled)
                 {
                     configHtmlString.Append(" checked");
                 }
@@ -4412,14 +4407,14 @@ namespace Evvilix.eShop.Web.Admin
                 configHtmlString.Append("</td>\n");
                 configHtmlString.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol2Width + "'>");
                 configHtmlString.Append("<input type='checkbox' name='onlycreditcardaspayment'");
-                if (((int)tmpFlags & (int)CreditControl.OnlyCreaditCardAsPayment) == (int)CreditControl.OnlyCreaditCardAsPayment)
+                if (((int)tmpFlags & (int)CreditControl.OnlyCreditCardAsPayment) == (int)CreditControl.OnlyCreditCardAsPayment)
                 {
                     configHtmlString.Append(" checked");
                 }
                 configHtmlString.Append(">");
                 configHtmlString.Append("</td>");
                 configHtmlString.Append("</tr>");
-                if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.Global)
+                if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal)
                 {
                     configHtmlString.Append("<tr>\n");
                     configHtmlString.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol1Width + "'>");
@@ -4427,7 +4422,7 @@ namespace Evvilix.eShop.Web.Admin
                     configHtmlString.Append("</td>\n");
                     configHtmlString.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol2Width + "'>");
                     configHtmlString.Append("<input type='checkbox' name='blockedcustomertoerp'");
-                    if (((int)tmpFlags & (int)CreditControl.BlockedCustomerToERPPlatform) == (int)CreditControl.BlockedCustomerToERPPlatform)
+                    if (((int)tmpFlags & (int)CreditControl.BlockedCustomersToErp) == (int)CreditControl.BlockedCustomersToErp)
                     {
                         configHtmlString.Append(" checked");
                     }

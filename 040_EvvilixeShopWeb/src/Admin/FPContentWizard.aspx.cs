@@ -1,7 +1,6 @@
 namespace Evvilix.eShop.Web.Admin
 {
 	using System;
-	using FirstPageWizard;
 	using System.Collections;
 	using System.ComponentModel;
 	using System.Data.SqlClient;

@@ -1,7 +1,6 @@
 namespace Evvilix.eShop.Web.Admin
 {
 	using System;
-	using FirstPageWizard;
 	using System.ComponentModel;
 	using System.Configuration;
 	using System.Data.SqlClient;
@@ -463,7 +462,7 @@ namespace Evvilix.eShop.Web.Admin
 			{
 				// FileName may be null; it is reset to empty below so the Length check in
 				// BuildPageContent holds.
-				m_CurrentPage = module.Implementations.GetImplementation().FileName;
+				m_CurrentPage = module.Implementations.GetImplementation(null, null).FileName;
 			}
 
 			if (m_CurrentPage == null)
@@ -506,7 +505,7 @@ namespace Evvilix.eShop.Web.Admin
 				pageTotal = rootItem.ChildCount;
 				// item is used without a null check, so m_PageID must match an item in the menu.
 				pageNumber = item.SiblingPosition;
-				pageTitle = item.Text.TextValues.GetText();
+				pageTitle = item.Text.TextValues.GetText(null, null);
 				if (pageTitle == null) {pageTitle = "";}
 			}
 

@@ -5,7 +5,6 @@ using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Admin.DataClasses;
 using Evvilix.eShop.Web.Admin.HtmlBuilder;
 using Evvilix.eShop.Web.Base;
-using Evvilix.Sys.Lib.Core;
 
 
 namespace Evvilix.eShop.Web.Admin

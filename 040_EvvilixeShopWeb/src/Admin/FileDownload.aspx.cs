@@ -22,13 +22,13 @@ namespace Evvilix.eShop.Web.Admin
             string license =  Request.Params.Get("license");
             if (!string.IsNullOrEmpty(fileArea) && !string.IsNullOrEmpty(fileName))
             {
-                string filepath = eShop.Web.Base.Utility.GetFileFromFusion(fileArea,fileName);
+                string filepath = Evvilix.eShop.Web.Base.Utility.GetFileFromFusion(fileArea,fileName);
                 if (!string.IsNullOrEmpty(filepath))
                 {
                     Response.BufferOutput = true;
                     Response.Clear();
-                    string newFileName = Utils.FileUtil.GetFileName(filepath, true);
-                    string mimeType = Utils.FileUtil.GetMimeTypeForExtension(Utils.FileUtil.GetFileExtension(fileName, false));
+                    string newFileName = Evvilix.Sys.Lib.Utils.FileUtil.GetFileName(filepath, true);
+                    string mimeType = Evvilix.Sys.Lib.Utils.FileUtil.GetMimeTypeForExtension(Evvilix.Sys.Lib.Utils.FileUtil.GetFileExtension(fileName, false));
                     if (mimeType != null)
                         Context.Response.ContentType = mimeType;
                     Response.AddHeader("content-disposition", "attachment; filename=\"" + HttpUtility.UrlEncode(newFileName) + "\"");
@@ -38,7 +38,7 @@ namespace Evvilix.eShop.Web.Admin
             }
             if (!string.IsNullOrEmpty(license))
             {
-                IMessage response = ((FusionClient)eShop.Web.Base.Domain.eShopClient).SendRequestMessage((IMessageBody)null, "eShop.License", "GetLicenseFile", 60000);
+                IMessage response = ((FusionClient)Evvilix.eShop.Web.Base.Domain.eShopClient).SendRequestMessage((IMessageBody)null, "eShop.License", "GetLicenseFile", 60000);
                 if (response != null && response.Body != null && response.Attachments != null && response.Attachments.AttachmentCount > 0)
                 {
                     FileAttachment att = (FileAttachment)response.Attachments[0];

@@ -215,7 +215,7 @@ namespace Evvilix.eShop.Web.Admin
 						string langName				= definedCulture.Text.TextValues.GetText(Domain.Site.DefaultCulture);
 						if (string.IsNullOrEmpty(langName))
 						{
-							langName				= definedCulture.Text.TextValues.GetText();
+							langName				= definedCulture.Text.TextValues.GetText(null, null);
 						}
 
 						// Matching uses case-insensitive substring search on either the display
@@ -242,7 +242,7 @@ namespace Evvilix.eShop.Web.Admin
 			{
 				// When a web user is logged on, their short name is recorded as the last updater.
 				// Otherwise the key is not sent.
-				string user							= Domain.MainClass.Library.WebUser.bdGetString((int)Evvilix.Sys.Lib.BusinessDomain.WebUser.bdColumnNames.bdWebusr_kortnavn);
+				string user							= Domain.MainClass.Library.WebUser.bdGetString((int)Evvilix.eShop.Lib.WebUserFields.LoginID);
 				if (!string.IsNullOrEmpty(user) )
 					attachment["lastupdateby"]			= user;
 			}
@@ -758,7 +758,7 @@ namespace Evvilix.eShop.Web.Admin
 							string langName						= definedCulture.Text.TextValues.GetText(Domain.Site.DefaultCulture);
 							if (string.IsNullOrEmpty(langName))
 							{
-								langName						= definedCulture.Text.TextValues.GetText();
+								langName						= definedCulture.Text.TextValues.GetText(null, null);
 							}
 
 							// This reverses the save mapping: stored culture names are turned into

@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Evvilix.Sys.Lib.Messaging;
-using Evvilix.Sys.Lib.Configuration;
 using Evvilix.Sys.Lib.Convert;
 
 using Evvilix.eShop.Lib.Configuration;

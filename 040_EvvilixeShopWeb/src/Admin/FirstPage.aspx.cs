@@ -7,11 +7,9 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.Sys.Lib.Configuration;
 
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Admin;
-using Evvilix.eShop.Lib.Constants;
 
 namespace Evvilix.eShop.Web.Admin
 {
@@ -206,7 +204,7 @@ namespace Evvilix.eShop.Web.Admin
                             {
                                 actionAttr = "javascript:PageNavigate('GotoPage', '" + actionAttr + "');";
                             }
-                            contentArray.Add(new Admin.HtmlBuilder.GenericData(intText, actionAttr));
+                            contentArray.Add(new Evvilix.eShop.Web.Admin.HtmlBuilder.GenericData(intText, actionAttr));
                         }
                     }
                 }

@@ -5,9 +5,7 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Evvilix.Sys.Lib.Configuration;
 
-using Evvilix.eShop.Lib.Constants;
 using Evvilix.eShop.Lib.Configuration;
 
 namespace Evvilix.eShop.Web.Admin

@@ -4,10 +4,8 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Evvilix.Sys.Lib.Configuration;
 
 using Evvilix.eShop.Web.Admin.Controls;
-using Evvilix.eShop.Lib.Constants;
 using Evvilix.eShop.Lib.Configuration;
 
 using Evvilix.eShop.Web.Admin.HtmlBuilder;

@@ -5,11 +5,9 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Evvilix.Sys.Lib.Configuration;
 
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Admin;
-using Evvilix.eShop.Lib.Constants;
 
 namespace Evvilix.eShop.Web.Admin
 {

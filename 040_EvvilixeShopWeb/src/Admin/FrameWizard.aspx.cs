@@ -375,7 +375,7 @@ namespace Evvilix.eShop.Web.Admin
 
 			if (tempModuleCurrent != null)
 			{
-				m_CurrentPage = tempModuleCurrent.Implementations.GetImplementation().FileName;
+				m_CurrentPage = tempModuleCurrent.Implementations.GetImplementation(null, null).FileName;
 			}
 
 			// A module may have no file name, and BuildPageContent needs a non-null string for its

@@ -28,12 +28,12 @@ namespace Evvilix.eShop.Web.Admin
 		private FrameInfoData m_ThisData;
 		private Module m_ThisModule;
 		protected Information Information;
-		protected ColorPicker FrameWiz_MainBgColor;
-		protected ColorPicker FrameWiz_MainColor;
-		protected ColorPicker FrameWiz_BoxFrame1BgColor;
-		protected ColorPicker FrameWiz_BoxFrame1Color;
-		protected ColorPicker FrameWiz_BoxFrame2BgColor;
-		protected ColorPicker FrameWiz_BoxFrame2Color;
+		protected Controls.ColorPicker FrameWiz_MainBgColor;
+		protected Controls.ColorPicker FrameWiz_MainColor;
+		protected Controls.ColorPicker FrameWiz_BoxFrame1BgColor;
+		protected Controls.ColorPicker FrameWiz_BoxFrame1Color;
+		protected Controls.ColorPicker FrameWiz_BoxFrame2BgColor;
+		protected Controls.ColorPicker FrameWiz_BoxFrame2Color;
 
 		/// <summary>
 		/// Each step runs only if the one before succeeded, so a missing configuration or module

@@ -28,10 +28,10 @@ namespace Evvilix.eShop.Web.Admin
 		private FrameInfoData m_ThisData;
 		private Module m_ThisModule;
 		protected Information Information;
-		protected ColorPicker FrameWiz_THBgColor;
-		protected ColorPicker FrameWiz_THColor;
-		protected ColorPicker FrameWiz_TRBgColor;
-		protected ColorPicker FrameWiz_TRColor;
+		protected Controls.ColorPicker FrameWiz_THBgColor;
+		protected Controls.ColorPicker FrameWiz_THColor;
+		protected Controls.ColorPicker FrameWiz_TRBgColor;
+		protected Controls.ColorPicker FrameWiz_TRColor;
 
 		/// <summary>
 		/// The chain stops at the first null, so later fields stay null and the build steps below

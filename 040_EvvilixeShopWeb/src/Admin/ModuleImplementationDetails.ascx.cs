@@ -11,7 +11,6 @@ using Evvilix.Fusion.Lib;
 using Evvilix.eShop.Lib;			// Library components
 using Evvilix.eShop.Lib.Configuration;	// to use the eShop Configuration
 
-using Evvilix.Sys.Lib.Configuration;
 using Evvilix.Sys.Lib;			// General Classes
 using Evvilix.Sys.Lib.Collection;
 using Evvilix.eShop.Web.Base;

@@ -8,10 +8,7 @@ namespace Evvilix.eShop.Web.Admin
 
     using Evvilix.eShop.Lib;
     using Evvilix.eShop.Lib.Configuration;
-    using Evvilix.eShop.Lib.Schemas.Admin;
     using Evvilix.eShop.Web.Base;
-    using Evvilix.eShop.Web.Base.Globalization;
-    using Evvilix.eShop.Web.Base.Pages;
 
     public class ModuleImplementations : UserControl
     {

@@ -7,8 +7,6 @@ namespace Evvilix.eShop.Web.Admin
    using System.Web.UI.WebControls;
 
    using Evvilix.eShop.Web.Base;
-   using Evvilix.eShop.Web.Base.Globalization;
-   using Evvilix.eShop.Web.Base.Pages;
 
 
     /// <summary>

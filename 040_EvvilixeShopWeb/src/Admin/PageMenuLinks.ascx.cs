@@ -11,8 +11,6 @@ namespace Evvilix.eShop.Web.Admin
     using Evvilix.eShop.Web.Admin.Controls;
     using Evvilix.eShop.Web.Admin.HtmlBuilder;
     using Evvilix.eShop.Web.Base;
-    using Evvilix.eShop.Web.Base.Globalization;
-    using Evvilix.eShop.Web.Base.Pages;
 
     using Menu = Evvilix.eShop.Lib.Configuration.Menu;
     using MenuItem = Evvilix.eShop.Lib.Configuration.MenuItem;
@@ -124,7 +122,7 @@ namespace Evvilix.eShop.Web.Admin
                MenuItem menuItem = masterMenu.GetMenuItem(m_MasterMenuRoot);
                if (menuItem != null)
                {
-                  string sValue = menuItem.Text.TextValues.GetText();
+                  string sValue = menuItem.Text.TextValues.GetText(null, null);
                   if (string.IsNullOrEmpty(sValue))
                   {
                      sValue = menuItem.Name;
@@ -146,7 +144,7 @@ namespace Evvilix.eShop.Web.Admin
                         if (item.Enabled ||
                             (item.Name == "VBusinessConfig" && Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.Other))
                         {
-                           sValue = item.Text.TextValues.GetText();
+                           sValue = item.Text.TextValues.GetText(null, null);
                            if (string.IsNullOrEmpty(sValue))
                            {
                               sValue = item.Name;
@@ -164,7 +162,7 @@ namespace Evvilix.eShop.Web.Admin
 
                               if (link != null)
                               {
-                                 sFile = link.Implementations.GetImplementation().FileName;
+                                 sFile = link.Implementations.GetImplementation(null, null).FileName;
                               }
 
                               if (item.Link.LinkType == LinkType.Url && item.Link.Url.Length > 0)

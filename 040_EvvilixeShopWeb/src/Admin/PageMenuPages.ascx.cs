@@ -84,7 +84,7 @@ namespace Evvilix.eShop.Web.Admin
                     var menuItem = masterMenu.GetMenuItem(this.MasterMenuRoot);
                     if (menuItem != null)
                     {
-                        this.cntTitle.Text = menuItem.Text.TextValues.GetText();
+                        this.cntTitle.Text = menuItem.Text.TextValues.GetText(null, null);
                         if (string.IsNullOrEmpty(cntTitle.Text))
                         {
                             this.cntTitle.Text = menuItem.Name;

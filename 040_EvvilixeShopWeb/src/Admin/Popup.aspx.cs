@@ -224,7 +224,7 @@ namespace Evvilix.eShop.Web.Admin
 						}
 
 					}
-					Evvilix.eShop.Web.Base.Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration();
+					Evvilix.eShop.Web.Base.Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration(false);
 				}
 
 				// build clientside javascript
@@ -827,7 +827,7 @@ namespace Evvilix.eShop.Web.Admin
 					{
 						try
 						{
-							oMain.Library.eShopSession.SaveAdministratorConfiguration();
+							oMain.Library.eShopSession.SaveAdministratorConfiguration(false);
 						}
 						catch
 						{
@@ -1206,7 +1206,6 @@ namespace Evvilix.eShop.Web.Admin
 					switch(oLink.LinkType)
 					{
 						case LinkType.Document: 
-						case LinkType.File: 
 							oLink.Url = Request.Params.Get("linkdocument");
 							break;
 
@@ -1218,7 +1217,7 @@ namespace Evvilix.eShop.Web.Admin
 							oLink.Url = Request.Params.Get("linkproductgroup");
 							break;
 
-						case LinkType.ProductNumber: 
+						case LinkType.Product: 
 							oLink.Url = Request.Params.Get("linkproductnumber");
 							break;
 
@@ -1242,7 +1241,7 @@ namespace Evvilix.eShop.Web.Admin
 				{
 					try
 					{
-						oMain.Library.eShopSession.SaveAdministratorConfiguration();
+						oMain.Library.eShopSession.SaveAdministratorConfiguration(false);
 					}
 					catch
 					{
@@ -1527,7 +1526,7 @@ namespace Evvilix.eShop.Web.Admin
 					{
 						try
 						{
-							oMain.Library.eShopSession.SaveAdministratorConfiguration();
+							oMain.Library.eShopSession.SaveAdministratorConfiguration(false);
 						}
 						catch
 						{
@@ -1941,7 +1940,7 @@ namespace Evvilix.eShop.Web.Admin
 					}
 
 					// save configuration
-					Evvilix.eShop.Web.Base.Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration();
+					Evvilix.eShop.Web.Base.Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration(false);
 				}
 				else
 				{
@@ -2191,7 +2190,7 @@ namespace Evvilix.eShop.Web.Admin
                 }
 
                 // save configuration
-                Evvilix.eShop.Web.Base.Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration();
+                Evvilix.eShop.Web.Base.Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration(false);
 
 				// build clientside javascript
 				sb = new StringBuilder();

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Web.Base.Domain;
-using Evvilix.eShop.Web.Base.Domain.MainClass;
+using Evvilix.eShop.Web.Base;
 
 namespace Evvilix.eShop.Web.Admin
 {
@@ -20,13 +19,13 @@ namespace Evvilix.eShop.Web.Admin
                 {
                     var xx = "";
                     if (x.Title != null)
-                        xx = x.Title.TextValues.GetText(Library.CurrentCulture, null);
+                        xx = x.Title.TextValues.GetText(Domain.MainClass.Library.CurrentCulture, null);
                     if (String.IsNullOrEmpty(xx))
                         xx = x.Name;
 
                     var yy = "";
                     if (y.Title != null)
-                        yy = y.Title.TextValues.GetText(Library.CurrentCulture, null);
+                        yy = y.Title.TextValues.GetText(Domain.MainClass.Library.CurrentCulture, null);
                     if (String.IsNullOrEmpty(yy))
                         yy = y.Name;
 
@@ -47,12 +46,12 @@ namespace Evvilix.eShop.Web.Admin
             {
                 var xx = "";
                 if (x.Title != null)
-                    xx = x.Title.TextValues.GetText(Site.DefaultCulture, null) + x.Id;
+                    xx = x.Title.TextValues.GetText(Domain.Site.DefaultCulture, null) + x.Id;
                 if (String.IsNullOrEmpty(xx))
                     xx = x.Name;
                 var yy = "";
                 if (y.Title != null)
-                    yy = y.Title.TextValues.GetText(Site.DefaultCulture, null) + y.Id;
+                    yy = y.Title.TextValues.GetText(Domain.Site.DefaultCulture, null) + y.Id;
                 if (String.IsNullOrEmpty(yy))
                     yy = y.Name;
 

@@ -7,8 +7,6 @@ using System.Web.UI.WebControls;
 using System.Text;
 using System.IO;
 using System.Security.Principal;
-using eShop.Web.Style;
-using eShop.Web.Domain;
 using Evvilix.Sys.Lib;
 
 

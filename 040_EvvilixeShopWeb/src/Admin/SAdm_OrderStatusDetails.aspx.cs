@@ -8,10 +8,7 @@ using System.Text;
 using System.Collections;
 using System.IO;
 using System.Security.Principal;
-using eShop.Web.Style;
-using eShop.Web.Domain;
 using Evvilix.Sys.Lib;
-using Evvilix.eShop.Web.Base.Properties;
 
 namespace Evvilix.eShop.Web.Admin
 {
@@ -404,7 +401,7 @@ namespace Evvilix.eShop.Web.Admin
 				// draw the order status maps
 				sb.Append("<div style='{overflow:auto;height:200;width:100%;}'><table border='0' width='100%'>");
 				string clienttype = "Business";
-				if (erpClientType == ErpClientType.Global)
+				if (erpClientType == ErpClientType.GalbemexGlobal)
 				{
 					clienttype = "Global";
 				}

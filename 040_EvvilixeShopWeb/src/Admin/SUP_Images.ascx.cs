@@ -12,9 +12,8 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Linq;
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.eShop.Web.Base.Domain.MainClass;
-using Evvilix.eShop.Web.Base.Domain.ConfigurationClasses;
 using Evvilix.eShop.Lib.Configuration;
+using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.Admin.HtmlBuilder;
 using Image = Evvilix.eShop.Lib.Configuration.Image;
 
@@ -81,7 +80,7 @@ namespace Evvilix.eShop.Web.Admin
 						ic.Add(new Evvilix.eShop.Lib.Configuration.Image(name));
 						string adress = Domain.GetApplicationPath("/admin/TreeControlAspx.aspx?openTree="+HttpUtility.UrlEncode(openTree));
 						strBuilder.Append("<script>parent.navigateMenu('"+HttpUtility.JavaScriptStringEncode(adress)+"');</script>");
-						eShopSession.SaveAdministratorConfiguration(false);
+						Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration(false);
 						message = "Data has been saved";
 					}
 				}

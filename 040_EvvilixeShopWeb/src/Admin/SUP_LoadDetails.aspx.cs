@@ -10,8 +10,8 @@ namespace Evvilix.eShop.Web.Admin
 		protected void Page_Load(object sender, System.EventArgs e) {
 			// Both checks run before the try block, so anything they throw is not turned into the
 			// label message below.
-			Evvilix.eShop.Web.Base.BuildHtmlElement.ValidateLoggedOnUser();
-			Evvilix.eShop.Web.Base.BuildHtmlElement.ValidateInputParamters();
+			BuildHtmlElement.ValidateLoggedOnUser();
+			BuildHtmlElement.ValidateInputParamters();
 			try {
 				string strCurrentURL = this.Request.Path;
 				// The path, query string and openTree value are stored in session before any

@@ -7,13 +7,12 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Evvilix.Sys.Lib.Messaging;
+using Evvilix.eShop.Web.Base;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Fusion.Lib;
 using System.IO;
 using Evvilix.Sys;
 using System.Text;
-using Evvilix.eShop.Web.Base.Domain.Configuration;
-using Evvilix.eShop.Web.Base.Domain;
 
 
 namespace Evvilix.eShop.Web.Admin
@@ -28,8 +27,8 @@ namespace Evvilix.eShop.Web.Admin
 		
 		protected void Page_Load(object sender, System.EventArgs e) 
 		{
-			Evvilix.eShop.Web.Base.BuildHtmlElement.ValidateLoggedOnUser();
-			Evvilix.eShop.Web.Base.BuildHtmlElement.ValidateInputParamters();
+			BuildHtmlElement.ValidateLoggedOnUser();
+			BuildHtmlElement.ValidateInputParamters();
 
 			try
 			{
@@ -55,12 +54,12 @@ namespace Evvilix.eShop.Web.Admin
 				body = new MessageBody();
 
 				body["files"] = strFileName;
-				body["repository"] = GeneralConfiguration.Repository;
+				body["repository"] = Domain.Configuration.GeneralConfiguration.Repository;
 				body["filearea"] = strFileArea;
 
 				// The final argument is passed as 5000; a null response is handled as no answer
 				// from the server.
-				IMessage responseMessage = eShopClient.SendRequestMessage(body, "Fusion.Files", "GetFiles", 5000);
+				IMessage responseMessage = Domain.eShopClient.SendRequestMessage(body, "Fusion.Files", "GetFiles", 5000);
 				if(responseMessage == null)
 				{
 					lblData.Text += "<script>alert('No response from Application Server, maybee the connection timed out');</SCRIPT>";

@@ -7,9 +7,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.eShop.Web.Base.Domain.MainClass;
-using Evvilix.eShop.Web.Base.Domain.ConfigurationClasses;
 using Evvilix.eShop.Lib.Configuration;
+using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.Admin.HtmlBuilder;
 
 namespace Evvilix.eShop.Web.Admin
@@ -73,7 +72,7 @@ namespace Evvilix.eShop.Web.Admin
 						tc1.Add(new Text(name));
 						string adress = Domain.GetApplicationPath("/admin/TreeControlAspx.aspx?openTree="+HttpUtility.UrlEncode(openTree));
 						strBuilder.Append("<script>parent.navigateMenu('"+HttpUtility.JavaScriptStringEncode(adress)+"');</script>");
-						eShopSession.SaveAdministratorConfiguration(false);
+						Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration(false);
 						message = "Data has been saved";
 					}
 				}

@@ -7,9 +7,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.eShop.Web.Base.Domain.MainClass;
-using Evvilix.eShop.Web.Base.Domain.ConfigurationClasses;
 using Evvilix.eShop.Lib.Configuration;
+using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.Admin.HtmlBuilder;
 using Style = Evvilix.eShop.Lib.Configuration.Style;
 
@@ -157,7 +156,7 @@ namespace Evvilix.eShop.Web.Admin
 					s.StyleFormat.VerticalAlignment = (VerticalAlignment)i;
 					message = "The data has been saved!!!";
 
-					eShopSession.SaveAdministratorConfiguration(false);
+					Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration(false);
 				}
 
 				lblData.Text = "</form>";

@@ -6,9 +6,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.eShop.Web.Base.Domain.MainClass;
-using Evvilix.eShop.Web.Base.Domain.ConfigurationClasses;
 using Evvilix.eShop.Lib.Configuration;
+using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.Admin.HtmlBuilder;
 using Style = Evvilix.eShop.Lib.Configuration.Style;
 
@@ -109,7 +108,7 @@ namespace Evvilix.eShop.Web.Admin
 				//if action = save then save data to "database"
 				if(action != null && action == "save")
 				{
-					eShopSession.SaveAdministratorConfiguration(false);
+					Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration(false);
 				}
 
 				lblData.Text += "</TABLE></TD></TR>";

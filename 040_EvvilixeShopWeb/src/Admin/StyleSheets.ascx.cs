@@ -6,8 +6,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.eShop.Web.Base.Domain.MainClass;
-using Evvilix.eShop.Web.Base.Domain.ConfigurationClasses;
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Admin.HtmlBuilder;
 using Style = Evvilix.eShop.Lib.Configuration.Style;

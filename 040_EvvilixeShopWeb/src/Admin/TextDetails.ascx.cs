@@ -7,9 +7,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.eShop.Web.Base.Domain;
-using Evvilix.eShop.Web.Base.Domain.MainClass;
-using Evvilix.eShop.Web.Base.Domain.ConfigurationClasses;
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Admin.HtmlBuilder;
 

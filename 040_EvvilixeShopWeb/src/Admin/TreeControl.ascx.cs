@@ -634,7 +634,7 @@ namespace Evvilix.eShop.Web.Admin
                     }
                     else
                     {
-                        foreach (Property prop in (PropertyCollection)arr)
+                        foreach (Evvilix.Sys.Lib.Xml.Property prop in (PropertyCollection)arr)
                         {
                             if (prop != null)
                             {

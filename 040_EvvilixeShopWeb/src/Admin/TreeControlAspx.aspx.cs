@@ -14,8 +14,8 @@ namespace Evvilix.eShop.Web.Admin
 		{
 			// The checks run outside the try block, so their exceptions are not turned into the
 			// label message.
-			Evvilix.eShop.Web.Base.BuildHtmlElement.ValidateLoggedOnUser();
-			Evvilix.eShop.Web.Base.BuildHtmlElement.ValidateInputParamters();
+			BuildHtmlElement.ValidateLoggedOnUser();
+			BuildHtmlElement.ValidateInputParamters();
 			try
 			{
 				// A cast mismatch or a missing .ascx throws, and the catch shows the error instead

@@ -1,7 +1,6 @@
 using System;
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.eShop.Lib.Controls.WebControls;
 using System.Text;
 using Evvilix.eShop.Web.Base;
 using Evvilix.Sys.Lib.Utils;

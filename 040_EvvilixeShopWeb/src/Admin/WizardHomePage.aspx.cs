@@ -61,7 +61,7 @@ namespace Evvilix.eShop.Web.Admin
 				Module cm = Domain.Configuration.Modules["MAIN_PROMO"] as Module;
 				if (cm != null)
 				{
-					Property cp = cm.Props["pagetype"] as Property;
+					Evvilix.Sys.Lib.Xml.Property cp = cm.Props["pagetype"] as Evvilix.Sys.Lib.Xml.Property;
 					Image wi1 = cm.Images["Main.Promo1"] as Image;
 					Image wi2 = cm.Images["Main.Promo2"] as Image;
 					Image wi3 = cm.Images["Main.Promo3"] as Image;
@@ -218,10 +218,10 @@ namespace Evvilix.eShop.Web.Admin
 						// ImgImgImg).
 						if (data.Layout == "TxtImg")
 						{
-							Property oP = oHPM.Props["pagetype"] as Property;
+							Evvilix.Sys.Lib.Xml.Property oP = oHPM.Props["pagetype"] as Evvilix.Sys.Lib.Xml.Property;
 							if (oP == null)
 							{
-								oP = new Property("pagetype", 1);
+								oP = new Evvilix.Sys.Lib.Xml.Property("pagetype", 1);
 								oHPM.Props.Add(oP);
 							}
 							else
@@ -245,10 +245,10 @@ namespace Evvilix.eShop.Web.Admin
 						}
 						else if (data.Layout == "ImgImg")
 						{
-							Property oP = oHPM.Props["pagetype"] as Property;
+							Evvilix.Sys.Lib.Xml.Property oP = oHPM.Props["pagetype"] as Evvilix.Sys.Lib.Xml.Property;
 							if (oP == null)
 							{
-								oP = new Property("pagetype", 2);
+								oP = new Evvilix.Sys.Lib.Xml.Property("pagetype", 2);
 								oHPM.Props.Add(oP);
 							}
 							else
@@ -274,10 +274,10 @@ namespace Evvilix.eShop.Web.Admin
 						} 
 						else if (data.Layout == "ImgTxtImg")
 						{
-							Property oP = oHPM.Props["pagetype"] as Property;
+							Evvilix.Sys.Lib.Xml.Property oP = oHPM.Props["pagetype"] as Evvilix.Sys.Lib.Xml.Property;
 							if (oP == null)
 							{
-								oP = new Property("pagetype", 3);
+								oP = new Evvilix.Sys.Lib.Xml.Property("pagetype", 3);
 								oHPM.Props.Add(oP);
 							}
 							else
@@ -310,10 +310,10 @@ namespace Evvilix.eShop.Web.Admin
 						} 
 						else if (data.Layout == "ImgImgImg")
 						{
-							Property oP = oHPM.Props["pagetype"] as Property;
+							Evvilix.Sys.Lib.Xml.Property oP = oHPM.Props["pagetype"] as Evvilix.Sys.Lib.Xml.Property;
 							if (oP == null)
 							{
-								oP = new Property("pagetype", 4);
+								oP = new Evvilix.Sys.Lib.Xml.Property("pagetype", 4);
 								oHPM.Props.Add(oP);
 							}
 							else

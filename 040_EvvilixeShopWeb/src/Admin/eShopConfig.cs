@@ -1,5 +1,4 @@
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Lib.Data;
 using Evvilix.eShop.Web.Base;
 
 namespace Evvilix.eShop.Web.Admin {

@@ -3,7 +3,6 @@ using System.Web.UI;
 using System.Web;
 
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Lib.Legacy;
 
 using Evvilix.Sys.Lib;
 using Evvilix.Sys.Lib.Collection;

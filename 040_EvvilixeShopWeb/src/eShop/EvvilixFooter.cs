@@ -12,7 +12,6 @@ using Evvilix.Sys.Lib;
 using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.Base.Services;
 
-using Evvilix.Fusion.Lib.Services;
 using System.Web.Optimization;
 
 namespace Evvilix.eShop.Web.eShop

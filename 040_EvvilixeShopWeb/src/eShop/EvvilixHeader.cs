@@ -14,7 +14,6 @@ using Evvilix.eShop.Web.Base.Services;
 using Evvilix.eShop.Web.Base.Plugins;
 using Evvilix.eShop.Web.Base.Plugins.Events;
 
-using Evvilix.Fusion.Lib.Services;
 using System.Web.Optimization;
 
 namespace Evvilix.eShop.Web.eShop

@@ -13,9 +13,6 @@ using System.Web.UI.HtmlControls;
 using Evvilix.eShop.Lib.Common;
 using Evvilix.eShop.Lib.Configuration;
 
-using Evvilix.eShop.Lib.Specialized.Tax;
-using Evvilix.eShop.Lib.Specialized.Shipment;
-using Evvilix.eShop.Lib.Specialized.Payment;
 
 using Evvilix.eShop.Web.Base;
 

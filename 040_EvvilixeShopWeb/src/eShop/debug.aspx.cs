@@ -74,7 +74,7 @@ namespace Evvilix.eShop.Web.eShop
                 refreshCache = true;
             }
 
-            if ((flags & DebugLevels.ClearSubstitutionCache) == DebugLevels.ClearSubstitutionCache)
+            if ((flags & DebugLevels.ClearPersistentCache) == DebugLevels.ClearPersistentCache)
             {
                 Domain.PersistentCache.Clear();
                 refreshCache = true;
@@ -83,10 +83,10 @@ namespace Evvilix.eShop.Web.eShop
             // tested here. The event carries whether the persistent cache was cleared too.
             if ((int)flags > 0)
             {
-                Domain.Resolve<IEventPublisher>().Publish(new ClearCacheEvent((flags & DebugLevels.ClearSubstitutionCache) == DebugLevels.ClearSubstitutionCache));
+                Domain.Resolve<IEventPublisher>().Publish(new ClearCacheEvent((flags & DebugLevels.ClearPersistentCache) == DebugLevels.ClearPersistentCache));
             }
 
-            if ((flags & DebugLevels.RestartApplication) == DebugLevels.RestartApplication)
+            if ((flags & DebugLevels.RefreshConfiguration) == DebugLevels.RefreshConfiguration)
             {
                 // Called with null sender and args because the handler does not use them. It
                 // reloads configuration without restarting the host.
@@ -171,7 +171,7 @@ namespace Evvilix.eShop.Web.eShop
                 return;
             }
 
-            IMessage response = Domain.eShopClient.SendRequestMessage(null, "eShop.License", "GetLicenseData");
+            IMessage response = Domain.eShopClient.SendRequestMessage(null, "eShop.License", "GetLicenseData", 10000);
             if (response == null)
             {
                 Label.Text = GetString("debug.aspx_no_response_from_server");
@@ -344,7 +344,7 @@ namespace Evvilix.eShop.Web.eShop
                 request["NewPassword"] = ClientPassword.Text.Trim();
                 request["UserName"] = Domain.eShopClient.ConnectionConfig.User;
 
-                IMessage response = Domain.eShopClient.SendRequestMessage(request, "Fusion.User", "ChangePassword");
+                IMessage response = Domain.eShopClient.SendRequestMessage(request, "Fusion.User", "ChangePassword", 10000);
                 if (response != null && response.Head.ErrorCode == 0)
                 {
                     // A zero error code is not enough here: the body must also report success as

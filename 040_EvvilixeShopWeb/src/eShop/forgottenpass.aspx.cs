@@ -23,7 +23,7 @@ namespace Evvilix.eShop.Web.eShop
                 main.SetCulture(Utility.GetCultureFromCookieOrHost(Request));
             }
 
-            WebErrorCodes error = WebErrorCodes.NoError;
+            WebErrorCodes error = WebErrorCodes.None;
 
             string template = "forgottenpass";
 
@@ -76,7 +76,7 @@ namespace Evvilix.eShop.Web.eShop
 
             if (string.IsNullOrEmpty(pageText))
             {
-                Logging.LogError(Severity.Critical1, "Cannot generate a response. For more information check the log file");
+                Logging.LogError(Severity.Critical, "Cannot generate a response. For more information check the log file");
                 return;
             }
 

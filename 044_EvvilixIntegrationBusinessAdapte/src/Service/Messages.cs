@@ -126,19 +126,11 @@ namespace Evvilix.Integration.Business.Adapter.Service {
         
         private decimal priceExclVatField;
         
-        private bool priceExclVatFieldSpecified;
-        
         private decimal priceInclVatField;
-        
-        private bool priceInclVatFieldSpecified;
         
         private decimal suggestedPriceExclVatField;
         
-        private bool suggestedPriceExclVatFieldSpecified;
-        
         private decimal suggestedPriceInclVatField;
-        
-        private bool suggestedPriceInclVatFieldSpecified;
         
         private decimal vatPercentField;
         
@@ -313,34 +305,12 @@ namespace Evvilix.Integration.Business.Adapter.Service {
         }
 
         /// <remarks/>
-        [System.Xml.Serialization.XmlIgnoreAttribute()]
-        public bool PriceExclVatSpecified {
-            get {
-                return this.priceExclVatFieldSpecified;
-            }
-            set {
-                this.priceExclVatFieldSpecified = value;
-            }
-        }
-
-        /// <remarks/>
         public decimal PriceInclVat {
             get {
                 return this.priceInclVatField;
             }
             set {
                 this.priceInclVatField = value;
-            }
-        }
-
-        /// <remarks/>
-        [System.Xml.Serialization.XmlIgnoreAttribute()]
-        public bool PriceInclVatSpecified {
-            get {
-                return this.priceInclVatFieldSpecified;
-            }
-            set {
-                this.priceInclVatFieldSpecified = value;
             }
         }
 
@@ -355,34 +325,12 @@ namespace Evvilix.Integration.Business.Adapter.Service {
         }
 
         /// <remarks/>
-        [System.Xml.Serialization.XmlIgnoreAttribute()]
-        public bool SuggestedPriceExclVatSpecified {
-            get {
-                return this.suggestedPriceExclVatFieldSpecified;
-            }
-            set {
-                this.suggestedPriceExclVatFieldSpecified = value;
-            }
-        }
-
-        /// <remarks/>
         public decimal SuggestedPriceInclVat {
             get {
                 return this.suggestedPriceInclVatField;
             }
             set {
                 this.suggestedPriceInclVatField = value;
-            }
-        }
-
-        /// <remarks/>
-        [System.Xml.Serialization.XmlIgnoreAttribute()]
-        public bool SuggestedPriceInclVatSpecified {
-            get {
-                return this.suggestedPriceInclVatFieldSpecified;
-            }
-            set {
-                this.suggestedPriceInclVatFieldSpecified = value;
             }
         }
 
@@ -526,47 +474,10 @@ namespace Evvilix.Integration.Business.Adapter.Service {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.datacontract.org/2004/07/Galbemex.BusinessServices")]
     public partial class ServiceOperationResult {
         
-        private CompanyAccess companyAccessField;
-        
-        private bool companyAccessFieldSpecified;
-        
         private ContextResultStatusCode contextStatusField;
-        
-        private bool contextStatusFieldSpecified;
-        
-        private ResponseStatusCode responseStatusField;
-        
-        private bool responseStatusFieldSpecified;
         
         private bool succeededField;
         
-        private bool succeededFieldSpecified;
-        
-        private SystemAccess systemAccessField;
-        
-        private bool systemAccessFieldSpecified;
-        
-        /// <remarks/>
-        public CompanyAccess CompanyAccess {
-            get {
-                return this.companyAccessField;
-            }
-            set {
-                this.companyAccessField = value;
-            }
-        }
-
-        /// <remarks/>
-        [System.Xml.Serialization.XmlIgnoreAttribute()]
-        public bool CompanyAccessSpecified {
-            get {
-                return this.companyAccessFieldSpecified;
-            }
-            set {
-                this.companyAccessFieldSpecified = value;
-            }
-        }
-
         /// <remarks/>
         public ContextResultStatusCode ContextStatus {
             get {
@@ -578,76 +489,12 @@ namespace Evvilix.Integration.Business.Adapter.Service {
         }
 
         /// <remarks/>
-        [System.Xml.Serialization.XmlIgnoreAttribute()]
-        public bool ContextStatusSpecified {
-            get {
-                return this.contextStatusFieldSpecified;
-            }
-            set {
-                this.contextStatusFieldSpecified = value;
-            }
-        }
-
-        /// <remarks/>
-        public ResponseStatusCode ResponseStatus {
-            get {
-                return this.responseStatusField;
-            }
-            set {
-                this.responseStatusField = value;
-            }
-        }
-
-        /// <remarks/>
-        [System.Xml.Serialization.XmlIgnoreAttribute()]
-        public bool ResponseStatusSpecified {
-            get {
-                return this.responseStatusFieldSpecified;
-            }
-            set {
-                this.responseStatusFieldSpecified = value;
-            }
-        }
-
-        /// <remarks/>
         public bool Succeeded {
             get {
                 return this.succeededField;
             }
             set {
                 this.succeededField = value;
-            }
-        }
-
-        /// <remarks/>
-        [System.Xml.Serialization.XmlIgnoreAttribute()]
-        public bool SucceededSpecified {
-            get {
-                return this.succeededFieldSpecified;
-            }
-            set {
-                this.succeededFieldSpecified = value;
-            }
-        }
-
-        /// <remarks/>
-        public SystemAccess SystemAccess {
-            get {
-                return this.systemAccessField;
-            }
-            set {
-                this.systemAccessField = value;
-            }
-        }
-
-        /// <remarks/>
-        [System.Xml.Serialization.XmlIgnoreAttribute()]
-        public bool SystemAccessSpecified {
-            get {
-                return this.systemAccessFieldSpecified;
-            }
-            set {
-                this.systemAccessFieldSpecified = value;
             }
         }
     }

@@ -48,14 +48,7 @@ namespace Evvilix.Integration.Business.Adapter.Service {
                 return ((GetPriceOutput)(this.results[0]));
             }
         }
-        
-        /// <remarks/>
-        public ServiceOperationResult serviceOperationResult {
-            get {
-                this.RaiseExceptionIfNecessary();
-                return ((ServiceOperationResult)(this.results[1]));
-            }
-        }
+
     }
     
     /// <remarks/>

@@ -133,7 +133,7 @@ namespace Evvilix.Integration.Global.Adapter
 						// Rows that fail this check are skipped, get a row error and are written
 						// to the audit log with the converted key. The key is int.MinValue when
 						// conversion fails.
-						if (index <= 0)
+						if (index < 0)
 						{
 							dr.RowError = "Primary key column 'EvvilixImportProfileNo' is missing or invalid";
 							Logging.Log(Evvilix.Sys.Lib.Log.LogContent.Audit, dr.RowError, profileNo);
@@ -206,7 +206,7 @@ namespace Evvilix.Integration.Global.Adapter
 
 						// Skipped rows keep their row state and get an error plus an audit entry,
 						// as in SaveImportProfiles.
-						if (profileNo <= 0)
+						if (profileNo < 0)
 						{
 							dr.RowError = "Primary key column 'EvvilixImportProfileNo' is missing or invalid";
 							Logging.Log(Evvilix.Sys.Lib.Log.LogContent.Audit, dr.RowError, id);

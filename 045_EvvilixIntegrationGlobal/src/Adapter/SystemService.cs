@@ -248,6 +248,7 @@ namespace Evvilix.Integration.Global.Adapter
             {
                 try
                 {
+                    reader.Read();
                     response.Body["CountryNo"] = reader["CountryNo"].Convert<int>();
                     response.Head.ErrorCode = 0;
                     return;

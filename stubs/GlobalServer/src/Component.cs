@@ -49,9 +49,10 @@ namespace Global_Srv
             return ReturnCodes.Success;
         }
 
-        public int bcUpdateStr(int id, string value) => Set(id, value);
-        public int bcUpdateInt(int id, int value) => Set(id, value);
-        public int bcUpdateDouble(int id, double value) => Set(id, value);
+        // Updates honour bcSetReadOnly; the bcSet* calls (search values, keys) do not.
+        public int bcUpdateStr(int id, string value) => m_readOnly.Contains(id) ? ReadOnly(id) : Set(id, value);
+        public int bcUpdateInt(int id, int value) => m_readOnly.Contains(id) ? ReadOnly(id) : Set(id, value);
+        public int bcUpdateDouble(int id, double value) => m_readOnly.Contains(id) ? ReadOnly(id) : Set(id, value);
         public int bcSetInt(int id, int value) => Set(id, value);
         public int bcSetValueFromStr(int id, string value) => Set(id, value);
         public void bcSetTimeStamp(int id, DateTime value) => Set(id, value);
@@ -66,8 +67,12 @@ namespace Global_Srv
         public int bcGetInt(int id) => Get(id) is object value ? System.Convert.ToInt32(value, CultureInfo.InvariantCulture) : 0;
         public double bcGetDouble(int id) => Get(id) is object value ? System.Convert.ToDouble(value, CultureInfo.InvariantCulture) : 0d;
 
-        public string bcGetMessageText(int code) =>
-            ReturnCodes.Text(code) + (code != ReturnCodes.Success && m_lastError != null ? ": " + m_lastError : string.Empty);
+        /// <summary>The text of a return code (taken as any number, as COM's late binding takes it).</summary>
+        public string bcGetMessageText(object returnCode)
+        {
+            int code = System.Convert.ToInt32(returnCode, CultureInfo.InvariantCulture);
+            return ReturnCodes.Text(code) + (code != ReturnCodes.Success && m_lastError != null ? ": " + m_lastError : string.Empty);
+        }
 
         public void Dispose() { }
 
@@ -80,8 +85,6 @@ namespace Global_Srv
         {
             if (!Knows(id))
                 return Fail(ReturnCodes.ErrorInParameters, "Unknown property id " + id);
-            if (m_readOnly.Contains(id))
-                return Fail(ReturnCodes.AccessDenied, "Property " + id + " is read-only");
             int code = Check(id, value);
             if (code != ReturnCodes.Success)
                 return code;
@@ -90,6 +93,8 @@ namespace Global_Srv
             Taken(id, value);
             return ReturnCodes.Success;
         }
+
+        private int ReadOnly(int id) => Fail(ReturnCodes.AccessDenied, "Property " + id + " is read-only");
 
         protected int Fail(int code, string message)
         {

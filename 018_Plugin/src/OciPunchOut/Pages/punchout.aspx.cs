@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Web;
 using System.Web.UI.WebControls;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Domain;
+using static Evvilix.eShop.Web.Base.Domain;
 using Evvilix.eShop.Web.eShop.Pages;
 using Evvilix.eShop.Web.Config;
 using Evvilix.Fusion.Lib;

@@ -8,7 +8,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
-using Evvilix.eShop.Lib.Editor;
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.Base.Plugins;
@@ -289,7 +288,7 @@ namespace Plugin.ProductInfoEditor
                     return new
                     {
                         culture = languageMapping.Culture.Name.ToLower(),
-                        title = culture.Text.TextValues.GetText(),
+                        title = culture.Text.TextValues.GetText(null, null),
                         url = ImageUrl($"Image.{languageMapping.LanguageCode}")
                     };
                 }));
@@ -302,7 +301,7 @@ namespace Plugin.ProductInfoEditor
                     return new
                     {
                         culture = languageMapping.Culture.Name.ToLower(),
-                        title = culture.Text.TextValues.GetText(),
+                        title = culture.Text.TextValues.GetText(null, null),
                         url = ImageUrl($"Image.{languageMapping.LanguageCode}")
                     };
                 }));

@@ -13,7 +13,7 @@ namespace Plugin.Search.Lucene
         {
             // The synonym file is looked up on every call, so adding or removing it takes effect
             // on the next stream without a restart.
-            string pathFileSynonyms = HostingEnvironment.MapPath("~/config/search/synonyms.config");
+            string pathFileSynonyms = HostingEnvironment.MapPath("~/Config/search/synonyms.config");
             if (File.Exists(pathFileSynonyms))
             {
                 return new SynonymFilter(source, new FileSynonymEngine(pathFileSynonyms));

@@ -1,5 +1,4 @@
 using Lucene.Net.Analysis;
-using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
 using Lucene.Net.QueryParsers;
@@ -219,7 +218,7 @@ namespace Plugin.Search.Lucene
 
         private DataTable ExecuteGetArticles(MessageBody msg)
         {
-            if (eShopClient.Configuration.GeneralConfiguration.ClientType == ErpClientType.Comet)
+            if (eShopClient.Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
             {
                 return ExecuteDataRequest(msg, "Business.Article", "GetArticles", 120000);
             }
@@ -290,7 +289,7 @@ namespace Plugin.Search.Lucene
             if (!Ready)
             {
                 var dataClass = Domain.MainClass.CreateDataClass("article");
-                dataClass.bdSetFilterCondition(ArticleFields.MAX_ANY_GROUP_NO, groupNumber);
+                dataClass.bdSetFilterCondition(ArticleFields.GroupNumber, groupNumber);
                 if (!string.IsNullOrEmpty(sortfield))
                 {
                     dataClass.bdSetSortCondition(sortfield, reverse ? "desc" : "asc");
@@ -482,7 +481,7 @@ namespace Plugin.Search.Lucene
                 var fcet = facets.Select(x => FindFacets(GetKeyAttribute(x).ToLower(), queryWithFilter, x.SortOrder));
                 // Number and Currency facets carry no values but are kept for range inputs. Text
                 // facets with no values are dropped.
-                results.Facets = fcet.Where(x => x.FormatType == FormatType.Currency || x.FormatType == FormatType.Number || x?.Values != null && x.Values.Count > 0).ToArray();
+                results.Facets = fcet.Where(x => x.FormatType == FormatType.Money || x.FormatType == FormatType.Number || x?.Values != null && x.Values.Count > 0).ToArray();
             }
             else
             {
@@ -516,7 +515,7 @@ namespace Plugin.Search.Lucene
                                                               });
                 
                 //Finally sorts values so empty facets gets removed
-                results.Facets = facetResults.Where(x => x.FormatType == FormatType.Currency || x.FormatType == FormatType.Number || x?.Values != null && x.Values.Count > 0).ToArray();
+                results.Facets = facetResults.Where(x => x.FormatType == FormatType.Money || x.FormatType == FormatType.Number || x?.Values != null && x.Values.Count > 0).ToArray();
             }
         }
 
@@ -563,7 +562,7 @@ namespace Plugin.Search.Lucene
                             if (isStartNumeric || isEndNumeric)
                             {
                                 //Range operator on numeric fields
-                                if (isRangeQuery != null && (isRangeQuery.FormatType == FormatType.Currency || isRangeQuery.FormatType == FormatType.Number) || termKey == "price" || termKey == "grossprice")
+                                if (isRangeQuery != null && (isRangeQuery.FormatType == FormatType.Money || isRangeQuery.FormatType == FormatType.Number) || termKey == "price" || termKey == "grossprice")
                                 {
                                     var fieldName = termKey;
                                     var rangeQuery = NumericRangeQuery.NewDoubleRange(fieldName, isStartNumeric ? (double?)outStart : null, isEndNumeric ? (double?)outEnd : null, true, true);
@@ -709,7 +708,7 @@ namespace Plugin.Search.Lucene
                         return null;
 
                     // Numeric facets return only metadata, with no value counts.
-                    if (wa.FormatType == FormatType.Currency || wa.FormatType == FormatType.Number)
+                    if (wa.FormatType == FormatType.Money || wa.FormatType == FormatType.Number)
                     {
                         return new FacetSearchResult
                         {
@@ -931,9 +930,9 @@ namespace Plugin.Search.Lucene
 
         private static string _GetErpService(eShopConfiguration configuration, string internalServiceName)
         {
-            // Drops the first five characters of the client type name to get the ERP service
-            // prefix.
-            var erpClientType = configuration.GeneralConfiguration.ClientType.ToString().Substring(5);
+            // Drops the "Galbemex" prefix of the client type name to get the ERP service prefix,
+            // e.g. GalbemexGlobal gives "Global".
+            var erpClientType = configuration.GeneralConfiguration.ClientType.ToString().Substring(8);
             return erpClientType + '.' + internalServiceName;
         }
 
@@ -944,7 +943,7 @@ namespace Plugin.Search.Lucene
                 var message = new MessageBody
                 {
                     ["PriceList"] = input,
-                    ["Method"] = PriceCalculationMethod.ArtPrisW
+                    ["Method"] = PriceCalculationMethod.Price
                 };
                 var response = client.SendRequestMessage(message, _GetErpService(configuration, "Article"), "GetPrice", 600000);
                 return response?.Body["PriceList"] as Dictionary<string, ArticlePrice>;
@@ -961,7 +960,7 @@ namespace Plugin.Search.Lucene
                 // builds that were not re-added can be found and deleted after the loop. The
                 // counter is static, so it is shared by all instances in the process.
                 _luceneVersion++;
-                var isCometClient = eShopConfiguration.GeneralConfiguration.ClientType == ErpClientType.Comet;
+                var isCometClient = eShopConfiguration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness;
                 using (var allProducts = GetAllProducts())
                 {
                     if (allProducts == null)
@@ -1145,12 +1144,12 @@ namespace Plugin.Search.Lucene
                                     continue;
                                 }
 
-                                if (attribute.FormatType == FormatType.Number || attribute.FormatType == FormatType.Currency)
+                                if (attribute.FormatType == FormatType.Number || attribute.FormatType == FormatType.Money)
                                 {
                                     var numericField = new NumericField(field, Field.Store.YES, true).SetDoubleValue(dataRow[attributeName].Convert(0d));
                                     doc.Add(numericField);
                                 }
-                                else if (attribute.FormatType == FormatType.Date || attribute.FormatType == FormatType.DateTime)
+                                else if (attribute.FormatType == FormatType.DefaultDate || attribute.FormatType == FormatType.FullDate)
                                 {
                                     //Date
                                     var date = Convert.ToDateTime(dataRow[attributeName]);
@@ -1159,7 +1158,7 @@ namespace Plugin.Search.Lucene
                                     // skips the whole product.
                                     if (date.Year > 1970)
                                     {
-                                        var value = DateTools.DateToString(date, attribute.FormatType == FormatType.DateTime ? DateTools.Resolution.MINUTE : DateTools.Resolution.DAY);
+                                        var value = DateTools.DateToString(date, attribute.FormatType == FormatType.FullDate ? DateTools.Resolution.MINUTE : DateTools.Resolution.DAY);
                                         doc.Add(new Field(field, value, Field.Store.YES, Field.Index.NOT_ANALYZED));
                                     }
                                 }

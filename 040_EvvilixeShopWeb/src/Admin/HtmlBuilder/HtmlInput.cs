@@ -482,7 +482,7 @@ namespace Evvilix.eShop.Web.Admin.HtmlBuilder
         /// caption shows its value as the text. If inputValue is null too, the Length check below
         /// throws.
         /// </summary>
-        public static string BuildOption(string inputValue, string inputSelected, string innerContent, string[,] extraProperties)
+        public static string BuildOption(string inputValue, string inputSelected, string innerContent, string[,] extraProperties = null)
         {
             if (innerContent == null) { innerContent = inputValue; }
             if (innerContent.Length == 0) { innerContent = inputValue; }

@@ -19,7 +19,7 @@ namespace Evvilix.eShop.Web.Admin.HtmlBuilder
         /// that is null or empty is left out, so BuildTable(null, null, "x", null) gives
         /// "&lt;table&gt;x&lt;/table&gt;".
         /// </summary>
-        public static string BuildTable(string Id, string cssClass, string innerContent, string[,] extraProperties)
+        public static string BuildTable(string Id, string cssClass, string innerContent, string[,] extraProperties = null)
         {
             if (innerContent == null)
             {
@@ -46,7 +46,7 @@ namespace Evvilix.eShop.Web.Admin.HtmlBuilder
             return BuildTR(null, null, innerContent, null);
         }
 
-        public static string BuildTR(string Id, string cssClass, string innerContent, string[,] extraProperties)
+        public static string BuildTR(string Id, string cssClass, string innerContent, string[,] extraProperties = null)
         {
             if (innerContent == null)
             {
@@ -91,7 +91,7 @@ namespace Evvilix.eShop.Web.Admin.HtmlBuilder
             return sb.ToString();
         }
 
-        public static string BuildTD(string innerContent)
+        public static string BuildTD(string innerContent = null)
         {
             return BuildTD(null, null, innerContent, null);
         }
@@ -100,7 +100,7 @@ namespace Evvilix.eShop.Web.Admin.HtmlBuilder
         /// Shortcut with no id or class; see the six-argument overload for how empty span, width
         /// and height are handled.
         /// </summary>
-        public static string BuildTDcolSpan(string innerContent, string colSpan, string tdWidth, string tdHeight)
+        public static string BuildTDcolSpan(string innerContent, string colSpan, string tdWidth = null, string tdHeight = null)
         {
             return BuildTDcolSpan(null, null, innerContent, colSpan, tdWidth, tdHeight);
         }

@@ -10,14 +10,11 @@ using Evvilix.Sys.Lib;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Collection;
-using Evvilix.Sys.Lib.Utility;
-using Evvilix.Sys.Lib.Configuration;
 using Evvilix.Sys.Lib.Messaging;
 
 using Evvilix.eShop;
 using Evvilix.eShop.Lib;
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Lib.Document;
 using Evvilix.eShop.Web.Base;
 
 namespace Evvilix.eShop.Web.Admin.Pages

@@ -220,7 +220,7 @@ namespace Evvilix.eShop.Web.Admin.Pages
 				{
 					sbResult.Append("1");
 				}
-				else if(showElement.ElementType==ShowElementType.TextImage)
+				else if(showElement.ElementType==ShowElementType.ImageText)
 				{
 					sbResult.Append("2");
 				}

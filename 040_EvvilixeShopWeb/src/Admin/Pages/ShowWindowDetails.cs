@@ -63,7 +63,7 @@ namespace Evvilix.eShop.Web.Admin.Pages
 				}
 				else if(string.Equals(strType, "textimage"))
 				{
-					showElement.ElementType = ShowElementType.TextImage;
+					showElement.ElementType = ShowElementType.ImageText;
 				}
 				
 				showElement.Title = new Text(null, strName);
@@ -327,7 +327,7 @@ namespace Evvilix.eShop.Web.Admin.Pages
 				sbResult.Append("</td>");
 				sbResult.Append("</tr>");
 
-				if(showElement.ElementType==ShowElementType.TextImage)
+				if(showElement.ElementType==ShowElementType.ImageText)
 				{
 					sbResult.Append("<tr>\n");
 					sbResult.Append("<td height='20' width='150'>");
@@ -401,7 +401,7 @@ namespace Evvilix.eShop.Web.Admin.Pages
 				sbResult.Append("</td>");
 				sbResult.Append("</tr>");
 
-				if(showElement.ElementType==ShowElementType.TextImage)
+				if(showElement.ElementType==ShowElementType.ImageText)
 				{
 					sbResult.Append("<tr>\n");
 					sbResult.Append("<td height='20' width='150'>");

@@ -91,7 +91,7 @@ namespace Evvilix.eShop.Web.eShop.Controllers
                         var group = 0;
                         // The deepest enabled group among the article's six category numbers is
                         // chosen. If none matches, the group is 0.
-                        if (eShopConfiguration.GeneralConfiguration.ClientType == ErpClientType.Business)
+                        if (eShopConfiguration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
                         {
                             group = groups.Where(x => x.ErpId == article["PrCatNo"].Convert<int>()
                                                         || x.ErpId == article["PrCatNo2"].Convert<int>()
@@ -180,11 +180,11 @@ namespace Evvilix.eShop.Web.eShop.Controllers
             }
 
             // ERP integration
-            if (eShopConfiguration.GeneralConfiguration.ClientType == ErpClientType.Business)
+            if (eShopConfiguration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
             {
                 if (Domain.Configuration.BusinessIntegration.IgnoreProductGroupsInArticleSearch == false)
                 {
-                    List<int> groups = BusinessArticleDataClass.GetAllowedProductGroups();
+                    List<int> groups = BusinessArticleDataClass.GetAllowedProductGroups(null);
                     // add allow group list
                     if (groups != null && groups.Count > 0)
                     {
@@ -194,7 +194,7 @@ namespace Evvilix.eShop.Web.eShop.Controllers
             }
             else
             {
-                ErpArticleDataClass.AllowedProductGroups groups = ErpArticleDataClass.GetAllowedProductGroups();
+                ErpArticleDataClass.AllowedProductGroups groups = ErpArticleDataClass.GetAllowedProductGroups(null);
                 // add allow group list
                 if (groups != null)
                 {
@@ -224,12 +224,12 @@ namespace Evvilix.eShop.Web.eShop.Controllers
             }
 
             // execute request
-            if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.Business)
+            if (Domain.Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexBusiness)
             {
-                return BusinessBaseDataClass.ExecuteDataRequest(requestBody, "Business.Article", "GetArticles", 5000);
+                return BusinessBaseDataClass.ExecuteDataRequest(requestBody, "Business.Article", "GetArticles", 5000, null, null);
             }
 
-            return ErpBaseDataClass.ExecuteDataRequest(requestBody, "Global.Article", "GetArticles", 5000);
+            return ErpBaseDataClass.ExecuteDataRequest(requestBody, "Global.Article", "GetArticles", 5000, null, null);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Services;
-using Evvilix.Sys.Lib.Misc;
 using Evvilix.eShop.Lib;
 using Evvilix.eShop.Lib.Configuration;
 using Evvilix.eShop.Web.Base;

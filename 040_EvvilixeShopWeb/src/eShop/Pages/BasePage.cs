@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
 using Evvilix.Sys.Lib.Convert;
-using Evvilix.eShop.Lib.Service;
 using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.Base.Extensions;
 using Evvilix.eShop.Web.Base.Plugins.Providers;
@@ -23,6 +22,22 @@ public class BasePage : Page
     /// Returns the name of the current page.
     /// </summary>
     public string CurrentPageName { get; protected set; }
+
+    /// <summary>
+    /// When set, the page writes the template of the current page (Main.ProcessScript) instead of its markup.
+    /// </summary>
+    public bool RenderAsScript { get; set; }
+
+    protected override void Render(HtmlTextWriter writer)
+    {
+        if (RenderAsScript && MainClass != null)
+        {
+            writer.Write(MainClass.ProcessScript(CurrentPageName));
+            return;
+        }
+
+        base.Render(writer);
+    }
 
     /// <summary>
     /// Returns the MainClass of the current web store.

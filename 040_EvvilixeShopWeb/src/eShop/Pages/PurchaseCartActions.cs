@@ -16,6 +16,6 @@ public class PurchaseCartActions : Page
         };
 
         logic.RestorePurchaseCart(listno);
-        logic.AddToCart(CartTypes.Purchase, article, amount, false);
+        logic.AddToCart(CartTypes.PurchaseCart, article, amount, false);
     }
 }

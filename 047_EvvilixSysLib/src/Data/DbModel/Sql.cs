@@ -15,7 +15,8 @@ namespace Evvilix.Sys.Lib.Data.DbModel
         DB2,
         // Other spellings of MSSQL used by the callers
         SqlServer = MSSQL, MsSQL = MSSQL, MSSql = MSSQL, SqlClient = MSSQL, Microsoft = MSSQL,
-        None = -1
+        // No provider named (045 falls back to it): the one Database connects to
+        None = MSSQL
     }
 
     public enum DatabaseType

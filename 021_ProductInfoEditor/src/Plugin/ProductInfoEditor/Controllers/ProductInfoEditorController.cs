@@ -7,28 +7,12 @@ using System.Web.Mvc;
 using System.Web.Mvc.Async;
 using System.IO;
 using Evvilix.eShop.Web.Base;
-using Evvilix.eShop.Web.Base.Controllers;
 using Plugin.ProductInfoEditor;
-using Evvilix.Sys.Lib.Dynamic;
 using Evvilix.Sys.Lib.Globalization;
 using Evvilix.Sys.Lib.Log;
 using Evvilix.eShop.Lib;
-using Evvilix.eShop.Lib.Authentication;
-using Evvilix.eShop.Web.Base.Filters;
-using Evvilix.eShop.Lib.Localization;
-using Evvilix.eShop.Lib.Marketing;
-using Evvilix.eShop.Lib.ContentManagement;
-using Evvilix.eShop.Lib.Collection;
-using Evvilix.eShop.Lib.Orders;
-using Evvilix.eShop.Lib.Orders.Interface;
-using Evvilix.eShop.Lib.Affiliates;
-using Evvilix.eShop.Lib.General;
 using Evvilix.eShop.Lib.Configuration;
-using Evvilix.eShop.Web.Base.Helpers;
 using Evvilix.eShop.Web.Base.Services;
-using Evvilix.eShop.Lib.Catalog;
-using Evvilix.eShop.Lib.Products;
-using Evvilix.eShop.Lib.AttributeGroups;
 using System.Net.Mail;
 
 namespace Plugin.ProductInfoEditor.Controllers {
@@ -191,10 +175,10 @@ namespace Plugin.ProductInfoEditor.Controllers {
 				{
 					switch(config.GeneralConfiguration.ClientType)
 					{
-					case ErpClientType.Presentation:
+					case ErpClientType.GalbemexBusiness:
 						Logging.Log(LogContent.Debug,"[ProductInfoEditor] ErpFilePath is "+config.BusinessIntegration.ErpFilePath);
 						return config.BusinessIntegration.ErpFilePath;
-					case ErpClientType.WebService:
+					case ErpClientType.GalbemexGlobal:
 						Logging.Log(LogContent.Debug,"[ProductInfoEditor] ErpFilePath is "+config.GlobalIntegration.ErpFilePath);
 						return config.GlobalIntegration.ErpFilePath;
 					}

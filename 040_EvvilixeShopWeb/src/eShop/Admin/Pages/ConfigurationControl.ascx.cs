@@ -175,9 +175,9 @@ namespace Evvilix.eShop.Web.eShop.Admin.Pages
                 var ds = new TerminalConfiguration();
                 // Parses into a new dataset first. A bad upload then throws before the current
                 // configuration or its file is replaced.
-                ds.ReadXml(stream, TerminalConfiguration.ConfigurationType.BackupConfiguration);
+                ds.ReadXml(stream, TerminalConfiguration.ConfigurationType.Backup);
                 TerminalContext.Current.DataSource = ds;
-                ds.WriteXml(TerminalContext.Current.DataSourceFile, TerminalConfiguration.ConfigurationType.Default);
+                ds.WriteXml(TerminalContext.Current.DataSourceFile, TerminalConfiguration.ConfigurationType.Normal);
 
                 // The grid source is pointed at the new table; otherwise it would keep showing the
                 // replaced dataset.
@@ -197,7 +197,7 @@ namespace Evvilix.eShop.Web.eShop.Admin.Pages
             {
                 // Written to a string and sent as a UTF-8 attachment; Response.End then stops the
                 // page rendering.
-                TerminalContext.Current.DataSource.WriteXml(sw, TerminalConfiguration.ConfigurationType.BackupConfiguration);
+                TerminalContext.Current.DataSource.WriteXml(sw, TerminalConfiguration.ConfigurationType.Backup);
 
                 Response.Clear();
                 Response.AddHeader("content-disposition", "attachment; filename=\"configuration.backup.xml\""); 

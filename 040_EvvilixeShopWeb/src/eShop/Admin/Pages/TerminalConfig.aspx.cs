@@ -29,7 +29,7 @@ namespace Evvilix.eShop.Web.eShop.Admin.Pages
             {
                 TerminalContext.Current.DataSource.WriteXml(
                     TerminalContext.Current.DataSourceFile,
-                    TerminalConfiguration.ConfigurationType.Default);
+                    TerminalConfiguration.ConfigurationType.Normal);
 
                 var creditCardEnabled = con.FindFirstEnabledTerminalPaymentMethod() != null;
                 // The administrator configuration is saved only when the flag actually changes;

@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Evvilix.eShop.Lib;
-using Evvilix.eShop.Lib.Collection;
 using Evvilix.eShop.Web.Base;
 using Evvilix.eShop.Web.Base.Extensions;
 using Evvilix.eShop.Web.Base.Services;

@@ -174,11 +174,11 @@ namespace Evvilix.eShop.Web.eShop.Pages.Action
             }
 
             // ERP integration
-            if (Domain.Configuration.GeneralConfiguration.ClientType == Lib.Configuration.ErpClientType.Business)
+            if (Domain.Configuration.GeneralConfiguration.ClientType == Lib.Configuration.ErpClientType.GalbemexBusiness)
             {
                 if (Domain.Configuration.BusinessIntegration.IgnoreProductGroupsInArticleSearch == false)
                 {
-                    List<int> groups = BusinessArticleDataClass.GetAllowedProductGroups();
+                    List<int> groups = BusinessArticleDataClass.GetAllowedProductGroups(null);
                     // add allow group list
                     if (groups != null && groups.Count > 0)
                     {
@@ -188,7 +188,7 @@ namespace Evvilix.eShop.Web.eShop.Pages.Action
             }
             else
             {
-                ErpArticleDataClass.AllowedProductGroups groups = ErpArticleDataClass.GetAllowedProductGroups();
+                ErpArticleDataClass.AllowedProductGroups groups = ErpArticleDataClass.GetAllowedProductGroups(null);
 
                 // add allow group list
                 if (groups != null)
@@ -221,12 +221,12 @@ namespace Evvilix.eShop.Web.eShop.Pages.Action
             }
 
             // execute request
-            if (Domain.Configuration.GeneralConfiguration.ClientType == Lib.Configuration.ErpClientType.Business)
+            if (Domain.Configuration.GeneralConfiguration.ClientType == Lib.Configuration.ErpClientType.GalbemexBusiness)
             {
-                return BusinessBaseDataClass.ExecuteDataRequest(requestBody, "Business.Article", "GetArticles", 5000);
+                return BusinessBaseDataClass.ExecuteDataRequest(requestBody, "Business.Article", "GetArticles", 5000, null, null);
             }
 
-            return ErpBaseDataClass.ExecuteDataRequest(requestBody, "Global.Article", "GetArticles", 5000);
+            return ErpBaseDataClass.ExecuteDataRequest(requestBody, "Global.Article", "GetArticles", 5000, null, null);
         }
 
         private readonly Dictionary<string, Action<HttpRequest, HttpResponse>> _methodDictionary = new Dictionary<string, Action<HttpRequest, HttpResponse>>

@@ -30,7 +30,7 @@ namespace Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers
                     return x;
                 })
                 .OrderByDescending(x => x.IsInstalled)
-                .ThenByDescending(x => x.LicenseState == LicenseStatus.Missing)
+                .ThenByDescending(x => x.LicenseState == LicenseStatus.LicenseRequired)
                 .ThenBy(x => x.Name);
             return View(lic);
         }

@@ -313,10 +313,10 @@ namespace Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers {
             // A module that is missing from the configuration, or whose stored value is not a
             // Module, is created under the given name before the template is set.
             if (!(Domain.Configuration.Modules[module] is Module m)) {
-                Domain.Configuration.Modules[module] = m = new Module(module);
+                Domain.Configuration.Modules[module] = m = new Module(module, null);
             }
             m.SetTemplate(template, design);
-            Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration();
+            Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration(false);
             return Json(new {
                 success = true
             });

@@ -1,0 +1,1 @@
+<%@ Application Language="C#" Inherits="Evvilix.eShop.Web.eShop.Global" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="Evvilix.eShop.Web.eShop.LoginForm" %>
