@@ -39,7 +39,7 @@ namespace Plugin.Clerk
             
             var webClient = new WebClient();
             // The e-mail is escaped for the query string; a missing key is sent as an empty value.
-            var result = webClient.DownloadString($"https://api.clerk.io/v2/log/email?key={key}&email={Uri.EscapeDataString(msg)}&visitor={ClerkHelper.VisitorId}");
+            var result = webClient.DownloadString($"{module?.GetProperty(ClerkPlugin.ApiUrlPropertyName, "https://api.clerk.io/v2/")}log/email?key={key}&email={Uri.EscapeDataString(msg)}&visitor={ClerkHelper.VisitorId}");
         }
     }
 }

@@ -35,6 +35,8 @@ namespace Plugin.Clerk
         public const string DataFeed_Price = "DATAFEED_PRICE";
         public const string DataFeed_ImageUploadUrl = "DATAFEED_IMAGEUPLOAD";
         public const string LimitPropertyName = "LIMIT";
+        /// <summary>Module property with the service's base address (the public service when not set).</summary>
+        public const string ApiUrlPropertyName = "API_URL";
 
         private const int ArticleArtNoField = 1117;
 
@@ -49,6 +51,7 @@ namespace Plugin.Clerk
             this.installer = installer;
             this.eShopSession = eShopSession;
             this.module = eShopConfiguration.Modules[ModuleName] as Evvilix.eShop.Lib.Configuration.Module;
+            this.webClient.BaseAddress = module?.GetProperty(ApiUrlPropertyName, webClient.BaseAddress) ?? webClient.BaseAddress;
         }
 
         /// <summary>

@@ -235,7 +235,7 @@ namespace Plugin.CreditSafe
         {
             // An absolute URL on the same client, so this call to the public register also carries
             // the bearer header set for the credit service.
-            var request = new RestRequest("https://data.brreg.no/enhetsregisteret/api/underenheter/" + departmentCompanyNumber);
+            var request = new RestRequest(Module.GetProperty(CreditSafePlugin.REGISTER_URL, "https://data.brreg.no/enhetsregisteret/api/underenheter/") + departmentCompanyNumber);
 
             var response = client.Execute<JObject>(request);
             var department = response.Data;
@@ -285,7 +285,7 @@ namespace Plugin.CreditSafe
                 if (String.IsNullOrEmpty(username) || String.IsNullOrEmpty(password)) return null;
 
 
-                var client = new RestClient("https://connect.creditsafe.com/v1/");
+                var client = new RestClient(Module.GetProperty(CreditSafePlugin.API_URL, "https://connect.creditsafe.com/v1/"));
                 client.UseSerializer<JsonNetSerializer>();
                 var request = new RestRequest("authenticate", RestSharp.Method.POST);
 

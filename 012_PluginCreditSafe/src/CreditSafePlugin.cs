@@ -12,6 +12,8 @@ namespace Plugin.CreditSafe
     public class CreditSafePlugin : EvvilixPlugin
     {
         public const string MODULE_NAME = "CREDITSAFE";
+        /// <summary>Module properties with the services' base addresses (the public services when not set).</summary>
+        public const string API_URL = "api_url", REGISTER_URL = "register_url";
         readonly Func<IPluginInstaller> installer;
         public CreditSafePlugin(Func<IPluginInstaller> installer)
         {

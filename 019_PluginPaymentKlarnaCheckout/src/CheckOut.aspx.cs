@@ -583,7 +583,7 @@ namespace Plugin.Payment.KlarnaCheckout
 
             var quantity = line.bdGetDecimal(Model.CRD_Quantity);
 
-            var agreedPrice = ErpServerCommon.GetAgreedPrice(line.bdGetString(Model.CRD_ArticleNoAD), quantity);
+            var agreedPrice = ErpServerCommon.GetAgreedPrice(line.bdGetString(Model.CRD_ArticleNoAD), quantity, false);
 
             var imageNo = !string.IsNullOrWhiteSpace(line[mainArticleField] as string) ? (string)line[mainArticleField] : line.bdGetString(Model.CRD_ArticleNoAD);
 

@@ -1,7 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Evvilix.Fusion.Lib;
 using Evvilix.Stubs.Smtp;
@@ -30,8 +34,14 @@ namespace Fusion.Tests
 
             Smtp = new SmtpStub(0, Path.Combine(WorkDir, "Mails"));
             string config = Path.Combine(WorkDir, "Config", "FusionServer.config");
-            File.WriteAllText(config, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(config),
-                "<MailServerPort>\\d+</MailServerPort>", "<MailServerPort>" + Smtp.Port + "</MailServerPort>"));
+            // The server listens on the first Fusion port nothing else uses, and this process's client tries that one first
+            // (other test assemblies may run a Fusion server at the same time).
+            int port = FusionClient.FusionPorts.First(Free);
+            int index = Array.IndexOf(FusionClient.FusionPorts, port);
+            FusionClient.FusionPorts[index] = FusionClient.FusionPorts[0];
+            FusionClient.FusionPorts[0] = port;
+            string text = Regex.Replace(File.ReadAllText(config), "<MailServerPort>\\d+</MailServerPort>", "<MailServerPort>" + Smtp.Port + "</MailServerPort>");
+            File.WriteAllText(config, Regex.Replace(text, "<Port>\\d+</Port>", "<Port>" + port + "</Port>"));
 
             var start = new ProcessStartInfo("script", "-qfc \"mono '" + Path.Combine(bin, "Evvilix.Fusion.Service.exe") + "' console\" /dev/null")
             {
@@ -83,6 +93,21 @@ namespace Fusion.Tests
             for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(100))
                 if (Output.IndexOf(text, from, StringComparison.Ordinal) >= 0) return true;
             return false;
+        }
+
+        private static bool Free(int port)
+        {
+            try
+            {
+                var listener = new TcpListener(IPAddress.Any, port);
+                listener.Start();
+                listener.Stop();
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
         }
 
         public void Dispose()
