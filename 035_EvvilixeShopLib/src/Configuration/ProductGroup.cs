@@ -20,7 +20,7 @@ namespace Evvilix.eShop.Lib.Configuration
         private string m_Guid = System.Guid.NewGuid().ToString();
         private string m_strName;
         private ProductGroupItem m_RootItem;
-        private Hashtable m_Nodes = Hashtable.Synchronized(new Hashtable());
+        private Hashtable m_Nodes = new Hashtable();
 
         public ProductGroup()
         {

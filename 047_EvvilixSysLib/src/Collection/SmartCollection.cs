@@ -31,6 +31,9 @@ namespace Evvilix.Sys.Lib.Collection
 
         // It's expensive to keep the entire hashtable in memory, so smart
         // collection doesn't build the hashtable until it reaches a threshhold.
+        // Not serialized: a synchronized Hashtable cannot be, and lookups fall back to the list
+        // until the hash is rebuilt.
+        [NonSerialized]
         private Hashtable m_hash;
         /// <summary>
         /// Stays null when no key property was given or VerifyKeyProperty rejected it. Every key

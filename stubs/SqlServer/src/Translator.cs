@@ -559,6 +559,7 @@ namespace SqlServerStandIn
             s = Names(new List<Tok>(s), ctx);
             s = Hints(s);
             s = Top(s);
+            s = OuterUnion(s);
             s = Functions(s);
             Concat(s, ctx);
             Like(s);
@@ -801,6 +802,102 @@ namespace SqlServerStandIn
                 }
                 s.InsertRange(at, limit);
                 i--;
+            }
+            return s;
+        }
+
+        /// <summary>
+        /// SELECT sel FROM (SELECT e1 c UNION ALL SELECT e2 c ...) t WHERE cond, whose branches have no FROM
+        /// and may name the outer query's columns (SQL Server allows that in a derived table, MariaDB does not),
+        /// becomes SELECT sel1 WHERE cond1 UNION ALL SELECT sel2 WHERE cond2 ..., with c (or t.c) replaced by each e.
+        /// </summary>
+        private static List<Tok> OuterUnion(List<Tok> s)
+        {
+            for (int i = 1; i + 2 < s.Count; i++)
+            {
+                if (!s[i].Is("FROM") || !s[i + 1].IsOp("(") || !s[i + 2].Is("SELECT")) continue;
+                int close = Match(s, i + 1), sel = i - 1, depth = 0;
+                for (; sel >= 0; sel--)
+                {
+                    if (s[sel].IsOp(")")) depth++;
+                    else if (s[sel].IsOp("(")) depth--;
+                    else if (depth == 0 && s[sel].Is("SELECT")) break;
+                }
+                // The branches: SELECT expression [AS] name, nothing else at their top level.
+                var branches = new List<List<Tok>>();
+                var glue = new List<List<Tok>>();
+                string col = null;
+                bool plain = sel >= 0 && depth == 0;
+                for (int k = i + 2; plain && k < close;)
+                {
+                    int end = k + 1, d = 0;
+                    for (; end < close; end++)
+                    {
+                        if (s[end].IsOp("(")) d++;
+                        else if (s[end].IsOp(")")) d--;
+                        else if (d == 0 && (s[end].Is("UNION") || s[end].IsOp(",") || s[end].Is("FROM", "WHERE", "GROUP", "ORDER", "LIMIT"))) break;
+                    }
+                    var b = s.GetRange(k + 1, end - k - 1);
+                    if (b.Count < 2 || !b[b.Count - 1].IsName || (col != null && !b[b.Count - 1].T.Equals(col, StringComparison.OrdinalIgnoreCase))
+                        || (end < close && !s[end].Is("UNION"))) { plain = false; break; }
+                    col = b[b.Count - 1].T;
+                    b.RemoveAt(b.Count - 1);
+                    if (b[b.Count - 1].Is("AS")) b.RemoveAt(b.Count - 1);
+                    branches.Add(b);
+                    if (end == close) break;
+                    int next = s[end + 1].Is("ALL") ? end + 2 : end + 1;
+                    if (next >= close || !s[next].Is("SELECT")) { plain = false; break; }
+                    glue.Add(s.GetRange(end, next - end));
+                    k = next;
+                }
+                var selList = s.GetRange(sel + 1, i - sel - 1);
+                // Only where MariaDB needs it (a branch names an outer column) and the select list has no aggregate.
+                if (!plain || branches.Count < 2 || selList.Any(t => t.IsOp("("))
+                    || !branches.Any(b => b.Where((t, k) => t.IsName && (k + 1 == b.Count || !b[k + 1].IsOp("("))).Any())) continue;
+                int at = close + 1;
+                if (at < s.Count && s[at].Is("AS")) at++;
+                string alias = at < s.Count && s[at].IsName && !NotAlias.Contains(s[at].T) ? s[at++].T : null;
+                var cond = new List<Tok>();
+                int tail = at;
+                if (tail < s.Count && s[tail].Is("WHERE"))
+                {
+                    for (tail++, depth = 0; tail < s.Count; tail++)
+                    {
+                        if (s[tail].IsOp("(")) depth++;
+                        else if (s[tail].IsOp(")")) { if (depth == 0) break; depth--; }
+                        else if (depth == 0 && s[tail].Is("GROUP", "ORDER", "HAVING", "UNION", "LIMIT")) break;
+                        cond.Add(s[tail]);
+                    }
+                }
+                if (tail < s.Count && s[tail].Is("GROUP", "ORDER", "HAVING", "UNION")) continue;
+                List<Tok> Put(List<Tok> part, List<Tok> e)
+                {
+                    var r = new List<Tok>();
+                    for (int k = 0; k < part.Count; k++)
+                    {
+                        var t = part[k];
+                        bool qualified = alias != null && k + 2 < part.Count && t.IsName && t.T.Equals(alias, StringComparison.OrdinalIgnoreCase)
+                            && part[k + 1].IsOp(".") && part[k + 2].T.Equals(col, StringComparison.OrdinalIgnoreCase);
+                        bool bare = t.IsName && t.T.Equals(col, StringComparison.OrdinalIgnoreCase) && (k == 0 || !part[k - 1].IsOp("."));
+                        if (!qualified && !bare) { r.Add(new Tok(t.K, t.T, t.Ws)); continue; }
+                        r.Add(new Tok(TK.Op, "(", t.Ws));
+                        r.AddRange(e.Select(x => new Tok(x.K, x.T, x.Ws)));
+                        r.Add(Op(")"));
+                        if (qualified) k += 2;
+                    }
+                    return r;
+                }
+                var repl = new List<Tok>();
+                for (int k = 0; k < branches.Count; k++)
+                {
+                    if (k > 0) repl.AddRange(glue[k - 1]);
+                    repl.Add(W("SELECT"));
+                    repl.AddRange(Put(selList, branches[k]));
+                    if (cond.Count > 0) { repl.Add(W("WHERE")); repl.AddRange(Put(cond, branches[k])); }
+                }
+                s.RemoveRange(sel, tail - sel);
+                s.InsertRange(sel, repl);
+                i = sel;
             }
             return s;
         }

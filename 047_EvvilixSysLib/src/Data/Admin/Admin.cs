@@ -40,7 +40,7 @@ namespace Evvilix.Sys.Lib.Data.Admin
             SaPassword = saPassword;
             OwnerPassword = ownerPassword;
             Owner = model.Owner;
-            Provider = DatabaseProvider.MSSQL.ToString();
+            Provider = "MSSQL";
         }
 
         public Model Model { get; private set; }
