@@ -1102,7 +1102,7 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 							fusionConnectionConfig.User = userid;
 							fusionConnectionConfig.SetPassword(password);
 							fusionConnectionConfig.FusionServer = m_FusionClient.m_fusionConnectionConfig.FusionServer;
-							ConfigFile<FusionConnectionConfig> fusCon = new ConfigFile<FusionConnectionConfig>(strDefaultWebPath + @"\config\eShopConnection.config");
+							ConfigFile<FusionConnectionConfig> fusCon = new ConfigFile<FusionConnectionConfig>(strDefaultWebPath + @"\Config\eShopConnection.config");
 							fusCon.SaveConfiguration(fusionConnectionConfig);
 
 							UpdateGui(GuiChanges.DisableCancel);

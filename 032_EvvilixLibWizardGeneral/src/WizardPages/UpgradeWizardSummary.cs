@@ -1114,7 +1114,7 @@ viewBox=""0 0 53.4384 66.3468""
 				config.SetPassword(password);
 				config.FusionServer = m_FusionClient.m_fusionConnectionConfig.FusionServer;
 				
-				ConfigFile<FusionConnectionConfig> connConfig = new ConfigFile<FusionConnectionConfig>(m_strFolderPath + "\\config\\eShopConnection.config");
+				ConfigFile<FusionConnectionConfig> connConfig = new ConfigFile<FusionConnectionConfig>(m_strFolderPath + "\\Config\\eShopConnection.config");
 
 				connConfig.SaveConfiguration(config);
 

@@ -629,7 +629,7 @@ namespace Evvilix.eShop.Lib.Configuration
 		private int m_iMaxKey;
 		private readonly MenuItemCollection m_MenuItems = new MenuItemCollection();
 		private UserGroupNameCollection m_UserGroups = new UserGroupNameCollection();
-		private System.Collections.Hashtable m_Nodes = System.Collections.Hashtable.Synchronized(new System.Collections.Hashtable());
+		private System.Collections.Hashtable m_Nodes = new System.Collections.Hashtable();
 
 		#region Constructor
 		public Menu()

@@ -42,8 +42,8 @@ namespace Microsoft.Web.Administration
             }
             else
             {
-                ApplicationPools.Add(DefaultAppPool);
-                Sites.Add("Default Web Site", Path.Combine(Path.GetDirectoryName(ConfigPath), "wwwroot"), 80);
+                ApplicationPools.Add(DefaultAppPool).AutoStart = true;
+                Sites.Add("Default Web Site", Path.Combine(Path.GetDirectoryName(ConfigPath), "wwwroot"), 80).ServerAutoStart = true;
             }
         }
 

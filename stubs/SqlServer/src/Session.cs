@@ -489,7 +489,8 @@ namespace SqlServerStandIn
             var names = new List<string>();
             for (int i = 0; i < rd.FieldCount; i++)
             {
-                types.Add(MapColumn(schema[i], rd.GetFieldType(i)));
+                var type = MapColumn(schema[i], rd.GetFieldType(i));
+                types.Add(schema[i].AllowDBNull == false ? type.NotNull() : type);
                 names.Add(rd.GetName(i));
             }
             w.ColMetadata(types, names);

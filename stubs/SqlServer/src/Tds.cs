@@ -157,7 +157,7 @@ namespace SqlServerStandIn
             Byte(0x81); UShort(types.Count);
             for (int i = 0; i < types.Count; i++)
             {
-                Int(0); UShort(0x0001 | 0x0008);
+                Int(0); UShort((types[i].Nullable ? 0x0001 : 0) | 0x0008);
                 types[i].WriteInfo(this);
                 BVarChar(names[i]);
             }
@@ -211,6 +211,18 @@ namespace SqlServerStandIn
 
         public static TdsType Of(byte code, int maxLen = 0, byte precision = 0, byte scale = 0)
             => new TdsType { Code = code, MaxLen = maxLen, Precision = precision, Scale = scale };
+
+        public bool Nullable = true;
+
+        /// <summary>The type of a NOT NULL result column: SQL Server sends fixed-length types there, and SqlClient
+        /// reads a column without its nullable flag as such (no length byte before each value).</summary>
+        public TdsType NotNull()
+        {
+            byte code = Code == IntN ? (byte)(MaxLen == 1 ? 0x30 : MaxLen == 2 ? 0x34 : MaxLen == 4 ? 0x38 : 0x7F)
+                : Code == BitN ? (byte)0x32 : Code == FltN ? (byte)(MaxLen == 4 ? 0x3B : 0x3E)
+                : Code == MoneyN ? (byte)(MaxLen == 4 ? 0x7A : 0x3C) : Code == DateTimeN ? (byte)(MaxLen == 4 ? 0x3A : 0x3D) : Code;
+            return new TdsType { Code = code, MaxLen = MaxLen, Precision = Precision, Scale = Scale, Collation = Collation, Nullable = false };
+        }
 
         private static int FixedLength(byte code)
         {
