@@ -125,6 +125,7 @@ namespace Business.Tests
 
             Assert.Equal(2, Articles("StartRecord", 1, "MaxRecords", 2).Rows.Count);
             Assert.Equal(new[] { "SKR200" }, Column(Articles("AllowProductGroups", new List<int> { 20 }), "ProdNo"));
+            Assert.Equal(new[] { "HAM100", "SAG300", "SKR200" }, Column(Articles("AllowProductGroups", new List<int> { 20, 10 }), "ProdNo").OrderBy(x => x));
             Assert.Equal(new[] { "HAM100" }, Column(Articles("SearchValue", "hammer"), "ProdNo"));
             Assert.Equal(new[] { "SKR200" }, Column(Articles("SearchValue", "skrue 4x40", "QuickSearch", true), "ProdNo"));
             Assert.Equal(new[] { "SAG300" }, Column(Articles("SearchValue", "sag", "SearchField", "ProdNo"), "ProdNo"));

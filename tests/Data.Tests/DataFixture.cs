@@ -1,0 +1,178 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Evvilix.Fusion.Lib;
+using Evvilix.Sys.Lib.Data;
+using Evvilix.Sys.Lib.Data.Admin;
+using Evvilix.Sys.Lib.Data.DbModel;
+using Evvilix.Sys.Lib.Messaging;
+using Xunit;
+
+namespace Data.Tests
+{
+    /// <summary>
+    /// Starts the SQL Server stand-in (stubs/SqlServer/start.sh), creates the database DataTests from a small
+    /// model through 047's Admin (owner login dtowner, as the shop's creation does) and opens it as a 047
+    /// Database of that owner; starts the Fusion server (mono Evvilix.Fusion.Service.exe console) on a free
+    /// Fusion port in a fresh working folder with the shipped Config/ and logs on as Administrator.
+    /// </summary>
+    public sealed class DataFixture : IDisposable
+    {
+        public const string Server = "127.0.0.1,1433", Name = "DataTests", Owner = "dtowner", OwnerPassword = "Dt.owner.1";
+        public static readonly string SaPassword = Environment.GetEnvironmentVariable("MSSQL_SA_PASSWORD") ?? "Evvilix.sa.1";
+        private readonly Process m_server;
+        private readonly StringBuilder m_output = new StringBuilder();
+
+        /// <summary>A table with a key sequence, its GetKey procedure and a named query; extraColumn goes into Item.</summary>
+        public static Model LoadModel(string owner, string extraColumn = "")
+        {
+            string path = Path.Combine(Path.GetTempPath(), "data-tests-" + Guid.NewGuid().ToString("N") + ".model.config");
+            File.WriteAllText(path, @"<?xml version=""1.0"" encoding=""utf-8""?>
+<Model>
+  <ModelName>DataTests</ModelName>
+  <Owner>" + owner + @"</Owner>
+  <Tables>
+    <TableDef Name=""KeySequence"">
+      <Columns>
+        <ColDef Name=""SeqName"" Type=""String"" Size=""50"" Null=""false"" />
+        <ColDef Name=""LastKey"" Type=""Int32"" Null=""false"" />
+      </Columns>
+      <Keys><Key Name=""PK_KeySequence"" Type=""Primary"" Clustered=""true"" Cols=""SeqName"" /></Keys>
+    </TableDef>
+    <TableDef Name=""Item"">
+      <Columns>
+        <ColDef Name=""ItemNo"" Type=""Int32"" Null=""false"" Seq=""Item"" />
+        <ColDef Name=""Name"" Type=""String"" Size=""50"" Null=""false"" />
+        <ColDef Name=""Price"" Type=""Decimal"" Precision=""10"" Scale=""2"" Null=""false"" />
+        <ColDef Name=""LastUpdate"" Type=""DateTime"" Null=""true"" />" + extraColumn + @"
+      </Columns>
+      <Keys><Key Name=""PK_Item"" Type=""Primary"" Clustered=""true"" Cols=""ItemNo"" /></Keys>
+    </TableDef>
+  </Tables>
+  <StoredProcedures>
+    <StoredProcedure Name=""GetKey"">
+      <Params>
+        <param Name=""@Seqn"" SqlType=""String"" Direction=""Input"" Size=""50"" />
+        <param Name=""@Cnt"" SqlType=""Int32"" Direction=""Input"" Size=""4"" />
+        <param Name=""@NewKey"" SqlType=""Int32"" Direction=""Output"" Size=""4"" />
+      </Params>
+      <Bodies>
+        <Body Provider=""MSSQL"">CREATE PROCEDURE GetKey @Seqn varchar(50), @Cnt int, @NewKey int OUTPUT
+AS
+BEGIN
+  SET NOCOUNT ON
+  UPDATE KeySequence SET LastKey = LastKey + @Cnt WHERE SeqName = @Seqn
+  IF @@ROWCOUNT = 0
+    INSERT INTO KeySequence (SeqName, LastKey) VALUES (@Seqn, @Cnt)
+  SELECT @NewKey = LastKey - @Cnt + 1 FROM KeySequence WHERE SeqName = @Seqn
+END</Body>
+      </Bodies>
+    </StoredProcedure>
+  </StoredProcedures>
+  <Queries>
+    <Query Name=""qryCheaperThan"">
+      <QueryParams><QueryParam Name=""@Price"" SqlType=""Decimal"" /></QueryParams>
+      <QueryBodies><QueryBody Provider=""MSSQL"">SELECT Name, Price FROM Item WHERE Price &lt; @Price ORDER BY Name</QueryBody></QueryBodies>
+    </Query>
+  </Queries>
+</Model>");
+            try { return Model.LoadConfiguration(path); }
+            finally { File.Delete(path); }
+        }
+
+        public DataFixture()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string repo = bin;
+            while (!File.Exists(Path.Combine(repo, "Evvilix.slnx"))) repo = Path.GetDirectoryName(repo.TrimEnd('/'));
+            using (var run = Process.Start(new ProcessStartInfo("bash", "'" + Path.Combine(repo, "stubs", "SqlServer", "start.sh") + "'") { UseShellExecute = false }))
+            {
+                run.WaitForExit();
+                Assert.Equal(0, run.ExitCode);
+            }
+
+            Model = LoadModel(Owner);
+            var admin = new Admin(Model, Server, Name, SaPassword, OwnerPassword) { Owner = Owner };
+            try { admin.DropDatabase(); } catch (AdminException) { }
+            admin.CreateDatabase();
+            Database = new Database(Model, Server, Name, Owner, OwnerPassword, DatabaseProvider.SqlServer);
+
+            WorkDir = Path.Combine(Path.GetTempPath(), "data-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(Path.Combine(WorkDir, "Config"));
+            foreach (var file in Directory.GetFiles(Path.Combine(bin, "Config")))
+                File.Copy(file, Path.Combine(WorkDir, "Config", Path.GetFileName(file)));
+            // The server listens on the first Fusion port nothing else uses, and this process's client tries that one first.
+            int port = FusionClient.FusionPorts.First(Free);
+            int index = Array.IndexOf(FusionClient.FusionPorts, port);
+            FusionClient.FusionPorts[index] = FusionClient.FusionPorts[0];
+            FusionClient.FusionPorts[0] = port;
+            string config = Path.Combine(WorkDir, "Config", "FusionServer.config");
+            File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), "<Port>\\d+</Port>", "<Port>" + port + "</Port>"));
+
+            var start = new ProcessStartInfo("script", "-qfc \"mono '" + Path.Combine(bin, "Evvilix.Fusion.Service.exe") + "' console\" /dev/null")
+            {
+                WorkingDirectory = WorkDir, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
+            };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            m_server = Process.Start(start);
+            m_server.OutputDataReceived += (s, e) => { lock (m_output) m_output.AppendLine(e.Data); };
+            m_server.BeginOutputReadLine();
+            for (var end = DateTime.Now.AddSeconds(60); DateTime.Now < end && !Output.Contains("(C)EXAMPLE SOFTWARE AS"); Thread.Sleep(100)) { }
+
+            Client = new FusionClient("localhost");
+            Assert.True(Client.Connect(), Output);
+            Assert.True(Client.Logon("Administrator", ""), Client.Errors.LatestErrorString);
+        }
+
+        public Model Model { get; }
+        public Database Database { get; }
+        public string WorkDir { get; }
+        public FusionClient Client { get; }
+        public string Output { get { lock (m_output) return m_output.ToString(); } }
+
+        public IMessage Send(string service, string method, params object[] pairs)
+        {
+            var body = new MessageBody();
+            for (int i = 0; i < pairs.Length; i += 2) body[(string)pairs[i]] = pairs[i + 1];
+            return Client.SendRequestMessage(body, service, method, 30000);
+        }
+
+        private static bool Free(int port)
+        {
+            try
+            {
+                var listener = new TcpListener(IPAddress.Any, port);
+                listener.Start();
+                listener.Stop();
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        public void Dispose()
+        {
+            Client.Disconnect();
+            try
+            {
+                m_server.StandardInput.Write('X');
+                m_server.StandardInput.Flush();
+                m_server.WaitForExit(15000);
+            }
+            finally
+            {
+                if (!m_server.HasExited) m_server.Kill();
+                try { Directory.Delete(WorkDir, true); } catch (IOException) { }
+                try { new Admin(Model, Server, Name, SaPassword, OwnerPassword) { Owner = Owner }.DropDatabase(); } catch (AdminException) { }
+            }
+        }
+    }
+}
