@@ -348,14 +348,13 @@ namespace Evvilix.eShop.Adapter
                     {
                         //Make backup
                         string archivePath = path + @"\Archive";
-                        // The time stamp has a resolution of one second. Two saves within the same
-                        // second produce the same backup name, CopyTo throws, and the save is
-                        // aborted.
+                        // The time stamp has a resolution of one second. Of two saves within the same
+                        // second, the second one's backup replaces the first one's.
                         string backupFileName = archivePath + @"\" + DateTime.Now.ToString("yy.MM.dd-HH.mm.ss") + "-eShop.custom.config";
                         try
                         {
                             Directory.CreateDirectory(archivePath);
-                            eshopFileInfo.CopyTo(backupFileName);
+                            eshopFileInfo.CopyTo(backupFileName, true);
                         }
                         catch (Exception ex)
                         {

@@ -163,6 +163,8 @@ namespace Evvilix.eShop.Adapter
 					columns.Add(new DataColumn(WebUserFields.MobilePhone.ToString(), typeof (string)));
 					columns.Add(new DataColumn(WebUserFields.Email.ToString(), typeof (string)));
 					columns.Add(new DataColumn(WebUserFields.AddressType.ToString(), typeof (string)));
+					// The web shop's user data class primes this verify column with the stored password.
+					columns.Add(new DataColumn(WebUserFields.RetypedPassword.ToString(), typeof (string)));
 					while (browseDataTable.FetchNext())
 					{
 						WebUserAddress webUserAddress = WebUserAddress.CreateWebUserAddress(browseDataTable.GetValue(WebUserFields.Address) as string);

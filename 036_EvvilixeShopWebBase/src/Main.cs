@@ -1184,7 +1184,7 @@ namespace Evvilix.eShop.Web.Base
 
 				// GetWebUser returns null when no row matches, and that null is still stored as
 				// Library.WebUser and in session scope.
-				Library.WebUser = GetWebUser(WebUserFields.WebuserNo, session.User.UserId);
+				Library.WebUser = GetWebUser(WebUserFields.WebuserNo, session.User.WebUserNo);
 
 				OnLogonUser();
 
@@ -1336,7 +1336,7 @@ namespace Evvilix.eShop.Web.Base
 				}
 				else
 				{
-					Library.WebUser = GetWebUser(WebUserFields.WebuserNo, session.User.UserId);
+					Library.WebUser = GetWebUser(WebUserFields.WebuserNo, session.User.WebUserNo);
 				}
 
 				// Guests are flagged after the web user and customer are set, so a throw from the

@@ -480,6 +480,19 @@ namespace Evvilix.Fusion.Lib
                 }
                 else
                 {
+                    // Mono's DPAPI (the encrypt path above, on Linux) writes no "AQ" header, so a
+                    // value that DPAPI accepts is taken as DPAPI before the RijndaelEnhanced path.
+                    try
+                    {
+                        byte[] decryptedPasswordBytes = ProtectedData.Unprotect(System.Convert.FromBase64String(encryptedPassword), Encoding.UTF8.GetBytes(this.Adapter), DataProtectionScope.LocalMachine);
+                        return Encoding.UTF8.GetString(decryptedPasswordBytes);
+                    }
+                    catch (CryptographicException)
+                    {
+                    }
+                    catch (FormatException)
+                    {
+                    }
                     // This path has no try block, so decryption errors here reach the caller of
                     // the EncryptedPassword setter.
                     using (RijndaelEnhanced rijndael = new RijndaelEnhanced(Encoding.ASCII.GetString(ConnectionConfiguration.s_keyPrefix) + this.Adapter + Encoding.ASCII.GetString(ConnectionConfiguration.s_keySuffix), -1, -1, -1, DigestAlgorithm.SHA1, null, 3))

@@ -7,12 +7,12 @@ using Xunit;
 namespace Install.Tests
 {
     /// <summary>
-    /// The conversion on the SQL Server stand-in (stubs/SqlServer/start.sh must have started it).
+    /// The conversion on the SQL Server stand-in (stubs/SqlServer).
     /// </summary>
     public class ConversionTests : IDisposable
     {
-        private static readonly string Server = "127.0.0.1," + (Environment.GetEnvironmentVariable("MSSQL_PORT") ?? "1433");
-        private static readonly string SaPassword = Environment.GetEnvironmentVariable("MSSQL_SA_PASSWORD") ?? "Evvilix.sa.1";
+        private static readonly string Server = Desktop.Sql;
+        private static readonly string SaPassword = Desktop.SaPassword;
         private readonly string m_Destination = "ConvT" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         private string Source
@@ -22,6 +22,7 @@ namespace Install.Tests
 
         public ConversionTests()
         {
+            Desktop.UseSqlStandIn();
             Execute("master", "CREATE DATABASE " + Source);
             Execute("master", "CREATE DATABASE " + m_Destination);
             Execute(Source, "CREATE TABLE WebUser (ActorNo int, LogonId nvarchar(50), Password nvarchar(100))");

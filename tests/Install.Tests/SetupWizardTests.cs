@@ -34,6 +34,30 @@ namespace Install.Tests
         }
 
         [Fact]
+        public void AdminPageGetsAGeneratedPasswordAndNeedsEveryField()
+        {
+            var wizard = new SetupWizard();
+            var connect = (ConnectToFusion)wizard.Pages[0];
+            var admin = wizard.Pages.OfType<AdminInformation>().Single();
+            admin.Next = new Button();
+
+            // Leaving the first page proposes a new administrator password.
+            wizard.InterAct(connect, (IWizardPage)wizard.Pages[1]);
+            string password = admin.AdminPassword;
+            Assert.Matches("^[A-Za-z0-9]{12}$", password);
+            wizard.InterAct(connect, (IWizardPage)wizard.Pages[1]);
+            Assert.NotEqual(password, admin.AdminPassword);
+
+            admin.StoreName = "Acme";
+            admin.StoreEmail = "shop@acme.example";
+            admin.InitializeComponents();
+            Assert.False(admin.Next.Enabled);
+            admin.AdminEmail = "admin@acme.example";
+            admin.InitializeComponents();
+            Assert.True(admin.Next.Enabled);
+        }
+
+        [Fact]
         public void PickUrlSplitsTheAddressAndChecksItAgainstTheSites()
         {
             Desktop.UseIisStandIn();

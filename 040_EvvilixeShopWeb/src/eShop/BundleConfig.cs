@@ -130,10 +130,10 @@ namespace Evvilix.eShop.Web.eShop
                     // A theme with a null or empty name gets no bundles at all.
                     if (!string.IsNullOrEmpty(zeroTheme.GetThemeName()))
                     {
-                        var smartScripts = new ScriptBundle("~/themes/" + zeroTheme.GetThemeName() + "/js") { Orderer = new NonOrderingBundleOrderer() };
-                        var smartScriptsAdmin = new ScriptBundle("~/themes/" + zeroTheme.GetThemeName() + "/js-admin") { Orderer = new NonOrderingBundleOrderer() };
+                        var smartScripts = new ScriptBundle("~/Themes/" + zeroTheme.GetThemeName() + "/js") { Orderer = new NonOrderingBundleOrderer() };
+                        var smartScriptsAdmin = new ScriptBundle("~/Themes/" + zeroTheme.GetThemeName() + "/js-admin") { Orderer = new NonOrderingBundleOrderer() };
 
-                        var smartStyles = new EvvilixStyleBundle("~/themes/" + zeroTheme.GetThemeName() + "/style");
+                        var smartStyles = new EvvilixStyleBundle("~/Themes/" + zeroTheme.GetThemeName() + "/style");
 
                         // The core stylesheet goes first in each theme's style bundle, so theme
                         // styles can override it.
@@ -155,7 +155,7 @@ namespace Evvilix.eShop.Web.eShop
                             }
                         }
 
-                        var themeFilePath = Path.Combine("~/themes/", zeroTheme.GetThemeName(), "site.js");
+                        var themeFilePath = Path.Combine("~/Themes/", zeroTheme.GetThemeName(), "site.js");
 
                         // An empty site.js is created when none exists, so the include below
                         // always points at a real file. This needs write access to the themes
@@ -200,7 +200,7 @@ namespace Evvilix.eShop.Web.eShop
                             }
                         }
                         
-                        var themeStyleFilePath = Path.Combine("~/themes/", zeroTheme.GetThemeName(), "site.css");
+                        var themeStyleFilePath = Path.Combine("~/Themes/", zeroTheme.GetThemeName(), "site.css");
 
                         // Empty site.css and site.min.css are created together, but only when
                         // site.css is missing. An existing site.css with no site.min.css stays as
@@ -208,7 +208,7 @@ namespace Evvilix.eShop.Web.eShop
                         if (!File.Exists(HostingEnvironment.MapPath(themeStyleFilePath)))
                         {
                             File.WriteAllBytes(HostingEnvironment.MapPath(themeStyleFilePath), new byte[0]);
-                            File.WriteAllBytes(HostingEnvironment.MapPath(Path.Combine("~/themes/", zeroTheme.GetThemeName(), "site.min.css")), new byte[0]);
+                            File.WriteAllBytes(HostingEnvironment.MapPath(Path.Combine("~/Themes/", zeroTheme.GetThemeName(), "site.min.css")), new byte[0]);
                         }
 
                         // site.css goes last so site rules override the theme's style parts.

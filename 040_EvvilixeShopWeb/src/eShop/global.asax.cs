@@ -49,9 +49,9 @@ namespace Evvilix.eShop.Web.eShop
             GlobalConfiguration.Configure(WebApiConfig.Register);
             FilterConfig.RegisterGlobalFilters(GlobalFilters.Filters);
             PluginHelper.ExecuteForEachPlugin(plugin => plugin.RegisterRoutes(RouteTable.Routes));
-            // "/search" goes to main.aspx with the articlelist script.
+            // "/search" goes to main.aspx with the articlelist page.
             RouteTable.Routes.MapPageRoute("default-search", "search", "~/main.aspx", checkPhysicalUrlAccess: false,
-                defaults: new RouteValueDictionary(new { PageScript = "articlelist" }));
+                defaults: new RouteValueDictionary(new { page = "articlelist" }));
 
             RouteConfig.RegisterRoutes(RouteTable.Routes);
 

@@ -26,23 +26,13 @@ namespace LightInject.Web
     }
 
     /// <summary>
-    /// Begins a scope at the start of each request and ends it at the end of the request.
+    /// Ends the request's scope (made on first use by PerWebRequestScopeManager) at the end of the request.
     /// </summary>
     public class LightInjectHttpModule : IHttpModule
     {
         public void Init(HttpApplication context)
         {
-            context.BeginRequest += (s, e) => BeginScope(((HttpApplication)s).Context);
             context.EndRequest += (s, e) => EndScope(((HttpApplication)s).Context);
-        }
-
-        internal static void BeginScope(HttpContext context)
-        {
-            var container = PerWebRequestScopeExtensions.Container;
-            if (container != null && context != null && context.Items[PerWebRequestScopeManager.Key] == null)
-            {
-                container.BeginScope();
-            }
         }
 
         internal static void EndScope(HttpContext context)
@@ -60,7 +50,9 @@ namespace LightInject.Web
     }
 
     /// <summary>
-    /// Keeps the current scope in the items of the current request (or on the thread outside a request).
+    /// Keeps the current scope in the items of the current request (or on the thread outside a request). Within a
+    /// request the scope is made on first use (so code running before the module's BeginRequest, such as
+    /// Application_Start, gets one too) and ended with the request.
     /// </summary>
     public class PerWebRequestScopeManager : ScopeManager
     {
@@ -79,7 +71,14 @@ namespace LightInject.Web
             get
             {
                 var context = HttpContext.Current;
-                return context != null ? context.Items[Key] as Scope : threadScope;
+                if (context == null)
+                    return threadScope;
+                if (!(context.Items[Key] is Scope scope))
+                {
+                    scope = new Scope(this, null);
+                    context.Items[Key] = scope;
+                }
+                return scope;
             }
             set
             {

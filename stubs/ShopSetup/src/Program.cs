@@ -16,7 +16,13 @@ namespace Evvilix.Stubs.ShopSetup
 {
     internal static class Program
     {
-        private static int Main(string[] args)
+        // The messaging transport's threads would keep the process alive, so it ends here explicitly.
+        private static void Main(string[] args)
+        {
+            Environment.Exit(Run(args));
+        }
+
+        private static int Run(string[] args)
         {
             if (args.Length < 1)
             {
@@ -37,21 +43,24 @@ namespace Evvilix.Stubs.ShopSetup
             }
 
             var existing = File.Exists(configFile) ? new ConfigFile<FusionConnectionConfig>(configFile).LoadConfiguration() : null;
-            if (existing != null)
+            // One client for the whole run: the messaging transport is shared by the process.
+            using (var client = new FusionClient("localhost"))
             {
-                using (var shopClient = new FusionClient(existing.FusionServer))
+                if (!client.Connect())
                 {
-                    if (shopClient.Connect() && shopClient.Logon(existing.User, existing.PlainTextPassword))
+                    Console.Error.WriteLine(client.Errors.LatestErrorString);
+                    return 1;
+                }
+                if (existing != null)
+                {
+                    if (client.Logon(existing.User, existing.PlainTextPassword))
                     {
                         Console.WriteLine("The shop of user " + existing.User + " exists; " + configFile + " kept.");
                         return 0;
                     }
+                    Console.WriteLine("The shop's user " + existing.User + " cannot log on (" + client.Errors.LatestErrorString + "); creating a shop.");
                 }
-            }
-
-            using (var client = new FusionClient("localhost"))
-            {
-                if (!client.Connect() || !client.Logon("Administrator", parameters["admin"]))
+                if (!client.Logon("Administrator", parameters["admin"]))
                 {
                     Console.Error.WriteLine("Cannot log on to the Fusion server as Administrator: " + client.Errors.LatestErrorString);
                     return 1;

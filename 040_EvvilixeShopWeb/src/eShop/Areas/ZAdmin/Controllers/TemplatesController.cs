@@ -109,7 +109,7 @@ namespace Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers {
             if (string.IsNullOrEmpty(theme)) return null;
             // basePath is made absolute and stripped of any trailing separator so that it can be
             // compared as a string with the parent directory of the combined path below.
-            var basePath = Path.GetFullPath(HostingEnvironment.MapPath("~/themes")).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            var basePath = Path.GetFullPath(HostingEnvironment.MapPath("~/Themes")).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             var path = Path.GetFullPath(Path.Combine(basePath, theme));
             // Only a direct child of the themes folder is accepted. A theme such as "..\x" or
             // "a\b" resolves to a path whose parent is not basePath, so null is returned. The
@@ -243,17 +243,17 @@ namespace Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers {
             // Only the file-name part of the theme is kept, so a value with directory parts or an
             // extension is reduced to a single folder name before it is mapped.
             theme = Path.GetFileNameWithoutExtension(theme);
-            if (!Directory.Exists(HostingEnvironment.MapPath(Path.Combine("~/themes/", theme)))) {
+            if (!Directory.Exists(HostingEnvironment.MapPath(Path.Combine("~/Themes/", theme)))) {
                 return Json(new {
                     success = false,
                     message = "Invalid theme"
                 });
             }
             if (type == "css") {
-                System.IO.File.WriteAllText(HostingEnvironment.MapPath(Path.Combine("~/themes/", theme, "site.css")), content, System.Text.Encoding.UTF8);
+                System.IO.File.WriteAllText(HostingEnvironment.MapPath(Path.Combine("~/Themes/", theme, "site.css")), content, System.Text.Encoding.UTF8);
                 // The minified stylesheet is deleted and the bundle cache cleared so that the
                 // edited site.css is served. The master page branch does neither.
-                var minFile = HostingEnvironment.MapPath(Path.Combine("~/themes/", theme, "site.min.css"));
+                var minFile = HostingEnvironment.MapPath(Path.Combine("~/Themes/", theme, "site.min.css"));
                 if (System.IO.File.Exists(minFile)) {
                     System.IO.File.Delete(minFile);
                 }
@@ -264,13 +264,13 @@ namespace Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers {
                 });
             }
             else if (type == "master") {
-                System.IO.File.WriteAllText(HostingEnvironment.MapPath(Path.Combine("~/themes/", theme, "site.master")), content, System.Text.Encoding.UTF8);
+                System.IO.File.WriteAllText(HostingEnvironment.MapPath(Path.Combine("~/Themes/", theme, "site.master")), content, System.Text.Encoding.UTF8);
                 return Json(new {
                     success = true
                 });
             }
             else if (type == "js") {
-                System.IO.File.WriteAllText(HostingEnvironment.MapPath(Path.Combine("~/themes/", theme, "site.js")), content, System.Text.Encoding.UTF8);
+                System.IO.File.WriteAllText(HostingEnvironment.MapPath(Path.Combine("~/Themes/", theme, "site.js")), content, System.Text.Encoding.UTF8);
                 BundleHelper.ClearBundleCache();
                 return Json(new {
                     success = true
