@@ -201,7 +201,7 @@ WriteLiteral(" class=\"c-sidebar-nav-item\"");
 WriteLiteral(">\r\n        <form");
 
 WriteAttribute("action", Tuple.Create(" action=\"", 3444), Tuple.Create("\"", 3492)
-, Tuple.Create(Tuple.Create("", 3453), Tuple.Create<System.Object, System.Int32>(Url.Action("system-reload", "Plugins")
+, Tuple.Create(Tuple.Create("", 3453), Tuple.Create<System.Object, System.Int32>(Url.Action("RestartAppDomain", "Plugins")
 , 3453), false)
 );
 

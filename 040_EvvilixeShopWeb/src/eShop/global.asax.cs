@@ -61,6 +61,8 @@ namespace Evvilix.eShop.Web.eShop
 
             BundleConfig.RegisterBundles(BundleTable.Bundles);
             ModelMetadataProviders.Current = new HumanizerMetadataProvider();
+            // The ZAdmin views compiled into this assembly (ASP/) come before the physical ones.
+            RazorGeneratorMvcStart.Start();
         }
 
         protected void Session_Start(object sender, EventArgs e)

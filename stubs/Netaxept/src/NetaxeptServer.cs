@@ -1,7 +1,7 @@
 // A stand-in for the Nets/BBS Netaxept payment service (SOAP Netaxept.svc and the hosted terminal
 // page epay/default.aspx), because the real gateway can't be reached here. It answers on
 // 127.0.0.1 over HTTPS (the callers' binding demands transport security) with a self-signed
-// certificate it makes on first start and keeps beside its program (netaxept-standin.pfx/.cer).
+// certificate it makes on first start and keeps beside its program (netaxept-standin.pfx/.cer/.pem).
 // It keeps merchants and transactions in memory and checks merchant id and token, transaction
 // ownership, amounts and the transaction's state for Register, Query and Process
 // (AUTH, SALE, CAPTURE, CREDIT, ANNUL); a refused call answers with the SOAP fault the service's
@@ -353,12 +353,13 @@ namespace Stubs.Netaxept
 
         /// <summary>
         /// A self-signed certificate for 127.0.0.1/localhost, made once and kept as a .pfx (and
-        /// its public .cer) so that a caller can be set to trust it.
+        /// its public .cer and .pem) so that a caller can be set to trust it. 127.0.0.1 is also a
+        /// DNS name in it: Mono's TLS client checks an IP host only against the DNS names.
         /// </summary>
         static X509Certificate2 LoadOrCreateCertificate(string directory)
         {
             string pfx = Path.Combine(directory, "netaxept-standin.pfx");
-            if (!File.Exists(pfx))
+            if (!File.Exists(Path.ChangeExtension(pfx, ".pem")))
             {
                 var rsa = new RSACryptoServiceProvider(2048);
                 var builder = new Mono.Security.X509.X509CertificateBuilder(3)
@@ -371,13 +372,18 @@ namespace Stubs.Netaxept
                     NotAfter = DateTime.UtcNow.AddYears(10),
                     Hash = "SHA256"
                 };
-                builder.Extensions.Add(new Mono.Security.X509.Extensions.SubjectAltNameExtension(null, new[] { "localhost" }, new[] { "127.0.0.1" }, null));
+                builder.Extensions.Add(new Mono.Security.X509.Extensions.SubjectAltNameExtension(null, new[] { "localhost", "127.0.0.1" }, new[] { "127.0.0.1" }, null));
                 byte[] raw = builder.Sign(rsa);
                 var p12 = new Mono.Security.X509.PKCS12 { Password = "standin" };
                 p12.AddCertificate(new Mono.Security.X509.X509Certificate(raw));
                 p12.AddPkcs8ShroudedKeyBag(rsa);
                 File.WriteAllBytes(pfx, p12.GetBytes());
                 File.WriteAllBytes(Path.ChangeExtension(pfx, ".cer"), raw);
+                string base64 = Convert.ToBase64String(raw);
+                var pem = new StringBuilder("-----BEGIN CERTIFICATE-----\n");
+                for (int i = 0; i < base64.Length; i += 64)
+                    pem.Append(base64, i, Math.Min(64, base64.Length - i)).Append('\n');
+                File.WriteAllText(Path.ChangeExtension(pfx, ".pem"), pem.Append("-----END CERTIFICATE-----\n").ToString());
             }
             return new X509Certificate2(pfx, "standin", X509KeyStorageFlags.Exportable);
         }

@@ -9,6 +9,11 @@
 //    The request MAC is the MD5 of the fields of that type, in the order below, followed by the
 //    secret word. The answer is a 302 whose Location carries the result on its query string,
 //    signed with the secret word over the fields in ReplyFields order.
+//  - POST .../admin/AdminService: the AdminService SOAP (document/literal) operations query,
+//    credit and annul on the same transactions. MACs: query MD5(merchantid customerrefno secret),
+//    credit MD5(merchantid transactionid amount vat secret), annul MD5(merchantid transactionid
+//    secret). query finds the merchant's latest transaction with that customer reference and
+//    answers StatusCode 0 while captured money is left to credit, else the state code below.
 // Status "A"/Status_code "0" is accepted; Status "E" is refused with Status_code 1 bad MAC,
 // 2 unknown merchant (not signed), 3 unknown transaction, 4 the transaction's state forbids it,
 // 5 bad amount, 6 unknown request type. Credit_status_code tells the state: 1 authorized,
@@ -23,6 +28,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Web;
+using System.Xml.Linq;
 
 namespace Stubs.PostenFollowup
 {
@@ -102,8 +108,18 @@ namespace Stubs.PostenFollowup
                 string body;
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                     body = reader.ReadToEnd();
-                List<KeyValuePair<string, string>> form = ParseForm(body);
                 string path = context.Request.Url.AbsolutePath;
+                if (path.EndsWith("/admin/AdminService", StringComparison.OrdinalIgnoreCase))
+                {
+                    byte[] answer;
+                    lock (sync)
+                        answer = Encoding.UTF8.GetBytes(AdminService(XDocument.Parse(body)).ToString(SaveOptions.DisableFormatting));
+                    context.Response.ContentType = "text/xml; charset=utf-8";
+                    context.Response.OutputStream.Write(answer, 0, answer.Length);
+                    context.Response.Close();
+                    return;
+                }
+                List<KeyValuePair<string, string>> form = ParseForm(body);
                 string location;
                 lock (sync)
                     location = path.EndsWith("/paypagegw") || path.EndsWith("/paymentgw") ? PayPage(form) : Followup(form);
@@ -206,13 +222,77 @@ namespace Stubs.PostenFollowup
             }
             reply["Status"] = code == "0" ? "A" : "E";
             reply["Status_code"] = code;
-            reply["Credit_status_code"] = t.Credited > 0 ? "7" : t.Annulled ? "6" : t.Captured > 0 ? "4" : "1";
+            reply["Credit_status_code"] = StateCode(t);
             reply["AuthCode"] = t.AuthCode;
             reply["Currency"] = t.Currency;
             reply["Payment_method"] = t.PaymentMethod;
             reply["Authorized_amount"] = Minor(t.Authorized);
             reply["Credit_amount"] = Minor(t.Credited);
             return Sign(get("Response_URL"), ReplyFields, reply, secret);
+        }
+
+        static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/";
+        static readonly XNamespace Admin = "https://epayment.auriganet.eu/2009/09/23/admin";
+        static readonly XNamespace AdminTypes = "java:eu.auriganet.epayment.webservice.admin.x2009.x09.x23";
+
+        XElement AdminService(XDocument request)
+        {
+            XElement call = request.Root.Element(Soap + "Body").Elements().First();
+            Func<string, string> get = name => (string)call.Element(Admin + name);
+            string operation = call.Name.LocalName, status = "E", code, secret;
+            Transaction t = null;
+            if (!merchants.TryGetValue(get("merchantid") ?? "", out secret))
+                code = "2";
+            else if (operation == "query")
+            {
+                if (!Md5(new[] { get("merchantid"), get("customerrefno"), secret }).Equals(get("mac"), StringComparison.OrdinalIgnoreCase))
+                    code = "1";
+                else if ((t = transactions.Values.Where(x => x.MerchantId == get("merchantid") && x.CustomerRefno == get("customerrefno")).OrderBy(x => x.Id).LastOrDefault()) == null)
+                    code = "3";
+                else
+                {
+                    status = "A";
+                    code = t.Captured > t.Credited ? "0" : StateCode(t);
+                }
+            }
+            else if (operation == "credit" || operation == "annul")
+            {
+                string[] mac = operation == "credit"
+                    ? new[] { get("merchantid"), get("transactionid"), get("amount"), get("vat"), secret }
+                    : new[] { get("merchantid"), get("transactionid"), secret };
+                long amount;
+                bool amountOk = long.TryParse(get("amount"), NumberStyles.None, CultureInfo.InvariantCulture, out amount) && amount > 0;
+                if (!Md5(mac).Equals(get("mac"), StringComparison.OrdinalIgnoreCase))
+                    code = "1";
+                else if (!transactions.TryGetValue(get("transactionid") ?? "", out t) || t.MerchantId != get("merchantid"))
+                    code = "3";
+                else if (operation == "annul" ? t.Annulled || t.Captured > 0 : t.Captured == 0)
+                    code = "4";
+                else if (operation == "credit" && (!amountOk || amount > t.Captured - t.Credited))
+                    code = "5";
+                else
+                {
+                    if (operation == "annul") t.Annulled = true;
+                    else t.Credited += amount;
+                    status = "A";
+                    code = "0";
+                }
+            }
+            else
+                code = "6";
+            var result = new XElement(Admin + "return",
+                new XElement(AdminTypes + "Status", status), new XElement(AdminTypes + "StatusCode", code));
+            if (t != null)
+                result.Add(new XElement(AdminTypes + "AuthCode", t.AuthCode), new XElement(AdminTypes + "PaymentMethod", t.PaymentMethod),
+                    new XElement(AdminTypes + "AuthorizedAmount", Minor(t.Authorized)), new XElement(AdminTypes + "Currency", t.Currency),
+                    new XElement(AdminTypes + "CreditAmount", Minor(t.Credited)), new XElement(AdminTypes + "CreditStatusCode", StateCode(t)));
+            return new XElement(Soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soap", Soap),
+                new XElement(Soap + "Body", new XElement(Admin + (operation + "Response"), result)));
+        }
+
+        static string StateCode(Transaction t)
+        {
+            return t.Credited > 0 ? "7" : t.Annulled ? "6" : t.Captured > 0 ? "4" : "1";
         }
 
         static string Sign(string responseUrl, string[] order, Dictionary<string, string> reply, string secret)

@@ -7,7 +7,7 @@ using System.Web.Mvc;
 
 namespace Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers
 {
-    [RouteArea("zadmin", AreaPrefix = "z-admin")]
+    [RouteArea("ZAdmin", AreaPrefix = "z-admin")]
     public class AccountController : Controller
     {
         [Route("Login")]

@@ -9,7 +9,7 @@ using Evvilix.eShop.Lib.Common;
 
 namespace Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers
 {
-    [RouteArea("zadmin", AreaPrefix = "z-admin")]
+    [RouteArea("ZAdmin", AreaPrefix = "z-admin")]
     [RoutePrefix("Configuration")]
     public class ConfigurationController : AdminController
     {

@@ -8,7 +8,7 @@ using Evvilix.Sys.Lib.Messaging;
 
 namespace Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers
 {
-    [RouteArea("zadmin", AreaPrefix = "z-admin")]
+    [RouteArea("ZAdmin", AreaPrefix = "z-admin")]
     [RoutePrefix("")]
     public class DashboardController : AdminController
     {

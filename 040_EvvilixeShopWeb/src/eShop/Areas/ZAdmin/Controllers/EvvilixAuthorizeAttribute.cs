@@ -72,8 +72,8 @@ namespace Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers
             {
                 controller = "Account",
                 action = "Login",
-                area = "zadmin",
-                returnUrl = context.HttpContext.Request.RawUrl
+                area = "ZAdmin",
+                redirect = context.HttpContext.Request.RawUrl
             }));
         }
 

@@ -7,7 +7,7 @@ using Evvilix.eShop.Web.Base.Services;
 
 namespace Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers
 {
-    [RouteArea("zadmin", AreaPrefix = "z-admin")]
+    [RouteArea("ZAdmin", AreaPrefix = "z-admin")]
     [RoutePrefix("Plugins")]
     public class PluginsController : AdminController
     {

@@ -17,7 +17,7 @@ using Evvilix.eShop.Web.Base.Extensions;
 using Evvilix.eShop.Web.Base.Services;
 
 namespace Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers {
-    [RouteArea("zadmin", AreaPrefix = "z-admin")]
+    [RouteArea("ZAdmin", AreaPrefix = "z-admin")]
     [RoutePrefix("Templates")]
     [EvvilixAuthorize(new string[] { "Administrators" })]
     public class TemplatesController : AdminController {

@@ -1,0 +1,87 @@
+#!/bin/bash
+# Starts the whole web shop on this machine: MariaDB and the SQL Server stand-in (stubs/SqlServer), the Business
+# ERP's stand-in databases (stubs/BusinessErp, first start only), the SMTP stand-in (stubs/Smtp), the Fusion server
+# (043, console mode) with the eShop adapter (034) and the Business ERP adapter (044), a shop created as the setup
+# wizard creates one (stubs/ShopSetup: eShop.System/CreateEshop; kept on later starts), and xsp4 (stubs/Xsp4) on the
+# shop's web root (040's Site/ markup + bin/). Open http://127.0.0.1:${SHOP_PORT:-18480}/main.aspx in a browser.
+#   SHOP_DIR    working folder (default /tmp/evvilix-shop): fusion/ (the server's home), web/ (the web root), mails/, logs
+#   SHOP_PORT   the web shop's port (default 18480); SMTP_PORT the SMTP stand-in's port (default 2525)
+#   MSSQL_SA_PASSWORD  the SQL login 'sa' (default Evvilix.sa.1); SHOP_NAME the shop's client name (default WebShop)
+#   SHOP_ADMIN_PASSWORD  the password of the shop's web user "administrator" made with the shop (default admin)
+# The Fusion server listens on the first port of FusionClient.FusionPorts (6792), which the shop's client tries first.
+# Everything runs in the background; `start-shop.sh stop` ends the processes this script started (by their pid files).
+set -e
+root="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
+work="${SHOP_DIR:-/tmp/evvilix-shop}"
+port="${SHOP_PORT:-18480}"
+smtp_port="${SMTP_PORT:-2525}"
+sa="${MSSQL_SA_PASSWORD:-Evvilix.sa.1}"
+name="${SHOP_NAME:-WebShop}"
+export MONO_IOMAP=all
+mkdir -p "$work"
+
+stop() {
+  local name
+  for name in xsp4 fusion smtp; do
+    if [ -f "$work/$name.pid" ]; then
+      kill -- "-$(cat "$work/$name.pid")" 2>/dev/null || kill "$(cat "$work/$name.pid")" 2>/dev/null || true
+      rm -f "$work/$name.pid"
+    fi
+  done
+}
+if [ "$1" = stop ]; then stop; exit 0; fi
+stop
+
+# A process group of its own, so that stop ends the process and its children.
+background() { local name=$1; shift; setsid "$@" >"$work/$name.log" 2>&1 < /dev/null & echo $! >"$work/$name.pid"; }
+wait_port() { for i in $(seq 1 ${2:-120}); do (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0; sleep 0.5; done; return 1; }
+
+echo "Building..."
+for project in 040_EvvilixeShopWeb 043_EvvilixFusionService 034_EvvilixeShopAdapter 044_EvvilixIntegrationBusinessAdapte \
+               stubs/SqlServer stubs/Smtp stubs/ShopSetup stubs/Xsp4/Xsp4Fix.csproj; do
+  dotnet build "$root/$project" -nologo -v q >/dev/null
+done
+
+echo "SQL Server stand-in (MariaDB)..."
+"$root/stubs/SqlServer/start.sh"
+if [ ! -d "$work/fusion" ]; then
+  # A first start: the ERP's stand-in databases anew, and no database or SQL login left from an earlier shop of this name.
+  "$root/stubs/BusinessErp/seed.sh"
+  mariadb --protocol=socket -uroot -e "DROP DATABASE IF EXISTS \`$name\`; DROP USER IF EXISTS 'z$name'@'%'"
+fi
+
+echo "SMTP stand-in on $smtp_port (mails in $work/mails)..."
+background smtp mono "$root/stubs/Smtp/bin/Debug/SmtpStub.exe" "$smtp_port" "$work/mails"
+
+echo "Fusion server with the eShop and Business adapters..."
+mkdir -p "$work/fusion"
+# Programs and adapters anew on each start; Config/ only where missing (the server keeps its users there).
+for part in 043_EvvilixFusionService 034_EvvilixeShopAdapter 044_EvvilixIntegrationBusinessAdapte; do
+  tar -C "$root/$part/bin/Debug" --exclude=./Config -cf - . | tar -C "$work/fusion" -xf -
+  mkdir -p "$work/fusion/Config" && cp -rn "$root/$part/bin/Debug/Config/." "$work/fusion/Config/" 2>/dev/null || true
+done
+# No licence exists (none is made): the adapter's License folder gets a file that is no licence, so the creation's
+# copy step runs and every licence check refuses (administrator jobs run; other logons meet the licence check).
+[ -f "$work/fusion/eShop.adapter/License/evvilix.zlic" ] || echo "no licence" >"$work/fusion/eShop.adapter/License/evvilix.zlic"
+sed -i "s|<MailServerPort>[0-9]*</MailServerPort>|<MailServerPort>$smtp_port</MailServerPort>|" "$work/fusion/Config/FusionServer.config"
+# Console mode reads keys from a terminal: script gives it one, and its input stays open.
+for i in $(seq 1 120); do (exec 3<>/dev/tcp/127.0.0.1/6792) 2>/dev/null || break; sleep 1; done
+(cd "$work/fusion" && background fusion bash -c 'sleep infinity | script -qfc "mono Evvilix.Fusion.Service.exe console" /dev/null')
+for i in $(seq 1 120); do grep -q "(S)tats\|Press enter" "$work/fusion.log" 2>/dev/null && break; sleep 0.5; done
+grep -q "(S)tats" "$work/fusion.log" || { echo "The Fusion server did not start (is port 6792 taken?); see $work/fusion.log" >&2; exit 1; }
+wait_port 6792; sleep 2
+
+echo "Web root $work/web..."
+mkdir -p "$work/web/bin"
+cp -r "$root/040_EvvilixeShopWeb/Site/." "$work/web/"
+cp "$root/040_EvvilixeShopWeb/bin/Debug/"*.dll "$work/web/bin/"
+
+echo "Shop (created as the setup wizard does, or the one made before)..."
+mono "$root/stubs/ShopSetup/bin/Debug/ShopSetup.exe" "$work/web" erp=Business "name=$name" "adminpassword=${SHOP_ADMIN_PASSWORD:-admin}" "url=http://127.0.0.1:$port/" \
+  dbconnectionserver=127.0.0.1,1433 dbconnectionname=F0001 dbconnectionlogin=sa "dbconnectionpassword=$sa" \
+  zpiderdbserver=127.0.0.1,1433 zpiderdblogin=sa "zpiderdbpassword=$sa"
+
+echo "xsp4 on http://127.0.0.1:$port/ ..."
+(cd "$work/web" && background xsp4 "$root/stubs/Xsp4/xsp4" --address 127.0.0.1 --port "$port" --root "$work/web" --nonstop)
+wait_port "$port" 60 || { echo "xsp4 did not start; see $work/xsp4.log" >&2; exit 1; }
+echo "The shop runs: http://127.0.0.1:$port/main.aspx (logs in $work; stop with: $0 stop)"

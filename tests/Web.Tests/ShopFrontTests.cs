@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Net;
+using Xunit;
+
+namespace Web.Tests
+{
+    /// <summary>The shop front's jobs through the site as xsp4 serves it.</summary>
+    [Collection("shop")]
+    public class ShopFrontTests
+    {
+        private readonly ShopSiteFixture f;
+
+        public ShopFrontTests(ShopSiteFixture fixture) => f = fixture;
+
+        private static string Logon(string loginId, string password) =>
+            "userid=" + WebUtility.UrlEncode(loginId) + "&pwd=" + WebUtility.UrlEncode(ShopSiteFixture.LogonHash(loginId, password));
+
+        [Fact]
+        public void TheAdministratorLogsOnAndOthersMeetTheLicenceCheck()
+        {
+            var browser = f.NewBrowser();
+            // Without a session the front sends the visitor to the logon page, which renders the "login" template.
+            Assert.EndsWith("/login.aspx", browser.Get("main.aspx").Location);
+            var login = browser.Get("login.aspx");
+            Assert.Contains("id=\"loginform\"", login.Body);
+            Assert.Contains("scripts/shahash.js", login.Body);
+
+            var admin = browser.Post("main.aspx", Logon("administrator", ShopSiteFixture.AdminPassword));
+            Assert.Equal(302, admin.Status);
+            Assert.EndsWith("/admin/admin.aspx", admin.Location);
+
+            // A wrong password, and the guest (no licence), both end on the failed-logon page.
+            var other = f.NewBrowser();
+            other.Get("login.aspx");
+            Assert.EndsWith("/logout.aspx?method=loginfailed", other.Post("main.aspx", Logon("administrator", "wrong")).Location);
+            other.Get("login.aspx");
+            Assert.EndsWith("/logout.aspx?method=loginfailed", other.Get("main.aspx?guest=1").Location);
+            Assert.Contains("id=\"loginfailed\"", other.Get("logout.aspx?method=loginfailed").Body);
+            Assert.Contains("id=\"loggedoff\"", other.Get("logout.aspx").Body);
+        }
+
+        [Fact]
+        public void ForgottenPasswordReportsAnUnknownAddress()
+        {
+            var browser = f.NewBrowser();
+            Assert.Contains("name=\"kuemail\"", browser.Get("forgottenpass.aspx").Body);
+            // The server answers -9130 for an address no user has: WebErrorCodes.NoSuchEmail (23).
+            Assert.Contains("(23)", browser.Get("forgottenpass.aspx?kuemail=nobody%40nowhere.example").Body);
+        }
+
+        [Fact]
+        public void LocalRequestsSeeTheErrorDebugAndMaintenancePages()
+        {
+            var browser = f.NewBrowser();
+            Assert.Contains("Dump configuration", browser.Get("error.aspx").Body);
+            Assert.Contains("Clear cache", browser.Get("debug.aspx").Body);
+
+            // The maintenance page saves its data for the site (App_Data/Maintenance.xml); a local request is never
+            // sent to it, so the site still answers.
+            var page = browser.Get("Pages/Maintenance.aspx");
+            Assert.Contains("Down for Maintenance", page.Body);
+            browser.Post("Pages/Maintenance.aspx", "title=Back+soon&description=x&contactEmail=a%40b.example&contactPhone=1&estimated=5&save=Save&enabled=on");
+            Assert.Contains("Back soon", File.ReadAllText(Path.Combine(f.WebRoot, "App_Data", "Maintenance.xml")));
+            Assert.Equal(200, browser.Get("login.aspx").Status);
+            browser.Post("Pages/Maintenance.aspx", "title=Back+soon&description=x&contactEmail=a%40b.example&contactPhone=1&estimated=5&save=Save");
+        }
+
+        [Fact]
+        public void BundlesAndRoutesAreServed()
+        {
+            var browser = f.NewBrowser();
+            // The core script bundle (System.Web.Optimization stand-in) joins its files; shahash.js is one of them.
+            var core = browser.Get("Scripts/core");
+            Assert.Equal(200, core.Status);
+            Assert.Contains("function shaHash", core.Body);
+            // The /search route maps to main.aspx; without a session it goes to the logon page like main.aspx.
+            Assert.EndsWith("/login.aspx", browser.Get("search?search=a").Location);
+            // The MVC typeahead answers 404 without a shop session, Web API answers for its own routes.
+            Assert.Equal(404, browser.Get("SearchAutocomplete?q=a").Status);
+            Assert.Contains("No HTTP resource", browser.Get("api/nothing").Body);
+            // A missing image gives 204 (no content).
+            Assert.Equal(204, browser.Get("view.aspx?img=nothing").Status);
+        }
+    }
+}
