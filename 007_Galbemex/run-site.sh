@@ -2,7 +2,9 @@
 # Starts the payment web administration (007, with the terminal 006) under xsp4 on port ${PORT:-18460}, with the
 # Netaxept and Posten stand-ins on the ports the terminal configuration and Web.config name (18462, 18461).
 # The web root is assembled in $SITE (default /tmp/evvilix-paymentweb; not under a bin/ folder, which ASP.NET on Mono refuses to serve),
-# with the followup configs (Base/Posten/Bbs.config) imported for this machine. Stop with Ctrl+C (or kill the process group).
+# with the followup configs (Base/Posten/Bbs.config) imported for this machine. The stand-ins hold one authorized payment
+# for each followup client's merchant (Posten 1001 transaction 7100001 ref F1, Netaxept 2002 transaction F2, 100.00 NOK)
+# for the followup test page. Stop with Ctrl+C (or kill the process group).
 set -e
 cd "$(dirname "$0")/.."
 root=$PWD
@@ -13,11 +15,14 @@ site=${SITE:-/tmp/evvilix-paymentweb}
 mkdir -p $site/bin $site/App_Data $site/UI/Controls
 cp -r 007_Galbemex/Site/. $site/
 cp 007_Galbemex/bin/Debug/*.dll 007_Galbemex/bin/Debug/Payment.config 007_Galbemex/bin/Debug/Payment.lic $site/bin/
-[ -f $site/bin/Config/Base.config ] || stubs/PaymentSetup/setup.sh $site/bin >/dev/null
+if [ ! -f $site/bin/Config/Base.config ]; then
+  mkdir -p $site/bin/Config && cp 007_Galbemex/bin/Debug/Config/*.config $site/bin/Config/
+  stubs/PaymentSetup/setup.sh $site/bin >/dev/null
+fi
 cp 006_GalbemexPaymentTerminal/src/UI/Controls/ConfigurationControl.ascx $site/UI/Controls/
 [ -f $site/App_Data/TerminalConfiguration.xml ] || cp 006_GalbemexPaymentTerminal/Config/TerminalConfiguration.xml $site/App_Data/
-(cd stubs/Netaxept/bin/Debug && exec mono Netaxept.exe --port 18462 --merchant 12002835:Netaxept-token --merchant 2002:bbs-token) &
-(cd stubs/PostenFollowup/bin/Debug && exec mono PostenFollowup.exe --port 18461 --merchant 1234:Posten-secret --merchant 1001:posten-secret) &
+(cd stubs/Netaxept/bin/Debug && exec mono Netaxept.exe --port 18462 --merchant 12002835:Netaxept-token --merchant 2002:bbs-token --authorized 2002:F2:10000:NOK) &
+(cd stubs/PostenFollowup/bin/Debug && exec mono PostenFollowup.exe --port 18461 --merchant 1234:Posten-secret --merchant 1001:posten-secret --authorized 1001:7100001:F1:10000:NOK:CARD) &
 sleep 3
 # xsp4's process (Mono's BTLS) trusts the Netaxept stand-in's self-signed certificate: cert-sync puts its PEM into
 # this user's Mono trust store (~/.config/.mono/new-certs/Trust).

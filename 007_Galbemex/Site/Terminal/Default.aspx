@@ -6,7 +6,7 @@
             <p>Welcome to the payment terminal demo. <a href="TerminalTest.aspx">Make a payment</a>.</p>
         </asp:View>
         <asp:View ID="ViewFinish" runat="server">
-            <% var r = CurrentContext.PaymentResponse; var q = CurrentContext.PaymentRequest; %>
+            <% var r = CurrentContext.PaymentResponse; var q = CurrentContext.PaymentRequest; if (q != null) { %>
             <p>Order <%= HttpUtility.HtmlEncode(q.InternalRef) %>, <%= q.Amount %> <%= HttpUtility.HtmlEncode(q.Currency) %></p>
             <p id="status">Status: <%= r == null ? "no response" : r.TransactionStatus.ToString() %>,
                validated: <%= r != null && r.Validated %>,
@@ -14,6 +14,7 @@
                message: <%= r == null ? "" : HttpUtility.HtmlEncode(r.StatusMessage) %>,
                transaction: <%= r == null ? "" : HttpUtility.HtmlEncode(r.TransactionId) %></p>
             <p>Error: <%= CurrentContext.Error == null ? "none" : HttpUtility.HtmlEncode(CurrentContext.Error.Message) %></p>
+            <% } else { %><p id="status">Cleared</p><% } %>
             <asp:Button ID="ButtonVoid" runat="server" Text="Void" OnClick="ButtonVoid_Click" />
             <asp:Button ID="ButtonClear" runat="server" Text="Clear" OnClick="ButtonClear_Click" />
         </asp:View>

@@ -2819,7 +2819,7 @@ namespace Evvilix.eShop.Web.Admin
 
             text = HttpUtility.HtmlAttributeEncode(text);
 
-            string url = Domain.GetApplicationPath("/Admin/Popup.aspx?load=ImageFiles&popupid=ImageFilesPopup&elementid=" + id + "&imageguid=");
+            string url = Domain.GetApplicationPath("/admin/Popup.aspx?load=ImageFiles&popupid=ImageFilesPopup&elementid=" + id + "&imageguid=");
             if (oItem != null)
             {
                 url += oItem.Guid;
@@ -2997,7 +2997,7 @@ namespace Evvilix.eShop.Web.Admin
 
             text = HttpUtility.HtmlAttributeEncode(text);
 
-            string url = Domain.GetApplicationPath("/Admin/Popup.aspx?load=LinkEdit&popupid=LinkEditPopup&elementid=" + Id + "&linkguid=");
+            string url = Domain.GetApplicationPath("/admin/Popup.aspx?load=LinkEdit&popupid=LinkEditPopup&elementid=" + Id + "&linkguid=");
             if (oItem != null)
             {
                 url += oItem.Guid;
@@ -3112,7 +3112,7 @@ namespace Evvilix.eShop.Web.Admin
                 title = oItem.Name;
             }
             if (title == null) title = "Text";
-            string url = Domain.GetApplicationPath("/Admin/Popup.aspx?load=TextValues&popupid=TextValuesPopup&elementid=" + id + "&textguid=");
+            string url = Domain.GetApplicationPath("/admin/Popup.aspx?load=TextValues&popupid=TextValuesPopup&elementid=" + id + "&textguid=");
             if (oItem != null)
             {
                 url += oItem.Guid;

@@ -41,7 +41,7 @@ namespace Evvilix.eShop.Web.Admin
 		protected void Page_Load(object sender, System.EventArgs e)
 		{
 			string strPageUrl			= Request.Path;
-			string detailsUrl			= Domain.GetApplicationPath("/Admin/Pages/SAdm_OrderStatusDetails.aspx");
+			string detailsUrl			= Domain.GetApplicationPath("/admin/Pages/SAdm_OrderStatusDetails.aspx");
 			string strAction			= Request.Params.Get("action");
 			string strSearchCriteria	= Request.Params.Get("searchcriteria");
 			string strSelectedItem		= Request.Params.Get("selectitem");

@@ -153,6 +153,8 @@ namespace Galbemex.Payment.Terminal.Psp.Posten
                // Cancelling becomes possible only for a validated response that matches this
                // order.
                terminalContext.OnVoidTransaction = _VoidTransaction;
+               // The void names the provider's transaction, which it reads from the request.
+               terminalContext.PaymentRequest.TransactionId = transactionId;
 
                if (String.Equals(terminalContext.PaymentResponse.StatusCode, "A0", StringComparison.OrdinalIgnoreCase))
                {

@@ -1,0 +1,7 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="Evvilix.eShop.Web.Admin.Pages.DetailsControl" %>
+<div class="DetailsControl">
+<h2><asp:Label ID="cntTitle" runat="server" /> <asp:Literal ID="litHelpButton" runat="server" /></h2>
+<p class="Description"><asp:Literal ID="cntDesc" runat="server" /></p>
+<asp:Literal ID="cntScript" runat="server" />
+<asp:Literal ID="cntSelect" runat="server" />
+</div>

@@ -1,0 +1,17 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="Evvilix.eShop.Web.Admin.Pages.LicensingDetails" %>
+<!DOCTYPE html>
+<html>
+<head>
+<meta charset="utf-8" />
+<title>Evvilix eShop admin</title>
+<script src="../Scripts/PageNav.js" type="text/javascript"></script>
+<script src="../Scripts/DPopup.js" type="text/javascript"></script>
+<script src="../Scripts/DualListBox.js" type="text/javascript"></script>
+</head>
+<body class="LicensingDetails">
+<form id="PageNav" name="PageNav" method="post">
+<asp:Literal ID="litScript" runat="server" />
+<asp:Literal ID="litData" runat="server" />
+</form>
+</body>
+</html>

@@ -1,0 +1,16 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="Evvilix.eShop.Web.Admin.Pages.ShowWindowDetails" %>
+<!DOCTYPE html>
+<html>
+<head>
+<meta charset="utf-8" />
+<title>Evvilix eShop admin</title>
+<script src="../Scripts/PageNav.js" type="text/javascript"></script>
+<script src="../Scripts/DPopup.js" type="text/javascript"></script>
+<script src="../Scripts/DualListBox.js" type="text/javascript"></script>
+</head>
+<body class="ShowWindowDetails">
+<form id="PageNav" name="PageNav" method="post">
+<asp:Literal ID="litData" runat="server" />
+</form>
+</body>
+</html>
