@@ -5,7 +5,10 @@
 # wizard creates one (stubs/ShopSetup: eShop.System/CreateEshop; kept on later starts), and xsp4 (stubs/Xsp4) on the
 # shop's web root (040's Site/ markup + bin/). Open http://127.0.0.1:${SHOP_PORT:-18480}/main.aspx in a browser.
 #   SHOP_DIR    working folder (default /tmp/evvilix-shop): fusion/ (the server's home), web/ (the web root), mails/, logs
+#   SHOP_PLUGINS  which built plug-ins go into the web root's Plugins/ (a glob of their folder names; default all)
+#   SHOP_BUILD  0 starts what is built without building the solution first (default 1)
 #   SHOP_PORT   the web shop's port (default 18480); SMTP_PORT the SMTP stand-in's port (default 2525)
+#   SHOP_ADDRESS  the address xsp4 listens on (default 127.0.0.1; 0.0.0.0 lets other addresses reach the shop)
 #   MSSQL_SA_PASSWORD  the SQL login 'sa' (default Evvilix.sa.1); SHOP_NAME the shop's client name (default WebShop)
 #   SHOP_ADMIN_PASSWORD  the password of the shop's web user "administrator" made with the shop (default admin)
 # The Fusion server listens on the first port of FusionClient.FusionPorts (6792), which the shop's client tries first.
@@ -14,6 +17,7 @@ set -e
 root="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 work="${SHOP_DIR:-/tmp/evvilix-shop}"
 port="${SHOP_PORT:-18480}"
+address="${SHOP_ADDRESS:-127.0.0.1}"
 smtp_port="${SMTP_PORT:-2525}"
 sa="${MSSQL_SA_PASSWORD:-Evvilix.sa.1}"
 name="${SHOP_NAME:-WebShop}"
@@ -37,10 +41,7 @@ background() { local name=$1; shift; setsid "$@" >"$work/$name.log" 2>&1 < /dev/
 wait_port() { for i in $(seq 1 ${2:-120}); do (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0; sleep 0.5; done; return 1; }
 
 echo "Building..."
-for project in 040_EvvilixeShopWeb 043_EvvilixFusionService 034_EvvilixeShopAdapter 044_EvvilixIntegrationBusinessAdapte \
-               stubs/SqlServer stubs/Smtp stubs/ShopSetup stubs/Xsp4/Xsp4Fix.csproj; do
-  dotnet build "$root/$project" -nologo -v q >/dev/null
-done
+[ "${SHOP_BUILD:-1}" = 0 ] || dotnet build "$root/Evvilix.slnx" -nologo -v q >/dev/null
 
 echo "SQL Server stand-in (MariaDB)..."
 "$root/stubs/SqlServer/start.sh"
@@ -75,6 +76,12 @@ echo "Web root $work/web..."
 mkdir -p "$work/web/bin"
 cp -r "$root/040_EvvilixeShopWeb/Site/." "$work/web/"
 cp "$root/040_EvvilixeShopWeb/bin/Debug/"*.dll "$work/web/bin/"
+# The plug-ins, each in its folder under Plugins/ as PluginManager finds them (installed from the admin's plug-in page).
+# The payment terminal's configuration (TerminalContext reads ~/App_Data/TerminalConfiguration.xml).
+mkdir -p "$work/web/App_Data"
+[ -f "$work/web/App_Data/TerminalConfiguration.xml" ] || cp "$root/006_GalbemexPaymentTerminal/Config/TerminalConfiguration.xml" "$work/web/App_Data/"
+mkdir -p "$work/web/Plugins"
+for plugin in "$root"/0*/bin/Plugins/${SHOP_PLUGINS:-*}/; do cp -r "$plugin" "$work/web/Plugins/"; done
 
 echo "Shop (created as the setup wizard does, or the one made before)..."
 mono "$root/stubs/ShopSetup/bin/Debug/ShopSetup.exe" "$work/web" erp=Business "name=$name" "adminpassword=${SHOP_ADMIN_PASSWORD:-admin}" "url=http://127.0.0.1:$port/" \
@@ -82,6 +89,6 @@ mono "$root/stubs/ShopSetup/bin/Debug/ShopSetup.exe" "$work/web" erp=Business "n
   zpiderdbserver=127.0.0.1,1433 zpiderdblogin=sa "zpiderdbpassword=$sa"
 
 echo "xsp4 on http://127.0.0.1:$port/ ..."
-(cd "$work/web" && background xsp4 "$root/stubs/Xsp4/xsp4" --address 127.0.0.1 --port "$port" --root "$work/web" --nonstop)
+(cd "$work/web" && background xsp4 "$root/stubs/Xsp4/xsp4" --address "$address" --port "$port" --root "$work/web" --nonstop)
 wait_port "$port" 60 || { echo "xsp4 did not start; see $work/xsp4.log" >&2; exit 1; }
 echo "The shop runs: http://127.0.0.1:$port/main.aspx (logs in $work; stop with: $0 stop)"

@@ -1,2 +1,2 @@
 <%@ Control Language="C#" Inherits="Plugin.ImageUpload.ImageControl" %>
-<% if (ReturnSrc) { %><%= Src %><% } else { %><img src="<%= HttpUtility.HtmlAttributeEncode(Src) %>" alt="<%= HttpUtility.HtmlAttributeEncode(Alt) %>" class="<%= HttpUtility.HtmlAttributeEncode(CssClass) %>"<% if (Plugin.ImageUpload.ImageUploadHelpers.UserCanUploadImages) { %> data-imageupload="1"<% } %> /><% } %>
+<% if (ReturnSrc) { %><%= Src %><% } else { %><img src="<%= Src %>" alt="<%= HttpUtility.HtmlAttributeEncode(Alt) %>" class="<%= HttpUtility.HtmlAttributeEncode(CssClass) %>"<% if (Plugin.ImageUpload.ImageUploadHelpers.UserCanUploadImages) { %> data-imageupload="1"<% } %> /><% } %>

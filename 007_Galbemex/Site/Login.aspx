@@ -2,8 +2,12 @@
 <script runat="server">
     protected void LoginButton_Click(object sender, EventArgs e)
     {
+        // Not RedirectFromLoginPage: on Mono it sends a login without ReturnUrl to index.aspx instead of the defaultUrl.
         if (FormsAuthentication.Authenticate(UserName.Text, Password.Text))
-            FormsAuthentication.RedirectFromLoginPage(UserName.Text, false);
+        {
+            FormsAuthentication.SetAuthCookie(UserName.Text, false);
+            Response.Redirect(Request.QueryString["ReturnUrl"] ?? FormsAuthentication.DefaultUrl);
+        }
         else
             Message.Text = "Unknown user or wrong password";
     }

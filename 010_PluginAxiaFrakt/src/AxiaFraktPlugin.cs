@@ -40,6 +40,7 @@ namespace Plugin.AxiaFrakt
                 // Writes the stored key back so the property exists after install and an existing
                 // key is kept across reinstalls.
                 module.SetProperty(ApiKeyPropertyName, module.GetProperty<string>(ApiKeyPropertyName));
+                module.SetProperty(ServiceUrlPropertyName, module.GetProperty(ServiceUrlPropertyName, DefaultServiceUrl));
             }).Commit();
             return base.Install();
         }

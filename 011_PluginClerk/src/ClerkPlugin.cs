@@ -110,7 +110,7 @@ namespace Plugin.Clerk
                         // Earlier filters on a reused data set are cleared so only the recommended
                         // article numbers match.
                         setDataClass.bdResetFilterCondition();
-                        setDataClass.bdSetFilterCondition(ArticleFields.ArticleNo, json.result);
+                        setDataClass.bdSetFilterCondition(ArticleFields.Number, json.result);
                         setDataClass.SetProperty("IgnoreGroups", "true");
 
                         setDataClass.InitPageControl();

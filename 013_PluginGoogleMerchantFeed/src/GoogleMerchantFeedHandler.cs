@@ -173,7 +173,8 @@ namespace Plugin.GoogleMerchantFeed
                 var ns = new XmlSerializerNamespaces();
                 ns.Add("g", "http://base.google.com/ns/1.0");
                 var serializer = new XmlSerializer(typeof(Feed), "http://www.w3.org/2005/Atom");
-                var path = HostingEnvironment.MapPath(fileName);
+                // Mono's MapPath answers null outside a request (this runs on a background work item).
+                var path = HostingEnvironment.MapPath(fileName) ?? Path.Combine(HostingEnvironment.ApplicationPhysicalPath, fileName.Substring(2));
                 var setting = new XmlWriterSettings();
                 setting.Indent = true;
                 setting.Encoding = Encoding.UTF8;

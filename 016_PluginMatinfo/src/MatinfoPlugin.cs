@@ -32,7 +32,8 @@ namespace Plugin.Matinfo
             // keeping any key already configured across reinstalls.
             this.installer().Module(
                 ModuleName,
-                module => module.SetProperty(ApiKeyPropertyName, module.GetProperty<string>(ApiKeyPropertyName)))
+                module => module.SetProperty(ApiKeyPropertyName, module.GetProperty<string>(ApiKeyPropertyName))
+                    .SetProperty(ApiUrlPropertyName, module.GetProperty(ApiUrlPropertyName, DefaultApiUrl)))
                 .Commit();
 
             return base.Install();

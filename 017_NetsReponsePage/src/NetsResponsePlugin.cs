@@ -18,7 +18,7 @@ namespace NetsReponsePage
         public override Task Install()
         {
             // Registers the NETSCALLBACK module with its callback template at install time.
-            installer().Module("NETSCALLBACK", module => module.SetTemplate(MapPath("~/orderstep3_netscallback.htx")));
+            installer().Module("NETSCALLBACK", module => module.SetTemplate(MapPath("~/orderstep3_netscallback.htx"))).Commit();
 
             return base.Install();
         }

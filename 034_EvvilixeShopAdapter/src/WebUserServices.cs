@@ -161,7 +161,7 @@ namespace Evvilix.eShop.Adapter
 					columns.Add(new DataColumn(WebUserFields.Fax.ToString(), typeof (string)));
 					columns.Add(new DataColumn(WebUserFields.HomePage.ToString(), typeof (string)));
 					columns.Add(new DataColumn(WebUserFields.MobilePhone.ToString(), typeof (string)));
-					columns.Add(new DataColumn(WebUserFields.Email.ToString(), typeof (string)));
+					columns.Add(new DataColumn(WebUserFields.EmailAddress.ToString(), typeof (string)));
 					columns.Add(new DataColumn(WebUserFields.AddressType.ToString(), typeof (string)));
 					// The web shop's user data class primes this verify column with the stored password.
 					columns.Add(new DataColumn(WebUserFields.RetypedPassword.ToString(), typeof (string)));
@@ -182,7 +182,7 @@ namespace Evvilix.eShop.Adapter
 							browseDataTable.SetValue(WebUserFields.Fax, webUserAddress.Fax);
 							browseDataTable.SetValue(WebUserFields.HomePage, webUserAddress.HomePage);
 							browseDataTable.SetValue(WebUserFields.MobilePhone, webUserAddress.MobilePhone);
-							browseDataTable.SetValue(WebUserFields.Email, webUserAddress.Email);
+							browseDataTable.SetValue(WebUserFields.EmailAddress, webUserAddress.Email);
 							browseDataTable.SetValue(WebUserFields.AddressType, String.Empty);
 						}
 					}
@@ -499,7 +499,7 @@ namespace Evvilix.eShop.Adapter
 						Fax = (data.GetValue(WebUserFields.Fax) as string),
 						HomePage = (data.GetValue(WebUserFields.HomePage) as string),
 						MobilePhone = (data.GetValue(WebUserFields.MobilePhone) as string),
-						Email = (data.GetValue(WebUserFields.Email) as string)
+						Email = (data.GetValue(WebUserFields.EmailAddress) as string)
 					};
 					data.SetValue(WebUserFields.Address, webUserAddress.GetXml());
 					bool passwordChanged = true;
@@ -2738,8 +2738,9 @@ namespace Evvilix.eShop.Adapter
 			columns.Add(new DataColumn(WebUserFields.Fax.ToString(), typeof (string)));
 			columns.Add(new DataColumn(WebUserFields.HomePage.ToString(), typeof (string)));
 			columns.Add(new DataColumn(WebUserFields.MobilePhone.ToString(), typeof (string)));
-			columns.Add(new DataColumn(WebUserFields.Email.ToString(), typeof (string)));
+			columns.Add(new DataColumn(WebUserFields.EmailAddress.ToString(), typeof (string)));
 			columns.Add(new DataColumn(WebUserFields.AddressType.ToString(), typeof (string)));
+			columns.Add(new DataColumn(WebUserFields.RetypedPassword.ToString(), typeof (string)));
 			return new BrowseDataTable(dataTable);
 		}
 

@@ -494,7 +494,7 @@ namespace Evvilix.eShop.Web.Base
         /// <param name="moduleName">module name</param>
         public virtual void bdPostValue( String key,  String value,  String moduleName) { }
 
-        public virtual void bdPostValue( String strKey,  String strValue) { }
+        public virtual void bdPostValue( String strKey,  String strValue) => bdPostValue(strKey, strValue, null);
 
         public virtual object bdGetValue( Int32 objectId)
         {

@@ -72,7 +72,7 @@ namespace Evvilix.eShop.Web.Business
         // NoRecordsFound.
         if (customerNo > 0 && actorNo > 0)
         {
-          oCustomer.bdSetFilterCondition(CustomerFields.CustomerNo, customerNo);
+          oCustomer.bdSetFilterCondition(CustomerFields.CustomerNo, actorNo);
           oCustomer.bdRequeryFilterCondition();
           errorCode = oCustomer.bdFetchFirst();
         }

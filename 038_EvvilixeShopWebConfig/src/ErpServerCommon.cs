@@ -199,7 +199,7 @@ namespace Evvilix.eShop.Web.Config
     {
       // Only the Business client type asks the ERP; every other client type treats the article as
       // shown on the web.
-      if (Domain.Configuration.GeneralConfiguration.ClientType.ToString().Substring(5).Equals("Business"))
+      if (Domain.Configuration.GeneralConfiguration.ClientType.ToString().Substring(8).Equals("Business"))
       {
         MessageBody messageBody = new MessageBody();
         messageBody["ProdNo"] = (object) articleNo;

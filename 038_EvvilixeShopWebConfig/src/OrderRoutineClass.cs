@@ -938,7 +938,7 @@ namespace Evvilix.eShop.Web.Config
                         do
                         {
                             string artNo = quickOrder.bdGetString((int)QuickOrderFields.Artno);
-                            decimal amount = quickOrder.bdGetDecimal((int)QuickOrderFields.AddQuantity);
+                            decimal amount = quickOrder.bdGetDecimal((int)QuickOrderFields.Amount);
                             string buyerNote = quickOrder.bdGetString((int)QuickOrderFields.BuyerNote);
                             bool bonusProduct = quickOrder.bdGetBool((int)QuickOrderFields.IsBonusYesNo);
                             if (!String.IsNullOrEmpty(artNo))
@@ -976,7 +976,7 @@ namespace Evvilix.eShop.Web.Config
                 {
                     do
                     {
-                        if (quickOrder.bdGetInt((int)QuickOrderFields.LineNo) == artLineNo)
+                        if (quickOrder.bdGetInt((int)QuickOrderFields.QuickOrderNo) == artLineNo)
                         {
                             quickOrder.bdDeleteRecord();
 
@@ -1017,7 +1017,7 @@ namespace Evvilix.eShop.Web.Config
                 {
                     do
                     {
-                        int lineNo = quickOrder.bdGetInt((int)QuickOrderFields.LineNo);
+                        int lineNo = quickOrder.bdGetInt((int)QuickOrderFields.QuickOrderNo);
 
                         string artNo = MainClass.GetAttribute<string>("request", "quickorder.artno[" + lineNo.ToString() + "]");
                         decimal amount = MainClass.GetAttribute<decimal>("request", "quickorder.amount[" + lineNo.ToString() + "]", 0, MainClass.Library.CultureInfo);
@@ -1063,11 +1063,11 @@ namespace Evvilix.eShop.Web.Config
                         quickOrder.bdSetValue((int)QuickOrderFields.BuyerNote, buyerNote);
                         quickOrder.bdSetValue((int)QuickOrderFields.Name, artName);
                         quickOrder.bdSetValue((int)QuickOrderFields.Price, artPrice.Price);
-                        quickOrder.bdSetValue((int)QuickOrderFields.PriceIncludingTax, artPrice.GrossPrice);
+                        quickOrder.bdSetValue((int)QuickOrderFields.GrossPrice, artPrice.GrossPrice);
                         quickOrder.bdSetValue((int)QuickOrderFields.CustomerPrice, artPrice.CustomerPrice);
-                        quickOrder.bdSetValue((int)QuickOrderFields.CustomerPriceIncludingTax, artPrice.CustomerGrossPrice);
+                        quickOrder.bdSetValue((int)QuickOrderFields.CustomerGrossPrice, artPrice.CustomerGrossPrice);
                         quickOrder.bdSetValue((int)QuickOrderFields.Artno, artNo);
-                        quickOrder.bdSetValue((int)QuickOrderFields.AddQuantity, amount);
+                        quickOrder.bdSetValue((int)QuickOrderFields.Amount, amount);
                         quickOrder.bdSetValue((int)QuickOrderFields.IsBonusYesNo, bonus);
                         quickOrder.bdSetValue((int)QuickOrderFields.RowError, 0);
                     }
@@ -1075,7 +1075,7 @@ namespace Evvilix.eShop.Web.Config
                     {
                         quickOrder.bdSetValue((int)QuickOrderFields.BuyerNote, buyerNote);
                         quickOrder.bdSetValue((int)QuickOrderFields.Artno, artNo);
-                        quickOrder.bdSetValue((int)QuickOrderFields.AddQuantity, amount);
+                        quickOrder.bdSetValue((int)QuickOrderFields.Amount, amount);
                         quickOrder.bdSetValue((int)QuickOrderFields.RowError, 1);
                         quickOrder.ErrorValue = 1;
                     }

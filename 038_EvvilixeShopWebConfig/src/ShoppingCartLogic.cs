@@ -71,7 +71,7 @@ namespace Evvilix.eShop.Web.Config
                             }
                             do
                             {
-                                if (String.Equals(cart.bdGetString((int)ShoppingCartFields.ArticleNumber), articleNo, StringComparison.OrdinalIgnoreCase)
+                                if (String.Equals(cart.bdGetString((int)ShoppingCartFields.Number), articleNo, StringComparison.OrdinalIgnoreCase)
                                     && cart.bdGetInt((int)ShoppingCartFields.vbusProdPrG3) == priceGroup3
                                     && cart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo) == isBonus 
                                     && cart.bdGetInt((int)ShoppingCartFields.Dimension) == erpDimension)
@@ -83,7 +83,7 @@ namespace Evvilix.eShop.Web.Config
 
                         if (alreadyExist)
                         {
-                            amount += cart.bdGetDecimal((int)ShoppingCartFields.UnitQuantity);
+                            amount += cart.bdGetDecimal((int)ShoppingCartFields.Amount);
                             cart.bdEditRecord();
                         }
                         else
@@ -91,16 +91,16 @@ namespace Evvilix.eShop.Web.Config
                             cart.bdInitNewRecord();
                         }
 
-                        cart.bdSetValue((int)ShoppingCartFields.UnitQuantity, amount);
+                        cart.bdSetValue((int)ShoppingCartFields.Amount, amount);
 
-                        cart.bdSetValue((int)ShoppingCartFields.ArticleNumber, article.bdGetString((int)ArticleFields.ItemNo));
-                        cart.bdSetValue((int)ShoppingCartFields.Description, article.bdGetString((int)ArticleFields.Description));
+                        cart.bdSetValue((int)ShoppingCartFields.Number, article.bdGetString((int)ArticleFields.ItemNo));
+                        cart.bdSetValue((int)ShoppingCartFields.Name, article.bdGetString((int)ArticleFields.Description));
                         cart.bdSetValue((int)ShoppingCartFields.StackableOrder, article.bdGetString((int)ArticleFields.InstallmentItemNo));
                         cart.bdSetValue((int)ShoppingCartFields.DimensionWidth, article.bdGetDecimal((int)ArticleFields.PackDepth));
                         cart.bdSetValue((int)ShoppingCartFields.DimensionHeight, article.bdGetDecimal((int)ArticleFields.PackHeight));
                         cart.bdSetValue((int)ShoppingCartFields.SearchDescription, article.bdGetString((int)ArticleFields.ManufItemNo));
                         cart.bdSetValue((int)ShoppingCartFields.ManufacturerNo, article.bdGetString((int)ArticleFields.MainCategory));
-                        cart.bdSetValue((int)ShoppingCartFields.UnitWeight, article.bdGetDecimal((int)ArticleFields.GrossWgtWD));
+                        cart.bdSetValue((int)ShoppingCartFields.GrossWeight, article.bdGetDecimal((int)ArticleFields.GrossWgtWD));
 
                         if (article.bdGetInt((int) ArticleFields.Dimension) > 0)
                         {
@@ -117,8 +117,8 @@ namespace Evvilix.eShop.Web.Config
                             cart.bdSetValue((int)ShoppingCartFields.BonusProductYesNo, ap.IsBonus ? 1 : 0);
                             cart.bdSetValue((int)ShoppingCartFields.Price, ap.Price);
                             cart.bdSetValue((int)ShoppingCartFields.GrossPrice, ap.GrossPrice);
-                            cart.bdSetValue((int)ShoppingCartFields.CustomerUnitPrice, ap.CustomerPrice);
-                            cart.bdSetValue((int)ShoppingCartFields.CustomerUnitGrossPrice, ap.CustomerGrossPrice);
+                            cart.bdSetValue((int)ShoppingCartFields.CustomerPrice, ap.CustomerPrice);
+                            cart.bdSetValue((int)ShoppingCartFields.CustomerGrossPrice, ap.CustomerGrossPrice);
                             cart.bdSetValue((int)ShoppingCartFields.Currency, ap.Currency);
                             cart.bdSetValue((int)ShoppingCartFields.Discount1, ap.Discount1);
                             cart.bdSetValue((int)ShoppingCartFields.Discount2, ap.Discount2);
@@ -128,8 +128,8 @@ namespace Evvilix.eShop.Web.Config
                             cart.bdSetValue((int)ShoppingCartFields.BonusProductYesNo, article.bdGetInt((int)ArticleFields.PriceUnitType));  // default value to indicate regular article
                             cart.bdSetValue((int)ShoppingCartFields.Price, article.bdGetDecimal((int)ArticleFields.NetPrice));
                             cart.bdSetValue((int)ShoppingCartFields.GrossPrice, article.bdGetDecimal((int)ArticleFields.GrossPrice));
-                            cart.bdSetValue((int)ShoppingCartFields.CustomerUnitPrice, article.bdGetDecimal((int)ArticleFields.CustomerPrice));
-                            cart.bdSetValue((int)ShoppingCartFields.CustomerUnitGrossPrice, article.bdGetDecimal((int)ArticleFields.CustomerGrossPrice));
+                            cart.bdSetValue((int)ShoppingCartFields.CustomerPrice, article.bdGetDecimal((int)ArticleFields.CustomerPrice));
+                            cart.bdSetValue((int)ShoppingCartFields.CustomerGrossPrice, article.bdGetDecimal((int)ArticleFields.CustomerGrossPrice));
                             cart.bdSetValue((int)ShoppingCartFields.Currency, article.bdGetString((int)ArticleFields.Currency));
                             cart.bdSetValue((int)ShoppingCartFields.Discount1, article.bdGetDecimal((int)ArticleFields.Discount1));
                             cart.bdSetValue((int)ShoppingCartFields.Discount2, article.bdGetDecimal((int)ArticleFields.Discount2));
@@ -193,8 +193,8 @@ namespace Evvilix.eShop.Web.Config
                     do
                     {
                         ArticlePrice ap = new ArticlePrice();
-                        ap.ArticleNo = cart.bdGetString((int)ShoppingCartFields.ArticleNumber);
-                        ap.Quantity = cart.bdGetDecimal((int)ShoppingCartFields.UnitQuantity);
+                        ap.ArticleNo = cart.bdGetString((int)ShoppingCartFields.Number);
+                        ap.Quantity = cart.bdGetDecimal((int)ShoppingCartFields.Amount);
                         ap.IsBonus = (cart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo) == 0) ? false : true;
                         prices[cart.bdGetInt((int)ShoppingCartFields.ShoppingCartNo)] = ap;
                         cart.CurrentRow.RowError = "NOTFOUND";
@@ -222,14 +222,14 @@ namespace Evvilix.eShop.Web.Config
                                 {
                                     cart.CurrentRow.ClearErrors();
 
-                                    var webArticleOn = ErpServerCommon.GetShowOnWeb(cart.bdGetString((int) ShoppingCartFields.ArticleNumber));
+                                    var webArticleOn = ErpServerCommon.GetShowOnWeb(cart.bdGetString((int) ShoppingCartFields.Number));
                                     var days = cart.bdGetString((int)ShoppingCartFields.PickArticle).Convert(0);
 
 
                                         if (cart.bdGetDecimal((int) ShoppingCartFields.Price) != ap.Price
                                         || cart.bdGetDecimal((int) ShoppingCartFields.GrossPrice) != ap.GrossPrice
-                                        || cart.bdGetDecimal((int) ShoppingCartFields.CustomerUnitPrice) != ap.CustomerPrice
-                                        || cart.bdGetDecimal((int) ShoppingCartFields.CustomerUnitGrossPrice) !=
+                                        || cart.bdGetDecimal((int) ShoppingCartFields.CustomerPrice) != ap.CustomerPrice
+                                        || cart.bdGetDecimal((int) ShoppingCartFields.CustomerGrossPrice) !=
                                         ap.CustomerGrossPrice
                                         || cart.bdGetDecimal((int) ShoppingCartFields.Discount1) != ap.Discount1
                                         || cart.bdGetDecimal((int) ShoppingCartFields.Discount2) != ap.Discount2
@@ -243,9 +243,9 @@ namespace Evvilix.eShop.Web.Config
                                                 cart.bdSetValue((int) ShoppingCartFields.Currency, ap.Currency);
                                                 cart.bdSetValue((int) ShoppingCartFields.Price, ap.Price);
                                                 cart.bdSetValue((int) ShoppingCartFields.GrossPrice, ap.GrossPrice);
-                                                cart.bdSetValue((int) ShoppingCartFields.CustomerUnitPrice,
+                                                cart.bdSetValue((int) ShoppingCartFields.CustomerPrice,
                                                     ap.CustomerPrice);
-                                                cart.bdSetValue((int) ShoppingCartFields.CustomerUnitGrossPrice,
+                                                cart.bdSetValue((int) ShoppingCartFields.CustomerGrossPrice,
                                                     ap.CustomerGrossPrice);
                                                 cart.bdSetValue((int) ShoppingCartFields.Discount1, ap.Discount1);
                                                 cart.bdSetValue((int) ShoppingCartFields.Discount2, ap.Discount2);
@@ -275,7 +275,7 @@ namespace Evvilix.eShop.Web.Config
                     {
                         do
                         {
-                            var webArticleOn = ErpServerCommon.GetShowOnWeb(cart.bdGetString((int)ShoppingCartFields.ArticleNumber)).Convert(0);
+                            var webArticleOn = ErpServerCommon.GetShowOnWeb(cart.bdGetString((int)ShoppingCartFields.Number)).Convert(0);
                             var days = cart.bdGetString((int)ShoppingCartFields.PickArticle).Convert(0);
 
                             if (!webArticleOn.Convert(false) && days == 0)
@@ -374,14 +374,14 @@ namespace Evvilix.eShop.Web.Config
             }
 
             // Only save if not empty...
-            if (genCart.bdGetInt((int)ShoppingCartFields.IsProtected) == 0)
+            if (genCart.bdGetInt((int)ShoppingCartFields.ReadOnly) == 0)
             {
                 if (genCart.Count > 0)
                 {
                     evvilixOrder.bdInitNewRecord();
                     evvilixOrder.bdSetValue((int)EvvilixOrderFields.ErpCustomerNo, genUser.bdGetInt((int)WebUserFields.CustomerNo));
                     evvilixOrder.bdSetValue((int)EvvilixOrderFields.WebUserNo, genUser.bdGetInt((int)WebUserFields.WebuserNo));
-                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderNameHeading, genCart.bdGetString((int)ShoppingCartFields.PurchaseName));
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.Label, genCart.bdGetString((int)ShoppingCartFields.Label));
                     if (genCart.bdGetInt((int)ShoppingCartFields.IsAttestCart) > 0)
                     {
                         evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderState, (int)EvvilixOrderState.AttestPending);
@@ -412,36 +412,36 @@ namespace Evvilix.eShop.Web.Config
                 {
                     do
                     {
-                        var unitQuantity = genCart.bdGetDouble((int)ShoppingCartFields.UnitQuantity);
+                        var unitQuantity = genCart.bdGetDouble((int)ShoppingCartFields.Amount);
 
                         if (unitQuantity > 0)
                         {
                             evvilixOrderLine.bdInitNewRecord();
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.EvvilixOrderNo, evvilixOrder.bdGetInt((int)EvvilixOrderFields.EvvilixOrderNo));
-                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.GrossWeight, genCart.bdGetDouble((int)ShoppingCartFields.UnitWeight));
+                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.GrossWeight, genCart.bdGetDouble((int)ShoppingCartFields.GrossWeight));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.StackableOrder, genCart.bdGetString((int)ShoppingCartFields.StackableOrder));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Price, genCart.bdGetDouble((int)ShoppingCartFields.Price));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.GrossPrice, genCart.bdGetDouble((int)ShoppingCartFields.GrossPrice));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.DimensionWidth, genCart.bdGetDouble((int)ShoppingCartFields.DimensionWidth));
-                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerPrice, genCart.bdGetDouble((int)ShoppingCartFields.CustomerUnitPrice));
-                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerGrossPrice, genCart.bdGetDouble((int)ShoppingCartFields.CustomerUnitGrossPrice));
+                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerPrice, genCart.bdGetDouble((int)ShoppingCartFields.CustomerPrice));
+                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerGrossPrice, genCart.bdGetDouble((int)ShoppingCartFields.CustomerGrossPrice));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.DimensionHeight, genCart.bdGetDouble((int)ShoppingCartFields.DimensionHeight));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Currency, genCart.bdGetString((int)ShoppingCartFields.Currency));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Discount1, genCart.bdGetDouble((int)ShoppingCartFields.Discount1));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Discount2, genCart.bdGetDouble((int)ShoppingCartFields.Discount2));
-                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Description, genCart.bdGetString((int)ShoppingCartFields.Description));
+                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Name, genCart.bdGetString((int)ShoppingCartFields.Name));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.BuyerNote, genCart.bdGetString((int)ShoppingCartFields.BuyerNote));
-                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ArticleNumber, genCart.bdGetString((int)ShoppingCartFields.ArticleNumber));
+                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ArticleNumber, genCart.bdGetString((int)ShoppingCartFields.Number));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ManufacturerNo, genCart.bdGetString((int)ShoppingCartFields.ManufacturerNo));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.SearchDescription, genCart.bdGetString((int)ShoppingCartFields.SearchDescription));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.vbusProdPrG3, genCart.bdGetInt((int)ShoppingCartFields.vbusProdPrG3));
                             evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.BonusProductYesNo, genCart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo));
-                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.UnitQuantity, unitQuantity);
+                            evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Amount, unitQuantity);
                             evvilixOrderLine.bdSaveRecord();
 
                             if (updateCart)
                             {
-                                genCart.bdSetValue((int)ShoppingCartFields.EvvilixOrderLine, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.EvvilixOrderLine));
+                                genCart.bdSetValue((int)ShoppingCartFields.EvvilixOrderLineNo, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.EvvilixOrderLineNo));
                             }
                         }
                     } while (genCart.bdFetchNext() == ErrorCodes.NoError);
@@ -472,7 +472,7 @@ namespace Evvilix.eShop.Web.Config
             }
 
             // A protected cart is not saved
-            if (genCart.bdGetInt((int)ShoppingCartFields.IsProtected) == 1)
+            if (genCart.bdGetInt((int)ShoppingCartFields.ReadOnly) == 1)
             {
                 return;
             }
@@ -489,10 +489,10 @@ namespace Evvilix.eShop.Web.Config
             // Check if order header exist
             if (evvilixOrder != null)
             {
-                if (evvilixOrder.bdGetString((int)EvvilixOrderFields.OrderNameHeading) != genCart.bdGetString((int)ShoppingCartFields.PurchaseName))
+                if (evvilixOrder.bdGetString((int)EvvilixOrderFields.Label) != genCart.bdGetString((int)ShoppingCartFields.Label))
                 {
                     evvilixOrder.bdEditRecord();
-                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderNameHeading, genCart.bdGetString((int)ShoppingCartFields.PurchaseName));
+                    evvilixOrder.bdSetValue((int)EvvilixOrderFields.Label, genCart.bdGetString((int)ShoppingCartFields.Label));
                     evvilixOrder.bdSaveRecord();
                 }
 
@@ -506,7 +506,7 @@ namespace Evvilix.eShop.Web.Config
                 evvilixOrder.bdInitNewRecord();
                 evvilixOrder.bdSetValue((int)EvvilixOrderFields.ErpCustomerNo, genUser.bdGetInt((int)WebUserFields.CustomerNo));
                 evvilixOrder.bdSetValue((int)EvvilixOrderFields.WebUserNo, genUser.bdGetInt((int)WebUserFields.WebuserNo));
-                evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderNameHeading, genCart.bdGetString((int)ShoppingCartFields.PurchaseName));
+                evvilixOrder.bdSetValue((int)EvvilixOrderFields.Label, genCart.bdGetString((int)ShoppingCartFields.Label));
                 evvilixOrder.bdSetValue((int)EvvilixOrderFields.OrderState, (int)EvvilixOrderState.ShoppingCart);
                 if (evvilixOrder.bdSaveRecord() == ErrorCodes.NoError)
                 {
@@ -520,7 +520,7 @@ namespace Evvilix.eShop.Web.Config
             EvvilixOrderLineDataClass evvilixOrderLine = evvilixOrder.EvvilixOrderLine;
             if (cartResult)
             {
-                string articleNo = genCart.bdGetString((int)ShoppingCartFields.ArticleNumber);
+                string articleNo = genCart.bdGetString((int)ShoppingCartFields.Number);
                 var priceGroup3 = genCart.bdGetInt((int) ShoppingCartFields.vbusProdPrG3);
                 var isBonus = genCart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo);
                 var dimension = genCart.bdGetInt((int)ShoppingCartFields.Dimension);
@@ -545,7 +545,7 @@ namespace Evvilix.eShop.Web.Config
 
             if (usrResult)
             {
-                double unitQuantity = genCart.bdGetDouble((int)ShoppingCartFields.UnitQuantity);
+                double unitQuantity = genCart.bdGetDouble((int)ShoppingCartFields.Amount);
 
                 if ((unitQuantity > 0) || allowZeroAmount)
                 {
@@ -554,27 +554,27 @@ namespace Evvilix.eShop.Web.Config
                     {
                         if (!overwriteAmount)
                         {
-                            unitQuantity = unitQuantity + evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.UnitQuantity);
+                            unitQuantity = unitQuantity + evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.Amount);
                         }
 
                         evvilixOrderLine.bdEditRecord();
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.GrossWeight, genCart.bdGetDouble((int)ShoppingCartFields.UnitWeight));
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.GrossWeight, genCart.bdGetDouble((int)ShoppingCartFields.GrossWeight));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.StackableOrder, genCart.bdGetString((int)ShoppingCartFields.StackableOrder));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Dimension, genCart.bdGetString((int)ShoppingCartFields.Dimension));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Price, genCart.bdGetDouble((int)ShoppingCartFields.Price));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.GrossPrice, genCart.bdGetDouble((int)ShoppingCartFields.GrossPrice));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.DimensionWidth, genCart.bdGetDouble((int)ShoppingCartFields.DimensionWidth));
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerPrice, genCart.bdGetDouble((int)ShoppingCartFields.CustomerUnitPrice));
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerGrossPrice, genCart.bdGetDouble((int)ShoppingCartFields.CustomerUnitGrossPrice));
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerPrice, genCart.bdGetDouble((int)ShoppingCartFields.CustomerPrice));
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerGrossPrice, genCart.bdGetDouble((int)ShoppingCartFields.CustomerGrossPrice));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.DimensionHeight, genCart.bdGetDouble((int)ShoppingCartFields.DimensionHeight));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Currency, genCart.bdGetString((int)ShoppingCartFields.Currency));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Discount1, genCart.bdGetDouble((int)ShoppingCartFields.Discount1));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Discount2, genCart.bdGetDouble((int)ShoppingCartFields.Discount2));
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Description, genCart.bdGetString((int)ShoppingCartFields.Description));
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Name, genCart.bdGetString((int)ShoppingCartFields.Name));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.BuyerNote, genCart.bdGetString((int)ShoppingCartFields.BuyerNote));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ManufacturerNo, genCart.bdGetString((int)ShoppingCartFields.ManufacturerNo));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.SearchDescription, genCart.bdGetString((int)ShoppingCartFields.SearchDescription));
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.UnitQuantity, unitQuantity);
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Amount, unitQuantity);
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ShowOnWeb, genCart.bdGetString((int)ShoppingCartFields.ShowOnWeb));
                         evvilixOrderLine.bdSaveRecord();
                     }
@@ -582,32 +582,32 @@ namespace Evvilix.eShop.Web.Config
                     {
                         evvilixOrderLine.bdInitNewRecord();
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.EvvilixOrderNo, evvilixOrder.bdGetInt((int)EvvilixOrderFields.EvvilixOrderNo));
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.GrossWeight, genCart.bdGetDouble((int)ShoppingCartFields.UnitWeight));
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.GrossWeight, genCart.bdGetDouble((int)ShoppingCartFields.GrossWeight));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.StackableOrder, genCart.bdGetString((int)ShoppingCartFields.StackableOrder));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Dimension, genCart.bdGetString((int)ShoppingCartFields.Dimension));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Price, genCart.bdGetDouble((int)ShoppingCartFields.Price));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.GrossPrice, genCart.bdGetDouble((int)ShoppingCartFields.GrossPrice));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.DimensionWidth, genCart.bdGetDouble((int)ShoppingCartFields.DimensionWidth));
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerPrice, genCart.bdGetDouble((int)ShoppingCartFields.CustomerUnitPrice));
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerGrossPrice, genCart.bdGetDouble((int)ShoppingCartFields.CustomerUnitGrossPrice));
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerPrice, genCart.bdGetDouble((int)ShoppingCartFields.CustomerPrice));
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.CustomerGrossPrice, genCart.bdGetDouble((int)ShoppingCartFields.CustomerGrossPrice));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Currency, genCart.bdGetString((int)ShoppingCartFields.Currency));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.DimensionHeight, genCart.bdGetDouble((int)ShoppingCartFields.DimensionHeight));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Discount1, genCart.bdGetDouble((int)ShoppingCartFields.Discount1));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Discount2, genCart.bdGetDouble((int)ShoppingCartFields.Discount2));
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Description, genCart.bdGetString((int)ShoppingCartFields.Description));
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Name, genCart.bdGetString((int)ShoppingCartFields.Name));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.BuyerNote, genCart.bdGetString((int)ShoppingCartFields.BuyerNote));
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ArticleNumber, genCart.bdGetString((int)ShoppingCartFields.ArticleNumber));
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ArticleNumber, genCart.bdGetString((int)ShoppingCartFields.Number));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ManufacturerNo, genCart.bdGetString((int)ShoppingCartFields.ManufacturerNo));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.SearchDescription, genCart.bdGetString((int)ShoppingCartFields.SearchDescription));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.vbusProdPrG3, genCart.bdGetInt((int)ShoppingCartFields.vbusProdPrG3));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.BonusProductYesNo, genCart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo));
                         evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.ShowOnWeb, genCart.bdGetString((int)ShoppingCartFields.ShowOnWeb));
-                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.UnitQuantity, unitQuantity);
+                        evvilixOrderLine.bdSetValue((int)EvvilixOrderLineFields.Amount, unitQuantity);
                         evvilixOrderLine.bdSaveRecord();
                     }
 
                     genCart.bdEditRecord();
-                    genCart.bdSetValue((int)ShoppingCartFields.EvvilixOrderLine, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.EvvilixOrderLine));
+                    genCart.bdSetValue((int)ShoppingCartFields.EvvilixOrderLineNo, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.EvvilixOrderLineNo));
                     genCart.bdSaveRecord();
                 }
             }
@@ -619,7 +619,7 @@ namespace Evvilix.eShop.Web.Config
             if (genCart != null)
             {
                 // We've been synced, don't do nothing...
-                if (genCart.bdGetInt((int)ShoppingCartFields.IsProtected) == 1)
+                if (genCart.bdGetInt((int)ShoppingCartFields.ReadOnly) == 1)
                 {
                     return false;
                 }
@@ -640,7 +640,7 @@ namespace Evvilix.eShop.Web.Config
                     if (evvilixOrder != null)
                     {
                         EvvilixOrderLineDataClass evvilixOrderLine = evvilixOrder.EvvilixOrderLine;
-                        articleNo = genCart.bdGetString((int)ShoppingCartFields.ArticleNumber);
+                        articleNo = genCart.bdGetString((int)ShoppingCartFields.Number);
                         storageOrderNo = evvilixOrder.bdGetInt((int)EvvilixOrderFields.EvvilixOrderNo);
                         priceGroup3 = genCart.bdGetInt((int) ShoppingCartFields.vbusProdPrG3);
                         isBonus = genCart.bdGetInt((int)ShoppingCartFields.BonusProductYesNo);
@@ -690,7 +690,7 @@ namespace Evvilix.eShop.Web.Config
             if (genCart != null)
             {
                 // We've been synced, don't do nothing...
-                if (genCart.bdGetInt((int)ShoppingCartFields.IsProtected) == 1)
+                if (genCart.bdGetInt((int)ShoppingCartFields.ReadOnly) == 1)
                 {
                     return false;
                 }
@@ -720,7 +720,7 @@ namespace Evvilix.eShop.Web.Config
             if (genCart != null)
             {
                 // We've been synced, don't do nothing...
-                if (genCart.bdGetInt((int)ShoppingCartFields.IsProtected) == 0)
+                if (genCart.bdGetInt((int)ShoppingCartFields.ReadOnly) == 0)
                 {
 
                     genCart.ClearFieldErrors();
@@ -774,7 +774,7 @@ namespace Evvilix.eShop.Web.Config
                             {
                                 if (fieldIndex > 0)
                                 {
-                                    if (genCart.bdGetDouble((int) ShoppingCartFields.UnitQuantity) > 0)
+                                    if (genCart.bdGetDouble((int) ShoppingCartFields.Amount) > 0)
                                     {
                                         SaveCart(cartType, fieldIndex, true);
                                     }
@@ -845,8 +845,8 @@ namespace Evvilix.eShop.Web.Config
                     {
                         bonusArticle = true;
                     }
-                    decimal amount = genCart.bdGetDecimal((int)ShoppingCartFields.UnitQuantity);
-                    string articleNo = genCart.bdGetString((int)ShoppingCartFields.ArticleNumber);
+                    decimal amount = genCart.bdGetDecimal((int)ShoppingCartFields.Amount);
+                    string articleNo = genCart.bdGetString((int)ShoppingCartFields.Number);
                     string buyerNote = genCart.bdGetString((int)ShoppingCartFields.BuyerNote);
 
                     AddToCart(CartTypes.ShoppingCart, articleNo, amount, bonusArticle, buyerNote);
@@ -871,9 +871,9 @@ namespace Evvilix.eShop.Web.Config
                     }
                     if (amount <= 0)
                     {
-                        amount = genCart.bdGetDecimal((int)ShoppingCartFields.UnitQuantity);
+                        amount = genCart.bdGetDecimal((int)ShoppingCartFields.Amount);
                     }
-                    string articleNo = genCart.bdGetString((int)ShoppingCartFields.ArticleNumber);
+                    string articleNo = genCart.bdGetString((int)ShoppingCartFields.Number);
                     string buyerNote = genCart.bdGetString((int)ShoppingCartFields.BuyerNote);
 
                     AddToCart(CartTypes.ShoppingCart, articleNo, amount, bonusArticle, buyerNote);
@@ -923,7 +923,7 @@ namespace Evvilix.eShop.Web.Config
                         case (int)EvvilixOrderState.Approved:
                         case (int)EvvilixOrderState.Confirmed:
                         case (int)EvvilixOrderState.Sent:
-                            cart.bdSetValue((int)ShoppingCartFields.IsProtected, 1); // force it to be protected
+                            cart.bdSetValue((int)ShoppingCartFields.ReadOnly, 1); // force it to be protected
                             break;
 
                         case (int)EvvilixOrderState.AttestPending:
@@ -931,14 +931,14 @@ namespace Evvilix.eShop.Web.Config
                             // make changes in the cart
                             if (currentWebUser.bdGetInt((int)WebUserFields.CanMakePurchase) == 0)
                             {
-                                cart.bdSetValue((int) ShoppingCartFields.IsProtected, 1);
+                                cart.bdSetValue((int) ShoppingCartFields.ReadOnly, 1);
                             }
                             cart.bdSetValue((int)ShoppingCartFields.IsAttestCart, 1);
                             break;
                     }
 
                     cart.bdSetValue((int)ShoppingCartFields.EvvilixOrderNo, evvilixOrder.bdGetInt((int)EvvilixOrderFields.EvvilixOrderNo));
-                    cart.bdSetValue((int)ShoppingCartFields.PurchaseName, evvilixOrder.bdGetString((int)EvvilixOrderFields.OrderNameHeading));
+                    cart.bdSetValue((int)ShoppingCartFields.Label, evvilixOrder.bdGetString((int)EvvilixOrderFields.Label));
 
                     if (evvilixOrderLine.bdFetchFirst() == ErrorCodes.NoError)
                     {
@@ -948,13 +948,13 @@ namespace Evvilix.eShop.Web.Config
                             if (cartType == CartTypes.AttestCart || evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.PickArticle) == 0)
                             {
                                 cart.bdInitNewRecord();
-                                cart.bdSetValue((int)ShoppingCartFields.ArticleNumber, evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.ArticleNumber));
-                                cart.bdSetValue((int)ShoppingCartFields.Description, evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.Description));
+                                cart.bdSetValue((int)ShoppingCartFields.Number, evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.ArticleNumber));
+                                cart.bdSetValue((int)ShoppingCartFields.Name, evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.Name));
                                 cart.bdSetValue((int)ShoppingCartFields.StackableOrder, evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.StackableOrder));
                                 cart.bdSetValue((int)ShoppingCartFields.Price, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.Price));
                                 cart.bdSetValue((int)ShoppingCartFields.GrossPrice, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.GrossPrice));
-                                cart.bdSetValue((int)ShoppingCartFields.CustomerUnitPrice, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.CustomerPrice));
-                                cart.bdSetValue((int)ShoppingCartFields.CustomerUnitGrossPrice, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.CustomerGrossPrice));
+                                cart.bdSetValue((int)ShoppingCartFields.CustomerPrice, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.CustomerPrice));
+                                cart.bdSetValue((int)ShoppingCartFields.CustomerGrossPrice, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.CustomerGrossPrice));
                                 cart.bdSetValue((int)ShoppingCartFields.DimensionWidth, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.DimensionWidth));
                                 cart.bdSetValue((int)ShoppingCartFields.DimensionHeight, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.DimensionHeight));
                                 cart.bdSetValue((int)ShoppingCartFields.Discount1, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.Discount1));
@@ -962,10 +962,10 @@ namespace Evvilix.eShop.Web.Config
                                 cart.bdSetValue((int)ShoppingCartFields.Currency, evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.Currency));
                                 cart.bdSetValue((int)ShoppingCartFields.SearchDescription, evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.SearchDescription));
                                 cart.bdSetValue((int)ShoppingCartFields.ManufacturerNo, evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.ManufacturerNo));
-                                cart.bdSetValue((int)ShoppingCartFields.UnitWeight, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.GrossWeight));
+                                cart.bdSetValue((int)ShoppingCartFields.GrossWeight, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.GrossWeight));
                                 cart.bdSetValue((int)ShoppingCartFields.Dimension, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.Dimension));
-                                cart.bdSetValue((int)ShoppingCartFields.UnitQuantity, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.UnitQuantity));
-                                cart.bdSetValue((int)ShoppingCartFields.EvvilixOrderLine, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.EvvilixOrderLine));
+                                cart.bdSetValue((int)ShoppingCartFields.Amount, evvilixOrderLine.bdGetDouble((int)EvvilixOrderLineFields.Amount));
+                                cart.bdSetValue((int)ShoppingCartFields.EvvilixOrderLineNo, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.EvvilixOrderLineNo));
                                 cart.bdSetValue((int)ShoppingCartFields.BuyerNote, evvilixOrderLine.bdGetString((int)EvvilixOrderLineFields.BuyerNote));
                                 cart.bdSetValue((int)ShoppingCartFields.vbusProdPrG3, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.vbusProdPrG3));
                                 cart.bdSetValue((int)ShoppingCartFields.BonusProductYesNo, evvilixOrderLine.bdGetInt((int)EvvilixOrderLineFields.BonusProductYesNo));

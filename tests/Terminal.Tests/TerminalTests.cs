@@ -46,7 +46,8 @@ namespace Terminal.Tests
                 try { using (new TcpClient("127.0.0.1", 18472)) break; } catch (SocketException) { }
             }
             var certificate = new X509Certificate2(Path.Combine(bin, "netaxept-standin.cer"));
-            ServicePointManager.ServerCertificateValidationCallback = (s, cert, chain, errors) => cert.GetCertHashString() == certificate.GetCertHashString();
+            // This stand-in's certificate, or one Mono trusts (the site tests' stand-in, which run-site.sh makes trusted).
+            ServicePointManager.ServerCertificateValidationCallback = (s, cert, chain, errors) => errors == SslPolicyErrors.None || cert.GetCertHashString() == certificate.GetCertHashString();
             var posten = new PostenServer();
             posten.AddMerchant("1234", "Posten-secret");
             posten.Start(18471);
@@ -67,7 +68,7 @@ namespace Terminal.Tests
     }
 
     [TestCaseOrderer("Terminal.Tests.ByName", "Terminal.Tests")]
-    public class TerminalTests : IClassFixture<GatewayFixture>
+    public partial class TerminalTests : IClassFixture<GatewayFixture>
     {
         private readonly TerminalContext context = new TerminalContext("test");
 

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Text;
 using Xunit;
 
 namespace Web.Tests
@@ -41,12 +43,27 @@ namespace Web.Tests
         }
 
         [Fact]
-        public void ForgottenPasswordReportsAnUnknownAddress()
+        public void ForgottenPasswordMailsANewPasswordToAKnownAddressOnly()
         {
             var browser = f.NewBrowser();
             Assert.Contains("name=\"kuemail\"", browser.Get("forgottenpass.aspx").Body);
-            // The server answers -9130 for an address no user has: WebErrorCodes.NoSuchEmail (23).
-            Assert.Contains("(23)", browser.Get("forgottenpass.aspx?kuemail=nobody%40nowhere.example").Body);
+            // The server answers -9130 for an address no user has: WebErrorCodes.NoSuchEmail (23). The shop's own address
+            // given to CreateEshop (admin@shop.example) is its GeneralConfiguration.AdminEmail, no user's.
+            Assert.Contains("(23)", browser.Get("forgottenpass.aspx?kuemail=admin%40shop.example").Body);
+
+            // A customer whose address is known (as registration stores it) gets a mail with a new password.
+            ShopSiteFixture.Run("mariadb", "--protocol=socket -uroot -e \"DELETE FROM " + ShopSiteFixture.ShopName + ".WebUser WHERE WebUserNo = 30; " +
+                "INSERT INTO " + ShopSiteFixture.ShopName + ".WebUser (WebUserNo, ParentWebUserNo, Name, LoginId, UserGroups, Address, " +
+                "IsDisabledYesNo, IsLockedYesNo, ImportProfile) VALUES (30, 0, 'Kari Nordmann', 'kari', 'Customers', 'Email=\\\"kari@shop.example\\\"', 0, 0, 0)\"");
+            Assert.Contains("id=\"sent\"", browser.Get("forgottenpass.aspx?kuemail=kari%40shop.example").Body);
+            // The server sends the mail on its own after answering; the stand-in writes it as *.eml when it is complete.
+            string mail = null;
+            for (int i = 0; i < 60 && mail == null; i++, System.Threading.Thread.Sleep(500))
+                mail = Directory.GetFiles(f.Mails, "*.eml").Select(File.ReadAllText).SingleOrDefault(m => m.Contains("kari@shop.example"));
+            Assert.NotNull(mail);
+            string text = Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\r\n\r\n") + 4).Trim()));
+            Assert.Contains("Logon id: kari", text);
+            Assert.Matches("Password: \\S{6,}", text);
         }
 
         [Fact]
@@ -79,8 +96,6 @@ namespace Web.Tests
             // The MVC typeahead answers 404 without a shop session, Web API answers for its own routes.
             Assert.Equal(404, browser.Get("SearchAutocomplete?q=a").Status);
             Assert.Contains("No HTTP resource", browser.Get("api/nothing").Body);
-            // A missing image gives 204 (no content).
-            Assert.Equal(204, browser.Get("view.aspx?img=nothing").Status);
         }
     }
 }

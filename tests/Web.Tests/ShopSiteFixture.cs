@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -11,13 +12,15 @@ namespace Web.Tests
     /// <summary>
     /// The whole shop as its README starts it (start-shop.sh: SQL Server stand-in, SMTP stand-in, the Fusion server
     /// with the eShop and Business adapters, a shop created through eShop.System/CreateEshop, xsp4 on the web root),
-    /// in a fresh working folder, on its own web and SMTP ports.
+    /// in a fresh working folder, on its own web and SMTP ports. xsp4 listens on every address of this machine (or network
+    /// namespace), so that a request from another address than loopback can be tried.
     /// </summary>
     public sealed class ShopSiteFixture : IDisposable
     {
         public const int Port = 18481, SmtpPort = 2526;
-        public const string AdminPassword = "Admin.pw.1";
+        public const string AdminPassword = "Admin.pw.1", ShopName = "WebTests";
         private readonly string m_repo, m_work;
+        private Browser m_admin;
 
         public ShopSiteFixture()
         {
@@ -41,7 +44,8 @@ namespace Web.Tests
             start.EnvironmentVariables["SHOP_DIR"] = m_work;
             start.EnvironmentVariables["SHOP_PORT"] = Port.ToString();
             start.EnvironmentVariables["SMTP_PORT"] = SmtpPort.ToString();
-            start.EnvironmentVariables["SHOP_NAME"] = "WebTests";
+            start.EnvironmentVariables["SHOP_ADDRESS"] = "0.0.0.0";
+            start.EnvironmentVariables["SHOP_NAME"] = ShopName;
             start.EnvironmentVariables["SHOP_ADMIN_PASSWORD"] = AdminPassword;
             using (var process = Process.Start(start))
             {
@@ -52,7 +56,41 @@ namespace Web.Tests
         }
 
         /// <summary>A browser session: its own cookies, redirects not followed.</summary>
-        public Browser NewBrowser() => new Browser("http://127.0.0.1:" + Port + "/");
+        public Browser NewBrowser(string address = "127.0.0.1") => new Browser("http://" + address + ":" + Port + "/");
+
+        /// <summary>
+        /// The administrator's session, which browses the front (other logons meet the licence check). On first use the
+        /// administrator imports the ERP's product groups into the shop and commits them, as the admin does.
+        /// </summary>
+        public Browser Admin()
+        {
+            lock (this)
+            {
+                if (m_admin == null)
+                {
+                    var admin = NewBrowser();
+                    admin.Get("login.aspx");
+                    admin.Post("main.aspx", "userid=administrator&pwd=" + WebUtility.UrlEncode(LogonHash("administrator", AdminPassword)));
+                    admin.Get("admin/admin.aspx?load=ProductGroups&scaction=import");
+                    admin.Get("admin/CommitConfig.aspx?action=commit");
+                    m_admin = admin;
+                }
+                return m_admin;
+            }
+        }
+
+        /// <summary>Runs a command (ip, mariadb) and gives its output; the test fails when the command does.</summary>
+        public static string Run(string program, string arguments, bool check = true)
+        {
+            var start = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (var process = Process.Start(start))
+            {
+                string text = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(!check || process.ExitCode == 0, program + " " + arguments + ": " + text);
+                return text;
+            }
+        }
 
         /// <summary>The password's hash that the logon form posts (scripts/shahash.js, Crypto.GetShaHash).</summary>
         public static string LogonHash(string loginId, string password)
@@ -61,7 +99,11 @@ namespace Web.Tests
                 return Convert.ToBase64String(sha.ComputeHash(Encoding.Unicode.GetBytes(loginId.ToLowerInvariant() + password)));
         }
 
-        public void Dispose() => Script("stop");
+        public void Dispose()
+        {
+            Script("stop");
+            try { Directory.Delete(m_work, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        }
     }
 
     public sealed class Browser
@@ -71,30 +113,71 @@ namespace Web.Tests
 
         public Browser(string root) => m_root = root;
 
-        public (int Status, string Location, string Body) Get(string path) => Send(path, null);
+        public Response Get(string path) => Send(path, null, null);
 
-        public (int Status, string Location, string Body) Post(string path, string form) => Send(path, form);
+        public Response Post(string path, string form) => Send(path, "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(form));
 
-        private (int, string, string) Send(string path, string form)
+        /// <summary>A page method call as ASP.NET AJAX makes it.</summary>
+        public Response PostJson(string path, string json) => Send(path, "application/json; charset=utf-8", Encoding.UTF8.GetBytes(json));
+
+        /// <summary>A form with one file field, as a browser posts an upload.</summary>
+        public Response PostFile(string path, string field, string fileName, byte[] content)
+        {
+            string boundary = "----WebTests" + Guid.NewGuid().ToString("N");
+            var data = new List<byte>(Encoding.UTF8.GetBytes("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + field +
+                "\"; filename=\"" + fileName + "\"\r\nContent-Type: application/octet-stream\r\n\r\n"));
+            data.AddRange(content);
+            data.AddRange(Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n"));
+            return Send(path, "multipart/form-data; boundary=" + boundary, data.ToArray());
+        }
+
+        public string Cookie(string name) => m_cookies.GetCookies(new Uri(m_root))[name]?.Value;
+
+        private Response Send(string path, string contentType, byte[] data)
         {
             var request = (HttpWebRequest)WebRequest.Create(m_root + path);
             request.AllowAutoRedirect = false;
             request.CookieContainer = m_cookies;
             request.Timeout = 180000;
-            if (form != null)
+            if (data != null)
             {
                 request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded";
-                byte[] data = Encoding.UTF8.GetBytes(form);
+                request.ContentType = contentType;
                 using (var stream = request.GetRequestStream()) stream.Write(data, 0, data.Length);
             }
             HttpWebResponse response;
             try { response = (HttpWebResponse)request.GetResponse(); }
             catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
             using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-                return ((int)response.StatusCode, response.Headers["Location"], reader.ReadToEnd());
+            using (var stream = response.GetResponseStream())
+            using (var bytes = new MemoryStream())
+            {
+                stream.CopyTo(bytes);
+                return new Response((int)response.StatusCode, response.Headers, bytes.ToArray());
+            }
         }
+    }
+
+    public sealed class Response
+    {
+        private readonly WebHeaderCollection m_headers;
+
+        public Response(int status, WebHeaderCollection headers, byte[] bytes)
+        {
+            Status = status;
+            m_headers = headers;
+            Bytes = bytes;
+        }
+
+        public int Status { get; }
+
+        public byte[] Bytes { get; }
+
+        public string Body => Encoding.UTF8.GetString(Bytes);
+
+        public string Location => Header("Location");
+
+        public string Header(string name) => m_headers[name];
     }
 
     [CollectionDefinition("shop")]

@@ -206,7 +206,7 @@ namespace eShop.Tests
             table.AddNewRow();
             table.FetchLast();
             foreach (var (field, value) in new (WebUserFields, object)[] { (WebUserFields.WebUserNo, 0), (WebUserFields.Name, loginId + " Nordmann"),
-                (WebUserFields.LoginId, loginId), (WebUserFields.Password, Hash(loginId, loginId + ".pw")), (WebUserFields.Email, email),
+                (WebUserFields.LoginId, loginId), (WebUserFields.Password, Hash(loginId, loginId + ".pw")), (WebUserFields.EmailAddress, email),
                 (WebUserFields.UserGroups, "Customers"), (WebUserFields.IsDisabledYesNo, 0), (WebUserFields.IsLockedYesNo, 0) }.Concat(fields))
                 table.SetValue(field, value);
             Ok(f.Send("eShop.WebUser", "SaveUser", "Data", table));
@@ -341,7 +341,7 @@ namespace eShop.Tests
             var imported = Users("10001");
             imported.FetchFirst();
             Assert.Equal(1001, imported.GetValue(WebUserFields.ActorNo));
-            Assert.Equal("post@byggnord.no", imported.GetValue(WebUserFields.Email));
+            Assert.Equal("post@byggnord.no", imported.GetValue(WebUserFields.EmailAddress));
             Assert.NotNull(f.Mail("post@byggnord.no", "Logon id: 10001"));
 
             // A customer no longer in the ERP takes its web user with it.

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" MasterPageFile="~/Terminal/Sitemaster.master" Inherits="Galbemex.Payment.Admin.DemoFollowup" %>
+<%@ Page Language="C#" AutoEventWireup="true" MasterPageFile="~/Terminal/Sitemaster.master" Inherits="Galbemex.Payment.Admin.DemoFollowup" ValidateRequest="false" %>
 <asp:Content ContentPlaceHolderID="MainPlaceHolder" runat="server">
     <asp:UpdatePanel ID="UpdatePanel1" runat="server">
         <ContentTemplate>

@@ -60,7 +60,7 @@ public class OciPunchOutPlugin : EvvilixPlugin
         installer().Module(PunchOutModuleName, module =>
         {
             module.SetProperty(UseCallbackPagePropertyName, module.GetProperty(UseCallbackPagePropertyName, false));
-        });
+        }).Commit();
         return base.Install();
     }
 }

@@ -153,17 +153,17 @@ namespace Evvilix.eShop.Web.Base.Plugins
 						//获取插件目录中的所有.dll文件
 						var fileInfos = plugin.Key.GetFiles("*.dll");
 
-						//从程序集中预先加载插件（主程序集）
-						LoadPluginAssembly(
-							fileInfos.FirstOrDefault(x => string.Equals(x.Name, plugin.Value.Assembly)) ?? throw new Exception($"Plugin main dll ({plugin.Value.Assembly}) is missing."), plugin.Value,
-							true);
-						//关联的程序集
+						//关联的程序集 (first: the main assembly's GetTypes below binds its references, and a failed bind stays failed)
 						foreach (var fileInfo in fileInfos.Where(x => !string.Equals(x.Name, plugin.Value.Assembly) && IsValidAssemblyFileName(x) && !IsAssemblyLoaded(x)))
 						{
 							// Companion DLLs are skipped when an assembly with the same simple
 							// name is already loaded, so a shared dependency is loaded once.
 							LoadPluginAssembly(fileInfo, plugin.Value);
 						}
+						//从程序集中预先加载插件（主程序集）
+						LoadPluginAssembly(
+							fileInfos.FirstOrDefault(x => string.Equals(x.Name, plugin.Value.Assembly)) ?? throw new Exception($"Plugin main dll ({plugin.Value.Assembly}) is missing."), plugin.Value,
+							true);
 					}
 					catch (Exception ex)
 					{

@@ -1,9 +1,10 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="Evvilix.eShop.Web.Admin.BCWiz_Culture" %>
 <div class="BCWiz_Culture">
-<adm:Information ID="Information" runat="server" />
-<asp:Label ID="CultureTitle" runat="server" />
-<asp:Label ID="CultureCheckboxes" runat="server" />
-<asp:Label ID="DefaultCultureTitle" runat="server" />
-<asp:Label ID="BCWizDefaultCultureTxt" runat="server" />
-<adm:SelectDropdown ID="BCWizDefaultCulture" runat="server" />
+<table class="WizardFields">
+<tr><td colspan="2"><adm:Information ID="Information" runat="server" /></td></tr>
+<tr><td colspan="2"><asp:Label ID="CultureTitle" runat="server" /></td></tr>
+<tr><td colspan="2"><asp:Label ID="CultureCheckboxes" runat="server" /></td></tr>
+<tr><td colspan="2"><asp:Label ID="DefaultCultureTitle" runat="server" /></td></tr>
+<tr><td><asp:Label ID="BCWizDefaultCultureTxt" runat="server" /></td><td><adm:SelectDropdown ID="BCWizDefaultCulture" runat="server" /></td></tr>
+</table>
 </div>

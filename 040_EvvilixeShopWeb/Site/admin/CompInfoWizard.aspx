@@ -10,12 +10,12 @@
 </head>
 <body class="CompInfoWizard">
 <form id="PageNav" runat="server">
+<adm:WizardStepTitle ID="WizardStepTitle" runat="server" />
+<adm:ProgressTable ID="ProgressTable" runat="server" />
 <adm:Information ID="Information" runat="server" />
 <asp:PlaceHolder ID="PageContent" runat="server" />
-<adm:PageNavWizardClose ID="PageNavWizard" runat="server" />
-<adm:ProgressTable ID="ProgressTable" runat="server" />
 <asp:Label ID="WizardError" runat="server" />
-<adm:WizardStepTitle ID="WizardStepTitle" runat="server" />
+<adm:PageNavWizardClose ID="PageNavWizard" runat="server" />
 </form>
 </body>
 </html>

@@ -21,11 +21,14 @@ function NoAction() { }
 <body class="DetailsPage">
 <form id="detailsform" name="detailsform" method="post" action="Details.aspx">
 <input type="hidden" id="action" name="action" value="" />
-<% foreach (string key in Request.QueryString.AllKeys) { if (key != null && key != "action") { %><input type="hidden" name="<%: key %>" value="<%: Request.QueryString[key] %>" />
-<% } } %>
-<% if (Request.QueryString["load"] == null) { %><input type="hidden" name="load" value="<%: loadDetails %>" /><% } %>
-<% if (Request.QueryString["itemguid"] == null) { %><input type="hidden" name="itemguid" value="<%: itemGuid %>" /><% } %>
-<% if (Request.QueryString["itemselected"] == null) { %><input type="hidden" name="itemselected" value="<%: itemSelected %>" /><% } %>
+<% var carry = new System.Collections.Generic.List<string>();
+   foreach (string k in Request.QueryString.AllKeys) if (k != null && k != "action" && !carry.Contains(k)) carry.Add(k);
+   foreach (string k in (Request.Form["__carry"] ?? "").Split(',')) if (k.Length > 0 && !carry.Contains(k)) carry.Add(k);
+   foreach (string k in carry) { %><input type="hidden" name="<%: k %>" value="<%: Request.QueryString[k] ?? Request.Form[k] %>" />
+<% } %><input type="hidden" name="__carry" value="<%: string.Join(",", carry) %>" />
+<% if (!carry.Contains("load")) { %><input type="hidden" name="load" value="<%: loadDetails %>" /><% } %>
+<% if (!carry.Contains("itemguid")) { %><input type="hidden" name="itemguid" value="<%: itemGuid %>" /><% } %>
+<% if (!carry.Contains("itemselected")) { %><input type="hidden" name="itemselected" value="<%: itemSelected %>" /><% } %>
 <div id="actionInfo" class="ActionInfo"><%: actionInfo %></div>
 <div id="actionError" class="ActionError"><%: actionError %></div>
 <table class="<%: detailsTableClass %>">

@@ -10,9 +10,9 @@
 </head>
 <body class="FPContentWizard">
 <form id="PageNav" name="PageNav" method="post">
-<asp:PlaceHolder ID="PageContent" runat="server" />
 <adm:PageTitle ID="PageTitle" runat="server" />
 <adm:Information ID="StepDescription" runat="server" />
+<asp:PlaceHolder ID="PageContent" runat="server" />
 <adm:PageNavWizard ID="WizardNavigate" runat="server" />
 </form>
 </body>

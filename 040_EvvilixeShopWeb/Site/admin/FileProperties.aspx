@@ -10,11 +10,6 @@
 <asp:Literal ID="cntScript" runat="server" />
 </head>
 <body id="<%: BodyId %>" class="PopupPage">
-<form id="popupform" name="popupform" method="post" action="FileProperties.aspx">
-<input type="hidden" id="action" name="action" value="" />
-<% foreach (string key in Request.QueryString.AllKeys) { if (key != null && key != "action") { %><input type="hidden" name="<%: key %>" value="<%: Request.QueryString[key] %>" />
-<% } } %>
 <asp:Literal ID="pageContent" runat="server" />
-</form>
 </body>
 </html>

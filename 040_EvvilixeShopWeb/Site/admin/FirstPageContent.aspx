@@ -10,10 +10,10 @@
 </head>
 <body class="FirstPageContent">
 <form id="PageNav" name="PageNav" method="post">
-<adm:PageNavClose ID="PageClose" runat="server" />
-<asp:PlaceHolder ID="PageContent" runat="server" />
 <adm:PageTitle ID="PageTitle" runat="server" />
+<asp:PlaceHolder ID="PageContent" runat="server" />
 <asp:PlaceHolder ID="WizardPage" runat="server" />
+<adm:PageNavClose ID="PageClose" runat="server" />
 </form>
 </body>
 </html>

@@ -9,8 +9,12 @@
 <script src="Scripts/DualListBox.js" type="text/javascript"></script>
 </head>
 <body class="FrameWizard">
-<form id="PageNav" name="PageNav" method="post">
-
+<form id="PageNav" runat="server">
+<adm:WizardStepTitle ID="WizardStepTitle" runat="server" />
+<adm:ProgressTable ID="ProgressTable" runat="server" />
+<adm:Information ID="Information" runat="server" />
+<asp:PlaceHolder ID="PageContent" runat="server" />
+<adm:PageNavWizardClose ID="PageNavWizard" runat="server" />
 </form>
 </body>
 </html>

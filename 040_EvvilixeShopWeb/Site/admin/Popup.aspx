@@ -19,8 +19,11 @@ function ActionAddNew() {
 <body class="PopupPage" <%= onLoad %>>
 <form id="popupform" name="popupform" method="post" action="Popup.aspx">
 <input type="hidden" id="action" name="action" value="" />
-<% foreach (string key in Request.QueryString.AllKeys) { if (key != null && key != "action") { %><input type="hidden" name="<%: key %>" value="<%: Request.QueryString[key] %>" />
-<% } } %>
+<% var carry = new System.Collections.Generic.List<string>();
+   foreach (string k in Request.QueryString.AllKeys) if (k != null && k != "action" && !carry.Contains(k)) carry.Add(k);
+   foreach (string k in (Request.Form["__carry"] ?? "").Split(',')) if (k.Length > 0 && !carry.Contains(k)) carry.Add(k);
+   foreach (string k in carry) { %><input type="hidden" name="<%: k %>" value="<%: Request.QueryString[k] ?? Request.Form[k] %>" />
+<% } %><input type="hidden" name="__carry" value="<%: string.Join(",", carry) %>" />
 <div id="actionInfo" class="ActionInfo"><%: actionInfo %></div>
 <div id="actionError" class="ActionError"><%: actionError %></div>
 <table class="<%: popupTableClass %>">

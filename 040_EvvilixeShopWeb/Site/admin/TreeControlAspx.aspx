@@ -3,15 +3,13 @@
 <html>
 <head>
 <meta charset="utf-8" />
-<title>Evvilix eShop admin</title>
+<title>Module tree</title>
+<link href="Styles/zpidertree.css" type="text/css" rel="stylesheet" />
 <script src="Scripts/PageNav.js" type="text/javascript"></script>
-<script src="Scripts/DPopup.js" type="text/javascript"></script>
-<script src="Scripts/DualListBox.js" type="text/javascript"></script>
+<script src="Scripts/zpidertree.js" type="text/javascript"></script>
 </head>
 <body class="TreeControlAspx">
-<form id="PageNav" name="PageNav" method="post">
 <asp:Label ID="lblData" runat="server" />
 <asp:PlaceHolder ID="TreeDataControl" runat="server" />
-</form>
 </body>
 </html>

@@ -17,5 +17,9 @@
 <asp:PlaceHolder ID="PageContent" runat="server" />
 </div>
 </form>
+<script type="text/javascript">
+// The admin's scripts name the form as document.PageNav; the server form renders an id only.
+if (!document.PageNav) document.PageNav = document.getElementById('PageNav');
+</script>
 </body>
 </html>

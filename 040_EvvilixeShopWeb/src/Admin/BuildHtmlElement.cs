@@ -35,14 +35,14 @@ namespace Evvilix.eShop.Web.Admin
 
                 oResponse.Write("<script type=\"text/javascript\">\n");
                 oResponse.Write("if (typeof(window.opener) != 'undefined') {\n");
-                oResponse.Write("  window.opener.location.href='../Login.aspx';\n");
+                oResponse.Write("  window.opener.location.href='../login.aspx';\n");
                 oResponse.Write("  window.close(); }\n");
                 oResponse.Write("else if (top.frames.length!=0)\n");
-                oResponse.Write("  top.location.href='../Login.aspx';\n");
+                oResponse.Write("  top.location.href='../login.aspx';\n");
                 oResponse.Write("else\n");
-                oResponse.Write("  document.location.href='../Login.aspx';\n");
+                oResponse.Write("  document.location.href='../login.aspx';\n");
                 oResponse.Write("</script>\n");
-                oResponse.Write("<meta http_equiv='refresh' content='600;../Login.aspx' />");
+                oResponse.Write("<meta http_equiv='refresh' content='600;../login.aspx' />");
                 oResponse.End();
             }
         }

@@ -80,7 +80,7 @@ namespace Evvilix.eShop.Web.eShop
            fileName.EndsWith(".bmp", StringComparison.OrdinalIgnoreCase))
         {
           fileName = "empty.gif";
-          fileLocation = Server.MapPath("~/images/empty.gif");
+          fileLocation = Server.MapPath("~/Images/empty.gif");
         }
       }
 
@@ -107,7 +107,7 @@ namespace Evvilix.eShop.Web.eShop
     {
       // compatibility with pre-fusion version, default to DocumentsDir when the type is not available
       if (String.IsNullOrEmpty(area))
-        area = "documents";
+        area = "Documents";
 
       if (String.Equals(area, "templates") || String.Equals(area, "web"))
         return null;

@@ -16,7 +16,7 @@ namespace Evvilix.Sys.Lib.Collection
         None,
         /// <summary>Added, modified and deleted rows.</summary>
         FullyChanged,
-        Complete = All, CompleteBinary = All, CompleteWithRelations = All, XmlSerialization = All,
+        Complete = All, CompleteBinary = All, CompleteWithRelations = CurrentPosition, XmlSerialization = All,
         CurrentRow = CurrentPosition
     }
 

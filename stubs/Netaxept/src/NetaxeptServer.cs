@@ -362,11 +362,13 @@ namespace Stubs.Netaxept
             if (!File.Exists(Path.ChangeExtension(pfx, ".pem")))
             {
                 var rsa = new RSACryptoServiceProvider(2048);
+                // A name of its own: Mono's trust store files certificates by the hash of their name.
+                string name = "CN=127.0.0.1, OU=Netaxept stand-in " + Guid.NewGuid().ToString("N");
                 var builder = new Mono.Security.X509.X509CertificateBuilder(3)
                 {
                     SerialNumber = Guid.NewGuid().ToByteArray(),
-                    IssuerName = "CN=127.0.0.1",
-                    SubjectName = "CN=127.0.0.1",
+                    IssuerName = name,
+                    SubjectName = name,
                     SubjectPublicKey = rsa,
                     NotBefore = DateTime.UtcNow.AddDays(-1),
                     NotAfter = DateTime.UtcNow.AddYears(10),

@@ -1,5 +1,6 @@
 // Makes Debian's xsp4 (mono-xsp4 4.2) start under Mono 6.8: writes a copy of xsp4.exe whose references to
-// Mono.Security.Protocol.Tls point at this assembly (src/Tls.cs) instead, and puts that copy and this assembly in a
+// Mono.Security.Protocol.Tls point at this assembly (src/Tls.cs) instead, whose application host first makes the
+// host object that Mono's System.Web lacks under xsp4 (src/Hosting.cs), and puts that copy and this assembly in a
 // private GAC. Run xsp4 with MONO_GAC_PREFIX=<that folder> so both the server and the web application's domain
 // load the copy (the script ./xsp4 beside this file does it).
 // Usage: mono Xsp4Fix.exe <gac prefix folder> [<xsp4.exe>]
@@ -8,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Mono.Cecil;
+using Mono.Cecil.Cil;
 
 namespace Xsp4Fix
 {
@@ -26,14 +28,26 @@ namespace Xsp4Fix
                 module.AssemblyReferences.Add(shim);
                 foreach (TypeReference type in module.GetTypeReferences().Where(t => t.Namespace == "Mono.Security.Protocol.Tls"))
                     type.Scope = shim;
+                // The application host (made in the web application's domain) first calls Hosting.Start (src/Hosting.cs).
+                MethodDefinition ctor = module.GetType("Mono.WebServer.XSPApplicationHost").Methods.Single(m => m.IsConstructor && !m.IsStatic);
+                ctor.Body.GetILProcessor().InsertBefore(ctor.Body.Instructions[0],
+                    Instruction.Create(OpCodes.Call, module.ImportReference(typeof(Hosting).GetMethod(nameof(Hosting.Start)))));
 
                 AssemblyNameDefinition name = module.Assembly.Name;
-                module.Write(Path.Combine(GacFolder(prefix, name.Name, name.Version, name.PublicKeyToken), "xsp4.exe"));
+                Replace(Path.Combine(GacFolder(prefix, name.Name, name.Version, name.PublicKeyToken), "xsp4.exe"), module.Write);
             }
 
-            File.Copy(typeof(Program).Assembly.Location,
-                Path.Combine(GacFolder(prefix, self.Name, self.Version, self.GetPublicKeyToken()), self.Name + ".dll"), true);
+            Replace(Path.Combine(GacFolder(prefix, self.Name, self.Version, self.GetPublicKeyToken()), self.Name + ".dll"),
+                temp => File.Copy(typeof(Program).Assembly.Location, temp, true));
             return 0;
+        }
+
+        /// <summary>Writes a new file beside the old one, then renames it: running servers keep the old file they map.</summary>
+        private static void Replace(string path, Action<string> write)
+        {
+            write(path + ".new");
+            File.Delete(path);
+            File.Move(path + ".new", path);
         }
 
         private static string GacFolder(string prefix, string name, Version version, byte[] token)

@@ -3,14 +3,17 @@
 <html>
 <head>
 <meta charset="utf-8" />
-<title>Evvilix eShop admin</title>
+<title>Details</title>
 <script src="../Scripts/PageNav.js" type="text/javascript"></script>
 <script src="../Scripts/DPopup.js" type="text/javascript"></script>
-<script src="../Scripts/DualListBox.js" type="text/javascript"></script>
+<script src="../Scripts/Popup.js" type="text/javascript"></script>
 </head>
-<body class="LicensingDetails">
-<form id="PageNav" name="PageNav" method="post">
+<body class="DetailsPage">
 <asp:Literal ID="litScript" runat="server" />
+<form id="detailsform" name="detailsform" method="post">
+<input type="hidden" id="action" name="action" value="" />
+<div id="actionInfo" class="ActionInfo"><%: ActionInfo %></div>
+<div id="actionError" class="ActionError"><%: ActionError %></div>
 <asp:Literal ID="litData" runat="server" />
 </form>
 </body>

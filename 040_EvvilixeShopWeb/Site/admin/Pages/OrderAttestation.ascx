@@ -1,7 +1,9 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="Evvilix.eShop.Web.Admin.Pages.OrderAttestation" %>
 <div class="OrderAttestation">
+<h2><asp:Label ID="lblTitle" runat="server" /> <asp:Literal ID="litHelpButton" runat="server" /></h2>
+<p class="Description"><asp:Literal ID="litDesc" runat="server" /></p>
 <asp:Literal ID="litScript" runat="server" />
-<asp:Label ID="lblTitle" runat="server" />
-<asp:Literal ID="litDesc" runat="server" />
-<asp:Literal ID="litHelpButton" runat="server" />
+<table class="SelectFrame"><tr>
+<td class="SelectDetails"><iframe id="SCDetails" name="SCDetails" class="DetailsFrame" src="<%: DetailsUrl %>" width="800" height="600"></iframe></td>
+</tr></table>
 </div>

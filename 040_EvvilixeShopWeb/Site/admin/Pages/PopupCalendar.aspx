@@ -5,6 +5,16 @@
 <meta charset="utf-8" />
 <title>Date</title>
 <script src="../Scripts/Popup.js" type="text/javascript"></script>
+<script type="text/javascript">
+// A day link of the calendar: the date goes into the field named by Ctl on the page that opened the popup.
+function SetDate(date) {
+    var name = '<%= HttpUtility.JavaScriptStringEncode(Request["Ctl"] ?? "") %>';
+    var field = parent.document.getElementById(name) || parent.document.getElementsByName(name)[0];
+    if (field)
+        field.value = date;
+    ActionCancel('<%= HttpUtility.JavaScriptStringEncode(Request["id"] ?? "") %>');
+}
+</script>
 </head>
 <body class="PopupPage">
 <form id="Form1" runat="server">

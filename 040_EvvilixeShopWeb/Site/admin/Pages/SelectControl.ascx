@@ -9,10 +9,6 @@ function ReloadList(itemId) {
     guid.value = itemId;
     PageNavForm().submit();
 }
-function ActionImport() {
-    document.getElementById('scaction').value = 'import';
-    PageNavForm().submit();
-}
 function ActionSearch() { PageNavForm().submit(); }
 function ActionSearchOnEnter(e) {
     if ((e || window.event).keyCode == 13) { ActionSearch(); return false; }
@@ -23,6 +19,6 @@ function ActionSearchOnEnter(e) {
 <input type="hidden" id="itemguid" name="itemguid" value="" />
 <table class="SelectFrame"><tr>
 <td class="SelectList"><asp:Literal ID="cntSelect" runat="server" /></td>
-<td class="SelectDetails"><iframe id="SCDetails" name="SCDetails" class="DetailsFrame" src="<%: detailsUrl %>" width="600" height="500"></iframe></td>
+<td class="SelectDetails"><iframe id="SCDetails" name="SCDetails" class="DetailsFrame" src="<%: detailsUrl %>" width="800" height="600"></iframe></td>
 </tr></table>
 </div>

@@ -1,8 +1,10 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="Evvilix.eShop.Web.Admin.Pages.ShowWindow" %>
 <div class="ShowWindow">
-<asp:Label ID="lblTitle" runat="server" />
-<asp:Literal ID="litDesc" runat="server" />
-<asp:Literal ID="litSelect" runat="server" />
-<asp:Literal ID="litHelpButton" runat="server" />
+<h2><asp:Label ID="lblTitle" runat="server" /> <asp:Literal ID="litHelpButton" runat="server" /></h2>
+<p class="Description"><asp:Literal ID="litDesc" runat="server" /></p>
 <asp:Literal ID="litScript" runat="server" />
+<table class="SelectFrame"><tr>
+<td class="SelectList"><asp:Literal ID="litSelect" runat="server" /></td>
+<td class="SelectDetails"><iframe id="SCDetails" name="SCDetails" class="DetailsFrame" src="<%: detailsUrl %>" width="800" height="600"></iframe></td>
+</tr></table>
 </div>

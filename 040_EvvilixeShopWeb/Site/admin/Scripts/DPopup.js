@@ -6,8 +6,11 @@ function CreateDPopUp(id, title, width, height) {
     var box = document.createElement('div');
     box.id = id;
     box.className = 'DPopup';
-    box.style.cssText = 'position:fixed;left:50%;top:60px;z-index:1000;background:#fff;border:1px solid #666;padding:4px;'
-        + 'margin-left:-' + Math.round((width || 400) / 2) + 'px;width:' + (width || 400) + 'px;';
+    // The box stays inside the window (a page in a frame opens its popups in that frame, where the popup's page
+    // finds the fields it fills through parent.document).
+    width = Math.min(width || 400, window.innerWidth - 20);
+    box.style.cssText = 'position:fixed;left:5px;top:5px;z-index:1000;background:#fff;border:1px solid #666;padding:4px;'
+        + 'width:' + width + 'px;';
     var bar = document.createElement('div');
     bar.className = 'DPopupTitle';
     bar.style.cssText = 'font-weight:bold;padding:2px;background:#ddd;';
@@ -26,7 +29,7 @@ function CreatePopupIFrame(id, title, url, width, height) {
     var frame = document.createElement('iframe');
     frame.id = frame.name = id + '_frame';
     frame.src = url;
-    frame.style.cssText = 'border:0;width:100%;height:' + (height || 300) + 'px;';
+    frame.style.cssText = 'border:0;width:100%;height:' + Math.min(height || 300, window.innerHeight - 50) + 'px;';
     box.appendChild(frame);
 }
 function CreatePopupConfirm(id, title, text, yesScript, noScript) {

@@ -56,3 +56,47 @@ function navigateDetails(url) {
     else
         window.location.href = url;
 }
+// Opens the address typed in a URL input (Controls.UrlInput) in a new window.
+function CheckUrl(id) {
+    var input = document.getElementById(id);
+    if (input && input.value)
+        OpenNewWindow(input.value);
+}
+// Colour fields (HtmlBuilder.ColorPickerControl, ControlInput): <id>_ColorCode holds the code, <id>_ColorPreview
+// shows it; ColorPicker.aspx writes the picked colour back into <id>_ColorCode.
+function OpenColorPicker(id) {
+    CreatePopupIFrame('colorselect', 'Colour', 'ColorPicker.aspx?ElementID=' + encodeURIComponent(id), 320, 260);
+}
+function UpdateColorPicker(id) {
+    var code = document.getElementById(id + '_ColorCode'), preview = document.getElementById(id + '_ColorPreview');
+    if (code && preview)
+        preview.style.backgroundColor = code.value;
+}
+// Sets a form field and leaves the submit to the caller (HTMLBlock's search button).
+function UpdateInputValue(id, value) {
+    var element = document.getElementById(id) || document.getElementsByName(id)[0];
+    if (element)
+        element.value = value;
+}
+// The basic setup wizard's languages: at least one language stays enabled, and the default language list offers
+// the enabled ones.
+function LanguageToggleCheck(checkboxId, dropdownId) {
+    var boxes = document.querySelectorAll('input[id^="BCEnable_"]'), enabled = [];
+    for (var i = 0; i < boxes.length; i++)
+        if (boxes[i].checked)
+            enabled.push(boxes[i].value);
+    var box = document.getElementById(checkboxId);
+    if (enabled.length == 0 && box) {
+        box.checked = true;
+        enabled.push(box.value);
+    }
+    var list = document.getElementById(dropdownId) || document.getElementsByName(dropdownId)[0];
+    for (var j = 0; list && j < list.options.length; j++)
+        list.options[j].disabled = enabled.indexOf(list.options[j].value) < 0;
+}
+// The new/copy choice of the layout wizards (Controls.NewCopyAction): the list to copy from is used for "copy" only.
+function UpdateFLActionState(id, action) {
+    var list = document.getElementsByName(id + '_CopyFirstPage')[0];
+    if (list)
+        list.disabled = action != 'copy';
+}

@@ -364,6 +364,9 @@ namespace Evvilix.Sys.Lib.Collection.Cache
         {
             if ((key != null) && (value != null))
             {
+                // Mono's runtime cache throws when an existing NotRemovable item is replaced: take it out first.
+                _cache.Remove(_GlobalKey(key));
+
                 //Set in removal delegate list
                 _hRemoveDelegate[key] = onRemoveCall;
 

@@ -1,0 +1,141 @@
+using System;
+using System.Text;
+using Xunit;
+
+namespace Admin.Tests
+{
+    /// <summary>
+    /// The admin's jobs as a browser does them against the running shop: the WebForms admin (admin/*.aspx with the
+    /// controls and modules the configuration names) and the ZAdmin MVC area (/z-admin).
+    /// </summary>
+    [Collection("admin shop")]
+    public class AdminJobTests
+    {
+        private readonly AdminShopFixture f;
+
+        public AdminJobTests(AdminShopFixture fixture) => f = fixture;
+
+        [Fact]
+        public void AdminShowsTheConfiguredTabsListsTreeAndTerminal()
+        {
+            var a = f.Administrator();
+            string shell = a.Get("admin/admin.aspx").Body;
+            foreach (string text in new[] { "Getting started", "Content", "Shop", "System", "Basic setup", "Commit changes" })
+                Assert.Contains(text, shell);
+            string texts = a.Get("admin/admin.aspx?load=GlobalTexts").Body;
+            Assert.Contains("TXT_EVVILIX_TITLE", texts);
+            Assert.Contains("Details.aspx?load=textdetails", texts);
+            Assert.Contains("Administrator", a.Get("admin/admin.aspx?load=Users").Body);
+            Assert.Contains("Nets Netaxept", a.Get("admin/Pages/TerminalConfig.aspx").Body);
+            a.Get("admin/admin.aspx?page_action=load&page_actiondata=PageDetails&module=front");
+            string tree = a.Get("admin/TreeControlAspx.aspx").Body;
+            Assert.Contains("zm.add(", tree);
+            Assert.Contains("load=moduledetails", tree);
+        }
+
+        [Fact]
+        public void EditsStayInTheWorkingConfigurationUntilCommittedOrDiscarded()
+        {
+            var a = f.Administrator();
+            Assert.Contains("parent.ReloadList", a.Post("admin/Details.aspx", "load=textdetails&action=save&name=TXT_ADMIN_COMMIT").Body);
+            // Another administrator logging on is warned of the uncommitted changes.
+            var other = f.NewBrowser();
+            other.Get("login.aspx");
+            Assert.EndsWith("admin/warning.aspx", other.Post("main.aspx", "userid=administrator&pwd=" + Uri.EscapeDataString(AdminShopFixture.LogonHash("administrator", AdminShopFixture.AdminPassword))).Location);
+            Assert.Contains("ActionCancel ('commitconfig')", a.Get("admin/CommitConfig.aspx?action=commit").Body);
+            Assert.Contains("TXT_ADMIN_COMMIT", f.Administrator().Get("admin/admin.aspx?load=GlobalTexts").Body);
+
+            a.Post("admin/Details.aspx", "load=textdetails&action=save&name=TXT_ADMIN_DISCARD");
+            Assert.Contains("ActionCancel ('commitconfig')", a.Get("admin/CommitConfig.aspx?action=discard").Body);
+            string texts = f.Administrator().Get("admin/admin.aspx?load=GlobalTexts").Body;
+            Assert.DoesNotContain("TXT_ADMIN_DISCARD", texts);
+            Assert.Contains("TXT_ADMIN_COMMIT", texts);
+        }
+
+        [Fact]
+        public void BasicSetupWizardStepsThroughItsPagesAndSaves()
+        {
+            var a = f.Administrator();
+            Assert.Contains("Logon and customers", a.Get("admin/BasicConfigWizard.aspx").Body);
+            Assert.Contains("Languages", a.Post("admin/BasicConfigWizard.aspx", "Page_Action=Next&Page_ActionData=1&BCLoginMode=0&BCGuestUserPriceMethod=Standard&BCOpenWebShop=on").Body);
+            Assert.Contains("E-mail", a.Post("admin/BasicConfigWizard.aspx", "Page_Action=Next&Page_ActionData=2&BCEnable_en=en&BCWizDefaultCulture=en").Body);
+            Assert.Contains("window.close()", a.Post("admin/BasicConfigWizard.aspx", "Page_Action=Finish&Page_ActionData=3&BCEMailSenderName_Value=Wizard+Sender").Body);
+            Assert.Contains("Wizard Sender", a.Get("z-admin/Configuration/General").Body);
+        }
+
+        [Fact]
+        public void PluginPageInstallsAndUninstallsAPlugin()
+        {
+            var z = f.NewBrowser();
+            Assert.Equal(302, z.Post("z-admin/Login", "Username=administrator&Password=" + AdminShopFixture.AdminPassword).Status);
+            Assert.Contains("/z-admin/Plugins/Plugin-Sleeknote/install", z.Get("z-admin/Plugins").Body);
+            Assert.EndsWith("/z-admin/Plugins", z.Post("z-admin/Plugins/Plugin-Sleeknote/install", "").Location);
+            Assert.Contains("/z-admin/Plugins/Plugin-Sleeknote/uninstall", z.Get("z-admin/Plugins").Body);
+            Assert.Contains("Plugin.Sleeknote.dll", z.Get("z-admin/Plugins/Plugin-Sleeknote").Body);
+            z.Post("z-admin/Plugins/Plugin-Sleeknote/uninstall", "");
+            Assert.Contains("/z-admin/Plugins/Plugin-Sleeknote/install", z.Get("z-admin/Plugins").Body);
+        }
+
+        [Fact]
+        public void ZAdminShowsStatusSavesGeneralAndTemplatesAndCommits()
+        {
+            var z = f.NewBrowser();
+            z.Post("z-admin/Login", "Username=administrator&Password=" + AdminShopFixture.AdminPassword);
+            Assert.Contains("System status", z.Get("z-admin").Body);
+            string general = "UseHttps=false&LoginMode=0&CreateCustomerYesNo=false&DirectOrder=false&UseGuestWebUserCache=false&SupportUnitAmount=false"
+                             + "&DefaultDeliveryDays=2&SkipDeliveryOnWeekends=true&AdminEmail=admin%40shop.example&SenderEmail=shop%40shop.example"
+                             + "&SenderName=ZAdmin+Sender&HtmlPart=false&OrderCopy=false&OrderCopyEmail=&MailUserPasswordTemplate=%25Password%25";
+            Assert.Contains("ZAdmin Sender", z.Post("z-admin/Configuration/General", general).Body);
+            Assert.Equal(302, z.Get("z-admin/Configuration/Commit").Status);
+            Assert.Contains("ZAdmin Sender", f.Administrator().Get("z-admin/Configuration/General").Body);
+            Assert.Contains("\"success\":true", z.PostJson("z-admin/Templates/SaveTemplate", "{\"filename\":\"zadmintest.htx\",\"content\":\"<p>$z:text[TXT_EVVILIX_TITLE];</p>\"}").Body);
+            Assert.Equal("<p>$z:text[TXT_EVVILIX_TITLE];</p>", z.Post("z-admin/Templates/LoadTemplate", "filename=zadmintest.htx").Body);
+            Assert.Contains("\"front\"", z.Post("z-admin/Templates/ListAvailableTemplates", "").Body);
+        }
+
+        [Fact]
+        public void ProductGroupsOfTheNewAdminOpenToThePreviewFeaturesGroup()
+        {
+            var z = f.NewBrowser();
+            z.Post("z-admin/Login", "Username=administrator&Password=" + AdminShopFixture.AdminPassword);
+            Assert.Equal(302, z.Get("z-admin/Configuration/ProductGroups").Status);
+            // The WebForms admin makes the group and puts the administrator in it (user group and web user editors).
+            var a = f.Administrator();
+            Assert.Contains("parent.ReloadList", a.Post("admin/Details.aspx", "load=usergroupdetails&action=save&name=PreviewFeatures").Body);
+            Assert.Contains("User saved.", a.Post("admin/Details.aspx", "load=userdetails&itemselected=administrator&action=save&enabled=on"
+                + "&username=Administrator&logonid=administrator&password=********&email=&usergroups=Administrators%3BPreviewFeatures").Body);
+            z.Post("z-admin/Login", "Username=administrator&Password=" + AdminShopFixture.AdminPassword);
+            string groups = z.Get("z-admin/Configuration/ProductGroups").Body;
+            Assert.Contains("Import from the ERP", groups);
+            var id = System.Text.RegularExpressions.Regex.Match(groups, "name=\"sort__(\\d+)\"").Groups[1].Value;
+            if (id.Length > 0)
+                Assert.Contains("Admin memo", z.Post("z-admin/Configuration/ProductGroups/" + id, "Enabled=true&Memo=Admin+memo&Title.Values%5B0%5D.Value=Group").Body);
+        }
+
+        [Fact]
+        public void FileAreaUploadAndDownloadAndLicensingAsTheCodeDoesThem()
+        {
+            var a = f.Administrator();
+            byte[] image = Encoding.ASCII.GetBytes("GIF89a admin test");
+            Assert.Contains("itemselected", a.Upload("admin/FileUpload.aspx?filearea=Images&filename=admintest.gif", "UploadFile", "admintest.gif", image).Body);
+            Assert.Contains("admintest.gif", a.Get("admin/admin.aspx?load=ImageFiles").Body);
+            Assert.Equal("GIF89a admin test", a.Get("admin/FileDownload.aspx?filearea=Images&filename=admintest.gif").Body);
+            // The licence server's stand-in refuses the online update; no licence exists, so none is shown.
+            Assert.Contains("License update failed.", a.Get("admin/Pages/LicensingDetails.aspx?UpdateLicense=true").Body);
+            Assert.Equal(200, a.Get("admin/FileDownload.aspx?license=true&filename=evvilix.zlic").Status);
+        }
+
+        [Fact]
+        public void AdminIsForAdministratorsOnlyAndRefusesMarkupInParameters()
+        {
+            var visitor = f.NewBrowser();
+            string refused = visitor.Get("admin/admin.aspx").Body;
+            Assert.Contains("../login.aspx", refused);
+            Assert.DoesNotContain("Getting started", refused);
+            Assert.Equal(302, visitor.Get("z-admin/Plugins").Status);
+            Assert.Equal(200, visitor.Post("z-admin/Login", "Username=administrator&Password=wrong").Status);
+            Assert.Equal(302, visitor.Get("z-admin/Plugins").Status);
+            Assert.Contains("Invalid paramters", f.Administrator().Get("admin/TreeControlAspx.aspx?x=%3Cb%3E").Body);
+        }
+    }
+}

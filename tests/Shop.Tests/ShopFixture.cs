@@ -1,0 +1,147 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Web.Hosting;
+using Evvilix.eShop.Lib.Configuration;
+using Evvilix.Fusion.Lib;
+using Evvilix.Stubs.Smtp;
+using Evvilix.Sys.Lib.Messaging;
+using Evvilix.Sys.Lib.Xml;
+using Xunit;
+
+namespace Shop.Tests
+{
+    /// <summary>
+    /// The shop as start-shop.sh assembles it, on ports of its own: the SQL Server stand-in with the Business ERP's
+    /// seed, the SMTP stand-in, the Fusion server (043) with the eShop (034) and Business (044) adapters in a fresh
+    /// folder, a shop made through eShop.System/CreateEshop, and a web root (040's Site/, bin/ = this output folder)
+    /// in which an ASP.NET application domain runs the shop's libraries (<see cref="ShopHost"/>).
+    /// The adapter's License folder gets a file that is no licence: every licence check refuses.
+    /// </summary>
+    public sealed class ShopFixture : IDisposable
+    {
+        public const string AdminPassword = "Admin.pw.1", Sa = "Evvilix.sa.1";
+        private readonly Process m_server;
+        private readonly StringBuilder m_output = new StringBuilder();
+        private readonly string m_work;
+
+        public ShopFixture()
+        {
+            if (Environment.GetEnvironmentVariable("SHOPTESTS_DEV") is string dev) // DEVONLY
+            { // DEVONLY
+                m_work = dev; Port = 6792; Smtp = new SmtpStub(0, "/tmp/shopcore-t/mails"); ClientName = Path.GetFileName(dev).Substring(5); WebRoot = Path.Combine(dev, "testweb"); // DEVONLY
+                Run("rm -rf '" + WebRoot + "'; mkdir -p '" + WebRoot + "' && cp -r /work/main/040_EvvilixeShopWeb/Site/. '" + WebRoot + "/' && cp " + dev + "/web/Config/eShopConnection.config " + WebRoot + "/Config/ && ln -s '" + AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "' '" + WebRoot + "/bin'"); // DEVONLY
+                Host = (ShopHost)ApplicationHost.CreateApplicationHost(typeof(ShopHost), "/", WebRoot); Host.Start(Port, "admin", "http://localhost/"); return; // DEVONLY
+            } // DEVONLY
+            string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'), repo = bin;
+            while (!File.Exists(Path.Combine(repo, "Evvilix.slnx"))) repo = Path.GetDirectoryName(repo);
+            Run("bash '" + repo + "/stubs/SqlServer/start.sh' >/dev/null");
+            Run("mariadb --protocol=socket -uroot -e 'USE F0001' 2>/dev/null || bash '" + repo + "/stubs/BusinessErp/seed.sh'");
+
+            m_work = Path.Combine(Path.GetTempPath(), "shop-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            string fusion = Path.Combine(m_work, "fusion");
+            Directory.CreateDirectory(fusion);
+            foreach (string part in new[] { "043_EvvilixFusionService", "034_EvvilixeShopAdapter", "044_EvvilixIntegrationBusinessAdapte" })
+                Run("cp -rn '" + repo + "/" + part + "/bin/Debug/.' '" + fusion + "/'");
+            File.WriteAllText(Path.Combine(fusion, "eShop.adapter", "License", "evvilix.zlic"), "no licence");
+
+            Smtp = new SmtpStub(0, Path.Combine(m_work, "mails"));
+            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            string config = Path.Combine(fusion, "Config", "FusionServer.config");
+            string text = Regex.Replace(File.ReadAllText(config), "<Port>\\d+</Port>", "<Port>" + Port + "</Port>");
+            File.WriteAllText(config, Regex.Replace(text, "<MailServerPort>\\d+</MailServerPort>", "<MailServerPort>" + Smtp.Port + "</MailServerPort>"));
+            var start = new ProcessStartInfo("script", "-qfc \"mono Evvilix.Fusion.Service.exe console\" /dev/null")
+            {
+                WorkingDirectory = fusion, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
+            };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            m_server = Process.Start(start);
+            m_server.OutputDataReceived += (s, e) => { lock (m_output) m_output.AppendLine(e.Data); };
+            m_server.BeginOutputReadLine();
+            for (var end = DateTime.Now.AddSeconds(60); DateTime.Now < end && !Output.Contains("(S)tats"); Thread.Sleep(100)) { }
+
+            // This process's client, and the shop's in the web domain, try the server's port first.
+            FusionClient.FusionPorts[0] = Port;
+            ClientName = "ShopT" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var client = new FusionClient("localhost");
+            Assert.True(client.Connect() && client.Logon("Administrator", ""), Output);
+            var body = new MessageBody();
+            foreach (var (name, value) in new[] { ("erp", "Business"), ("name", ClientName), ("url", "http://localhost/"), ("fullname", "Test Shop"),
+                ("email", "admin@shop.example"), ("storeemail", "shop@shop.example"), ("storename", "Test Shop"), ("adminpassword", AdminPassword),
+                ("dbconnectionserver", "127.0.0.1,1433"), ("dbconnectionlogin", "sa"), ("dbconnectionpassword", Sa), ("dbconnectionname", "F0001"),
+                ("zpiderdbserver", "127.0.0.1,1433"), ("zpiderdblogin", "sa"), ("zpiderdbpassword", Sa) })
+                body[name] = value;
+            IMessage created = client.SendRequestMessage(body, "eShop.System", "CreateEshop", 360000);
+            Assert.True(created?.Body?["installsuccess"] as string == "true", created?.Head.ErrorMessage + Output);
+            client.Disconnect();
+
+            WebRoot = Path.Combine(m_work, "web");
+            Run("cp -r '" + repo + "/040_EvvilixeShopWeb/Site/.' '" + WebRoot + "/' && ln -s '" + bin + "' '" + WebRoot + "/bin'");
+            new ConfigFile<FusionConnectionConfig>(Path.Combine(WebRoot, "Config", "eShopConnection.config")).SaveConfiguration(
+                new FusionConnectionConfig { FusionServer = "localhost", User = (string)created.Body["userid"], PlainTextPassword = (string)created.Body["password"] });
+            Host = (ShopHost)ApplicationHost.CreateApplicationHost(typeof(ShopHost), "/", WebRoot);
+            Host.Start(Port, AdminPassword, "http://localhost/");
+        }
+
+        public int Port { get; }
+        public string ClientName { get; }
+        public string WebRoot { get; }
+        public SmtpStub Smtp { get; }
+        public ShopHost Host { get; }
+        public string Output { get { lock (m_output) return m_output.ToString(); } }
+
+        /// <summary>Runs a static test method inside the shop's application domain.</summary>
+        public void Run(CrossAppDomainDelegate job) => Host.Run(job);
+
+        /// <summary>The text of the mail to an address that holds the given text, waited for up to 20 s.</summary>
+        public string Mail(string to, string text)
+        {
+            for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end; Thread.Sleep(200))
+            {
+                string mail = Directory.GetFiles(Smtp.Folder).Select(File.ReadAllText).FirstOrDefault(m => m.Contains("X-Envelope-To: " + to) && m.Contains(text));
+                if (mail != null) return mail;
+            }
+            return null;
+        }
+
+        internal static void Run(string command)
+        {
+            using (var process = Process.Start(new ProcessStartInfo("bash", "-c \"" + command.Replace("\"", "\\\"") + "\"") { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                string error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, command + ": " + error);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (m_server == null) { AppDomain.Unload(Host.Domain); Smtp.Dispose(); return; } // DEVONLY
+            try
+            {
+                AppDomain.Unload(Host.Domain);
+                m_server.StandardInput.Write('X');
+                m_server.StandardInput.Flush();
+                m_server.WaitForExit(15000);
+            }
+            finally
+            {
+                if (!m_server.HasExited) m_server.Kill();
+                Smtp.Dispose();
+                Run("rm -rf '" + m_work + "'");
+                Process.Start("mariadb", "--protocol=socket -uroot -e \"DROP DATABASE IF EXISTS " + ClientName + "; DROP USER IF EXISTS 'z" + ClientName + "'@'%'\"").WaitForExit();
+            }
+        }
+    }
+
+    [CollectionDefinition("shop")]
+    public class ShopCollection : ICollectionFixture<ShopFixture> { }
+}
