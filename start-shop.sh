@@ -82,6 +82,8 @@ mkdir -p "$work/web/App_Data"
 [ -f "$work/web/App_Data/TerminalConfiguration.xml" ] || cp "$root/006_GalbemexPaymentTerminal/Config/TerminalConfiguration.xml" "$work/web/App_Data/"
 mkdir -p "$work/web/Plugins"
 for plugin in "$root"/0*/bin/Plugins/${SHOP_PLUGINS:-*}/; do cp -r "$plugin" "$work/web/Plugins/"; done
+# The scripts a plug-in names outside its folder: 021's CKEditor in the web root's Admin/Scripts/ckeditor.
+cp -r "$root/021_ProductInfoEditor/Admin" "$work/web/"
 
 echo "Shop (created as the setup wizard does, or the one made before)..."
 mono "$root/stubs/ShopSetup/bin/Debug/ShopSetup.exe" "$work/web" erp=Business "name=$name" "adminpassword=${SHOP_ADMIN_PASSWORD:-admin}" "url=http://127.0.0.1:$port/" \

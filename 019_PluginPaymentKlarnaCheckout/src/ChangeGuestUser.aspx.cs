@@ -75,7 +75,8 @@ namespace Plugin.Payment.KlarnaCheckout
 
 		private bool IsLocalUrl(string url)
 		{
-			if (Uri.TryCreate(url, UriKind.Absolute, out var absolute))
+			// On Mono a rooted path such as "/main.aspx" also parses as an absolute file: URI; it is a relative path here.
+			if (Uri.TryCreate(url, UriKind.Absolute, out var absolute) && !absolute.IsFile)
 			{
 				return (absolute.Scheme == Uri.UriSchemeHttp || absolute.Scheme == Uri.UriSchemeHttps)
 					&& string.Equals(absolute.Host, Request.Url.Host, StringComparison.OrdinalIgnoreCase);

@@ -596,6 +596,8 @@ namespace Evvilix.eShop.Adapter
 					{
 						database.EndTransaction(saved);
 					}
+					// The saved user's number (a new user's is made here) goes back to the shop's web user data class.
+					response.Body["WebUserNo"] = data.GetValue(WebUserFields.WebUserNo);
 				}
 				
 				response.Head.ErrorCode = (int)eShopErrorCode.OK;

@@ -116,7 +116,10 @@ namespace Evvilix.eShop.Web.Config
                     //Copy settings from template
                     newUser.bdSetValue((int)WebUserFields.UserGroups, template.bdGetValue((int)WebUserFields.UserGroups));
                     newUser.bdSetValue((int)WebUserFields.Design, template.bdGetValue((int)WebUserFields.Design));
-                    newUser.bdSetValue((int)WebUserFields.CustomerNo, template.bdGetString((int)WebUserFields.CustomerNo));
+                    // The Business ERP makes the new user's customer (from the template's, handed on by the eShop
+                    // adapter) and refuses a customer number that comes without its actor.
+                    if (Domain.Configuration.GeneralConfiguration.ClientType != ErpClientType.GalbemexBusiness)
+                        newUser.bdSetValue((int)WebUserFields.CustomerNo, template.bdGetString((int)WebUserFields.CustomerNo));
 
                     newUser.bdSetValue((int)WebUserFields.ImportProfile, Domain.eShopClient.NewUserImportProfile);
 

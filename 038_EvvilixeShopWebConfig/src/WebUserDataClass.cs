@@ -515,6 +515,8 @@ namespace Evvilix.eShop.Web.Config
                         ErrorValue = (int) DataError.ServerTimeout;
                         return ErrorCodes.IllegalDataRequest;
                     }
+                    if (message.Body?["WebUserNo"] != null)
+                        BrowseTable.SetValue(WebUserFields.WebuserNo, message.Body["WebUserNo"], true);
                 }
             }
 

@@ -273,11 +273,11 @@ namespace Evvilix.Fusion.Server
 				}
 				return;
 			}
-			if ( !session.IsInRole( "Administrator" ) )
+			if ( !session.IsInRole( "Administrator" ) && !session.IsInRole( "DocsWriter" ) )
 			{
 				if ( response != null )
 				{
-					response.Head.ErrorMessage = "You must be Administrator to create Filearea";
+					response.Head.ErrorMessage = "You must be Administrator or DocsWriter to create Filearea";
 					response.Head.ErrorCode = -1007;
 				}
 				return;

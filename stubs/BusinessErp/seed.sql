@@ -53,13 +53,13 @@ CREATE TABLE Prod (ProdNo VARCHAR(20) NOT NULL PRIMARY KEY, Descr VARCHAR(60) NO
   ProdTp INT NOT NULL DEFAULT 1, PrCatNo INT NOT NULL DEFAULT 0, PrCatNo2 INT NOT NULL DEFAULT 0, PrCatNo3 INT NOT NULL DEFAULT 0,
   PrCatNo4 INT NOT NULL DEFAULT 0, PrCatNo5 INT NOT NULL DEFAULT 0, PrCatNo6 INT NOT NULL DEFAULT 0,
   NoteNm VARCHAR(200) NOT NULL DEFAULT '', PictNo VARCHAR(200) NOT NULL DEFAULT '', SalePr DECIMAL(18,4) NOT NULL DEFAULT 0,
-  CurNo INT NOT NULL DEFAULT 1, VatRt DECIMAL(9,4) NOT NULL DEFAULT 25, ProdPrG3 INT NOT NULL DEFAULT 0);
+  CurNo INT NOT NULL DEFAULT 1, VatRt DECIMAL(9,4) NOT NULL DEFAULT 25, ProdPrG3 INT NOT NULL DEFAULT 0, EanItmNo VARCHAR(20) NOT NULL DEFAULT '');
 INSERT INTO Prod VALUES
-  ('HAM100', 'Hammer 500 g', 1, 1, 10, 0, 0, 0, 0, 0, 'C:\Business\F0001\Notes\HAM100.txt', 'C:\Business\Pict\F0001\HAM100.jpg', 200, 1, 25, 0),
-  ('SKR200', 'Skrue 4x40 eske', 1, 1, 10, 20, 0, 0, 0, 0, '', 'SKR200.jpg', 80, 1, 25, 3),
-  ('SAG300', 'Sag japansk', 1, 1, 10, 0, 0, 0, 0, 0, '', '', 450, 1, 25, 0),
-  ('LAGER1', 'Hammer 300 g (ikke web)', 0, 1, 10, 0, 0, 0, 0, 0, '', '', 150, 1, 25, 0),
-  ('FRAKT', 'Frakt pakke', 1, 3, 0, 0, 0, 0, 0, 0, '', '', 99, 1, 25, 0);
+  ('HAM100', 'Hammer 500 g', 1, 1, 10, 0, 0, 0, 0, 0, 'C:\Business\F0001\Notes\HAM100.txt', 'C:\Business\Pict\F0001\HAM100.jpg', 200, 1, 25, 0, '7038010012345'),
+  ('SKR200', 'Skrue 4x40 eske', 1, 1, 10, 20, 0, 0, 0, 0, '', 'SKR200.jpg', 80, 1, 25, 3, ''),
+  ('SAG300', 'Sag japansk', 1, 1, 10, 0, 0, 0, 0, 0, '', '', 450, 1, 25, 0, ''),
+  ('LAGER1', 'Hammer 300 g (ikke web)', 0, 1, 10, 0, 0, 0, 0, 0, '', '', 150, 1, 25, 0, ''),
+  ('FRAKT', 'Frakt pakke', 1, 3, 0, 0, 0, 0, 0, 0, '', '', 99, 1, 25, 0, '');
 
 CREATE TABLE ProdLang (ProdNo VARCHAR(20) NOT NULL, Lang INT NOT NULL, Descr VARCHAR(60) NOT NULL DEFAULT '', PRIMARY KEY (ProdNo, Lang));
 INSERT INTO ProdLang VALUES ('HAM100', 44, 'Hammer 500 g (English)'), ('SAG300', 44, 'Japanese saw');
@@ -122,8 +122,8 @@ INSERT INTO Ord VALUES (5001, 10001, 20240110, 'Byggmakker Nord AS', 'Byggmakker
   (5002, 10004, 20240112, 'Svensk Bygg AB', 'Svensk Bygg AB', 'Stockholm', 46, '', 1, 450, 112.5, 1);
 CREATE TABLE OrdLn (OrdNo INT NOT NULL, LnNo INT NOT NULL, ProdNo VARCHAR(20) NOT NULL DEFAULT '', Descr VARCHAR(60) NOT NULL DEFAULT '',
   NoInvoAb DECIMAL(18,4) NOT NULL DEFAULT 0, Price DECIMAL(18,4) NOT NULL DEFAULT 0, VatRt DECIMAL(9,4) NOT NULL DEFAULT 0,
-  TareL DECIMAL(18,4) NOT NULL DEFAULT 0, NWgtL DECIMAL(18,4) NOT NULL DEFAULT 0, PRIMARY KEY (OrdNo, LnNo));
-INSERT INTO OrdLn VALUES (5001, 1, 'HAM100', 'Hammer 500 g', 4, 200, 25, 0.2, 2), (5001, 2, 'SKR200', 'Skrue 4x40 eske', 2.5, 80, 25, 0, 1.5);
+  TareL DECIMAL(18,4) NOT NULL DEFAULT 0, NWgtL DECIMAL(18,4) NOT NULL DEFAULT 0, NoFin DECIMAL(18,4) NOT NULL DEFAULT 0, PRIMARY KEY (OrdNo, LnNo));
+INSERT INTO OrdLn VALUES (5001, 1, 'HAM100', 'Hammer 500 g', 4, 200, 25, 0.2, 2, 4), (5001, 2, 'SKR200', 'Skrue 4x40 eske', 2.5, 80, 25, 0, 1.5, 2.5);
 CREATE TABLE OrdDoc (OrdNo INT NOT NULL PRIMARY KEY, CustNo INT NOT NULL DEFAULT 0, OrdDt INT NOT NULL DEFAULT 0, Nm VARCHAR(80) NOT NULL DEFAULT '',
   InvoNo INT NOT NULL DEFAULT 0, NOrdSum DECIMAL(18,4) NOT NULL DEFAULT 0, VatAm DECIMAL(18,4) NOT NULL DEFAULT 0);
 INSERT INTO OrdDoc VALUES (4001, 10001, 20231201, 'Byggmakker Nord AS', 7001, 900, 225);
@@ -142,6 +142,12 @@ CREATE TABLE DocLnk (DocNo INT NOT NULL, ProdNo VARCHAR(20) NOT NULL, PRIMARY KE
 INSERT INTO DocLnk VALUES (1, 'HAM100'), (2, 'HAM100'), (3, 'HAM100');
 
 DELIMITER //
+-- A date stored as a number (yyyymmdd), with a time of day as a number (hhmm), as a date and time; 0 gives NULL.
+CREATE FUNCTION GetDateO(p_Date INT, p_Time INT) RETURNS DATETIME DETERMINISTIC
+BEGIN
+  RETURN IF(p_Date = 0, NULL, STR_TO_DATE(CONCAT(p_Date, LPAD(p_Time, 4, '0')), '%Y%m%d%H%i'));
+END //
+
 -- The product's description in a language, or the given description when it has none.
 CREATE FUNCTION GetProdDesc(p_ProdNo VARCHAR(20), p_Lang INT, p_Descr VARCHAR(60)) RETURNS VARCHAR(60) READS SQL DATA
 BEGIN

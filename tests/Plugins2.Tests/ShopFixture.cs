@@ -5,10 +5,8 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Evvilix.Fusion.Lib;
 using Evvilix.Stubs.AxiaFrakt;
 using Evvilix.Stubs.Matinfo;
-using Evvilix.Sys.Lib.Messaging;
 using Xunit;
 
 namespace Plugins2.Tests
@@ -18,8 +16,7 @@ namespace Plugins2.Tests
     /// IUrlProvider) in its Plugins/ folder, on ports of its own, and the stand-ins of the freight service, the product-data
     /// service and an outside picture server. The administrator installs the plug-ins from the admin's plug-in page (the
     /// shop is then started again to load them) and points their settings at the stand-ins with the admin's module
-    /// property editor. The Fusion administrator makes the file areas 021's install asks for (the shop's own Fusion user
-    /// may not create file areas).
+    /// property editor.
     /// </summary>
     public sealed class ShopFixture : IDisposable
     {
@@ -41,25 +38,16 @@ namespace Plugins2.Tests
             new Thread(() => Evvilix.Stubs.ImageSource.ImageSourceStub.Main(new[] { PicturePort.ToString(), Pictures })) { IsBackground = true }.Start();
             try
             {
-                // start-shop.sh copies the plug-ins of one glob; the others are put into the web root's Plugins/ beforehand,
-                // with 021's CKEditor scripts, which it names in the web root's Admin/Scripts.
+                // start-shop.sh copies the plug-ins of one glob; the others are put into the web root's Plugins/ beforehand.
                 Run("mkdir", $"-p '{WebRoot}/Plugins'");
                 foreach (var plugin in Plugins)
                     Run("bash", $"-c \"cp -r '{repo}'/0*/bin/Plugins/Plugin.{plugin} '{WebRoot}/Plugins/'\"");
-                Run("cp", $"-r '{repo}/021_ProductInfoEditor/bin/Admin' '{WebRoot}/'");
                 Start(true);
                 var admin = Admin();
                 foreach (var plugin in Plugins)
                     Assert.Equal(302, admin.Post($"z-admin/Plugins/Plugin-{plugin}/install", "").Status);
                 Script("stop");
                 Start(false);
-                using (var fusion = new FusionClient("localhost"))
-                {
-                    Assert.True(fusion.Connect() && fusion.Logon("Administrator", ""));
-                    foreach (var area in new[] { "Texts", "Memo" })
-                        Assert.Equal(0, fusion.SendRequestMessage(new MessageBody { ["repository"] = "eShop." + Name, ["filearea"] = area, ["keepversions"] = true, ["keepdeleted"] = true },
-                            "Fusion.Files", "CreateFilearea", 10000).Head.ErrorCode);
-                }
                 admin = Admin();
                 Property(admin, "AXIAFRAKT", "ServiceUrl", $"http://127.0.0.1:{AxiaPort}/wsaxiafrakt/AxiafraktPublic.asmx");
                 Property(admin, "AXIAFRAKT", "ApiKey", "axia-test-key");

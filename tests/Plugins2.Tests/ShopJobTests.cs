@@ -63,7 +63,6 @@ namespace Plugins2.Tests
         public void Merchant_feed_is_written_in_the_background_once_at_a_time_for_the_right_key()
         {
             var admin = f.Admin();
-            f.Property(admin, "GOOGLE_MERCHANT_FEED", "GtinField", "");
             f.Property(admin, "GOOGLE_MERCHANT_FEED", "IncludeShipping", "True");
             admin.Post("admin/Details.aspx", "load=freightdetails&action=save&name=Post&enabled=on&prodno=FRAKT");
             f.Commit(admin);
@@ -85,6 +84,7 @@ namespace Plugins2.Tests
             var hammer = entries[0];
             Assert.Equal("Hammer 500 g", (string)hammer.Element(g + "title"));
             Assert.Equal("250.00 NOK", (string)hammer.Element(g + "price"));
+            Assert.Equal("7038010012345", (string)hammer.Element(g + "gtin"));
             Assert.Equal("Verktøy", (string)hammer.Element(g + "product_type"));
             Assert.EndsWith("/hammer-500-g/HAM100", (string)hammer.Element(g + "link"));
             Assert.EndsWith("/ErpImages/HAM100", (string)hammer.Element(g + "image_link"));
@@ -157,43 +157,72 @@ namespace Plugins2.Tests
         [Fact]
         public void Oci_login_returns_the_basket_as_oci_fields_to_the_hook_url()
         {
+            // The templates and direct orders first (the buyer, an administrator, keeps the configuration of its logon; the OCI
+            // logon makes it a guest, whose order step 1 needs direct orders).
+            var admin = f.Admin();
+            Assert.Equal(200, admin.Post("z-admin/Configuration/General", "DirectOrder=true&DefaultDeliveryDays=2").Status);
+            f.Template(admin, "zoci", "<div id=\"oci\"><z:include control=$z:plugin[ocipunchout.button] /></div>");
+            f.Template(admin, "zociempty", "<z:include control=$z:plugin[ocipunchout.empty] />");
             var buyer = new Browser();
             var login = buyer.Get($"oci/login?Username=administrator&Password={ShopFixture.AdminPassword}&HOOK_URL={WebUtility.UrlEncode("http://buyer.example/srm/hook")}");
             Assert.EndsWith("/main.aspx", login.Location);
             buyer.Get("main.aspx?page=shoppingcart&zaction=add&artno=HAM100&amount=2");
 
-            var admin = f.Admin();
-            f.Template(admin, "zoci", "<div id=\"oci\"><z:include control=$z:plugin[ocipunchout.button] /></div>");
             string button = buyer.Get("main.aspx?page=zoci").Body;
             Assert.Contains("formaction=\"http://buyer.example/srm/hook\"", button);
-            Assert.Contains("name='NEW_ITEM-VENDORMAT[0]' value='HAM100'", button);
-            Assert.Contains("name='NEW_ITEM-QUANTITY[0]' value='2", button);
-            Assert.Contains("name='NEW_ITEM-LEADTIME[0]' value='1'", button);
+            Assert.Contains("name='NEW_ITEM-VENDORMAT[1]' value='HAM100'", button);
+            Assert.Contains("name='NEW_ITEM-QUANTITY[1]' value='2", button);
+            Assert.Contains("name='NEW_ITEM-LEADTIME[1]' value='1'", button);
 
             string punchout = buyer.Get("oci/callback").Body;
-            Assert.Contains("name='NEW_ITEM-DESCRIPTION[0]' value='Hammer 500 g'", punchout);
+            Assert.Contains("name='NEW_ITEM-VENDORMAT[0]' value='HAM100'", punchout);
+            Assert.Contains("name='NEW_ITEM-QUANTITY[0]' value='2", punchout);
             Assert.Contains("formaction=\"http://buyer.example/srm/hook\"", punchout);
-            Assert.DoesNotContain("NEW_ITEM-VENDORMAT[0]", buyer.Get("main.aspx?page=zoci").Body);
+            Assert.DoesNotContain("NEW_ITEM-VENDORMAT[1]", buyer.Get("main.aspx?page=zoci").Body);
+
+            // The empty-cart control empties the cart once in a punch-out session.
+            buyer.Get("main.aspx?page=shoppingcart&zaction=add&artno=SKR200&amount=1");
+            buyer.Get("main.aspx?page=zociempty");
+            Assert.DoesNotContain("NEW_ITEM-VENDORMAT[1]", buyer.Get("main.aspx?page=zoci").Body);
+            buyer.Get("main.aspx?page=shoppingcart&zaction=add&artno=SKR200&amount=1");
+            buyer.Get("main.aspx?page=zociempty");
+            Assert.Contains("name='NEW_ITEM-VENDORMAT[1]' value='SKR200'", buyer.Get("main.aspx?page=zoci").Body);
         }
 
         [Fact]
         public void Plankjop_lists_the_customers_purchases_and_keeps_the_users_exclude_list()
         {
-            var admin = f.Admin();
-            f.Template(admin, "zplankjop", "<div id=\"filter\">$z:plugin[plankjop.filter];</div><div id=\"excluded\">$z:plugin[plankjop.excluded_filter];</div>" +
-                                           "<div id=\"articles\">$z:plugin[plankjop.articles];<z:foreach alias=\"articles\" scope=\"page\">[$z:value[articles.Number];]</z:foreach></div>");
-            string page = admin.Get("main.aspx?page=zplankjop&custno=10001&back=12&exclude=SKR200").Body;
-            Assert.Contains("DATEADD(MONTH, -12, GETDATE())", page);
-            Assert.Contains("Ord.CustNo = 10001", page);
-            Assert.Contains("AND Prod.ProdNo NOT IN ('SKR200')", page);
-            Assert.Contains("<div id=\"excluded\">Prod.ProdNo IN ('SKR200')</div>", page);
-            string file = Directory.GetFiles(Path.Combine(f.WebRoot, "Config", "Plankjop")).Single();
-            Assert.Contains("SKR200", File.ReadAllText(file));
+            // A recent order of a customer of its own in the ERP stand-in (the seeded orders are older than 12 months).
+            string today = System.DateTime.Now.ToString("yyyyMMdd");
+            ShopFixture.Run("mariadb", "--protocol=socket -uroot F0001 -e \"DELETE FROM OrdLn WHERE OrdNo = 95001; DELETE FROM Ord WHERE OrdNo = 95001; " +
+                $"INSERT INTO Ord (OrdNo, CustNo, OrdDt) VALUES (95001, 19999, {today}); INSERT INTO OrdLn (OrdNo, LnNo, ProdNo, NoFin) VALUES " +
+                "(95001, 1, 'SAG300', 1), (95001, 2, 'HAM100', 3), (95001, 3, 'SKR200', 2)\"");
+            try
+            {
+                var admin = f.Admin();
+                f.Template(admin, "zplankjop", "<div id=\"filter\">$z:plugin[plankjop.filter];</div><div id=\"excluded\">$z:plugin[plankjop.excluded_filter];</div>" +
+                                               "<div id=\"articles\">$z:plugin[plankjop.articles];<z:foreach alias=\"articles\" scope=\"page\">[$z:value[articles.Number];]</z:foreach></div>" +
+                                               "<div id=\"excludedlist\">$z:plugin[plankjop.excluded];<z:foreach alias=\"excluded\" scope=\"page\">[$z:value[excluded.Number];]</z:foreach></div>");
+                string page = admin.Get("main.aspx?page=zplankjop&custno=19999&back=12&exclude=SKR200").Body;
+                Assert.Contains("DATEADD(MONTH, -12, GETDATE())", page);
+                Assert.Contains("Ord.CustNo = 19999", page);
+                Assert.Contains("AND Prod.ProdNo NOT IN ('SKR200')", page);
+                Assert.Contains("<div id=\"excluded\">Prod.ProdNo IN ('SKR200')</div>", page);
+                Assert.Contains("<div id=\"articles\">articles[HAM100][SAG300]</div>", page);
+                Assert.Contains("<div id=\"excludedlist\">excluded[SKR200]</div>", page);
+                string file = Directory.GetFiles(Path.Combine(f.WebRoot, "Config", "Plankjop")).Single();
+                Assert.Contains("SKR200", File.ReadAllText(file));
 
-            page = admin.Get("main.aspx?page=zplankjop&back=13&unexclude=SKR200").Body;
-            Assert.Contains("DATEADD(MONTH, -3, GETDATE())", page);
-            Assert.Contains("<div id=\"excluded\">Prod.ProdNo IN ()</div>", page);
-            Assert.DoesNotContain("SKR200", File.ReadAllText(file));
+                page = admin.Get("main.aspx?page=zplankjop&custno=19999&back=13&unexclude=SKR200").Body;
+                Assert.Contains("DATEADD(MONTH, -3, GETDATE())", page);
+                Assert.Contains("<div id=\"excluded\">Prod.ProdNo IN ()</div>", page);
+                Assert.Contains("<div id=\"articles\">articles[HAM100][SAG300][SKR200]</div>", page);
+                Assert.DoesNotContain("SKR200", File.ReadAllText(file));
+            }
+            finally
+            {
+                ShopFixture.Run("mariadb", "--protocol=socket -uroot F0001 -e \"DELETE FROM OrdLn WHERE OrdNo = 95001; DELETE FROM Ord WHERE OrdNo = 95001\"");
+            }
         }
 
         [Fact]
@@ -220,6 +249,12 @@ namespace Plugins2.Tests
             string page = admin.Get("main.aspx?page=zmemo").Body;
             Assert.Contains("<title>Hammer | ", page);
             Assert.Contains("class=\"productinfoeditor ", page);
+
+            // Editable, it names the file and the site's languages for the editor's script.
+            f.Template(admin, "zmemoedit", "<z:include control=$z:plugin[productinfoeditor.control] Filename=\"HAM100.txt\" />");
+            page = admin.Get("main.aspx?page=zmemoedit").Body;
+            Assert.Contains("data-pie-file=\"HAM100.txt\"", page);
+            Assert.Contains("{&quot;culture&quot;:&quot;no&quot;,&quot;title&quot;:&quot;Norsk&quot;", page);
         }
     }
 }

@@ -28,20 +28,15 @@ namespace Shop.Tests
         public const string AdminPassword = "Admin.pw.1", Sa = "Evvilix.sa.1";
         private readonly Process m_server;
         private readonly StringBuilder m_output = new StringBuilder();
-        private readonly string m_work;
+        private readonly string m_work, m_lastActor;
 
         public ShopFixture()
         {
-            if (Environment.GetEnvironmentVariable("SHOPTESTS_DEV") is string dev) // DEVONLY
-            { // DEVONLY
-                m_work = dev; Port = 6792; Smtp = new SmtpStub(0, "/tmp/shopcore-t/mails"); ClientName = Path.GetFileName(dev).Substring(5); WebRoot = Path.Combine(dev, "testweb"); // DEVONLY
-                Run("rm -rf '" + WebRoot + "'; mkdir -p '" + WebRoot + "' && cp -r /work/main/040_EvvilixeShopWeb/Site/. '" + WebRoot + "/' && cp " + dev + "/web/Config/eShopConnection.config " + WebRoot + "/Config/ && ln -s '" + AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "' '" + WebRoot + "/bin'"); // DEVONLY
-                Host = (ShopHost)ApplicationHost.CreateApplicationHost(typeof(ShopHost), "/", WebRoot); Host.Start(Port, "admin", "http://localhost/"); return; // DEVONLY
-            } // DEVONLY
             string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'), repo = bin;
             while (!File.Exists(Path.Combine(repo, "Evvilix.slnx"))) repo = Path.GetDirectoryName(repo);
             Run("bash '" + repo + "/stubs/SqlServer/start.sh' >/dev/null");
             Run("mariadb --protocol=socket -uroot -e 'USE F0001' 2>/dev/null || bash '" + repo + "/stubs/BusinessErp/seed.sh'");
+            m_lastActor = Sql("SELECT MAX(ActNo) FROM F0001.Actor");
 
             m_work = Path.Combine(Path.GetTempPath(), "shop-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             string fusion = Path.Combine(m_work, "fusion");
@@ -98,18 +93,32 @@ namespace Shop.Tests
         public ShopHost Host { get; }
         public string Output { get { lock (m_output) return m_output.ToString(); } }
 
-        /// <summary>Runs a static test method inside the shop's application domain.</summary>
-        public void Run(CrossAppDomainDelegate job) => Host.Run(job);
+        /// <summary>Runs a job (a lambda without captured variables) in the shop's application domain; returns ShopHost.Result.</summary>
+        public string Run(CrossAppDomainDelegate job) => Host.Run(job);
 
-        /// <summary>The text of the mail to an address that holds the given text, waited for up to 20 s.</summary>
+        /// <summary>The mail to an address that holds the text (base64 parts decoded), waited for up to 20 s.</summary>
         public string Mail(string to, string text)
         {
             for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end; Thread.Sleep(200))
             {
-                string mail = Directory.GetFiles(Smtp.Folder).Select(File.ReadAllText).FirstOrDefault(m => m.Contains("X-Envelope-To: " + to) && m.Contains(text));
+                string mail = Directory.GetFiles(Smtp.Folder).Select(File.ReadAllText).Where(m => m.Contains("X-Envelope-To: " + to))
+                    .Select(m => m + string.Concat(Regex.Matches(m, "(?m)^([A-Za-z0-9+/=]{40,}\\r?\\n)+").Cast<Match>()
+                        .Select(b => Encoding.UTF8.GetString(Convert.FromBase64String(b.Value.Replace("\\r", "").Replace("\\n", ""))))))
+                    .FirstOrDefault(m => m.Contains(text));
                 if (mail != null) return mail;
             }
             return null;
+        }
+
+        /// <summary>Runs SQL on MariaDB as its root; returns the first column of the output.</summary>
+        internal static string Sql(string sql)
+        {
+            using (var process = Process.Start(new ProcessStartInfo("mariadb", "--protocol=socket -uroot -N -e \"" + sql + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                string output = process.StandardOutput.ReadToEnd().Trim();
+                process.WaitForExit();
+                return output;
+            }
         }
 
         internal static void Run(string command)
@@ -124,7 +133,6 @@ namespace Shop.Tests
 
         public void Dispose()
         {
-            if (m_server == null) { AppDomain.Unload(Host.Domain); Smtp.Dispose(); return; } // DEVONLY
             try
             {
                 AppDomain.Unload(Host.Domain);
@@ -137,7 +145,8 @@ namespace Shop.Tests
                 if (!m_server.HasExited) m_server.Kill();
                 Smtp.Dispose();
                 Run("rm -rf '" + m_work + "'");
-                Process.Start("mariadb", "--protocol=socket -uroot -e \"DROP DATABASE IF EXISTS " + ClientName + "; DROP USER IF EXISTS 'z" + ClientName + "'@'%'\"").WaitForExit();
+                // The shop's database and login go, and so do the ERP customers and contacts its users made.
+                Sql("DROP DATABASE IF EXISTS " + ClientName + "; DROP USER IF EXISTS 'z" + ClientName + "'@'%'; DELETE FROM F0001.Actor WHERE ActNo > " + m_lastActor);
             }
         }
     }

@@ -24,12 +24,17 @@ namespace Shop.Tests
 
         public override object InitializeLifetimeService() => null;
 
+        /// <summary>What a job hands back to the test (<see cref="Run"/> returns it).</summary>
+        public static string Result;
+
         /// <summary>Runs the job here; what it throws comes back as text (not every exception type crosses domains).</summary>
-        public void Run(CrossAppDomainDelegate job)
+        public string Run(CrossAppDomainDelegate job)
         {
             try
             {
+                Result = null;
                 job();
+                return Result;
             }
             catch (Exception e)
             {
@@ -118,20 +123,28 @@ namespace Shop.Tests
             string message = null;
             if (main.PrepareRoutineClass(page)?.ProcessRequest(page, ref code, ref message) == true)
                 page = "empty";
+            Error = main.GetAttributeStr("page", "error");
             return main.ProcessScript(page);
         }, form);
 
+        /// <summary>The page's "error" attribute after the last Page (what the order routine tells the template).</summary>
+        public string Error { get; private set; }
+
         /// <summary>
-        /// Logs the web user on as Main.LogonUser does once eShop.WebUser/Authenticate has let the user in: that
-        /// answer carries the licence check, which refuses every user but the administrator. This enters just behind it.
+        /// Logs the web user (or, with a null login id, the shop's guest) on as Main.LogonUser (LogonGuest) does once
+        /// eShop.WebUser/Authenticate has let the user in: that answer carries the licence check, which refuses every
+        /// user but the administrator. This enters just behind it.
         /// </summary>
         public void LogonBehindLicenceCheck(string loginId) => In("main.aspx", main =>
         {
             BaseDataClass webUser = main.CreateDataClass("webuser");
-            webUser.bdSetFilterCondition("LoginId", loginId);
+            if (loginId == null)
+                webUser.bdSetFilterCondition("WebuserNo", Evvilix.eShop.Web.Base.Domain.eShopClient.GuestWebUser);
+            else
+                webUser.bdSetFilterCondition("LoginId", loginId);
             if (webUser.bdRequeryFilterCondition() != ErrorCodes.None || webUser.bdFetchFirst() != ErrorCodes.None)
                 throw new InvalidOperationException("No web user " + loginId);
-            var user = new eShopUser(loginId, webUser.bdGetString(WebUserFields.Name), webUser.bdGetString(WebUserFields.EmailAddress),
+            var user = new eShopUser(webUser.bdGetString(WebUserFields.LoginId), webUser.bdGetString(WebUserFields.Name), webUser.bdGetString(WebUserFields.EmailAddress),
                 webUser.bdGetString(WebUserFields.Design), null, webUser.bdGetString(WebUserFields.UserGroups)?.Split(';', ','))
             {
                 WebUserNo = webUser.bdGetInt(WebUserFields.WebuserNo), CustomerNo = webUser.bdGetInt(WebUserFields.CustomerNo),
@@ -139,12 +152,18 @@ namespace Shop.Tests
             };
             main.Library.eShopSession = new eShopSession(Evvilix.eShop.Web.Base.Domain.eShopClient) { User = user };
             main.Library.WebUser = webUser;
+            if (loginId == null)
+            {
+                main.Library.IsGuest = true;
+                main.SetAttribute("session", "guestuser", "yes");
+            }
             main.OnLogonUser();
             main.SetDataClass("session", "webuser", webUser);
             main.SetSecurityToken();
             main.SetDataClass("session", "support", main.CreateDataClass("support"));
             var logon = new LogonUserEvent();
             typeof(LogonUserEvent).GetProperty("UserId").SetValue(logon, user.UserId);
+            typeof(LogonUserEvent).GetProperty("IsGuest").SetValue(logon, loginId == null);
             Evvilix.eShop.Web.Base.Domain.Resolve<IEventPublisher>().Publish(logon);
             main.SetCulture(main.Library.CurrentCulture);
         });

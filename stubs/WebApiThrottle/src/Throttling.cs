@@ -10,7 +10,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
-using System.Web.Caching;
 
 namespace WebApiThrottle
 {
@@ -44,10 +43,14 @@ namespace WebApiThrottle
         public Dictionary<string, RateLimits> EndpointRules { get; set; }
     }
 
-    /// <summary>Keeps the request counters in the ASP.NET cache; each counter expires with its window.</summary>
+    /// <summary>
+    /// Keeps the request counters in memory, one per window; counters of past windows are dropped. (Not in the ASP.NET
+    /// cache: Mono's cache ends the process when its expiry timer races with items of a second's life.)
+    /// </summary>
     public class CacheRepository
     {
         readonly object sync = new object();
+        readonly Dictionary<string, (DateTime End, long Count)> counters = new Dictionary<string, (DateTime, long)>();
 
         /// <summary>Adds one to the counter of the window that holds now and returns the new count.</summary>
         public long Increment(string id, TimeSpan window)
@@ -56,10 +59,12 @@ namespace WebApiThrottle
             {
                 var now = DateTime.UtcNow;
                 var start = new DateTime(now.Ticks - now.Ticks % window.Ticks, DateTimeKind.Utc);
-                var key = "throttle_" + id + "_" + start.Ticks;
-                var count = (HttpRuntime.Cache[key] as long? ?? 0) + 1;
-                HttpRuntime.Cache.Insert(key, count, null, start + window, Cache.NoSlidingExpiration);
-                return count;
+                foreach (var past in counters.Where(c => c.Value.End <= now).Select(c => c.Key).ToList())
+                    counters.Remove(past);
+                var key = id + "_" + start.Ticks;
+                counters.TryGetValue(key, out var counter);
+                counters[key] = (start + window, counter.Count + 1);
+                return counter.Count + 1;
             }
         }
     }

@@ -29,7 +29,7 @@ public class PunchOut : BaseContentPage
         var routineClass = MainClass.PrepareRoutineClass("orderstep1");
         ErrorCodes errorCode = ErrorCodes.NoError;
         string errorMessage = null;
-        if (!routineClass.ProcessRequest("orderstep1", ref errorCode, ref errorMessage))
+        if (routineClass.ProcessRequest("orderstep1", ref errorCode, ref errorMessage))
         {
             Logging.Log(LogContent.Warning, string.Format("Routine class '{0}' has canceled the processing of page {1}; code {2}, message {3}", routineClass, CurrentPageName, errorCode, errorMessage));
             return;
