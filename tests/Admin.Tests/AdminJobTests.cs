@@ -88,7 +88,7 @@ namespace Admin.Tests
             Assert.Contains("ZAdmin Sender", z.Post("z-admin/Configuration/General", general).Body);
             Assert.Equal(302, z.Get("z-admin/Configuration/Commit").Status);
             Assert.Contains("ZAdmin Sender", f.Administrator().Get("z-admin/Configuration/General").Body);
-            Assert.Contains("\"success\":true", z.PostJson("z-admin/Templates/SaveTemplate", "{\"filename\":\"zadmintest.htx\",\"content\":\"<p>$z:text[TXT_EVVILIX_TITLE];</p>\"}").Body);
+            Assert.Contains("\"success\":true", z.Post("z-admin/Templates/SaveTemplate", "filename=zadmintest.htx&content=" + Uri.EscapeDataString("<p>$z:text[TXT_EVVILIX_TITLE];</p>")).Body);
             Assert.Equal("<p>$z:text[TXT_EVVILIX_TITLE];</p>", z.Post("z-admin/Templates/LoadTemplate", "filename=zadmintest.htx").Body);
             Assert.Contains("\"front\"", z.Post("z-admin/Templates/ListAvailableTemplates", "").Body);
         }

@@ -99,9 +99,6 @@ namespace Admin.Tests
         public (int Status, string Location, string Body) Post(string path, string form) =>
             Send(new HttpRequestMessage(HttpMethod.Post, path) { Content = new StringContent(form ?? "", Encoding.UTF8, "application/x-www-form-urlencoded") });
 
-        public (int Status, string Location, string Body) PostJson(string path, string json) =>
-            Send(new HttpRequestMessage(HttpMethod.Post, path) { Content = new StringContent(json, Encoding.UTF8, "application/json") });
-
         public (int Status, string Location, string Body) Upload(string path, string field, string fileName, byte[] content)
         {
             var form = new MultipartFormDataContent { { new ByteArrayContent(content), field, fileName } };

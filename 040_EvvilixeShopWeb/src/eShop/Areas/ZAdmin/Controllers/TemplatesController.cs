@@ -142,6 +142,7 @@ namespace Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers {
         }
 
         [Route("SaveTemplate")]
+        [ValidateInput(false)]
         public ActionResult SaveTemplate(string filename, string content) {
             // Null, empty and any name not starting with "z" in any case are refused before
             // anything is written to the repository.
