@@ -11,6 +11,8 @@
 #   SHOP_ADDRESS  the address xsp4 listens on (default 127.0.0.1; 0.0.0.0 lets other addresses reach the shop)
 #   MSSQL_SA_PASSWORD  the SQL login 'sa' (default Evvilix.sa.1); SHOP_NAME the shop's client name (default WebShop)
 #   SHOP_ADMIN_PASSWORD  the password of the shop's web user "administrator" made with the shop (default admin)
+#   SHOP_ERP    the shop's ERP: Business (default; stubs/BusinessErp, adapter 044) or Global (the company "Demo AS" of
+#               stubs/GlobalErp, adapter 045 with the Global server stand-in stubs/GlobalServer); a shop keeps its ERP
 # The Fusion server listens on the first port of FusionClient.FusionPorts (6792), which the shop's client tries first.
 # Everything runs in the background; `start-shop.sh stop` ends the processes this script started (by their pid files).
 set -e
@@ -21,6 +23,7 @@ address="${SHOP_ADDRESS:-127.0.0.1}"
 smtp_port="${SMTP_PORT:-2525}"
 sa="${MSSQL_SA_PASSWORD:-Evvilix.sa.1}"
 name="${SHOP_NAME:-WebShop}"
+erp="${SHOP_ERP:-Business}"
 export MONO_IOMAP=all
 mkdir -p "$work"
 
@@ -47,17 +50,19 @@ echo "SQL Server stand-in (MariaDB)..."
 "$root/stubs/SqlServer/start.sh"
 if [ ! -d "$work/fusion" ]; then
   # A first start: the ERP's stand-in databases anew, and no database or SQL login left from an earlier shop of this name.
-  "$root/stubs/BusinessErp/seed.sh"
+  if [ "$erp" = Global ]; then "$root/stubs/GlobalErp/seed.sh"; else "$root/stubs/BusinessErp/seed.sh"; fi
   mariadb --protocol=socket -uroot -e "DROP DATABASE IF EXISTS \`$name\`; DROP USER IF EXISTS 'z$name'@'%'"
 fi
 
 echo "SMTP stand-in on $smtp_port (mails in $work/mails)..."
 background smtp mono "$root/stubs/Smtp/bin/Debug/SmtpStub.exe" "$smtp_port" "$work/mails"
 
-echo "Fusion server with the eShop and Business adapters..."
+echo "Fusion server with the eShop and $erp adapters..."
 mkdir -p "$work/fusion"
+adapter=044_EvvilixIntegrationBusinessAdapte
+[ "$erp" = Global ] && adapter="045_EvvilixIntegrationGlobal stubs/GlobalServer"
 # Programs and adapters anew on each start; Config/ only where missing (the server keeps its users there).
-for part in 043_EvvilixFusionService 034_EvvilixeShopAdapter 044_EvvilixIntegrationBusinessAdapte; do
+for part in 043_EvvilixFusionService 034_EvvilixeShopAdapter $adapter; do
   tar -C "$root/$part/bin/Debug" --exclude=./Config -cf - . | tar -C "$work/fusion" -xf -
   mkdir -p "$work/fusion/Config" && cp -rn "$root/$part/bin/Debug/Config/." "$work/fusion/Config/" 2>/dev/null || true
 done
@@ -86,8 +91,11 @@ for plugin in "$root"/0*/bin/Plugins/${SHOP_PLUGINS:-*}/; do cp -r "$plugin" "$w
 cp -r "$root/021_ProductInfoEditor/Admin" "$work/web/"
 
 echo "Shop (created as the setup wizard does, or the one made before)..."
-mono "$root/stubs/ShopSetup/bin/Debug/ShopSetup.exe" "$work/web" erp=Business "name=$name" "adminpassword=${SHOP_ADMIN_PASSWORD:-admin}" "url=http://127.0.0.1:$port/" \
-  dbconnectionserver=127.0.0.1,1433 dbconnectionname=F0001 dbconnectionlogin=sa "dbconnectionpassword=$sa" \
+erp_args=(dbconnectionname=F0001)
+# The Global server (the stand-in in the Fusion server's folder) and its company "Demo AS", whose database is GlobalDemo.
+[ "$erp" = Global ] && erp_args=(dbconnectionname=GlobalDemo globalserver=localhost "globalcompany=Demo AS" globallogin=sa "globalpassword=$sa" globaldbowner=dbo)
+mono "$root/stubs/ShopSetup/bin/Debug/ShopSetup.exe" "$work/web" "erp=$erp" "name=$name" "adminpassword=${SHOP_ADMIN_PASSWORD:-admin}" "url=http://127.0.0.1:$port/" \
+  dbconnectionserver=127.0.0.1,1433 "${erp_args[@]}" dbconnectionlogin=sa "dbconnectionpassword=$sa" \
   zpiderdbserver=127.0.0.1,1433 zpiderdblogin=sa "zpiderdbpassword=$sa"
 
 echo "xsp4 on http://127.0.0.1:$port/ ..."

@@ -1,10 +1,11 @@
 using System;
 using System.Web;
+using System.Web.SessionState;
 using Evvilix.eShop.Web.Base.Plugins;
 
 namespace Plugin.Redirect
 {
-    public class RedirectHttpHandler : IHttpHandler
+    public class RedirectHttpHandler : IHttpHandler, IRequiresSessionState
     {
         internal RedirectHttpHandler()
         { }

@@ -367,8 +367,8 @@ namespace Evvilix.eShop.Web.Config
                     bdSetValue((int) WebUserFields.IsLockedYesNo, statusValue);
                     return;
                 case "companynumber":
-                    SetFieldError((int) WebUserFields.CompanyNumber, statusCode);
-                    bdSetValue((int) WebUserFields.CompanyNumber, statusValue);
+                    SetFieldError((int) WebUserFields.CompanyNo, statusCode);
+                    bdSetValue((int) WebUserFields.CompanyNo, statusValue);
                     return;
                 case "attestordersyesno":
                     SetFieldError((int) WebUserFields.AttestOrdersYesNo, statusCode);
@@ -426,6 +426,9 @@ namespace Evvilix.eShop.Web.Config
                     return  BrowseTable.GetValue((WebUserFields) objectId);
                 case (int) WebUserFields.Title:
                     return BrowseTable.GetValue(WebUserFields.Name);
+                // No web user column holds a department: the Global ERP's server reads the user's customer number under it.
+                case (int) WebUserFields.DepartmentNumber:
+                    return BrowseTable.GetValue(WebUserFields.CustomerNo);
                 default:
                     return BrowseTable.GetValue((WebUserFields) objectId);
             }

@@ -52,8 +52,8 @@ INSERT INTO CustomerDeliveryAddress VALUES
   (2, 10001, 1, 'Kari Nordmann', 'Hjemmeveien 9', NULL, '0450', 'Oslo', 578),
   (3, 10002, 0, 'Svensk Bygg lager', 'Hamnvägen 3', NULL, '41101', 'Göteborg', 752);
 
-CREATE TABLE MainGroup (MainGroupNo INT NOT NULL PRIMARY KEY, Name VARCHAR(50));
-INSERT INTO MainGroup VALUES (1, 'Verktøy'), (2, 'Festemidler'), (9, 'Frakt');
+CREATE TABLE MainGroup (MainGroupNo INT NOT NULL PRIMARY KEY, Name VARCHAR(50), ShowInShoppingCart INT NOT NULL DEFAULT 1);
+INSERT INTO MainGroup VALUES (1, 'Verktøy', 1), (2, 'Festemidler', 1), (9, 'Frakt', 0);
 CREATE TABLE IntermediateGroup (IntermediateGroupNo INT NOT NULL PRIMARY KEY, MainGroupNo INT, Name VARCHAR(50));
 INSERT INTO IntermediateGroup VALUES (11, 1, 'Håndverktøy'), (12, 1, 'Elektroverktøy'), (21, 2, 'Skruer');
 CREATE TABLE SubGroup (SubGroupNo INT NOT NULL PRIMARY KEY, IntermediateGroupNo INT, Name VARCHAR(50));

@@ -63,7 +63,7 @@ namespace Plugins1.Tests
                     ("CREDITSAFE", "username", "csuser"), ("CREDITSAFE", "password", "cspass"), ("CREDITSAFE", "creditEvalField", "PositionDescription"),
                     ("CREDITSAFE", "api_url", $"http://127.0.0.1:{CreditSafePort}/v1/"),
                     ("CREDITSAFE", "register_url", $"http://127.0.0.1:{CreditSafePort}/enhetsregisteret/api/underenheter/"),
-                    ("newuser", "webattribute", "CompanyNo"),
+                    ("newuser", "webattribute", "CompanyNumber"),
                     ("ZAGENT", "template", $"<div id=\"agent\">{agent}CustomerNo=\"10004\" /> {agent}CustomerNo=\"10004\" Permanent=\"true\" /> " +
                         $"{agent}ActorNo=\"1004\" Permanent=\"true\" /> {agent}CustomerNo=\"10001\" Permanent=\"true\" /></div>"),
                     ("ZCLERK", "template", "<div id=\"clerk\"><z:foreach alias=$z:plugin[clerk.popular];><span class=\"rec\">$z:value[popular.Number];</span></z:foreach></div>"));

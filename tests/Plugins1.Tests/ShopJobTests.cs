@@ -73,7 +73,7 @@ namespace Plugins1.Tests
             Assert.Contains("\"UserId\":\"administrator\"", payload);
             Assert.Contains("\"WebUserNo\":1", payload);
             double exp = double.Parse(Regex.Match(payload, "\"exp\":([0-9.]+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
-            Assert.InRange(DateTimeOffset.FromUnixTimeSeconds((long)exp).UtcDateTime, DateTime.UtcNow.AddDays(6.9), DateTime.UtcNow.AddDays(7));
+            Assert.InRange(DateTimeOffset.FromUnixTimeSeconds((long)exp).UtcDateTime, DateTime.UtcNow.AddDays(6.9), DateTime.UtcNow.AddDays(7).AddSeconds(1));   // exp is in whole seconds
 
             Thread.Sleep(1100);
             var whoAmI = new Browser().Get("api/authenticate/whoami", "Bearer " + token);
@@ -190,7 +190,7 @@ namespace Plugins1.Tests
             guest.Get("main.aspx");
             guest.Get("main.aspx?page=newuser");
             guest.Post("main.aspx?page=updatenewuser", string.Join("&", new[] { ("name", "Reg " + loginId), ("loginid", loginId), ("password", "Reg.pw.1"),
-                ("retypedpassword", "Reg.pw.1"), ("emailaddress", loginId + "@reg.example"), ("companyno", companyNo) }
+                ("retypedpassword", "Reg.pw.1"), ("emailaddress", loginId + "@reg.example"), ("companynumber", companyNo) }
                 .Select(p => Uri.EscapeDataString(p.Item1 + "¤newuser") + "=" + Uri.EscapeDataString(p.Item2))));
             return f.Sql($"SELECT CompanyNo, CompanyName, PositionDescription FROM WebUser WHERE LoginId = '{loginId}'");
         }

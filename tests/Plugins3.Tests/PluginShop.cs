@@ -5,24 +5,24 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
-using System.Xml.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Plugins3.Tests
 {
     /// <summary>
     /// The whole shop as start-shop.sh starts it, with the plug-ins 022-031 in its Plugins/ folder, on ports of its own,
-    /// with the WordPress REST API stand-in (stubs/WordPress). The administrator installs the plug-ins from the admin's
-    /// plug-in page; their settings (module properties, which no admin page edits) are written into the shop's
-    /// configuration while the shop is stopped. Of the three plug-ins that each add a route named "search" (023, 029,
-    /// 030) one is installed at a time (<see cref="Use"/>).
+    /// with the WordPress REST API and Klarna stand-ins (stubs/WordPress, stubs/Klarna), and 019's Klarna checkout beside
+    /// (a page that places an order past no licence check). The administrator installs the plug-ins from the admin's
+    /// plug-in page and sets their settings (module properties) in the old admin's module tree. Of the three plug-ins
+    /// that each add a route named "search" (023, 029, 030) one is installed at a time (<see cref="Use"/>).
     /// </summary>
     public sealed class PluginShop : IDisposable
     {
-        public const int Port = 18497, SmtpPort = 2527, WordPressPort = 18498;
+        public const int Port = 18497, SmtpPort = 2527, WordPressPort = 18498, KlarnaPort = 18499;
         public const string AdminPassword = "Admin.pw.1", Name = "Plugins3Tests";
         readonly string repo, work;
-        readonly Process wordPress;
+        readonly Process wordPress, klarna;
         string routePlugin = "Search";
 
         public PluginShop()
@@ -32,24 +32,40 @@ namespace Plugins3.Tests
             work = Path.Combine(Path.GetTempPath(), "plugins3-shop-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Write("web/Config/Redirect/urls.config", "# moved pages", "/old/page:http://example.test/new");
             Write("web/Config/Redirect/groups.config", "/old/screws:20");
+            Write("web/Config/Redirect/products.config", "/old/hammer:HAM100");
             Write("wp/pages/about-us.html", "<h1>About us</h1>", "<p>We sell tools. Index ready: $z:plugin[search.ready];</p>");
             Write("wp/pages/frontpage.html", "<h1>Welcome</h1>", "<p>Front text</p>");
             Write("wp/drafts/about-us.html", "<h1>About us (draft)</h1>", "<p>Draft text</p>");
             wordPress = Process.Start(new ProcessStartInfo("mono", $"'{repo}/stubs/WordPress/bin/Debug/WordPressStub.exe' {WordPressPort} '{work}/wp' user:key")
             { UseShellExecute = false, RedirectStandardOutput = true });
             wordPress.StandardOutput.ReadLine();
+            klarna = Process.Start(new ProcessStartInfo("mono", $"'{repo}/stubs/Klarna/bin/Debug/KlarnaStub.exe' {KlarnaPort} kuser kpass")
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            klarna.StandardOutput.ReadLine();
+            string checkout = Path.Combine(work, "web/Plugins/Plugin.Payment.KlarnaCheckout");
+            Directory.CreateDirectory(checkout);
+            foreach (var file in Directory.GetFiles(Path.Combine(repo, "019_PluginPaymentKlarnaCheckout/bin/Plugins/Plugin.Payment.KlarnaCheckout")))
+                File.Copy(file, Path.Combine(checkout, Path.GetFileName(file)));
 
             try
             {
                 Start(true);
                 var admin = Admin();
-                foreach (var plugin in new[] { "Redirect", "Search", "Sleeknote", "Spellchecker", "SqlQuery", "Trustpilot", "UnitSupport", "WordPress" })
+                foreach (var plugin in new[] { "Redirect", "Search", "Sleeknote", "Spellchecker", "SqlQuery", "Trustpilot", "UnitSupport", "WordPress", "Payment-KlarnaCheckout" })
                     Assert.Equal(302, admin.Post($"z-admin/Plugins/Plugin-{plugin}/install", "").Status);
                 Script("stop");
-                SetProperties($"fusion/Users/eShop.{Name}.user/eShop/Config/eShop.custom.config", ("SLEEKNOTE", "ID", "4711"), ("TRUSTPILOT", "IntegrationKey", "tp-key-1"),
-                    ("WORDPRESS", "api_url", $"http://127.0.0.1:{WordPressPort}/wp-json/"), ("WORDPRESS", "api_user", "user"), ("WORDPRESS", "api_key", "key"),
-                    ("WORDPRESS", "frontpage", "frontpage"));
                 Start(false);
+                admin = Admin();
+                Property(admin, "SLEEKNOTE", "ID", "4711");
+                Property(admin, "TRUSTPILOT", "IntegrationKey", "tp-key-1");
+                Property(admin, "WORDPRESS", "api_url", $"http://127.0.0.1:{WordPressPort}/wp-json/");
+                Property(admin, "WORDPRESS", "api_user", "user");
+                Property(admin, "WORDPRESS", "api_key", "key");
+                Property(admin, "WORDPRESS", "frontpage", "frontpage");
+                Property(admin, "KLARNA", "Username", "kuser");
+                Property(admin, "KLARNA", "Password", "kpass");
+                Property(admin, "KLARNA", "ErpCustomerNo", "10001");
+                Assert.Equal(200, admin.Get("admin/CommitConfig.aspx?action=commit").Status);
             }
             catch
             {
@@ -97,6 +113,7 @@ namespace Plugins3.Tests
             start.EnvironmentVariables["SHOP_ADMIN_PASSWORD"] = AdminPassword;
             start.EnvironmentVariables["SHOP_PLUGINS"] = "Plugin.[RSTUW]*";
             start.EnvironmentVariables["SHOP_BUILD"] = build ? "1" : "0";
+            start.EnvironmentVariables["KLARNA_BASE_URL"] = $"http://127.0.0.1:{KlarnaPort}/";
             using (var process = Process.Start(start))
             {
                 string text = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
@@ -105,18 +122,13 @@ namespace Plugins3.Tests
             }
         }
 
-        void SetProperties(string file, params (string Module, string Property, string Value)[] properties)
+        /// <summary>Sets a module property through the admin's module tree and property form (as Plugins2.Tests' fixture does).</summary>
+        static void Property(Browser admin, string module, string property, string value)
         {
-            var path = Path.Combine(work, file);
-            var document = XDocument.Load(path);
-            foreach (var (module, property, value) in properties)
-            {
-                var props = document.Descendants("Module").Single(m => (string)m.Attribute("Name") == module).Element("Props");
-                var prop = props.Elements("Prop").SingleOrDefault(p => (string)p.Attribute("Name") == property);
-                if (prop == null) props.Add(prop = new XElement("Prop", new XAttribute("Name", property), new XAttribute("Type", "string")));
-                prop.Value = value;
-            }
-            document.Save(path);
+            admin.Get("admin/admin.aspx?page_action=load&page_actiondata=PageDetails&module=" + module);
+            string item = Regex.Match(admin.Get("admin/TreeControlAspx.aspx").Body, $"'{property}',\"JavaScript:parent.navigateDetails\\('([^']*)'").Groups[1].Value;
+            string form = Regex.Match(admin.Get(item.TrimStart('/')).Body, "<form method=post action='([^']*)'").Groups[1].Value;
+            Assert.Contains($"value='{value}'", admin.Post(WebUtility.HtmlDecode(form).TrimStart('/'), "action=save&valuetochange=" + WebUtility.UrlEncode(value)).Body);
         }
 
         /// <summary>A browser session logged on as the administrator (the shop's own logon; the licence check lets only it through).</summary>
@@ -146,7 +158,8 @@ namespace Plugins3.Tests
         public void Dispose()
         {
             Script("stop");
-            try { wordPress.Kill(); } catch (InvalidOperationException) { }
+            foreach (var stub in new[] { wordPress, klarna })
+                try { stub.Kill(); } catch (InvalidOperationException) { }
         }
     }
 

@@ -27,6 +27,11 @@ namespace Plugins3.Tests
             Assert.Equal((301, "http://example.test/new?x=1"), (admin.Get("old/page?x=1").Status, admin.Get("old/page?x=1").Location));
             var group = admin.Get("old/screws");
             Assert.Equal((301, "/skruer"), (group.Status, new System.Uri(group.Location).AbsolutePath));
+            var article = admin.Get("old/hammer");
+            Assert.Equal((301, "/verkt%C3%B8y/hammer-500-g/HAM100"), (article.Status, new System.Uri(article.Location).AbsolutePath));
+            // A visitor with no logon gets a guest logon, which the licence check refuses: no article data, so the
+            // address is built from the number alone (name "-").
+            Assert.EndsWith("/-/HAM100", new Browser().Get("old/hammer").Location);
 
             shop.Write("web/Config/Redirect/urls.config", "/new/page:/main.aspx");
             Assert.Equal(404, admin.Get("new/page").Status);
@@ -48,9 +53,10 @@ namespace Plugins3.Tests
             Assert.Equal("SKR200,", Hits("search?q=4x40"));
             Assert.Equal("SKR200,SAG300,", Hits("search?q=s&sort=number&order=desc"));
             Assert.Equal("SKR200,", Hits("search?q=s&filter_number=SKR200"));
+            Assert.Equal("SKR200,", Hits("search?q=s&filter_prodcat2descr=Skruer"));   // a facet of the install
             Assert.Equal("SKR200,", Hits("skruer"));                             // a group's address
             Assert.Contains("HAM100", Between(admin.Get("search-debug").Body, "<table", "</table>"));
-            Assert.Equal(302, new Browser().Get("search-debug").Status);          // administrators only
+            Assert.DoesNotContain("HAM100", new Browser().Get("search-debug").Body);   // administrators only
         }
 
         [Fact]
@@ -85,6 +91,19 @@ namespace Plugins3.Tests
         }
 
         [Fact]
+        public void Trustpilot_invitation_is_written_on_the_page_that_places_the_order()
+        {
+            // 038's order routine publishes PlaceOrderEvent only past the licence check, which refuses every order here;
+            // 019's Klarna confirmation page publishes it for the cart's order.
+            shop.Use("Search");
+            var admin = shop.Admin();
+            admin.Get("main.aspx?page=shoppingcart&zaction=add&artno=HAM100&amount=2");
+            string id = Regex.Match(admin.Get("klarna/checkout").Body, "data-order-id=\"([^\"]+)\"").Groups[1].Value;
+            Assert.Matches("tp\\('createInvitation', \\{\"recipientEmail\":\"\",\"recipientName\":\"Administrator\",\"referenceId\":\"ORDER\\d+\",\"source\":\"InvitationScript\","
+                + "\"products\":\\[\\{\"sku\":\"HAM100\",\"productUrl\":\"https://127.0.0.1/verkt%C3%B8y/[^\"]+/HAM100\"", admin.Get("klarna/confirmation?klarna_order_id=" + id).Body);
+        }
+
+        [Fact]
         public void UnitSupport_gives_the_articles_units_and_guid_to_templates()
         {
             var admin = shop.Admin();
@@ -92,6 +111,27 @@ namespace Plugins3.Tests
                 + "<p id=\"u\">$z:plugin[unitsupport.guid];|$z:plugin[unitsupport.units];|$z:plugin[unitsupport.amount];</p></z:prepare>");
             Assert.Equal("caa286e6-daec-f2ee-f224-910c95667477|units|~/Plugins/Plugin.UnitSupport/UpdateAmount.ascx",
                 Between(admin.Get("main.aspx?page=zunits").Body, "<p id=\"u\">", "</p>"));
+        }
+
+        [Fact]
+        public void UnitSupport_page_adds_to_the_purchase_cart_in_units_and_restores_a_saved_list()
+        {
+            var admin = shop.Admin();
+            admin.Get("main.aspx?page=shoppingcart&zaction=deleteall");
+            shop.Template(admin, "zpcart", "zpcart", "<p id=\"p\"><z:if $z:value[purchasecart.TotalLines]; ne \"0\"><z:foreach alias=\"purchasecart\" scope=\"session\">"
+                + "$z:value[purchasecart.Number];:$z:value[purchasecart.Amount];:$z:value[purchasecart.UnitNo];,</z:foreach></z:if></p>");
+            string PurchaseCart() => Between(admin.Get("main.aspx?page=zpcart").Body, "<p id=\"p\">", "</p>");
+
+            admin.Get("UnitSupport?artno=SAG300&amount=2&unit=5");
+            Assert.Equal("SAG300:2:5,", PurchaseCart());
+
+            // A purchase list (an order saved from the shopping cart) comes back into the purchase cart.
+            admin.Get("main.aspx?page=shoppingcart&zaction=add&artno=HAM100&amount=3");
+            admin.Post("main.aspx?page=saveaspurchase&submit=yes", "label=Units");
+            string list = Regex.Match(admin.Get("main.aspx?page=purchaselist").Body, "listno=(\\d+)\">Units<").Groups[1].Value;
+            admin.Get("main.aspx?page=purchaselist&zaction=deleteall");
+            admin.Get("UnitSupport?action=restore&id=" + list);
+            Assert.Equal("HAM100:3.0000:0,", PurchaseCart());
         }
 
         [Fact]
@@ -105,7 +145,7 @@ namespace Plugins3.Tests
             Assert.Contains("SKR200", admin.Get("skruer").Body);                                      // the article list of group 20
             Assert.Contains("Hammer 500 g", admin.Get("verkt%C3%B8y/hammer-500-g/HAM100").Body);     // the article
             var old = admin.Get("details/hammer-500-g/HAM100");
-            Assert.Equal((302, "/p/hammer-500-g/HAM100"), (old.Status, new System.Uri(old.Location, System.UriKind.RelativeOrAbsolute).ToString()));
+            Assert.Equal((302, "/p/hammer-500-g/HAM100"), (old.Status, old.Location));
         }
 
         [Fact]

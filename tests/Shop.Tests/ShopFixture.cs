@@ -14,6 +14,9 @@ using Evvilix.Sys.Lib.Messaging;
 using Evvilix.Sys.Lib.Xml;
 using Xunit;
 
+// One shop at a time: the Business and the Global shop's application domains do not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Shop.Tests
 {
     /// <summary>
@@ -23,27 +26,46 @@ namespace Shop.Tests
     /// in which an ASP.NET application domain runs the shop's libraries (<see cref="ShopHost"/>).
     /// The adapter's License folder gets a file that is no licence: every licence check refuses.
     /// </summary>
-    public sealed class ShopFixture : IDisposable
+    public class ShopFixture : IDisposable
     {
         public const string AdminPassword = "Admin.pw.1", Sa = "Evvilix.sa.1";
         private readonly Process m_server;
         private readonly StringBuilder m_output = new StringBuilder();
-        private readonly string m_work, m_lastActor;
+        private readonly string m_work, m_lastActor, m_globalDb;
 
-        public ShopFixture()
+        public ShopFixture() : this(false) { }
+
+        /// <summary>
+        /// With global, the shop is made with the Global ERP: the Global adapter (045) and the Global server stand-in
+        /// (stubs/GlobalServer) in the Fusion server's folder, the company "Demo AS" on a database of its own seeded
+        /// from stubs/GlobalErp (other test assemblies reseed GlobalDemo).
+        /// </summary>
+        protected ShopFixture(bool global)
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'), repo = bin;
             while (!File.Exists(Path.Combine(repo, "Evvilix.slnx"))) repo = Path.GetDirectoryName(repo);
             Run("bash '" + repo + "/stubs/SqlServer/start.sh' >/dev/null");
-            Run("mariadb --protocol=socket -uroot -e 'USE F0001' 2>/dev/null || bash '" + repo + "/stubs/BusinessErp/seed.sh'");
-            m_lastActor = Sql("SELECT MAX(ActNo) FROM F0001.Actor");
+            ClientName = (global ? "GlobT" : "ShopT") + Guid.NewGuid().ToString("N").Substring(0, 6);
+            if (global)
+            {
+                m_globalDb = ClientName + "Erp";
+                Run("sed 's/GlobalDemo/" + m_globalDb + "/g' '" + repo + "/stubs/GlobalErp/seed.sql' | mariadb --protocol=socket -uroot --default-character-set=utf8mb4");
+            }
+            else
+            {
+                Run("mariadb --protocol=socket -uroot -e 'USE F0001' 2>/dev/null || bash '" + repo + "/stubs/BusinessErp/seed.sh'");
+                m_lastActor = Sql("SELECT MAX(ActNo) FROM F0001.Actor");
+            }
 
             m_work = Path.Combine(Path.GetTempPath(), "shop-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             string fusion = Path.Combine(m_work, "fusion");
             Directory.CreateDirectory(fusion);
-            foreach (string part in new[] { "043_EvvilixFusionService", "034_EvvilixeShopAdapter", "044_EvvilixIntegrationBusinessAdapte" })
+            foreach (string part in global ? new[] { "043_EvvilixFusionService", "034_EvvilixeShopAdapter", "045_EvvilixIntegrationGlobal", "stubs/GlobalServer" }
+                : new[] { "043_EvvilixFusionService", "034_EvvilixeShopAdapter", "044_EvvilixIntegrationBusinessAdapte" })
                 Run("cp -rn '" + repo + "/" + part + "/bin/Debug/.' '" + fusion + "/'");
             File.WriteAllText(Path.Combine(fusion, "eShop.adapter", "License", "evvilix.zlic"), "no licence");
+            if (global)
+                Run("sed -i 's/\"GlobalDemo\"/\"" + m_globalDb + "\"/' '" + fusion + "/Global_Srv.config'");
 
             Smtp = new SmtpStub(0, Path.Combine(m_work, "mails"));
             var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
@@ -63,27 +85,38 @@ namespace Shop.Tests
             m_server.BeginOutputReadLine();
             for (var end = DateTime.Now.AddSeconds(60); DateTime.Now < end && !Output.Contains("(S)tats"); Thread.Sleep(100)) { }
 
-            // This process's client, and the shop's in the web domain, try the server's port first.
-            FusionClient.FusionPorts[0] = Port;
-            ClientName = "ShopT" + Guid.NewGuid().ToString("N").Substring(0, 6);
-            var client = new FusionClient("localhost");
-            Assert.True(client.Connect() && client.Logon("Administrator", ""), Output);
-            var body = new MessageBody();
-            foreach (var (name, value) in new[] { ("erp", "Business"), ("name", ClientName), ("url", "http://localhost/"), ("fullname", "Test Shop"),
-                ("email", "admin@shop.example"), ("storeemail", "shop@shop.example"), ("storename", "Test Shop"), ("adminpassword", AdminPassword),
-                ("dbconnectionserver", "127.0.0.1,1433"), ("dbconnectionlogin", "sa"), ("dbconnectionpassword", Sa), ("dbconnectionname", "F0001"),
-                ("zpiderdbserver", "127.0.0.1,1433"), ("zpiderdblogin", "sa"), ("zpiderdbpassword", Sa) })
-                body[name] = value;
-            IMessage created = client.SendRequestMessage(body, "eShop.System", "CreateEshop", 360000);
-            Assert.True(created?.Body?["installsuccess"] as string == "true", created?.Head.ErrorMessage + Output);
-            client.Disconnect();
+            IMessage created;
+            // This process's client, and the shop's in the web domain, try the server's port first (one fixture at a time here).
+            lock (typeof(ShopFixture))
+            {
+                FusionClient.FusionPorts[0] = Port;
+                var client = new FusionClient("localhost");
+                Assert.True(client.Connect() && client.Logon("Administrator", ""), Output);
+                var body = new MessageBody();
+                foreach (var (name, value) in new[] { ("erp", global ? "Global" : "Business"), ("name", ClientName), ("url", "http://localhost/"), ("fullname", "Test Shop"),
+                    ("email", "admin@shop.example"), ("storeemail", "shop@shop.example"), ("storename", "Test Shop"), ("adminpassword", AdminPassword),
+                    ("dbconnectionserver", "127.0.0.1,1433"), ("dbconnectionlogin", "sa"), ("dbconnectionpassword", Sa), ("dbconnectionname", global ? m_globalDb : "F0001"),
+                    ("zpiderdbserver", "127.0.0.1,1433"), ("zpiderdblogin", "sa"), ("zpiderdbpassword", Sa) })
+                    body[name] = value;
+                if (global)
+                    foreach (var (name, value) in new[] { ("globalserver", "localhost"), ("globalcompany", "Demo AS"), ("globallogin", "sa"), ("globalpassword", Sa), ("globaldbowner", "dbo") })
+                        body[name] = value;
+                created = client.SendRequestMessage(body, "eShop.System", "CreateEshop", 360000);
+                Assert.True(created?.Body?["installsuccess"] as string == "true", created?.Head.ErrorMessage + Output);
+                client.Disconnect();
+            }
 
             WebRoot = Path.Combine(m_work, "web");
             Run("cp -r '" + repo + "/040_EvvilixeShopWeb/Site/.' '" + WebRoot + "/' && ln -s '" + bin + "' '" + WebRoot + "/bin'");
             new ConfigFile<FusionConnectionConfig>(Path.Combine(WebRoot, "Config", "eShopConnection.config")).SaveConfiguration(
                 new FusionConnectionConfig { FusionServer = "localhost", User = (string)created.Body["userid"], PlainTextPassword = (string)created.Body["password"] });
             Host = (ShopHost)ApplicationHost.CreateApplicationHost(typeof(ShopHost), "/", WebRoot);
-            Host.Start(Port, AdminPassword, "http://localhost/");
+            // The web user of an ERP customer: Business customer 10001 (actor 1001), Global customer 10001 (actor 1000010001, as
+            // the eShop adapter's import numbers a Global customer's actor).
+            if (global)
+                Host.Start(Port, AdminPassword, "http://localhost/", "nordic", "Nordic Tools AS", 10001, 1000010001, "post@nordictools.no");
+            else
+                Host.Start(Port, AdminPassword, "http://localhost/", "byggnord", "Byggmakker Nord AS", 10001, 1001, "post@byggnord.no");
         }
 
         public int Port { get; }
@@ -146,11 +179,21 @@ namespace Shop.Tests
                 Smtp.Dispose();
                 Run("rm -rf '" + m_work + "'");
                 // The shop's database and login go, and so do the ERP customers and contacts its users made.
-                Sql("DROP DATABASE IF EXISTS " + ClientName + "; DROP USER IF EXISTS 'z" + ClientName + "'@'%'; DELETE FROM F0001.Actor WHERE ActNo > " + m_lastActor);
+                Sql("DROP DATABASE IF EXISTS " + ClientName + "; DROP USER IF EXISTS 'z" + ClientName + "'@'%'; " +
+                    (m_globalDb != null ? "DROP DATABASE IF EXISTS " + m_globalDb : "DELETE FROM F0001.Actor WHERE ActNo > " + m_lastActor));
             }
         }
     }
 
+    /// <summary>The shop made with the Global ERP.</summary>
+    public sealed class GlobalShopFixture : ShopFixture
+    {
+        public GlobalShopFixture() : base(true) { }
+    }
+
     [CollectionDefinition("shop")]
     public class ShopCollection : ICollectionFixture<ShopFixture> { }
+
+    [CollectionDefinition("globalshop")]
+    public class GlobalShopCollection : ICollectionFixture<GlobalShopFixture> { }
 }

@@ -44,25 +44,25 @@ namespace Shop.Tests
 
         /// <summary>
         /// The shop's client finds the test's Fusion server at the first port it tries. The administrator makes the web
-        /// user of the ERP's customer 10001 (actor 1001, Byggmakker Nord AS), as the shop's user administration does.
+        /// user of an ERP customer (password loginId + ".pw"), as the shop's user administration does.
         /// </summary>
-        public void Start(int port, string adminPassword, string site)
+        public void Start(int port, string adminPassword, string site, string loginId, string name, int customerNo, int actorNo, string email)
         {
             Site = new Uri(site);
             FusionClient.FusionPorts[0] = port;
             AdminPassword = adminPassword;
-            new Visitor().In("main.aspx", main =>
+            Run(() => new Visitor().In("main.aspx", main =>
             {
                 main.LogonUser("administrator", Hash("administrator", adminPassword));
                 BaseDataClass user = main.CreateDataClass("webuser");
                 user.bdInitNewRecord();
-                foreach (var (field, value) in new (WebUserFields, object)[] { (WebUserFields.LoginId, "byggnord"), (WebUserFields.Name, "Byggmakker Nord AS"),
-                    (WebUserFields.CustomerNo, 10001), (WebUserFields.ActorNo, 1001), (WebUserFields.UserGroups, "Customers"),
-                    (WebUserFields.EmailAddress, "post@byggnord.no"), (WebUserFields.Password, Hash("byggnord", "byggnord.pw")) })
+                foreach (var (field, value) in new (WebUserFields, object)[] { (WebUserFields.LoginId, loginId), (WebUserFields.Name, name),
+                    (WebUserFields.CustomerNo, customerNo), (WebUserFields.ActorNo, actorNo), (WebUserFields.UserGroups, "Customers"),
+                    (WebUserFields.EmailAddress, email), (WebUserFields.Password, Hash(loginId, loginId + ".pw")) })
                     user.bdSetValue((int)field, value);
                 if (user.bdSaveRecord() != ErrorCodes.None)
-                    throw new InvalidOperationException("The web user byggnord was not saved");
-            });
+                    throw new InvalidOperationException("The web user " + loginId + " was not saved");
+            }));
         }
 
         /// <summary>The password's hash that the logon form posts (scripts/shahash.js).</summary>

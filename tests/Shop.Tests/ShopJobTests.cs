@@ -241,7 +241,7 @@ namespace Shop.Tests
         });
 
         /// <summary>The rows of a data class's field after a requery with the filters.</summary>
-        private static string Rows(Main main, string dataClass, string field, params (string, object)[] filters)
+        internal static string Rows(Main main, string dataClass, string field, params (string, object)[] filters)
         {
             BaseDataClass data = main.CreateDataClass(dataClass);
             foreach (var (key, value) in filters)
