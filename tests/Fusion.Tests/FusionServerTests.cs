@@ -13,12 +13,10 @@ using Evvilix.Sys.Lib.Mail;
 using Evvilix.Sys.Lib.Messaging;
 using Xunit;
 using Xunit.Abstractions;
-using Xunit.Sdk;
 using static Fusion.Tests.FusionServerFixture;
 
 namespace Fusion.Tests
 {
-    [TestCaseOrderer("Fusion.Tests.ExpiryFirst", "Fusion.Tests")]
     public class FusionServerTests : IClassFixture<FusionServerFixture>
     {
         private readonly FusionServerFixture f;
@@ -80,6 +78,7 @@ namespace Fusion.Tests
             Assert.Equal(0, f.Client.SendRequestMessage(ping, 10000).Head.ErrorCode);
             string session = ping.Head.SessionId;
             Thread.Sleep(5000);
+            f.Send("Test.System", "ExpiryPass");
             ping = f.Client.CreateRequestMessage("Fusion.System", "Ping");
             ping.Head.SessionId = session;
             Assert.Equal((int)FusionErrorCode.InvalidSessionId, f.Client.SendRequestMessage(ping, 10000).Head.ErrorCode);
@@ -259,15 +258,5 @@ namespace Fusion.Tests
             f.Press('C', "Endpoint cleared.");
             f.Press('E', "No requests recorded.");
         }
-    }
-
-    /// <summary>
-    /// Runs AnIdleSessionExpires before the others: once a few sessions have been ended (Logoff, task
-    /// runs), Mono's System.Web cache, which holds the sessions, no longer expires any item.
-    /// </summary>
-    public class ExpiryFirst : ITestCaseOrderer
-    {
-        public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase =>
-            testCases.OrderBy(t => t.TestMethod.Method.Name == nameof(FusionServerTests.AnIdleSessionExpires) ? 0 : 1);
     }
 }

@@ -5,6 +5,9 @@ using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Web;
+using System.Web.Caching;
 using Evvilix.Fusion.Lib;
 using Evvilix.Fusion.Server;
 using Evvilix.Sys.Lib.Messaging;
@@ -72,6 +75,21 @@ namespace Fusion.Tests
                     typeof(FusionContext).GetMethod("PutSession", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(Session), typeof(TimeSpan) }, null)
                         .Invoke(null, new object[] { session, TimeSpan.FromSeconds(2) });
                     rs.Body["session"] = session.SessionId;
+                });
+                // Mono's cache keeps timed items in a heap by expiry, which a Get on a sliding item
+                // moves without re-sorting; its timer's pass stops at the first unexpired top item and
+                // can stop the timer. This re-sorts the heap and runs that pass once.
+                AddMethod("ExpiryPass", (rq, rs, a, s) =>
+                {
+                    var bf = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+                    var cacheLock = (ReaderWriterLockSlim)typeof(Cache).GetField("cacheLock", bf).GetValue(HttpRuntime.Cache);
+                    var queue = typeof(Cache).GetField("timedItems", bf).GetValue(HttpRuntime.Cache);
+                    var heap = (object[])queue.GetType().GetField("heap", bf).GetValue(queue);
+                    cacheLock.EnterWriteLock();
+                    Array.Sort(heap, 0, (int)queue.GetType().GetField("heapCount", bf).GetValue(queue), Comparer<object>.Create((x, y) =>
+                        ((long)x.GetType().GetField("ExpiresAt", bf).GetValue(x)).CompareTo((long)y.GetType().GetField("ExpiresAt", bf).GetValue(y))));
+                    cacheLock.ExitWriteLock();
+                    typeof(Cache).GetMethod("ExpireItems", bf).Invoke(HttpRuntime.Cache, new object[] { null });
                 });
             }
         }
