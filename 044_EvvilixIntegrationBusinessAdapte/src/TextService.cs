@@ -51,23 +51,7 @@ namespace Evvilix.Integration.Business.Adapter
 		/// </summary>
 		private static void SaveTexts(IMessage request, IMessage response, AdapterService adapterService, IFusionSession session)
 		{
-			var database = BusinessAdapter.GetDatabase(session);
-			if (database == null)
-			{
-				throw new DatabaseConnectionException(ErrorMessages.NoDatabaseObject);
-			}
-
-			var texts = request.Body["Data"] as DataTable;
-			if (texts == null)
-			{
-				throw new ParameterNullException("Data", typeof(DataTable));
-			}
-
-			var textDef = database.Model.GetTable("Txt");
-			if (textDef == null)
-			{
-				throw new BusinessAdapterException(ErrorMessages.DatabaseModelTableMissing, "Txt");
-			}
+			var texts = GetTextRows(request, session, out var database);
 
 			foreach (DataRow row in texts.Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent))
 			{
@@ -87,7 +71,25 @@ namespace Evvilix.Integration.Business.Adapter
 		/// </summary>
 		private static void DeleteTexts(IMessage request, IMessage response, AdapterService adapterService, IFusionSession session)
 		{
-			var database = BusinessAdapter.GetDatabase(session);
+			var texts = GetTextRows(request, session, out var database);
+
+			foreach (DataRow row in texts.Select())
+			{
+				if (!database.GetWriter(row).Delete())
+				{
+					Logging.Log(LogContent.Error, "Unable to delete the text " + row["TxtTp"] + "/" + row["TxtNo"], database.LastError);
+					throw new QueryExecutionException(database.LastError);
+				}
+			}
+			response.Head.ErrorCode = 0;
+		}
+
+		/// <summary>
+		/// The session's database and the Txt rows in "Data" of the request.
+		/// </summary>
+		private static DataTable GetTextRows(IMessage request, IFusionSession session, out Database database)
+		{
+			database = BusinessAdapter.GetDatabase(session);
 			if (database == null)
 			{
 				throw new DatabaseConnectionException(ErrorMessages.NoDatabaseObject);
@@ -103,16 +105,7 @@ namespace Evvilix.Integration.Business.Adapter
 			{
 				throw new BusinessAdapterException(ErrorMessages.DatabaseModelTableMissing, "Txt");
 			}
-
-			foreach (DataRow row in texts.Select())
-			{
-				if (!database.GetWriter(row).Delete())
-				{
-					Logging.Log(LogContent.Error, "Unable to delete the text " + row["TxtTp"] + "/" + row["TxtNo"], database.LastError);
-					throw new QueryExecutionException(database.LastError);
-				}
-			}
-			response.Head.ErrorCode = 0;
+			return texts;
 		}
 	}
 }

@@ -41,7 +41,7 @@ namespace Admin.Tests
             // Another administrator logging on is warned of the uncommitted changes.
             var other = f.NewBrowser();
             other.Get("login.aspx");
-            Assert.EndsWith("admin/warning.aspx", other.Post("main.aspx", "userid=administrator&pwd=" + Uri.EscapeDataString(AdminShopFixture.LogonHash("administrator", AdminShopFixture.AdminPassword))).Location);
+            Assert.EndsWith("admin/warning.aspx", other.Post("main.aspx", "userid=administrator&pwd=" + Uri.EscapeDataString(Shop.LogonHash("administrator", AdminShopFixture.AdminPassword))).Location);
             Assert.Contains("ActionCancel ('commitconfig')", a.Get("admin/CommitConfig.aspx?action=commit").Body);
             Assert.Contains("TXT_ADMIN_COMMIT", f.Administrator().Get("admin/admin.aspx?load=GlobalTexts").Body);
 
@@ -117,7 +117,7 @@ namespace Admin.Tests
         {
             var a = f.Administrator();
             byte[] image = Encoding.ASCII.GetBytes("GIF89a admin test");
-            Assert.Contains("itemselected", a.Upload("admin/FileUpload.aspx?filearea=Images&filename=admintest.gif", "UploadFile", "admintest.gif", image).Body);
+            Assert.Contains("itemselected", a.Send("admin/FileUpload.aspx?filearea=Images&filename=admintest.gif", Browser.File("UploadFile", "admintest.gif", image)).Body);
             Assert.Contains("admintest.gif", a.Get("admin/admin.aspx?load=ImageFiles").Body);
             Assert.Equal("GIF89a admin test", a.Get("admin/FileDownload.aspx?filearea=Images&filename=admintest.gif").Body);
             // The licence server's stand-in refuses the online update; no licence exists, so none is shown.

@@ -1,10 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
 using Xunit;
 
 namespace Admin.Tests
@@ -27,29 +23,15 @@ namespace Admin.Tests
             string id = Guid.NewGuid().ToString("N").Substring(0, 6);
             m_work = Path.Combine(Path.GetTempPath(), "admin-tests-" + id);
             m_name = "AdminT" + id;
-            string output = Run("bash", "'" + Path.Combine(m_repo, "start-shop.sh") + "'");
+            string output = Script("");
             Assert.True(output.Contains("The shop runs"), output);
             // The payment terminal's configuration that the admin's terminal page edits (006 ships it for a site's App_Data).
             File.Copy(Path.Combine(m_repo, "006_GalbemexPaymentTerminal", "Config", "TerminalConfiguration.xml"),
                       Path.Combine(m_work, "web", "App_Data", "TerminalConfiguration.xml"), true);
         }
 
-        private string Run(string program, string arguments)
-        {
-            var start = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            start.EnvironmentVariables["SHOP_DIR"] = m_work;
-            start.EnvironmentVariables["SHOP_PORT"] = Port.ToString();
-            start.EnvironmentVariables["SMTP_PORT"] = SmtpPort.ToString();
-            start.EnvironmentVariables["SHOP_NAME"] = m_name;
-            start.EnvironmentVariables["SHOP_ADMIN_PASSWORD"] = AdminPassword;
-            start.EnvironmentVariables["SHOP_PLUGINS"] = "Plugin.Sleeknote";
-            using (var process = Process.Start(start))
-            {
-                string text = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                return text;
-            }
-        }
+        private string Script(string argument) => Shop.Script(m_repo, argument, ("SHOP_DIR", m_work), ("SHOP_PORT", Port.ToString()),
+            ("SMTP_PORT", SmtpPort.ToString()), ("SHOP_NAME", m_name), ("SHOP_ADMIN_PASSWORD", AdminPassword), ("SHOP_PLUGINS", "Plugin.Sleeknote"));
 
         /// <summary>A browser: its own cookies, redirects not followed.</summary>
         public Browser NewBrowser() => new Browser("http://127.0.0.1:" + Port + "/");
@@ -62,53 +44,16 @@ namespace Admin.Tests
         {
             var browser = NewBrowser();
             browser.Get("login.aspx");
-            var logon = browser.Post("main.aspx", "userid=administrator&pwd=" + Uri.EscapeDataString(LogonHash("administrator", AdminPassword)));
+            var logon = browser.Post("main.aspx", "userid=administrator&pwd=" + Uri.EscapeDataString(Shop.LogonHash("administrator", AdminPassword)));
             Assert.Matches("admin/(admin|warning)\\.aspx$", logon.Location);
             return browser;
         }
 
-        /// <summary>The password's hash that the logon form posts (scripts/shahash.js, Crypto.GetShaHash).</summary>
-        public static string LogonHash(string loginId, string password)
-        {
-            using (var sha = SHA1.Create())
-                return Convert.ToBase64String(sha.ComputeHash(Encoding.Unicode.GetBytes(loginId.ToLowerInvariant() + password)));
-        }
-
         public void Dispose()
         {
-            Run("bash", "'" + Path.Combine(m_repo, "start-shop.sh") + "' stop");
-            Run("mariadb", "--protocol=socket -uroot -e \"DROP DATABASE IF EXISTS `" + m_name + "`; DROP USER IF EXISTS '" + m_name + "'@'%';\"");
+            Script("stop");
+            Process.Start(new ProcessStartInfo("mariadb", "--protocol=socket -uroot -e \"DROP DATABASE IF EXISTS `" + m_name + "`; DROP USER IF EXISTS '" + m_name + "'@'%';\"") { UseShellExecute = false }).WaitForExit();
             try { Directory.Delete(m_work, true); } catch (IOException) { }
-        }
-    }
-
-    public sealed class Browser
-    {
-        private readonly HttpClient m_client;
-
-        public Browser(string root)
-        {
-            m_client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() })
-            {
-                BaseAddress = new Uri(root), Timeout = TimeSpan.FromMinutes(3),
-            };
-        }
-
-        public (int Status, string Location, string Body) Get(string path) => Send(new HttpRequestMessage(HttpMethod.Get, path));
-
-        public (int Status, string Location, string Body) Post(string path, string form) =>
-            Send(new HttpRequestMessage(HttpMethod.Post, path) { Content = new StringContent(form ?? "", Encoding.UTF8, "application/x-www-form-urlencoded") });
-
-        public (int Status, string Location, string Body) Upload(string path, string field, string fileName, byte[] content)
-        {
-            var form = new MultipartFormDataContent { { new ByteArrayContent(content), field, fileName } };
-            return Send(new HttpRequestMessage(HttpMethod.Post, path) { Content = form });
-        }
-
-        private (int, string, string) Send(HttpRequestMessage request)
-        {
-            using (var response = m_client.SendAsync(request).Result)
-                return ((int)response.StatusCode, response.Headers.Location?.ToString() ?? "", response.Content.ReadAsStringAsync().Result);
         }
     }
 

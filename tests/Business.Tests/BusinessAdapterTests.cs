@@ -11,6 +11,7 @@ using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Messaging;
 using Xunit;
 using static Business.Tests.BusinessFixture;
+using static Tests.Shared.FusionServer;
 
 namespace Business.Tests
 {

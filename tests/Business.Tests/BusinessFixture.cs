@@ -1,14 +1,11 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using Evvilix.Fusion.Lib;
 using Evvilix.Stubs.BusinessUtilityService;
 using Evvilix.Sys.Lib.Messaging;
 using Xunit;
+using static Tests.Shared.FusionServer;
 
 namespace Business.Tests
 {
@@ -22,38 +19,19 @@ namespace Business.Tests
     public sealed class BusinessFixture : IDisposable
     {
         public const string SqlServer = "127.0.0.1,1433", SaPassword = "Evvilix.sa.1";
-        private readonly Process m_server;
-        private readonly StringBuilder m_output = new StringBuilder();
+        private readonly FusionServer m_server;
 
         public BusinessFixture()
         {
-            string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
-            string repo = bin;
-            while (!File.Exists(Path.Combine(repo, "Evvilix.slnx"))) repo = Path.GetDirectoryName(repo);
-            Run(Path.Combine(repo, "stubs", "SqlServer", "start.sh"));
-            Run(Path.Combine(repo, "stubs", "BusinessErp", "seed.sh"));
+            string bin = AppDomain.CurrentDomain.BaseDirectory, repo = Repo();
+            Run("bash '" + Path.Combine(repo, "stubs", "SqlServer", "start.sh") + "'");
+            Run("bash '" + Path.Combine(repo, "stubs", "BusinessErp", "seed.sh") + "'");
 
-            WorkDir = Path.Combine(Path.GetTempPath(), "business-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            foreach (string file in Directory.GetFiles(bin, "*", SearchOption.AllDirectories).Where(f => f.Contains("/Config/")))
-            {
-                string target = Path.Combine(WorkDir, file.Substring(bin.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
+            string work = Path.Combine(Path.GetTempPath(), "business-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Copy(bin, work, "Config", "business.adapter/Config");
             // Another Fusion server may hold the first ports the client tries, so this one takes a free one.
             int port = FusionClient.FusionPorts.First(p => FreePort(p) == p);
-            string config = Path.Combine(WorkDir, "Config", "FusionServer.config");
-            File.WriteAllText(config, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(config), "<Port>\\d+</Port>", "<Port>" + port + "</Port>"));
-
-            var start = new ProcessStartInfo("script", "-qfc \"mono '" + Path.Combine(bin, "Evvilix.Fusion.Service.exe") + "' console\" /dev/null")
-            {
-                WorkingDirectory = WorkDir, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
-            };
-            start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            m_server = Process.Start(start);
-            m_server.OutputDataReceived += (s, e) => { lock (m_output) m_output.AppendLine(e.Data); };
-            m_server.BeginOutputReadLine();
-            for (var end = DateTime.Now.AddSeconds(60); DateTime.Now < end && !Output.Contains("(C)EXAMPLE SOFTWARE AS"); Thread.Sleep(100)) { }
+            m_server = new FusionServer(work, port, bin: bin);
 
             Client = new FusionClient("localhost");
             typeof(FusionClient).GetProperty("DestinationFusionServer").SetValue(Client, Transport.Connect("localhost", port, ConnectionEncryption.None, ConnectionFormatter.Binary));
@@ -68,24 +46,19 @@ namespace Business.Tests
             Ok(Send("Fusion.User", "SaveConnections", "userid", "shop", "connections", Business));
             Ok(Send("Fusion.User", "SetupConnections", "userid", "shop"));
             Assert.True(Client.Logon("shop", "shop"), Client.Errors.LatestErrorString + Output);
-            Home = Path.Combine(WorkDir, "Users", "shop.user");
+            Home = Path.Combine(work, "Users", "shop.user");
 
             Utility = new UtilityServiceStub(FreePort(0), "Data Source=" + SqlServer + ";User ID=sa;Password=" + SaPassword);
         }
 
-        public string WorkDir { get; }
+        public string WorkDir => m_server.WorkDir;
         public string Home { get; }
         public FusionClient Client { get; }
         public ConnectionConfiguration Business { get; }
         public UtilityServiceStub Utility { get; }
-        public string Output { get { lock (m_output) return m_output.ToString(); } }
+        public string Output => m_server.Output;
 
-        public IMessage Send(string service, string method, params object[] pairs)
-        {
-            var body = new MessageBody();
-            for (int i = 0; i < pairs.Length; i += 2) body[(string)pairs[i]] = pairs[i + 1];
-            return Client.SendRequestMessage(body, service, method, 30000);
-        }
+        public IMessage Send(string service, string method, params object[] pairs) => Client.SendRequestMessage(Body(pairs), service, method, 30000);
 
         /// <summary>Runs a statement on the ERP's company database (test set-up, not through the adapter).</summary>
         public void Exec(string sql)
@@ -97,47 +70,11 @@ namespace Business.Tests
             }
         }
 
-        public static IMessage Ok(IMessage reply)
-        {
-            Assert.NotNull(reply);
-            Assert.True(reply.Head.ErrorCode == 0, reply.Head.ErrorCode + ": " + reply.Head.ErrorMessage);
-            return reply;
-        }
-
-        /// <summary>The port itself when it is free (0: any free port), else -1.</summary>
-        private static int FreePort(int port)
-        {
-            var listener = new TcpListener(System.Net.IPAddress.Any, port);
-            try { listener.Start(); return ((System.Net.IPEndPoint)listener.LocalEndpoint).Port; }
-            catch (SocketException) { return -1; }
-            finally { listener.Stop(); }
-        }
-
-        private static void Run(string script)
-        {
-            using (var process = Process.Start(new ProcessStartInfo("bash", "'" + script + "'") { UseShellExecute = false, RedirectStandardError = true }))
-            {
-                string error = process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, script + ": " + error);
-            }
-        }
-
         public void Dispose()
         {
             Utility.Dispose();
             Client.Disconnect();
-            try
-            {
-                m_server.StandardInput.Write('X');
-                m_server.StandardInput.Flush();
-                m_server.WaitForExit(15000);
-            }
-            finally
-            {
-                if (!m_server.HasExited) m_server.Kill();
-                try { Directory.Delete(WorkDir, true); } catch (IOException) { }
-            }
+            m_server.Dispose();
         }
     }
 }

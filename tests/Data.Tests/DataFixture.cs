@@ -1,18 +1,12 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Text.RegularExpressions;
-using System.Threading;
 using Evvilix.Fusion.Lib;
 using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Data.Admin;
 using Evvilix.Sys.Lib.Data.DbModel;
 using Evvilix.Sys.Lib.Messaging;
 using Xunit;
+using static Tests.Shared.FusionServer;
 
 namespace Data.Tests
 {
@@ -26,8 +20,7 @@ namespace Data.Tests
     {
         public const string Server = "127.0.0.1,1433", Name = "DataTests", Owner = "dtowner", OwnerPassword = "Dt.owner.1";
         public static readonly string SaPassword = Environment.GetEnvironmentVariable("MSSQL_SA_PASSWORD") ?? "Evvilix.sa.1";
-        private readonly Process m_server;
-        private readonly StringBuilder m_output = new StringBuilder();
+        private readonly FusionServer m_server;
 
         /// <summary>A table with a key sequence, its GetKey procedure and a named query; extraColumn goes into Item.</summary>
         public static Model LoadModel(string owner, string extraColumn = "")
@@ -89,13 +82,7 @@ END</Body>
         public DataFixture()
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
-            string repo = bin;
-            while (!File.Exists(Path.Combine(repo, "Evvilix.slnx"))) repo = Path.GetDirectoryName(repo.TrimEnd('/'));
-            using (var run = Process.Start(new ProcessStartInfo("bash", "'" + Path.Combine(repo, "stubs", "SqlServer", "start.sh") + "'") { UseShellExecute = false }))
-            {
-                run.WaitForExit();
-                Assert.Equal(0, run.ExitCode);
-            }
+            Run("bash '" + Path.Combine(Repo(), "stubs", "SqlServer", "start.sh") + "'");
 
             Model = LoadModel(Owner);
             var admin = new Admin(Model, Server, Name, SaPassword, OwnerPassword) { Owner = Owner };
@@ -103,27 +90,10 @@ END</Body>
             admin.CreateDatabase();
             Database = new Database(Model, Server, Name, Owner, OwnerPassword, DatabaseProvider.SqlServer);
 
-            WorkDir = Path.Combine(Path.GetTempPath(), "data-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            Directory.CreateDirectory(Path.Combine(WorkDir, "Config"));
-            foreach (var file in Directory.GetFiles(Path.Combine(bin, "Config")))
-                File.Copy(file, Path.Combine(WorkDir, "Config", Path.GetFileName(file)));
+            string work = Path.Combine(Path.GetTempPath(), "data-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Copy(bin, work, "Config");
             // The server listens on the first Fusion port nothing else uses, and this process's client tries that one first.
-            int port = FusionClient.FusionPorts.First(Free);
-            int index = Array.IndexOf(FusionClient.FusionPorts, port);
-            FusionClient.FusionPorts[index] = FusionClient.FusionPorts[0];
-            FusionClient.FusionPorts[0] = port;
-            string config = Path.Combine(WorkDir, "Config", "FusionServer.config");
-            File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), "<Port>\\d+</Port>", "<Port>" + port + "</Port>"));
-
-            var start = new ProcessStartInfo("script", "-qfc \"mono '" + Path.Combine(bin, "Evvilix.Fusion.Service.exe") + "' console\" /dev/null")
-            {
-                WorkingDirectory = WorkDir, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
-            };
-            start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            m_server = Process.Start(start);
-            m_server.OutputDataReceived += (s, e) => { lock (m_output) m_output.AppendLine(e.Data); };
-            m_server.BeginOutputReadLine();
-            for (var end = DateTime.Now.AddSeconds(60); DateTime.Now < end && !Output.Contains("(C)EXAMPLE SOFTWARE AS"); Thread.Sleep(100)) { }
+            m_server = new FusionServer(work, FusionPort(), bin: bin);
 
             Client = new FusionClient("localhost");
             Assert.True(Client.Connect(), Output);
@@ -132,47 +102,17 @@ END</Body>
 
         public Model Model { get; }
         public Database Database { get; }
-        public string WorkDir { get; }
+        public string WorkDir => m_server.WorkDir;
         public FusionClient Client { get; }
-        public string Output { get { lock (m_output) return m_output.ToString(); } }
+        public string Output => m_server.Output;
 
-        public IMessage Send(string service, string method, params object[] pairs)
-        {
-            var body = new MessageBody();
-            for (int i = 0; i < pairs.Length; i += 2) body[(string)pairs[i]] = pairs[i + 1];
-            return Client.SendRequestMessage(body, service, method, 30000);
-        }
-
-        private static bool Free(int port)
-        {
-            try
-            {
-                var listener = new TcpListener(IPAddress.Any, port);
-                listener.Start();
-                listener.Stop();
-                return true;
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
-        }
+        public IMessage Send(string service, string method, params object[] pairs) => Client.SendRequestMessage(Body(pairs), service, method, 30000);
 
         public void Dispose()
         {
             Client.Disconnect();
-            try
-            {
-                m_server.StandardInput.Write('X');
-                m_server.StandardInput.Flush();
-                m_server.WaitForExit(15000);
-            }
-            finally
-            {
-                if (!m_server.HasExited) m_server.Kill();
-                try { Directory.Delete(WorkDir, true); } catch (IOException) { }
-                try { new Admin(Model, Server, Name, SaPassword, OwnerPassword) { Owner = Owner }.DropDatabase(); } catch (AdminException) { }
-            }
+            m_server.Dispose();
+            try { new Admin(Model, Server, Name, SaPassword, OwnerPassword) { Owner = Owner }.DropDatabase(); } catch (AdminException) { }
         }
     }
 }

@@ -13,7 +13,7 @@ using Evvilix.Sys.Lib.Mail;
 using Evvilix.Sys.Lib.Messaging;
 using Xunit;
 using Xunit.Abstractions;
-using static Fusion.Tests.FusionServerFixture;
+using static Tests.Shared.FusionServer;
 
 namespace Fusion.Tests
 {

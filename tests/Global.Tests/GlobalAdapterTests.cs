@@ -10,6 +10,7 @@ using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Messaging;
 using Xunit;
 using static Global.Tests.GlobalFixture;
+using static Tests.Shared.FusionServer;
 
 namespace Global.Tests
 {

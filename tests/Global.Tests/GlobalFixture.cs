@@ -1,15 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Text.RegularExpressions;
-using System.Threading;
 using Evvilix.Fusion.Lib;
 using Evvilix.Sys.Lib.Messaging;
 using Xunit;
+using static Tests.Shared.FusionServer;
 
 namespace Global.Tests
 {
@@ -23,45 +18,19 @@ namespace Global.Tests
     public sealed class GlobalFixture : IDisposable
     {
         public static readonly string SaPassword = Environment.GetEnvironmentVariable("MSSQL_SA_PASSWORD") ?? "Evvilix.sa.1";
-        private readonly Process m_server;
-        private readonly StringBuilder m_output = new StringBuilder();
+        private readonly FusionServer m_server;
 
         public GlobalFixture()
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
-            Repo = bin;
-            while (!File.Exists(Path.Combine(Repo, "Evvilix.slnx"))) Repo = Path.GetDirectoryName(Repo.TrimEnd('/'));
-            Run(Path.Combine(Repo, "stubs", "SqlServer", "start.sh"));
-            Run(Path.Combine(Repo, "stubs", "GlobalErp", "seed.sh"));
+            Repo = FusionServer.Repo();
+            Run("bash '" + Path.Combine(Repo, "stubs", "SqlServer", "start.sh") + "'");
+            Run("bash '" + Path.Combine(Repo, "stubs", "GlobalErp", "seed.sh") + "'");
 
-            WorkDir = Path.Combine(Path.GetTempPath(), "global-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            foreach (var dir in new[] { "Config", Path.Combine("global.adapter", "Config") })
-            {
-                Directory.CreateDirectory(Path.Combine(WorkDir, dir));
-                foreach (var file in Directory.GetFiles(Path.Combine(bin, dir)))
-                    File.Copy(file, Path.Combine(WorkDir, dir, Path.GetFileName(file)));
-            }
-            // The server listens on the last Fusion port nothing else uses, and this process's client tries that one first
-            // (other test assemblies may run a Fusion server at the same time).
-            int port = FusionClient.FusionPorts.Last(Free);
-            int index = Array.IndexOf(FusionClient.FusionPorts, port);
-            FusionClient.FusionPorts[index] = FusionClient.FusionPorts[0];
-            FusionClient.FusionPorts[0] = port;
-            string config = Path.Combine(WorkDir, "Config", "FusionServer.config");
-            File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), "<Port>\\d+</Port>", "<Port>" + port + "</Port>"));
-
-            var start = new ProcessStartInfo("script", "-qfc \"mono '" + Path.Combine(bin, "Evvilix.Fusion.Service.exe") + "' console\" /dev/null")
-            {
-                WorkingDirectory = WorkDir,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-            };
-            start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            m_server = Process.Start(start);
-            m_server.OutputDataReceived += (s, e) => { lock (m_output) m_output.AppendLine(e.Data); };
-            m_server.BeginOutputReadLine();
-            for (var end = DateTime.Now.AddSeconds(60); DateTime.Now < end && !Output.Contains("(C)EXAMPLE SOFTWARE AS"); Thread.Sleep(100)) { }
+            string work = Path.Combine(Path.GetTempPath(), "global-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Copy(bin, work, "Config", Path.Combine("global.adapter", "Config"));
+            // The server listens on the last Fusion port nothing else uses.
+            m_server = new FusionServer(work, FusionPort(last: true), bin: bin);
 
             Client = new FusionClient("localhost");
             Assert.True(Client.Connect(), Output);
@@ -73,9 +42,9 @@ namespace Global.Tests
         }
 
         public string Repo { get; }
-        public string WorkDir { get; }
+        public string WorkDir => m_server.WorkDir;
         public FusionClient Client { get; }
-        public string Output { get { lock (m_output) return m_output.ToString(); } }
+        public string Output => m_server.Output;
 
         /// <summary>The Global connection of a shop: the company, its database on the stand-in and the Global server.</summary>
         public static ConnectionConfiguration Connections()
@@ -99,13 +68,6 @@ namespace Global.Tests
         public IMessage Send(string service, string method, IMessageBody body = null) =>
             Client.SendRequestMessage(body ?? new MessageBody(), service, method, 30000);
 
-        public static MessageBody Body(params object[] pairs)
-        {
-            var body = new MessageBody();
-            for (int i = 0; i < pairs.Length; i += 2) body[(string)pairs[i]] = pairs[i + 1];
-            return body;
-        }
-
         /// <summary>Runs SQL on the company database as MariaDB's root (test data changes).</summary>
         public static string Sql(string sql)
         {
@@ -120,42 +82,10 @@ namespace Global.Tests
             return output.Trim();
         }
 
-        private static void Run(string script)
-        {
-            var run = Process.Start(new ProcessStartInfo("bash", "'" + script + "'") { UseShellExecute = false });
-            run.WaitForExit();
-            Assert.Equal(0, run.ExitCode);
-        }
-
-        private static bool Free(int port)
-        {
-            try
-            {
-                var listener = new TcpListener(IPAddress.Any, port);
-                listener.Start();
-                listener.Stop();
-                return true;
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
-        }
-
         public void Dispose()
         {
             Client.Disconnect();
-            try
-            {
-                m_server.StandardInput.Write('X');
-                m_server.StandardInput.Flush();
-                m_server.WaitForExit(15000);
-            }
-            finally
-            {
-                if (!m_server.HasExited) m_server.Kill();
-                try { Directory.Delete(WorkDir, true); } catch (IOException) { }
-            }
+            m_server.Dispose();
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Install.Tests
         [Fact]
         public void WizardLogsOnAndChangesTheAdministratorsPassword()
         {
-            using (var server = new FusionServer())
+            using (var server = TestServer.Start())
             {
                 var wizard = new frmGenericWizard(new ChangePasswordWizard());
                 Desktop.Run(wizard, () =>

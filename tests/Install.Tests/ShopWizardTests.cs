@@ -86,7 +86,7 @@ namespace Install.Tests
         public void SetupCreatesTheShopAndUpgradeUpgradesIt()
         {
             string iis = Desktop.UseIisStandIn();
-            using (new FusionServer())
+            using (TestServer.Start())
             {
                 var wizard = new frmGenericWizard(new SetupWizard());
                 Desktop.Run(wizard, () =>

@@ -33,6 +33,7 @@ namespace Plugins1.Tests
         {
             repo = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(repo, "Evvilix.slnx"))) repo = Path.GetDirectoryName(repo.TrimEnd('/'));
+            Browser.Site = $"http://127.0.0.1:{Port}/";
             work = Path.Combine(Path.GetTempPath(), "plugins1-shop-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Klarna = new KlarnaStub(KlarnaPort, "kuser", "kpass");
             Clerk = new ClerkStub(ClerkPort, "pubkey", "SKR200", "HAM100", "NOSUCH");
@@ -51,9 +52,9 @@ namespace Plugins1.Tests
                     Assert.Equal(302, admin.Post($"z-admin/Plugins/{plugin}/install", "").Status);
                 Sql("UPDATE WebUser SET UserGroups = 'Administrators' WHERE LoginId = 'guest';" +
                     "INSERT INTO WebUser (WebUserNo, ParentWebUserNo, Name, LoginId, Password, UserGroups, Address, IsDisabledYesNo, IsLockedYesNo, ActorNo, CustomerNo, ImportProfile, LockForErp) VALUES " +
-                    $"(10, 0, 'Byggmakker Nord AS', 'kunde1', '{LogonHash("kunde1", "Kunde.pw.1")}', 'Customers', NULL, 0, 0, 1001, 10001, 0, NULL)," +
-                    $"(11, 0, 'Locked', 'lockedadmin', '{LogonHash("lockedadmin", "Locked.pw.1")}', 'Administrators', NULL, 0, 0, NULL, NULL, 0, 1)," +
-                    $"(12, 0, 'Svensk Bygg AB', 'kunde2', '{LogonHash("kunde2", "Kunde.pw.2")}', 'Administrators', " +
+                    $"(10, 0, 'Byggmakker Nord AS', 'kunde1', '{Shop.LogonHash("kunde1", "Kunde.pw.1")}', 'Customers', NULL, 0, 0, 1001, 10001, 0, NULL)," +
+                    $"(11, 0, 'Locked', 'lockedadmin', '{Shop.LogonHash("lockedadmin", "Locked.pw.1")}', 'Administrators', NULL, 0, 0, NULL, NULL, 0, 1)," +
+                    $"(12, 0, 'Svensk Bygg AB', 'kunde2', '{Shop.LogonHash("kunde2", "Kunde.pw.2")}', 'Administrators', " +
                     "'<WebUserAddress Name=\"Svensk Bygg AB\" Address1=\"Kungsgatan 3\" ZipCode=\"11156\" Place=\"Stockholm\" Email=\"info@svenskbygg.se\" />', 0, 0, 1004, 10004, 0, NULL)");
                 string agent = "<z:include control=\"~/Plugins/Plugin.AgentLogin/hash_login.ascx\" ";
                 Configure(
@@ -90,23 +91,9 @@ namespace Plugins1.Tests
             Assert.True(output.Contains("The shop runs"), output);
         }
 
-        string Script(string argument, bool build = false)
-        {
-            var start = new ProcessStartInfo("bash", $"'{repo}/start-shop.sh' {argument}")
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
-            };
-            foreach (var (name, value) in new[] { ("SHOP_DIR", work), ("SHOP_PORT", Port.ToString()), ("SMTP_PORT", SmtpPort.ToString()),
-                ("SHOP_NAME", Name), ("SHOP_ADMIN_PASSWORD", AdminPassword), ("SHOP_BUILD", build ? "1" : "0"),
-                ("KLARNA_BASE_URL", $"http://127.0.0.1:{KlarnaPort}/"), ("MONO_MANAGED_WATCHER", "disabled") })
-                start.EnvironmentVariables[name] = value;
-            using (var process = Process.Start(start))
-            {
-                string text = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                return text;
-            }
-        }
+        string Script(string argument, bool build = false) => Shop.Script(repo, argument, ("SHOP_DIR", work), ("SHOP_PORT", Port.ToString()),
+            ("SMTP_PORT", SmtpPort.ToString()), ("SHOP_NAME", Name), ("SHOP_ADMIN_PASSWORD", AdminPassword), ("SHOP_BUILD", build ? "1" : "0"),
+            ("KLARNA_BASE_URL", $"http://127.0.0.1:{KlarnaPort}/"), ("MONO_MANAGED_WATCHER", "disabled"));
 
         /// <summary>Runs SQL on the shop's database (MariaDB behind the SQL Server stand-in) and returns what it prints.</summary>
         public string Sql(string sql)
@@ -165,28 +152,16 @@ namespace Plugins1.Tests
             client.Disconnect();
         }
 
-        /// <summary>A browser session logged on as the administrator through the admin's logon.</summary>
-        public Browser Admin()
-        {
-            var browser = new Browser();
-            Assert.Equal(302, browser.Post("z-admin/Login", "Username=administrator&Password=" + AdminPassword).Status);
-            return browser;
-        }
+        public Browser Admin() => Shop.Admin(AdminPassword);
 
         /// <summary>A browser session logged on through the front's logon form (the password's hash, as scripts/shahash.js posts it).</summary>
         public Browser Front(string loginId, string password, string expectedLocation)
         {
             var browser = new Browser();
             browser.Get("login.aspx");
-            var logon = browser.Post("main.aspx", "userid=" + loginId + "&pwd=" + WebUtility.UrlEncode(LogonHash(loginId, password)));
+            var logon = browser.Post("main.aspx", "userid=" + loginId + "&pwd=" + WebUtility.UrlEncode(Shop.LogonHash(loginId, password)));
             Assert.EndsWith(expectedLocation, logon.Location);
             return browser;
-        }
-
-        public static string LogonHash(string loginId, string password)
-        {
-            using (var sha = System.Security.Cryptography.SHA1.Create())
-                return Convert.ToBase64String(sha.ComputeHash(Encoding.Unicode.GetBytes(loginId.ToLowerInvariant() + password)));
         }
 
         /// <summary>The mails the SMTP stand-in received.</summary>
@@ -199,40 +174,6 @@ namespace Plugins1.Tests
             Clerk.Dispose();
             CreditSafe.Dispose();
             Netaxept.Stop();
-        }
-    }
-
-    /// <summary>A browser session: its own cookies, redirects not followed.</summary>
-    public sealed class Browser
-    {
-        public readonly CookieContainer Cookies = new CookieContainer();
-
-        public (int Status, string Location, string Body) Get(string path, string authorization = null) => Send(path, null, null, authorization);
-
-        public (int Status, string Location, string Body) Post(string path, string body, string type = "application/x-www-form-urlencoded") => Send(path, body, type, null);
-
-        public string Cookie(string name) => Cookies.GetCookies(new Uri($"http://127.0.0.1:{PluginShop.Port}/"))[name]?.Value;
-
-        (int, string, string) Send(string path, string body, string type, string authorization)
-        {
-            var request = (HttpWebRequest)WebRequest.Create($"http://127.0.0.1:{PluginShop.Port}/{path}");
-            request.AllowAutoRedirect = false;
-            request.CookieContainer = Cookies;
-            request.Timeout = 180000;
-            if (authorization != null) request.Headers["Authorization"] = authorization;
-            if (body != null)
-            {
-                request.Method = "POST";
-                request.ContentType = type;
-                byte[] data = Encoding.UTF8.GetBytes(body);
-                using (var stream = request.GetRequestStream()) stream.Write(data, 0, data.Length);
-            }
-            HttpWebResponse response;
-            try { response = (HttpWebResponse)request.GetResponse(); }
-            catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-                return ((int)response.StatusCode, response.Headers["Location"], reader.ReadToEnd());
         }
     }
 

@@ -63,7 +63,7 @@ namespace Plugins2.Tests
         public void Merchant_feed_is_written_in_the_background_once_at_a_time_for_the_right_key()
         {
             var admin = f.Admin();
-            f.Property(admin, "GOOGLE_MERCHANT_FEED", "IncludeShipping", "True");
+            Shop.Property(admin, "GOOGLE_MERCHANT_FEED", "IncludeShipping", "True");
             admin.Post("admin/Details.aspx", "load=freightdetails&action=save&name=Post&enabled=on&prodno=FRAKT");
             f.Commit(admin);
             string key = f.PropertyValue(admin, "GOOGLE_MERCHANT_FEED", "ApiKey");
@@ -104,11 +104,11 @@ namespace Plugins2.Tests
             f.Commit(admin);
 
             var visitor = new Browser();
-            Assert.Equal(new Size(100, 66), SizeOf(visitor.Get("ErpImages/100/HAM100").Data));
+            Assert.Equal(new Size(100, 66), SizeOf(visitor.Get("ErpImages/100/HAM100").Bytes));
             var cached = visitor.Get("ErpImages/100/HAM100");
-            Assert.Equal("1", cached.Headers["X-Cache-Hit"]);
-            Assert.Equal(new Size(100, 100), SizeOf(visitor.Get("ErpImages/fff/100/HAM100").Data));
-            Assert.Equal(new Size(200, 50), SizeOf(visitor.Get("ErpImages/200/SAG300").Data));
+            Assert.Equal("1", cached.Header("X-Cache-Hit"));
+            Assert.Equal(new Size(100, 100), SizeOf(visitor.Get("ErpImages/fff/100/HAM100").Bytes));
+            Assert.Equal(new Size(200, 50), SizeOf(visitor.Get("ErpImages/200/SAG300").Bytes));
             Assert.Equal(404, visitor.Get("ErpImages/100/NOPICTURE").Status);
         }
 

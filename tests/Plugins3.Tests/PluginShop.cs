@@ -1,11 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
-using System.Net;
-using System.Text;
 using System.Threading;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Plugins3.Tests
@@ -29,6 +25,7 @@ namespace Plugins3.Tests
         {
             repo = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(repo, "Evvilix.slnx"))) repo = Path.GetDirectoryName(repo.TrimEnd('/'));
+            Browser.Site = $"http://127.0.0.1:{Port}/";
             work = Path.Combine(Path.GetTempPath(), "plugins3-shop-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Write("web/Config/Redirect/urls.config", "# moved pages", "/old/page:http://example.test/new");
             Write("web/Config/Redirect/groups.config", "/old/screws:20");
@@ -56,15 +53,15 @@ namespace Plugins3.Tests
                 Script("stop");
                 Start(false);
                 admin = Admin();
-                Property(admin, "SLEEKNOTE", "ID", "4711");
-                Property(admin, "TRUSTPILOT", "IntegrationKey", "tp-key-1");
-                Property(admin, "WORDPRESS", "api_url", $"http://127.0.0.1:{WordPressPort}/wp-json/");
-                Property(admin, "WORDPRESS", "api_user", "user");
-                Property(admin, "WORDPRESS", "api_key", "key");
-                Property(admin, "WORDPRESS", "frontpage", "frontpage");
-                Property(admin, "KLARNA", "Username", "kuser");
-                Property(admin, "KLARNA", "Password", "kpass");
-                Property(admin, "KLARNA", "ErpCustomerNo", "10001");
+                Shop.Property(admin, "SLEEKNOTE", "ID", "4711");
+                Shop.Property(admin, "TRUSTPILOT", "IntegrationKey", "tp-key-1");
+                Shop.Property(admin, "WORDPRESS", "api_url", $"http://127.0.0.1:{WordPressPort}/wp-json/");
+                Shop.Property(admin, "WORDPRESS", "api_user", "user");
+                Shop.Property(admin, "WORDPRESS", "api_key", "key");
+                Shop.Property(admin, "WORDPRESS", "frontpage", "frontpage");
+                Shop.Property(admin, "KLARNA", "Username", "kuser");
+                Shop.Property(admin, "KLARNA", "Password", "kpass");
+                Shop.Property(admin, "KLARNA", "ErpCustomerNo", "10001");
                 Assert.Equal(200, admin.Get("admin/CommitConfig.aspx?action=commit").Status);
             }
             catch
@@ -100,44 +97,11 @@ namespace Plugins3.Tests
             Assert.True(output.Contains("The shop runs"), output);
         }
 
-        string Script(string argument, bool build = false)
-        {
-            var start = new ProcessStartInfo("bash", $"'{repo}/start-shop.sh' {argument}")
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
-            };
-            start.EnvironmentVariables["SHOP_DIR"] = work;
-            start.EnvironmentVariables["SHOP_PORT"] = Port.ToString();
-            start.EnvironmentVariables["SMTP_PORT"] = SmtpPort.ToString();
-            start.EnvironmentVariables["SHOP_NAME"] = Name;
-            start.EnvironmentVariables["SHOP_ADMIN_PASSWORD"] = AdminPassword;
-            start.EnvironmentVariables["SHOP_PLUGINS"] = "Plugin.[RSTUW]*";
-            start.EnvironmentVariables["SHOP_BUILD"] = build ? "1" : "0";
-            start.EnvironmentVariables["KLARNA_BASE_URL"] = $"http://127.0.0.1:{KlarnaPort}/";
-            using (var process = Process.Start(start))
-            {
-                string text = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                return text;
-            }
-        }
+        string Script(string argument, bool build = false) => Shop.Script(repo, argument, ("SHOP_DIR", work), ("SHOP_PORT", Port.ToString()),
+            ("SMTP_PORT", SmtpPort.ToString()), ("SHOP_NAME", Name), ("SHOP_ADMIN_PASSWORD", AdminPassword), ("SHOP_PLUGINS", "Plugin.[RSTUW]*"),
+            ("SHOP_BUILD", build ? "1" : "0"), ("KLARNA_BASE_URL", $"http://127.0.0.1:{KlarnaPort}/"));
 
-        /// <summary>Sets a module property through the admin's module tree and property form (as Plugins2.Tests' fixture does).</summary>
-        static void Property(Browser admin, string module, string property, string value)
-        {
-            admin.Get("admin/admin.aspx?page_action=load&page_actiondata=PageDetails&module=" + module);
-            string item = Regex.Match(admin.Get("admin/TreeControlAspx.aspx").Body, $"'{property}',\"JavaScript:parent.navigateDetails\\('([^']*)'").Groups[1].Value;
-            string form = Regex.Match(admin.Get(item.TrimStart('/')).Body, "<form method=post action='([^']*)'").Groups[1].Value;
-            Assert.Contains($"value='{value}'", admin.Post(WebUtility.HtmlDecode(form).TrimStart('/'), "action=save&valuetochange=" + WebUtility.UrlEncode(value)).Body);
-        }
-
-        /// <summary>A browser session logged on as the administrator (the shop's own logon; the licence check lets only it through).</summary>
-        public Browser Admin()
-        {
-            var browser = new Browser();
-            Assert.Equal(302, browser.Post("z-admin/Login", "Username=administrator&Password=" + AdminPassword).Status);
-            return browser;
-        }
+        public Browser Admin() => Shop.Admin(AdminPassword);
 
         /// <summary>Saves a template (its name must begin with "z") through the admin and makes it the template of the module.</summary>
         public void Template(Browser admin, string module, string template, string content)
@@ -160,37 +124,6 @@ namespace Plugins3.Tests
             Script("stop");
             foreach (var stub in new[] { wordPress, klarna })
                 try { stub.Kill(); } catch (InvalidOperationException) { }
-        }
-    }
-
-    /// <summary>A browser session: its own cookies, redirects not followed.</summary>
-    public sealed class Browser
-    {
-        readonly CookieContainer cookies = new CookieContainer();
-
-        public (int Status, string Location, string Body) Get(string path) => Send(path, null);
-
-        public (int Status, string Location, string Body) Post(string path, string form, string type = "application/x-www-form-urlencoded") => Send(path, form, type);
-
-        (int, string, string) Send(string path, string form, string type = null)
-        {
-            var request = (HttpWebRequest)WebRequest.Create($"http://127.0.0.1:{PluginShop.Port}/{path}");
-            request.AllowAutoRedirect = false;
-            request.CookieContainer = cookies;
-            request.Timeout = 180000;
-            if (form != null)
-            {
-                request.Method = "POST";
-                request.ContentType = type;
-                byte[] data = Encoding.UTF8.GetBytes(form);
-                using (var stream = request.GetRequestStream()) stream.Write(data, 0, data.Length);
-            }
-            HttpWebResponse response;
-            try { response = (HttpWebResponse)request.GetResponse(); }
-            catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-                return ((int)response.StatusCode, response.Headers["Location"], reader.ReadToEnd());
         }
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -29,8 +28,7 @@ namespace Shop.Tests
     public class ShopFixture : IDisposable
     {
         public const string AdminPassword = "Admin.pw.1", Sa = "Evvilix.sa.1";
-        private readonly Process m_server;
-        private readonly StringBuilder m_output = new StringBuilder();
+        private readonly FusionServer m_server;
         private readonly string m_work, m_lastActor, m_globalDb;
 
         public ShopFixture() : this(false) { }
@@ -42,18 +40,17 @@ namespace Shop.Tests
         /// </summary>
         protected ShopFixture(bool global)
         {
-            string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'), repo = bin;
-            while (!File.Exists(Path.Combine(repo, "Evvilix.slnx"))) repo = Path.GetDirectoryName(repo);
-            Run("bash '" + repo + "/stubs/SqlServer/start.sh' >/dev/null");
+            string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'), repo = FusionServer.Repo();
+            FusionServer.Run("bash '" + repo + "/stubs/SqlServer/start.sh' >/dev/null");
             ClientName = (global ? "GlobT" : "ShopT") + Guid.NewGuid().ToString("N").Substring(0, 6);
             if (global)
             {
                 m_globalDb = ClientName + "Erp";
-                Run("sed 's/GlobalDemo/" + m_globalDb + "/g' '" + repo + "/stubs/GlobalErp/seed.sql' | mariadb --protocol=socket -uroot --default-character-set=utf8mb4");
+                FusionServer.Run("sed 's/GlobalDemo/" + m_globalDb + "/g' '" + repo + "/stubs/GlobalErp/seed.sql' | mariadb --protocol=socket -uroot --default-character-set=utf8mb4");
             }
             else
             {
-                Run("mariadb --protocol=socket -uroot -e 'USE F0001' 2>/dev/null || bash '" + repo + "/stubs/BusinessErp/seed.sh'");
+                FusionServer.Run("mariadb --protocol=socket -uroot -e 'USE F0001' 2>/dev/null || bash '" + repo + "/stubs/BusinessErp/seed.sh'");
                 m_lastActor = Sql("SELECT MAX(ActNo) FROM F0001.Actor");
             }
 
@@ -62,28 +59,14 @@ namespace Shop.Tests
             Directory.CreateDirectory(fusion);
             foreach (string part in global ? new[] { "043_EvvilixFusionService", "034_EvvilixeShopAdapter", "045_EvvilixIntegrationGlobal", "stubs/GlobalServer" }
                 : new[] { "043_EvvilixFusionService", "034_EvvilixeShopAdapter", "044_EvvilixIntegrationBusinessAdapte" })
-                Run("cp -rn '" + repo + "/" + part + "/bin/Debug/.' '" + fusion + "/'");
+                FusionServer.Run("cp -rn '" + repo + "/" + part + "/bin/Debug/.' '" + fusion + "/'");
             File.WriteAllText(Path.Combine(fusion, "eShop.adapter", "License", "evvilix.zlic"), "no licence");
             if (global)
-                Run("sed -i 's/\"GlobalDemo\"/\"" + m_globalDb + "\"/' '" + fusion + "/Global_Srv.config'");
+                FusionServer.Run("sed -i 's/\"GlobalDemo\"/\"" + m_globalDb + "\"/' '" + fusion + "/Global_Srv.config'");
 
             Smtp = new SmtpStub(0, Path.Combine(m_work, "mails"));
-            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            string config = Path.Combine(fusion, "Config", "FusionServer.config");
-            string text = Regex.Replace(File.ReadAllText(config), "<Port>\\d+</Port>", "<Port>" + Port + "</Port>");
-            File.WriteAllText(config, Regex.Replace(text, "<MailServerPort>\\d+</MailServerPort>", "<MailServerPort>" + Smtp.Port + "</MailServerPort>"));
-            var start = new ProcessStartInfo("script", "-qfc \"mono Evvilix.Fusion.Service.exe console\" /dev/null")
-            {
-                WorkingDirectory = fusion, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
-            };
-            start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            m_server = Process.Start(start);
-            m_server.OutputDataReceived += (s, e) => { lock (m_output) m_output.AppendLine(e.Data); };
-            m_server.BeginOutputReadLine();
-            for (var end = DateTime.Now.AddSeconds(60); DateTime.Now < end && !Output.Contains("(S)tats"); Thread.Sleep(100)) { }
+            Port = FusionServer.FreePort(0);
+            m_server = new FusionServer(fusion, Port, Smtp.Port, ready: "(S)tats");
 
             IMessage created;
             // This process's client, and the shop's in the web domain, try the server's port first (one fixture at a time here).
@@ -107,7 +90,7 @@ namespace Shop.Tests
             }
 
             WebRoot = Path.Combine(m_work, "web");
-            Run("cp -r '" + repo + "/040_EvvilixeShopWeb/Site/.' '" + WebRoot + "/' && ln -s '" + bin + "' '" + WebRoot + "/bin'");
+            FusionServer.Run("cp -r '" + repo + "/040_EvvilixeShopWeb/Site/.' '" + WebRoot + "/' && ln -s '" + bin + "' '" + WebRoot + "/bin'");
             new ConfigFile<FusionConnectionConfig>(Path.Combine(WebRoot, "Config", "eShopConnection.config")).SaveConfiguration(
                 new FusionConnectionConfig { FusionServer = "localhost", User = (string)created.Body["userid"], PlainTextPassword = (string)created.Body["password"] });
             Host = (ShopHost)ApplicationHost.CreateApplicationHost(typeof(ShopHost), "/", WebRoot);
@@ -124,7 +107,7 @@ namespace Shop.Tests
         public string WebRoot { get; }
         public SmtpStub Smtp { get; }
         public ShopHost Host { get; }
-        public string Output { get { lock (m_output) return m_output.ToString(); } }
+        public string Output => m_server.Output;
 
         /// <summary>Runs a job (a lambda without captured variables) in the shop's application domain; returns ShopHost.Result.</summary>
         public string Run(CrossAppDomainDelegate job) => Host.Run(job);
@@ -154,30 +137,17 @@ namespace Shop.Tests
             }
         }
 
-        internal static void Run(string command)
-        {
-            using (var process = Process.Start(new ProcessStartInfo("bash", "-c \"" + command.Replace("\"", "\\\"") + "\"") { UseShellExecute = false, RedirectStandardError = true }))
-            {
-                string error = process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, command + ": " + error);
-            }
-        }
-
         public void Dispose()
         {
             try
             {
                 AppDomain.Unload(Host.Domain);
-                m_server.StandardInput.Write('X');
-                m_server.StandardInput.Flush();
-                m_server.WaitForExit(15000);
             }
             finally
             {
-                if (!m_server.HasExited) m_server.Kill();
+                m_server.Dispose();
                 Smtp.Dispose();
-                Run("rm -rf '" + m_work + "'");
+                FusionServer.Run("rm -rf '" + m_work + "'");
                 // The shop's database and login go, and so do the ERP customers and contacts its users made.
                 Sql("DROP DATABASE IF EXISTS " + ClientName + "; DROP USER IF EXISTS 'z" + ClientName + "'@'%'; " +
                     (m_globalDb != null ? "DROP DATABASE IF EXISTS " + m_globalDb : "DELETE FROM F0001.Actor WHERE ActNo > " + m_lastActor));

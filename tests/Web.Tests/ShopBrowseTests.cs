@@ -55,10 +55,10 @@ namespace Web.Tests
             var page = admin.Get("ArticleCompare.aspx?add=HAM100");
             Assert.Contains("<title>Compare articles", page.Body);
             Assert.Contains("?remove=HAM100", page.Body);
-            Assert.Equal("{\"d\":true}", admin.PostJson("Pages/ArticleCompare.aspx/Add", "{\"articleNumber\":\"SKR200\"}").Body);
+            Assert.Equal("{\"d\":true}", admin.Post("Pages/ArticleCompare.aspx/Add", "{\"articleNumber\":\"SKR200\"}", "application/json; charset=utf-8").Body);
             Assert.Contains("?remove=SKR200", admin.Get("ArticleCompare.aspx").Body);
-            Assert.Equal("{\"d\":true}", admin.PostJson("Pages/ArticleCompare.aspx/Remove", "{\"articleNumber\":\"HAM100\"}").Body);
-            Assert.Equal("{\"d\":false}", admin.PostJson("Pages/ArticleCompare.aspx/Remove", "{\"articleNumber\":\"HAM100\"}").Body);
+            Assert.Equal("{\"d\":true}", admin.Post("Pages/ArticleCompare.aspx/Remove", "{\"articleNumber\":\"HAM100\"}", "application/json; charset=utf-8").Body);
+            Assert.Equal("{\"d\":false}", admin.Post("Pages/ArticleCompare.aspx/Remove", "{\"articleNumber\":\"HAM100\"}", "application/json; charset=utf-8").Body);
             page = admin.Get("ArticleCompare.aspx?clear=1");
             Assert.DoesNotContain("?remove=", page.Body);
         }
@@ -96,8 +96,8 @@ namespace Web.Tests
         {
             var admin = f.Admin();
             byte[] image = Encoding.ASCII.GetBytes("GIF89a-web-tests-" + Guid.NewGuid());
-            admin.PostFile("admin/FileUpload.aspx?filearea=Images&filename=weblogo", "UploadFile", "weblogo.gif", image);
-            admin.PostFile("admin/FileUpload.aspx?filearea=Documents&filename=webterms", "UploadFile", "webterms.txt", Encoding.UTF8.GetBytes("Terms"));
+            admin.Send("admin/FileUpload.aspx?filearea=Images&filename=weblogo", Browser.File("UploadFile", "weblogo.gif", image));
+            admin.Send("admin/FileUpload.aspx?filearea=Documents&filename=webterms", Browser.File("UploadFile", "webterms.txt", Encoding.UTF8.GetBytes("Terms")));
 
             var shown = admin.Get("view.aspx?img=weblogo");
             Assert.Equal(image, shown.Bytes);

@@ -16,7 +16,7 @@ namespace Web.Tests
         public ShopFrontTests(ShopSiteFixture fixture) => f = fixture;
 
         private static string Logon(string loginId, string password) =>
-            "userid=" + WebUtility.UrlEncode(loginId) + "&pwd=" + WebUtility.UrlEncode(ShopSiteFixture.LogonHash(loginId, password));
+            "userid=" + WebUtility.UrlEncode(loginId) + "&pwd=" + WebUtility.UrlEncode(Shop.LogonHash(loginId, password));
 
         [Fact]
         public void TheAdministratorLogsOnAndOthersMeetTheLicenceCheck()

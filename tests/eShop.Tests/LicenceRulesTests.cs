@@ -35,7 +35,7 @@ namespace eShop.Tests
         {
             var response = new Message(MessageType.Response, new MessageBody(), null, null);
             typeof(LicenseServices).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(m_services, new object[] { new Message(MessageType.Request, ShopFixture.Body(pairs), null, null), response, m_services, m_session });
+                .Invoke(m_services, new object[] { new Message(MessageType.Request, FusionServer.Body(pairs), null, null), response, m_services, m_session });
             return response.Head.ErrorCode;
         }
 

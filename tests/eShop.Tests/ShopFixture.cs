@@ -2,14 +2,13 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using Evvilix.Fusion.Lib;
 using Evvilix.Stubs.Smtp;
 using Evvilix.Sys.Lib.Messaging;
 using Xunit;
+using static Tests.Shared.FusionServer;
 
 namespace eShop.Tests
 {
@@ -23,45 +22,21 @@ namespace eShop.Tests
     public sealed class ShopFixture : IDisposable
     {
         public const string SqlServer = "127.0.0.1,1433", SaPassword = "Evvilix.sa.1", AdminPassword = "Admin.pw.1";
-        private readonly Process m_server;
-        private readonly StringBuilder m_output = new StringBuilder();
+        private readonly FusionServer m_server;
 
         public ShopFixture()
         {
-            string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
-            string repo = bin;
-            while (!File.Exists(Path.Combine(repo, "Evvilix.slnx"))) repo = Path.GetDirectoryName(repo);
+            string bin = AppDomain.CurrentDomain.BaseDirectory, repo = Repo();
             Run("bash '" + Path.Combine(repo, "stubs", "SqlServer", "start.sh") + "'");
             Run("mariadb --protocol=socket -uroot -e 'USE F0001' 2>/dev/null || bash '" + Path.Combine(repo, "stubs", "BusinessErp", "seed.sh") + "'");
 
-            WorkDir = Path.Combine(Path.GetTempPath(), "eshop-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            foreach (string file in Directory.GetFiles(bin, "*", SearchOption.AllDirectories).Where(f => f.Contains("/Config/")))
-            {
-                string target = Path.Combine(WorkDir, file.Substring(bin.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            Directory.CreateDirectory(Path.Combine(WorkDir, "eShop.adapter", "Files", "Templates"));
-            Directory.CreateDirectory(Path.Combine(WorkDir, "eShop.adapter", "Files", "Images"));
-            Directory.CreateDirectory(Path.Combine(WorkDir, "eShop.adapter", "License"));
-            File.WriteAllText(Path.Combine(WorkDir, "eShop.adapter", "License", "evvilix.zlic"), "no licence");
-
-            Smtp = new SmtpStub(0, Path.Combine(WorkDir, "Mails"));
+            string work = Path.Combine(Path.GetTempPath(), "eshop-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Copy(bin, work, "Config", "business.adapter/Config", "eShop.adapter/Config");
+            NoLicence(work);
+            Smtp = new SmtpStub(0, Path.Combine(work, "Mails"));
             // A port outside the list other clients try, so no other test's client reaches this server.
             Port = FreePort(0);
-            string config = Path.Combine(WorkDir, "Config", "FusionServer.config");
-            string text = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(config), "<Port>\\d+</Port>", "<Port>" + Port + "</Port>");
-            File.WriteAllText(config, System.Text.RegularExpressions.Regex.Replace(text, "<MailServerPort>\\d+</MailServerPort>", "<MailServerPort>" + Smtp.Port + "</MailServerPort>"));
-
-            var start = new ProcessStartInfo("script", "-qfc \"mono '" + Path.Combine(bin, "Evvilix.Fusion.Service.exe") + "' console\" /dev/null")
-            {
-                WorkingDirectory = WorkDir, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
-            };
-            start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            m_server = Process.Start(start);
-            m_server.OutputDataReceived += (s, e) => { lock (m_output) m_output.AppendLine(e.Data); };
-            m_server.BeginOutputReadLine();
-            for (var end = DateTime.Now.AddSeconds(60); DateTime.Now < end && !Output.Contains("(C)EXAMPLE SOFTWARE AS"); Thread.Sleep(100)) { }
+            m_server = new FusionServer(work, Port, Smtp.Port, bin);
 
             Client = new FusionClient("localhost");
             typeof(FusionClient).GetProperty("DestinationFusionServer").SetValue(Client, Transport.Connect("localhost", Port, ConnectionEncryption.None, ConnectionFormatter.Binary));
@@ -77,10 +52,10 @@ namespace eShop.Tests
             Assert.NotNull(Created);
             UserId = "eShop." + ClientName;
             UserPassword = Created.Body["password"] as string;
-            Home = Path.Combine(WorkDir, "Users", UserId + ".user", "eShop");
+            Home = Path.Combine(work, "Users", UserId + ".user", "eShop");
         }
 
-        public string WorkDir { get; }
+        public string WorkDir => m_server.WorkDir;
         public int Port { get; }
         public SmtpStub Smtp { get; }
         public FusionClient Client { get; }
@@ -89,7 +64,7 @@ namespace eShop.Tests
         public string UserPassword { get; set; }
         public string Home { get; }
         public IMessage Created { get; }
-        public string Output { get { lock (m_output) return m_output.ToString(); } }
+        public string Output => m_server.Output;
 
         public void Admin() => Assert.True(Client.Logon("Administrator", ""), Client.Errors.LatestErrorString);
 
@@ -117,54 +92,13 @@ namespace eShop.Tests
             return null;
         }
 
-        public static MessageBody Body(params object[] pairs)
-        {
-            var body = new MessageBody();
-            for (int i = 0; i < pairs.Length; i += 2) body[(string)pairs[i]] = pairs[i + 1];
-            return body;
-        }
-
-        public static IMessage Ok(IMessage reply)
-        {
-            Assert.NotNull(reply);
-            Assert.True(reply.Head.ErrorCode == 0, reply.Head.ErrorCode + ": " + reply.Head.ErrorMessage);
-            return reply;
-        }
-
-        private static int FreePort(int port)
-        {
-            var listener = new TcpListener(System.Net.IPAddress.Loopback, port);
-            try { listener.Start(); return ((System.Net.IPEndPoint)listener.LocalEndpoint).Port; }
-            finally { listener.Stop(); }
-        }
-
-        internal static void Run(string command)
-        {
-            using (var process = Process.Start(new ProcessStartInfo("bash", "-c \"" + command.Replace("\"", "\\\"") + "\"") { UseShellExecute = false, RedirectStandardError = true }))
-            {
-                string error = process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, command + ": " + error);
-            }
-        }
-
         public void Dispose()
         {
             Client.Disconnect();
-            try
-            {
-                m_server.StandardInput.Write('X');
-                m_server.StandardInput.Flush();
-                m_server.WaitForExit(15000);
-            }
-            finally
-            {
-                if (!m_server.HasExited) m_server.Kill();
-                Smtp.Dispose();
-                try { Directory.Delete(WorkDir, true); } catch (IOException) { }
-                // The shop's database and login go with the test run.
-                Process.Start("mariadb", "--protocol=socket -uroot -e \"DROP DATABASE IF EXISTS " + ClientName + "; DROP USER IF EXISTS 'z" + ClientName + "'@'%'\"").WaitForExit();
-            }
+            m_server.Dispose();
+            Smtp.Dispose();
+            // The shop's database and login go with the test run.
+            Process.Start("mariadb", "--protocol=socket -uroot -e \"DROP DATABASE IF EXISTS " + ClientName + "; DROP USER IF EXISTS 'z" + ClientName + "'@'%'\"").WaitForExit();
         }
     }
 }

@@ -15,6 +15,7 @@ using Evvilix.Sys.Lib.Messaging;
 using Evvilix.Sys.Lib.Xml;
 using Xunit;
 using static eShop.Tests.ShopFixture;
+using static Tests.Shared.FusionServer;
 
 namespace eShop.Tests
 {

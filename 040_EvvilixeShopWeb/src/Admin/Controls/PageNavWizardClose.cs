@@ -5,42 +5,9 @@ using System.Web.UI.WebControls;
 namespace Evvilix.eShop.Web.Admin.Controls
 {
 	[DefaultProperty("ID"), ToolboxData("<{0}:PageNavWizardClose runat=server></{0}:PageNavWizardClose>")]
-	public class PageNavWizardClose : System.Web.UI.WebControls.WebControl
+	public class PageNavWizardClose : PageNavWizard
 	{
-		private string m_PageId = "";
-		private string m_BackText = "";
-		private string m_NextText = "";
-		private string m_FinishText = "";
 		private string m_CloseText = "";
-		private bool m_IsFirstPage;
-		private bool m_IsLastPage;
-
-		public string PageId
-		{
-			get { return m_PageId; }
-			set { m_PageId = value; }
-		}
-
-		[Bindable(true), Category("Appearance"), DefaultValue("")]
-		public string BackText
-		{
-			get { return m_BackText; }
-			set { m_BackText = value; }
-		}
-
-		[Bindable(true), Category("Appearance"), DefaultValue("")]
-		public string NextText
-		{
-			get { return m_NextText; }
-			set { m_NextText = value; }
-		}
-
-		[Bindable(true), Category("Appearance"), DefaultValue("")]
-		public string FinishText
-		{
-			get { return m_FinishText; }
-			set { m_FinishText = value; }
-		}
 
 		[Bindable(true), Category("Appearance"), DefaultValue("")]
 		public string CloseText
@@ -49,24 +16,12 @@ namespace Evvilix.eShop.Web.Admin.Controls
 			set { m_CloseText = value; }
 		}
 
-		public bool IsFirstPage
-		{
-			get { return m_IsFirstPage; }
-			set { m_IsFirstPage = value; }
-		}
-
-		public bool IsLastPage
-		{
-			get { return m_IsLastPage; }
-			set { m_IsLastPage = value; }
-		}
-
 		/// <summary>
 		/// Writes the wizard's back, next/finish and close buttons for the current page.
 		/// </summary>
 		protected override void Render(HtmlTextWriter output)
 		{
-			output.Write(Evvilix.eShop.Web.Admin.HtmlBuilder.PageNavigation.BuildNavWizardClose(m_PageId, m_BackText, m_NextText, m_FinishText, m_CloseText, m_IsFirstPage, m_IsLastPage));
+			output.Write(Evvilix.eShop.Web.Admin.HtmlBuilder.PageNavigation.BuildNavWizardClose(PageId, BackText, NextText, FinishText, m_CloseText, IsFirstPage, IsLastPage));
 		}
 	}
 }

@@ -1,0 +1,24 @@
+using System;
+using System.IO;
+using Evvilix.Fusion.Lib;
+
+namespace Install.Tests
+{
+    internal static class TestServer
+    {
+        /// <summary>
+        /// The Fusion server in a fresh working folder with a copy of the shipped Config/ and the adapters' files, and,
+        /// as in eShop.Tests, no licence; on a free port outside the list other test assemblies' servers use, which this
+        /// process's clients (the wizards' too) try first.
+        /// </summary>
+        public static FusionServer Start()
+        {
+            string work = Path.Combine(Path.GetTempPath(), "install-fusion-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            FusionServer.Copy(bin, work, "Config", "eShop.adapter", "global.adapter");
+            FusionServer.NoLicence(work);
+            FusionClient.FusionPorts[0] = FusionServer.FreePort(0);
+            return new FusionServer(work, FusionClient.FusionPorts[0], bin: bin);
+        }
+    }
+}
