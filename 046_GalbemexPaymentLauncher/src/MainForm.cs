@@ -72,6 +72,8 @@ namespace Galbemex.Payment.Launcher
             switch (e.ClickedItem.Name)
             {
                 case "Stop":
+                    // Off the tray while the display is there: Mono's finalizer would do it after and fail on exit.
+                    notifySysTray.Visible = false;
                     Application.Exit();
                     break;
                     
@@ -95,7 +97,15 @@ namespace Galbemex.Payment.Launcher
         /// </summary>
         public static void StartWebBrowser(string url)
         {
-            Process.Start(new ProcessStartInfo(url));
+            try
+            {
+                Process.Start(new ProcessStartInfo(url));
+            }
+            catch (Win32Exception)
+            {
+                // Mono 6.8's shell hands no URL to a browser ("Cannot find the specified file"); xdg-open does.
+                Process.Start("xdg-open", url);
+            }
         }
 
 

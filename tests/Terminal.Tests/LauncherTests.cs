@@ -1,0 +1,77 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace Terminal.Tests
+{
+    /// <summary>
+    /// The payment launcher (046) as 046_GalbemexPaymentLauncher/start.sh starts it under the tests' Xvfb, with trayer
+    /// as the system tray (at the top, so the tray menu opens below its icon). xdg-open is a script that notes the URL.
+    /// </summary>
+    public class LauncherTests
+    {
+        [Fact]
+        public void LauncherServesItsSiteUntilStop()
+        {
+            string repo = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(repo, "Evvilix.slnx"))) repo = Path.GetDirectoryName(repo);
+            string dir = Path.Combine(Path.GetTempPath(), "evvilix-launcher-tests"), opened = Path.Combine(dir, "opened");
+            Directory.CreateDirectory(dir);
+            File.Delete(opened);
+            File.WriteAllText(Path.Combine(dir, "xdg-open"), "#!/bin/sh\necho \"$1\" >> " + opened + "\n");
+            Process.Start("chmod", "+x " + Path.Combine(dir, "xdg-open")).WaitForExit();
+            var tray = Process.Start(new ProcessStartInfo("trayer", "--edge top") { UseShellExecute = false });
+            var start = new ProcessStartInfo("sh", "046_GalbemexPaymentLauncher/start.sh") { WorkingDirectory = repo, UseShellExecute = false };
+            start.EnvironmentVariables["NOBUILD"] = "1";
+            start.EnvironmentVariables["PATH"] = dir + ":" + start.EnvironmentVariables["PATH"];
+            var launcher = Process.Start(start);
+            try
+            {
+                for (int i = 0; i < 300 && !launcher.HasExited && !Listening(); i++) Thread.Sleep(200);
+                Thread.Sleep(3000);
+                Assert.False(launcher.HasExited);
+                // The launcher's own folder is the site.
+                using (var web = new WebClient()) Assert.NotEmpty(web.DownloadData("http://127.0.0.1:1520/Galbemex.Payment.Launcher.pdb"));
+                Assert.Equal("http://localhost:1520/\n", File.ReadAllText(opened));
+
+                Tray(82); // Details
+                Assert.NotEmpty(Xdotool("search --onlyvisible --name \"Evvilix Payment Web Administration\""));
+                Tray(26); // Open in Web Browser
+                Assert.Equal("http://localhost:1520/\nhttp://localhost:1520/\n", File.ReadAllText(opened));
+                Tray(54); // Stop
+                Assert.True(launcher.WaitForExit(20000));
+                Assert.Equal(0, launcher.ExitCode);
+                Thread.Sleep(1000);
+                Assert.False(Listening());
+            }
+            finally
+            {
+                if (!launcher.HasExited) launcher.Kill();
+                tray.Kill();
+            }
+        }
+
+        private static bool Listening()
+        {
+            try { using (new TcpClient("127.0.0.1", 1520)) return true; } catch (SocketException) { return false; }
+        }
+
+        /// <summary>Right-clicks the tray icon and clicks the menu item at height y.</summary>
+        private static void Tray(int y)
+        {
+            Xdotool("mousemove 13 13 click 3 sleep 1.5 mousemove 73 " + y + " click 1 sleep 1.5");
+        }
+
+        private static string Xdotool(string args)
+        {
+            var xdotool = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true });
+            string output = xdotool.StandardOutput.ReadToEnd();
+            xdotool.WaitForExit();
+            return output;
+        }
+    }
+}
