@@ -79,7 +79,9 @@ wait_port 6792; sleep 2
 
 echo "Web root $work/web..."
 mkdir -p "$work/web/bin"
-cp -r "$root/040_EvvilixeShopWeb/Site/." "$work/web/"
+# Config/ only where missing: the admin's first-page wizards save into it.
+tar -C "$root/040_EvvilixeShopWeb/Site" --exclude=./Config -cf - . | tar -C "$work/web" -xf -
+mkdir -p "$work/web/Config" && cp -rn "$root/040_EvvilixeShopWeb/Site/Config/." "$work/web/Config/"
 cp "$root/040_EvvilixeShopWeb/bin/Debug/"*.dll "$work/web/bin/"
 # The plug-ins, each in its folder under Plugins/ as PluginManager finds them (installed from the admin's plug-in page).
 # The payment terminal's configuration (TerminalContext reads ~/App_Data/TerminalConfiguration.xml).

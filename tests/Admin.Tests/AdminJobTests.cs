@@ -64,6 +64,57 @@ namespace Admin.Tests
         }
 
         [Fact]
+        public void CompanyInformationWizardSavesWhatTheShopsMenusShow()
+        {
+            const string wizard = "admin/CompInfoWizard.aspx";
+            var a = f.Administrator();
+            Assert.Contains("CompInfo_eMail_Value", a.Get(wizard).Body);
+            a.Post(wizard, "Page_Action=Next&Page_ActionData=1&CompInfo_eMail_Value=post%40kaffebua.example");
+            a.Post(wizard, "Page_Action=Next&Page_ActionData=2&CompInfo_Phone_Value=22334455");
+            a.Post(wizard, "Page_Action=Next&Page_ActionData=3&CompInfo_Name_Value=Kaffebua");
+            a.Post(wizard, "Page_Action=Next&Page_ActionData=4&CompInfo_About_Type=Module&CompInfo_About_Title=Om+Kaffebua&CompInfo_About_Desc=Vi+brenner+kaffe");
+            a.Post(wizard, "Page_Action=Next&Page_ActionData=5&CompInfo_Shipping_Type=Url&CompInfo_Shipping_Url=https%3A%2F%2Fkaffebua.example%2Flevering");
+            a.Post(wizard, "Page_Action=Next&Page_ActionData=6");
+            Assert.Contains("window.close", a.Post(wizard, "Page_Action=Finish&Page_ActionData=7&CompInfo_Returns_Type=Module&CompInfo_Returns_Title=Retur").Body);
+            string page = a.Get("main.aspx").Body;
+            Assert.Contains("<a href=\"mailto:post@kaffebua.example\">E-mail: post@kaffebua.example</a>", page);
+            Assert.Contains(">Phone: 22334455</a>", page);
+            Assert.Contains("<a href=\"https://kaffebua.example/levering\">Delivery terms</a>", page);
+            Assert.Contains("<a href=\"/main.aspx?page=CompanyAbout\">About Kaffebua</a>", page);
+            Assert.Contains("<h1>Om Kaffebua</h1>\n<div class=\"company\">Vi brenner kaffe</div>", a.Get("main.aspx?page=CompanyAbout").Body);
+            Assert.Contains("<h1>Retur</h1>", a.Get("main.aspx?page=CompanyReturnTerms").Body);
+        }
+
+        [Fact]
+        public void OrderStatusListDeletesTheSelectedStatus()
+        {
+            const string details = "admin/Pages/SAdm_OrderStatusDetails.aspx";
+            var a = f.Administrator();
+            Assert.Contains("OrderStatus is saved!", a.Post(details, "action=save&itemselected=&name=Shipped").Body);
+            Assert.Contains(">Shipped</option>", a.Get("admin/admin.aspx?load=OrderStatus").Body);
+            // The list's Delete button loads the details page with the selected status.
+            a.Get(details + "?action=delete&itemselected=Shipped");
+            Assert.DoesNotContain(">Shipped</option>", a.Get("admin/admin.aspx?load=OrderStatus").Body);
+        }
+
+        [Fact]
+        public void FirstPageWizardsOpenWithTheirContentAndSaveTheirFile()
+        {
+            const string wizard = "admin/FPContentWizard.aspx?module=Start";
+            var a = f.Administrator();
+            Assert.Contains("GotoPage&#39;, &#39;Admin_FirstPageAssign&#39;", a.Get("admin/FirstPage.aspx").Body);
+            Assert.Contains("<p>Assign the layout to a site.</p>", a.Get("admin/FirstPageAssign.aspx").Body);
+            Assert.Contains("<p>First page content</p>", a.Get("admin/FirstPageContent.aspx?module=Start").Body);
+            Assert.Contains("<p>First page content</p>", a.Get(wizard).Body);
+            a.Post(wizard, "Page_Number=3&Pg3_ContentLayout=Content3L");
+            a.Post(wizard, "Page_Number=4&Pg4_InfoLayout=Info0");
+            Assert.EndsWith("admin/FirstPageContent.aspx?Module=Start", a.Post(wizard, "Page_Number=5&Pg5_Name=Start&Page_Action=Finish").Location);
+            string saved = System.IO.File.ReadAllText(System.IO.Path.Combine(f.WebRoot, "Config", "SavedModules.config"));
+            Assert.Contains("<TextValue>Start_Content</TextValue>", saved);
+            Assert.Contains("<TextValue>Content3L</TextValue>", saved);
+        }
+
+        [Fact]
         public void PluginPageInstallsAndUninstallsAPlugin()
         {
             var z = f.NewBrowser();

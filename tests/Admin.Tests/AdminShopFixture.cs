@@ -33,6 +33,9 @@ namespace Admin.Tests
         private string Script(string argument) => Shop.Script(m_repo, argument, ("SHOP_DIR", m_work), ("SHOP_PORT", Port.ToString()),
             ("SMTP_PORT", SmtpPort.ToString()), ("SHOP_NAME", m_name), ("SHOP_ADMIN_PASSWORD", AdminPassword), ("SHOP_PLUGINS", "Plugin.Sleeknote"));
 
+        /// <summary>The shop's web root.</summary>
+        public string WebRoot => Path.Combine(m_work, "web");
+
         /// <summary>A browser: its own cookies, redirects not followed.</summary>
         public Browser NewBrowser() => new Browser("http://127.0.0.1:" + Port + "/");
 

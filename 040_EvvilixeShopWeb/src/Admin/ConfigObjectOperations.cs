@@ -1,5 +1,6 @@
 using System;
 using Evvilix.eShop.Lib.Configuration;
+using Evvilix.Sys.Lib.Utils;
 using Evvilix.Sys.Lib.Xml;
 using System.Web;
 namespace Evvilix.eShop.Web.Admin {
@@ -72,7 +73,7 @@ namespace Evvilix.eShop.Web.Admin {
 
 				try {
 					//--- Open Config File
-					returnAxConfigObject = new ConfigFile<eShopConfiguration>(@"c:\evvilix\eshop\web\admin\bin\" + configName + ".config").LoadConfiguration();
+					returnAxConfigObject = new ConfigFile<eShopConfiguration>(FileUtil.JoinPath(AppDomain.CurrentDomain.BaseDirectory, @"Config\" + configName + ".config")).LoadConfiguration();
 				} catch  {
 					returnAxConfigObject = null;
 				}
@@ -101,7 +102,7 @@ namespace Evvilix.eShop.Web.Admin {
 
 				try {
 					//--- Save Config File
-					ConfigFile<eShopConfiguration> ashopConfigFile = new ConfigFile<eShopConfiguration>(@"c:\inetpub\wwwroot\webconfig\bin\" + configName + ".config");
+					ConfigFile<eShopConfiguration> ashopConfigFile = new ConfigFile<eShopConfiguration>(FileUtil.JoinPath(AppDomain.CurrentDomain.BaseDirectory, @"Config\" + configName + ".config"));
 					ashopConfigFile.SaveConfiguration(configObject);
 				} catch {
 					return false;

@@ -336,6 +336,14 @@ namespace Evvilix.eShop.Web.Admin
 						}
 						catch{}
 					}
+					else if (parOrderStatus != null)
+					{
+						// The list's Delete names no mapping: the selected status leaves the configuration.
+						Domain.Configuration.OrderStatuses.Remove(parOrderStatus);
+						Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration(false);
+						sOutput += "<script>parent.location='" + Domain.GetApplicationPath("/admin/admin.aspx?load=OrderStatus") + "';</script>";
+						Session["orderstatus_obj"] = null;
+					}
 				}
 
 				// Top element for checking if a save function has been called from javascript
