@@ -83,7 +83,9 @@ namespace Web.Tests
         public void SetlangChangesTheCultureAndReturnsOnlyToThisSite()
         {
             var admin = f.Admin();
-            Assert.EndsWith("main.aspx", admin.Get("setlang.aspx?id=no&return=main.aspx").Location);
+            // Back to the return page with its query, every time (under Mono a redirect ends the request by a thread abort).
+            for (int i = 0; i < 5; i++)
+                Assert.EndsWith("/main.aspx?page=articlelist&gid=20", admin.Get("setlang.aspx?id=no&return=main.aspx%3Fpage%3Darticlelist%26gid%3D20").Location);
             Assert.Equal("no", admin.Cookie("Evvilix.eShop.LastCulture"));
             Assert.Contains("<html lang=\"nb\"", admin.Get("main.aspx").Body);
             // A culture the site has not enabled gives its default culture; a return address elsewhere is not followed.

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Web.Tests
@@ -70,8 +71,19 @@ namespace Web.Tests
         public void LocalRequestsSeeTheErrorDebugAndMaintenancePages()
         {
             var browser = f.NewBrowser();
-            Assert.Contains("Dump configuration", browser.Get("error.aspx").Body);
-            Assert.Contains("Clear cache", browser.Get("debug.aspx").Body);
+            var error = browser.Get("error.aspx").Body;
+            Assert.Contains("Dump configuration", error);
+            // Its log link opens the shop's log (Log/<application id>/debug.html).
+            var log = browser.Get(Regex.Match(error, "id=\"hyperLog\" href=\"([^\"]*)\"").Groups[1].Value);
+            Assert.Equal(200, log.Status);
+            Assert.Contains("Application started successfully", log.Body);
+            var debug = browser.Get("debug.aspx").Body;
+            Assert.Contains("Clear cache", debug);
+            // A cache or configuration action returns to the site's home page; the Refresh configuration link says how it went.
+            Assert.EndsWith("/main.aspx", browser.Get("debug.aspx?debuglevel=8").Location);
+            string form = string.Join("&", Regex.Matches(debug, "<input type=\"hidden\" name=\"(\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"").Cast<Match>()
+                .Select(m => m.Groups[1].Value + "=" + WebUtility.UrlEncode(m.Groups[1].Value == "__EVENTTARGET" ? "RefreshConfiguration" : WebUtility.HtmlDecode(m.Groups[2].Value))));
+            Assert.Contains("<span id=\"Label\">The configuration has been refreshed.</span>", browser.Post("debug.aspx", form).Body);
 
             // The maintenance page saves its data for the site (App_Data/Maintenance.xml); a local request is never
             // sent to it, so the site still answers.

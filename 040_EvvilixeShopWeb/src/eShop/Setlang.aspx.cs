@@ -34,7 +34,7 @@ namespace Evvilix.eShop.Web.eShop
             }
 
           }
-          catch(Exception ex)
+          catch(Exception ex) when (!(ex is System.Threading.ThreadAbortException))
           {
             Logging.Log(LogContent.File, "Exception occurred in setlang.aspx", ex);
           }

@@ -49,7 +49,7 @@ namespace Evvilix.eShop.Web.eShop
 
             if (Request.IsLocalOrAdmin())
             {
-                string appFolder = FileUtil.JoinPath("log", System.Web.HttpRuntime.AppDomainAppId);
+                string appFolder = FileUtil.JoinPath("Log", System.Web.HttpRuntime.AppDomainAppId);
                 hyperTrace.NavigateUrl = FileUtil.JoinPath(appFolder, "trace.html");
                 hyperLog.NavigateUrl = FileUtil.JoinPath(appFolder, "debug.html");
 
