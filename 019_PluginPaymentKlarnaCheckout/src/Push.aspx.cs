@@ -698,7 +698,7 @@ namespace Plugin.Payment.KlarnaCheckout
             var webUser = (WebUserDataClass)MainClass.CreateDataClass("webuser");
             var status = webUser.bdInitNewRecord();
 
-            if (webUser.bdInitNewRecord() != ErrorCodes.OK || webUser.ErrorValue != 0)
+            if (status != ErrorCodes.OK || webUser.ErrorValue != 0)
             {
                 Logging.LogError(Severity.Warning, $"Cannot create new user {status} {webUser.ErrorValue}");
                 return null;

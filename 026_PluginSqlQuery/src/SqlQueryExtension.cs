@@ -22,8 +22,8 @@ public class SqlQueryExtension:HtxExtension
     private readonly eShopClientAccessor eShopClientAccessor;
 
     /// <summary>
-    /// Starts as a closing tag so the query can come from the enclosed content; Execute switches
-    /// this off when a query attribute is given.
+    /// Starts as a closing tag so the query can come from the enclosed content; Execute sets it
+    /// for each tag (the object lives for the request): off when a query attribute is given.
     /// </summary>
     public override bool IsClosingFunction { get; set; } = true;
     public string? Query { get; set; } = null;
@@ -48,6 +48,7 @@ public class SqlQueryExtension:HtxExtension
         Timeout = attributes.Get("timeout",0);
         Single = attributes.Get("single",false);
         JsonParse = attributes.Get("jsonparse",false);
+        Parameters = [];
 
         // Every attribute whose name starts with '@' becomes a query parameter, added as a flat
         // name, value, name, value list. An empty key would throw here.
@@ -63,9 +64,9 @@ public class SqlQueryExtension:HtxExtension
         // Row limit sent to the server; ignored when single is set, which always asks for one row.
         MaxRows = attributes.Get<int>("maxrows");
         
+        IsClosingFunction = string.IsNullOrEmpty(Query);
         if(!string.IsNullOrEmpty(Query))
         {
-            IsClosingFunction = false;
             ExecuteQuery(context);
         }
         return ProviderRetval.Done;

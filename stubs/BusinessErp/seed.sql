@@ -53,13 +53,20 @@ CREATE TABLE Prod (ProdNo VARCHAR(20) NOT NULL PRIMARY KEY, Descr VARCHAR(60) NO
   ProdTp INT NOT NULL DEFAULT 1, PrCatNo INT NOT NULL DEFAULT 0, PrCatNo2 INT NOT NULL DEFAULT 0, PrCatNo3 INT NOT NULL DEFAULT 0,
   PrCatNo4 INT NOT NULL DEFAULT 0, PrCatNo5 INT NOT NULL DEFAULT 0, PrCatNo6 INT NOT NULL DEFAULT 0,
   NoteNm VARCHAR(200) NOT NULL DEFAULT '', PictNo VARCHAR(200) NOT NULL DEFAULT '', SalePr DECIMAL(18,4) NOT NULL DEFAULT 0,
-  CurNo INT NOT NULL DEFAULT 1, VatRt DECIMAL(9,4) NOT NULL DEFAULT 25, ProdPrG3 INT NOT NULL DEFAULT 0, EanItmNo VARCHAR(20) NOT NULL DEFAULT '');
+  CurNo INT NOT NULL DEFAULT 1, VatRt DECIMAL(9,4) NOT NULL DEFAULT 25, ProdPrG3 INT NOT NULL DEFAULT 0, EanItmNo VARCHAR(20) NOT NULL DEFAULT '',
+  StSaleUn INT NOT NULL DEFAULT 0);
 INSERT INTO Prod VALUES
-  ('HAM100', 'Hammer 500 g', 1, 1, 10, 0, 0, 0, 0, 0, 'C:\Business\F0001\Notes\HAM100.txt', 'C:\Business\Pict\F0001\HAM100.jpg', 200, 1, 25, 0, '7038010012345'),
-  ('SKR200', 'Skrue 4x40 eske', 1, 1, 10, 20, 0, 0, 0, 0, '', 'SKR200.jpg', 80, 1, 25, 3, ''),
-  ('SAG300', 'Sag japansk', 1, 1, 10, 0, 0, 0, 0, 0, '', '', 450, 1, 25, 0, ''),
-  ('LAGER1', 'Hammer 300 g (ikke web)', 0, 1, 10, 0, 0, 0, 0, 0, '', '', 150, 1, 25, 0, ''),
-  ('FRAKT', 'Frakt pakke', 1, 3, 0, 0, 0, 0, 0, 0, '', '', 99, 1, 25, 0, '');
+  ('HAM100', 'Hammer 500 g', 1, 1, 10, 0, 0, 0, 0, 0, 'C:\Business\F0001\Notes\HAM100.txt', 'C:\Business\Pict\F0001\HAM100.jpg', 200, 1, 25, 0, '7038010012345', 0),
+  ('SKR200', 'Skrue 4x40 eske', 1, 1, 10, 20, 0, 0, 0, 0, '', 'SKR200.jpg', 80, 1, 25, 3, '', 5),
+  ('SAG300', 'Sag japansk', 1, 1, 10, 0, 0, 0, 0, 0, '', '', 450, 1, 25, 0, '', 0),
+  ('LAGER1', 'Hammer 300 g (ikke web)', 0, 1, 10, 0, 0, 0, 0, 0, '', '', 150, 1, 25, 0, '', 0),
+  ('FRAKT', 'Frakt pakke', 1, 3, 0, 0, 0, 0, 0, 0, '', '', 99, 1, 25, 0, '', 0);
+
+-- The units a product is counted in (Un), each with its name and how many stock units it holds (StUnRt);
+-- the product's standard sale unit is Prod.StSaleUn.
+CREATE TABLE Unit (ProdNo VARCHAR(20) NOT NULL, Un INT NOT NULL, Descr VARCHAR(40) NOT NULL DEFAULT '',
+  StUnRt DECIMAL(18,4) NOT NULL DEFAULT 1, PRIMARY KEY (ProdNo, Un));
+INSERT INTO Unit VALUES ('SKR200', 1, 'Stk', 1), ('SKR200', 5, 'Eske', 100);
 
 CREATE TABLE ProdLang (ProdNo VARCHAR(20) NOT NULL, Lang INT NOT NULL, Descr VARCHAR(60) NOT NULL DEFAULT '', PRIMARY KEY (ProdNo, Lang));
 INSERT INTO ProdLang VALUES ('HAM100', 44, 'Hammer 500 g (English)'), ('SAG300', 44, 'Japanese saw');
@@ -152,6 +159,14 @@ END //
 CREATE FUNCTION GetProdDesc(p_ProdNo VARCHAR(20), p_Lang INT, p_Descr VARCHAR(60)) RETURNS VARCHAR(60) READS SQL DATA
 BEGIN
   RETURN COALESCE((SELECT Descr FROM ProdLang WHERE ProdNo = p_ProdNo AND Lang = p_Lang), p_Descr);
+END //
+
+-- The units of a product as the web's unit support reads them, one <UT/> a unit (UnitInSales 1: the product's
+-- sale unit; see the T-SQL of the same function in the adapter's model, which SetupConnection installs).
+CREATE FUNCTION w_GetProdUnits(p_ProdNo VARCHAR(20), p_SaleUn INT) RETURNS TEXT READS SQL DATA
+BEGIN
+  RETURN (SELECT GROUP_CONCAT(CONCAT('<UT UnitTypeNo="', Un, '" Name="', REPLACE(REPLACE(REPLACE(REPLACE(Descr, '&', '&amp;'), '<', '&lt;'), '>', '&gt;'), '"', '&quot;'),
+    '" Factor="', StUnRt, '" UnitInSales="', IF(Un = p_SaleUn, 1, 2), '"/>') ORDER BY Un SEPARATOR '') FROM Unit WHERE ProdNo = p_ProdNo);
 END //
 
 -- The price of a product for a customer and quantity (see the T-SQL of the same procedure in the

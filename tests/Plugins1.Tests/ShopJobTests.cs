@@ -168,6 +168,26 @@ namespace Plugins1.Tests
         }
 
         [Fact]
+        public void KlarnaPushForABuyerWithoutCustomerNumberMakesTheWebUserAndTheOrder()
+        {
+            var admin = f.Admin();      // no customer number: the checkout's merchant data carries CustomerNo 0
+            admin.Get("main.aspx?page=shoppingcart&zaction=deleteall");
+            admin.Get("main.aspx?page=shoppingcart&zaction=add&artno=SAG300&amount=2");
+            admin.Get("main.aspx?page=shoppingcart&zaction=add&artno=SKR200&amount=1");
+            string id = Regex.Match(admin.Get("klarna/checkout").Body, "data-order-id=\"([^\"]+)\"").Groups[1].Value;
+            using (var web = new WebClient())
+            {
+                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                web.UploadString($"http://127.0.0.1:{PluginShop.KlarnaPort}/stand-in/orders/{id}/complete", "{\"billing_address\":{\"given_name\":\"Ola\",\"family_name\":\"Nybruker\"," +
+                    "\"email\":\"ola.nybruker@example.no\",\"street_address\":\"Nyveien 7\",\"postal_code\":\"0150\",\"city\":\"Oslo\"}}");
+            }
+            Assert.Equal(200, admin.Post("klarna/push?klarna_order_id=" + id, "").Status);
+            Assert.Equal("Ola Nybruker\t0\t1\t<WebUserAddress Name=\"Ola Nybruker\" Address1=\"Nyveien 7\" ZipCode=\"0150\" Place=\"Oslo\"",
+                f.Sql("SELECT Name, ParentWebUserNo, CustomerNo > 0, LEFT(Address, 84) FROM WebUser WHERE LoginId = 'ola.nybruker@example.no'"));
+            Assert.Equal("5\tKLARNACHECKOUT", f.Sql("SELECT OrderState, Free1 FROM EvvilixOrder WHERE WebUserNo = (SELECT WebUserNo FROM WebUser WHERE LoginId = 'ola.nybruker@example.no')"));
+        }
+
+        [Fact]
         public void TheCurrencySwitchLogsOnItsGuestAndKeepsTheCart()
         {
             // A guest who is no administrator meets the licence check: back to main.aspx.

@@ -230,15 +230,16 @@ namespace Plugins2.Tests
         {
             File.WriteAllBytes(Path.Combine(f.Pictures, "memo.jpg"), Jpeg(300, 200));
             var admin = f.Admin();
-            string memo = "{\"filename\":\"HAM100.txt\",\"memoFile\":{\"Comment\":\"Note\",\"Title\":\"Hammer\",\"Texts\":[{\"Lang\":\"nb-no\",\"Text\":" +
+            string memo = "{\"filename\":\"HAM100.txt\",\"memoFile\":{\"Comment\":\"Note\",\"Title\":\"Hammer\",\"Texts\":[{\"Lang\":\"no\",\"Text\":" +
                           $"\"<p>Hei <img src=\\\"http://localhost:{ShopFixture.PicturePort}/memo.jpg\\\" width=\\\"60\\\" height=\\\"40\\\"></p>\"}}]}}}}";
             Assert.Contains("\"Status\":\"Success\"", admin.Send("ProductInfoEditor/Save", ("application/json", Encoding.UTF8.GetBytes(memo))).Body);
             string picture = Directory.GetFiles(Path.Combine(f.WebRoot, "JALLEVEX.Images", "60x40")).Single();
             Assert.Equal(new Size(60, 40), SizeOf(File.ReadAllBytes(picture)));
 
             string loaded = admin.Post("ProductInfoEditor/LoadFile", "filename=HAM100.txt").Body;
-            Assert.Contains("/JALLEVEX.Images/60x40/" + Path.GetFileName(picture), loaded);
-            Assert.Contains("\\u003cnb-no\\u003e", loaded);
+            // Load, save, load: the text comes back under the site's language it was saved under (<no>), not as the whole file.
+            string text = ((string)Newtonsoft.Json.Linq.JObject.Parse(loaded)["Texts"].Single(t => (string)t["Lang"] == "no")["Text"]).Trim();
+            Assert.Matches("^<p>Hei .*/JALLEVEX.Images/60x40/" + Path.GetFileName(picture) + ".*</p>$", text);
             Assert.Contains("\\\"Title\\\": \\\"Hammer\\\"", loaded);
 
             Assert.Contains("callFunction('7', '/Uploads/up.jpg')", admin.Send("ProductInfoEditor?CKEditorFuncNum=7", Browser.File("upload", "up.jpg", Jpeg(10, 10))).Body);

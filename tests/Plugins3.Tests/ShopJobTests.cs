@@ -76,10 +76,10 @@ namespace Plugins3.Tests
         public void SqlQuery_tag_runs_queries_on_the_erp_database_in_both_forms()
         {
             var admin = shop.Admin();
-            shop.Template(admin, "zsql", "zsql", "<p id=\"sql\"><z:sqlquery query=\"SELECT ProdNo, SalePr FROM Prod WHERE ProdNo = @no\" @no=\"HAM100\" json=\"true\" single=\"true\"/></p>");
-            Assert.Equal("{\"ProdNo\":\"HAM100\",\"SalePr\":200.0000}", Between(admin.Get("main.aspx?page=zsql").Body, "<p id=\"sql\">", "</p>"));
-            shop.Template(admin, "zsql", "zsql", "<p id=\"sql\"><z:sqlquery alias=\"q\" @p=\"S%\">SELECT ProdNo FROM Prod WHERE ProdNo LIKE @p ORDER BY ProdNo</z:sqlquery><z:foreach alias=\"q\">$z:value[q.ProdNo];,</z:foreach></p>");
-            Assert.Equal("SAG300,SKR200,", Between(admin.Get("main.aspx?page=zsql").Body, "<p id=\"sql\">", "</p>"));
+            // Both forms on one page: the tag's object lives for the request, and the closing form comes second.
+            shop.Template(admin, "zsql", "zsql", "<p id=\"sql\"><z:sqlquery query=\"SELECT ProdNo, SalePr FROM Prod WHERE ProdNo = @no\" @no=\"HAM100\" json=\"true\" single=\"true\"/>|"
+                + "<z:sqlquery alias=\"q\" @p=\"S%\">SELECT ProdNo FROM Prod WHERE ProdNo LIKE @p ORDER BY ProdNo</z:sqlquery><z:foreach alias=\"q\">$z:value[q.ProdNo];,</z:foreach></p>");
+            Assert.Equal("{\"ProdNo\":\"HAM100\",\"SalePr\":200.0000}|SAG300,SKR200,", Between(admin.Get("main.aspx?page=zsql").Body, "<p id=\"sql\">", "</p>"));
         }
 
         [Fact]
@@ -108,9 +108,17 @@ namespace Plugins3.Tests
         {
             var admin = shop.Admin();
             shop.Template(admin, "zunits", "zunits", "<z:prepare alias=\"article\" dataclass=\"article\" -SEARCHVALUE=\"HAM100\">"
-                + "<p id=\"u\">$z:plugin[unitsupport.guid];|$z:plugin[unitsupport.units];|$z:plugin[unitsupport.amount];</p></z:prepare>");
-            Assert.Equal("caa286e6-daec-f2ee-f224-910c95667477|units|~/Plugins/Plugin.UnitSupport/UpdateAmount.ascx",
-                Between(admin.Get("main.aspx?page=zunits").Body, "<p id=\"u\">", "</p>"));
+                + "<p id=\"u\">$z:plugin[unitsupport.guid];|$z:plugin[unitsupport.amount];</p></z:prepare>"
+                // SKR200 is counted in pieces (Stk) and boxes of 100 (Eske, its sale unit): the ERP's unit data.
+                + "<z:prepare alias=\"article\" dataclass=\"article\" -SEARCHVALUE=\"SKR200\"><p id=\"units\">$z:plugin[unitsupport.units];"
+                + "<z:foreach alias=\"units\">:$z:value[units.UnitTypeNo];=$z:value[units.Name];*$z:value[units.Factor];</z:foreach></p>"
+                + "<z:include control=$z:plugin[unitsupport.select] Xml=$z:value[article.UnitInfo]; />"
+                + "<z:include control=$z:plugin[unitsupport.amount] Number=\"SKR200\" Amount=\"300\" UnitType=\"5\" ReadOnly=\"true\" /></z:prepare>");
+            string page = admin.Get("main.aspx?page=zunits").Body;
+            Assert.Equal("caa286e6-daec-f2ee-f224-910c95667477|~/Plugins/Plugin.UnitSupport/UpdateAmount.ascx", Between(page, "<p id=\"u\">", "</p>"));
+            Assert.Equal("units:1=Stk*1:5=Eske*100", Between(page, "<p id=\"units\">", "</p>"));
+            Assert.Matches("<option value=\"1\" data-factor=\"1.0000\" data-method=\"\" selected='selected'>Stk</option>\\s*<option value=\"5\" data-factor=\"100.0000\" data-method=\"\" >Eske</option>", page);
+            Assert.Matches("data-unit=\"5\">\\s*3 Eske\\s*</span>", page);   // 300 pieces are 3 boxes
         }
 
         [Fact]
@@ -123,7 +131,8 @@ namespace Plugins3.Tests
             string PurchaseCart() => Between(admin.Get("main.aspx?page=zpcart").Body, "<p id=\"p\">", "</p>");
 
             admin.Get("UnitSupport?artno=SAG300&amount=2&unit=5");
-            Assert.Equal("SAG300:2:5,", PurchaseCart());
+            admin.Get("UnitSupport?artno=SKR200&amount=2");     // no unit given: two of its sale unit, boxes of 100
+            Assert.Equal("SAG300:2:5,SKR200:200.0000:5,", PurchaseCart());
 
             // A purchase list (an order saved from the shopping cart) comes back into the purchase cart.
             admin.Get("main.aspx?page=shoppingcart&zaction=add&artno=HAM100&amount=3");

@@ -559,6 +559,7 @@ namespace SqlServerStandIn
             s = Names(new List<Tok>(s), ctx);
             s = Hints(s);
             s = Top(s);
+            ForXml(s);
             s = OuterUnion(s);
             s = Functions(s);
             Concat(s, ctx);
@@ -900,6 +901,47 @@ namespace SqlServerStandIn
                 i = sel;
             }
             return s;
+        }
+
+        /// <summary>
+        /// SELECT e1 AS [@a], e2 AS [@b] FROM ... FOR XML PATH('x') (attribute-centric columns) becomes
+        /// SELECT GROUP_CONCAT(CONCAT('&lt;x', ' a="e1"', ' b="e2"', '/&gt;') SEPARATOR '') FROM ...: one element a row,
+        /// values escaped as SQL Server escapes them, a NULL leaving its attribute out.
+        /// </summary>
+        private static void ForXml(List<Tok> s)
+        {
+            for (int i = 1; i + 4 < s.Count; i++)
+            {
+                if (!s[i].Is("FOR") || !s[i + 1].Is("XML") || !s[i + 2].Is("PATH") || !s[i + 3].IsOp("(") || s[i + 4].K != TK.String) continue;
+                int sel = i - 1, from = -1, depth = 0;
+                for (; sel >= 0; sel--)
+                {
+                    if (s[sel].IsOp(")")) depth++;
+                    else if (s[sel].IsOp("(") && --depth < 0) break;
+                    else if (depth == 0 && s[sel].Is("FROM")) from = sel;
+                    else if (depth == 0 && s[sel].Is("SELECT")) break;
+                }
+                if (sel < 0 || from < 0 || !s[sel].Is("SELECT")) continue;
+                string element = StrValue(s[i + 4]);
+                var xml = new List<Tok> { W("GROUP_CONCAT"), Op("("), W("CONCAT"), Op("("), new Tok(TK.String, Lit("<" + element)) };
+                foreach (var item in Split(s, sel + 1, from))
+                {
+                    var name = item[item.Count - 1];
+                    int end = item.Count - (item.Count > 2 && item[item.Count - 2].Is("AS") ? 2 : 1);
+                    if (name.K != TK.Quoted || !name.T.StartsWith("@")) throw new NotSupportedException("FOR XML PATH takes attribute columns ([@name]) only");
+                    xml.AddRange(new[] { Op(","), W("IFNULL"), Op("("), W("CONCAT"), Op("("), new Tok(TK.String, Lit(" " + name.T.Substring(1) + "=\"")), Op(",") });
+                    for (int k = 0; k < 4; k++) { xml.Add(W("REPLACE")); xml.Add(Op("(")); }
+                    xml.AddRange(item.Take(end));
+                    foreach (var (c, entity) in new[] { ("&", "&amp;"), ("<", "&lt;"), (">", "&gt;"), ("\"", "&quot;") })
+                        xml.AddRange(new[] { Op(","), new Tok(TK.String, Lit(c)), Op(","), new Tok(TK.String, Lit(entity)), Op(")") });
+                    xml.AddRange(new[] { Op(","), new Tok(TK.String, Lit("\"")), Op(")"), Op(","), new Tok(TK.String, "''"), Op(")") });
+                }
+                xml.AddRange(new[] { Op(","), new Tok(TK.String, Lit("/>")), Op(")"), W("SEPARATOR"), new Tok(TK.String, "''"), Op(")") });
+                s.RemoveRange(i, Match(s, i + 3) - i + 1);
+                s.RemoveRange(sel + 1, from - sel - 1);
+                s.InsertRange(sel + 1, xml);
+                i = sel;
+            }
         }
 
         private static string Unit(string part)

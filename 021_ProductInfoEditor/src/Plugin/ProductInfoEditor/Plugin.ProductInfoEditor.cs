@@ -588,12 +588,13 @@ namespace Plugin.ProductInfoEditor
         }
 
         /// <summary>
-        /// A block is either a tag of up to three digits or a tag shaped like two word characters,
-        /// a hyphen and two more, closed by the same tag name; the lazy body stops at the first
+        /// A block is either a tag of up to three digits, a tag shaped like two word characters,
+        /// a hyphen and two more, or a two-letter culture name ("no", as Text writes the site's
+        /// cultures back), closed by the same tag name; the lazy body stops at the first
         /// matching close tag, so nested blocks of the same tag are not supported.
         /// </summary>
         private static readonly Regex LanguageTags = new Regex(
-            @"<(?<1>\d{0,3})>(?<2>[\s\S]*?)</\1>|<(?<1>\w{2}-\w{2})>(?<2>[\s\S]*?)</\1>",
+            @"<(?<1>\d{0,3})>(?<2>[\s\S]*?)</\1>|<(?<1>\w{2}-\w{2}|[a-z]{2})>(?<2>[\s\S]*?)</\1>",
             RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         /// <summary>
