@@ -269,10 +269,11 @@ namespace Evvilix.eShop.Adapter
 				#endregion
 
 				// All Web sub-fills below copy from subfolders of this adapter path into the "Web"
-				// filearea.
+				// filearea, named as the web application's folders are (admin, styles, scripts and
+				// content in lower case: the shop's folder keeps these names, and Linux tells case).
 				var webRootPath = String.Format("{0}\\Files\\Web", eShopAdapter.DefaultPath);
 				#region Web: Admin
-				if (!creator.FillFilearea(response, "Web", webRootPath, "Admin", "Admin", true, "*.*", 1000))
+				if (!creator.FillFilearea(response, "Web", webRootPath, "admin", "admin", true, "*.*", 1000))
 				{
 					response.Head.ErrorCode = -36013;
 					response.Head.ErrorMessage = "Create eShop failed. Could not fill Web Filearea with files from the eShop Adapter.";
@@ -321,7 +322,7 @@ namespace Evvilix.eShop.Adapter
 				}
 				#endregion
 				#region Web: Styles
-				if (!creator.FillFilearea(response, "Web", webRootPath, "Styles", "Styles", true, "*.*", 5000))
+				if (!creator.FillFilearea(response, "Web", webRootPath, "styles", "styles", true, "*.*", 5000))
 				{
 					response.Head.ErrorCode = -36017;
 					response.Head.ErrorMessage = "Create eShop failed. Could not fill Web Filearea with files from the eShop Adapter.";
@@ -411,7 +412,7 @@ namespace Evvilix.eShop.Adapter
 				#endregion
 
 				#region Web: Scripts
-				if( !creator.FillFilearea(response, "Web", webRootPath, "Scripts", "Scripts", true, "*.*", 5000) ){
+				if( !creator.FillFilearea(response, "Web", webRootPath, "scripts", "scripts", true, "*.*", 5000) ){
 					response.Head.ErrorCode = -36033;
 					response.Head.ErrorMessage = "Create eShop failed. Could not fill Web Scripts file area with files from the eShop Adapter.";
 					creator.Report.Append("Aborted - could not fill Web Scripts file area with files from the eShop Adapter.");
@@ -433,7 +434,7 @@ namespace Evvilix.eShop.Adapter
 				#endregion
 
 				#region Web: Content
-				if( !creator.FillFilearea(response, "Web", webRootPath, "Content", "Content", true, "*.*", 5000) ){
+				if( !creator.FillFilearea(response, "Web", webRootPath, "content", "content", true, "*.*", 5000) ){
 					response.Head.ErrorCode = -36033;
 					response.Head.ErrorMessage = "Create eShop failed. Could not fill Web Content file area with files from the eShop Adapter.";
 					creator.Report.Append("Aborted - could not fill Web Contents file area with files from the eShop Adapter.");
@@ -929,7 +930,7 @@ namespace Evvilix.eShop.Adapter
 				#region Fill the Web filearea
 				// The Admin fill passes 5000 here where create passes 1000. The other source and
 				// target folders match the create path.
-				if (!creator.FillFilearea(response, "Web", webRootPath, "Admin", "Admin", true, "*.*", 5000))
+				if (!creator.FillFilearea(response, "Web", webRootPath, "admin", "admin", true, "*.*", 5000))
 				{
 					response.Head.ErrorCode = -35016;
 					response.Head.ErrorMessage = "Upgrade eShop failed - Could not Upgrade the Web Filearea with Admin files";
@@ -963,7 +964,7 @@ namespace Evvilix.eShop.Adapter
 					return;
 				}
 
-				if (!creator.FillFilearea(response, "Web", webRootPath, "Styles", "Styles", true, "*.*", 5000))
+				if (!creator.FillFilearea(response, "Web", webRootPath, "styles", "styles", true, "*.*", 5000))
 				{
 					response.Head.ErrorCode = -35020;
 					response.Head.ErrorMessage = "Upgrade eShop failed - Could not Upgrade the Web Filearea with Styles files";
@@ -1046,7 +1047,7 @@ namespace Evvilix.eShop.Adapter
 				#endregion
 
 				#region Web: Scripts
-				if( !creator.FillFilearea(response, "Web", webRootPath, "Scripts", "Scripts", true, "*.*", 5000) ){
+				if( !creator.FillFilearea(response, "Web", webRootPath, "scripts", "scripts", true, "*.*", 5000) ){
 					response.Head.ErrorCode = -36033;
 					response.Head.ErrorMessage = "Upgrade eShop failed. Could not fill Web Scripts file area with files from the eShop Adapter.";
 					creator.Report.Append("Aborted - could not fill Web Scripts file area with files from the eShop Adapter.");
@@ -1068,7 +1069,7 @@ namespace Evvilix.eShop.Adapter
 				#endregion
 
 				#region Web: Content
-				if( !creator.FillFilearea(response, "Web", webRootPath, "Content", "Content", true, "*.*", 5000) ){
+				if( !creator.FillFilearea(response, "Web", webRootPath, "content", "content", true, "*.*", 5000) ){
 					response.Head.ErrorCode = -36033;
 					response.Head.ErrorMessage = "Upgrade eShop failed. Could not fill Web Content file area with files from the eShop Adapter.";
 					creator.Report.Append("Aborted - could not fill Web Content file area with files from the eShop Adapter.");

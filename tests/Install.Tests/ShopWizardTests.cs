@@ -1,6 +1,8 @@
 using System;
 using System.Data.SqlClient;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
 using Evvilix.Lib.WizardGeneral;
@@ -19,6 +21,7 @@ namespace Install.Tests
     {
         private static readonly string Sql = Desktop.Sql;
         private static readonly string SaPassword = Desktop.SaPassword;
+        private const string AdminPassword = "Demo.admin.1";
         private readonly string m_Webs = Path.Combine(Path.GetTempPath(), "install-webs-" + Guid.NewGuid().ToString("N").Substring(0, 8)) + "/";
 
         public ShopWizardTests()
@@ -42,6 +45,8 @@ namespace Install.Tests
             {
                 connection.Open();
                 new SqlCommand("DROP DATABASE IF EXISTS ZDemo_AS", connection).ExecuteNonQuery();
+                // The login too: one left from an earlier run keeps its password, which the new shop's owner no longer has.
+                try { new SqlCommand("DROP LOGIN ZDemo_AS", connection).ExecuteNonQuery(); } catch (SqlException) { }
             }
         }
 
@@ -86,7 +91,7 @@ namespace Install.Tests
         public void SetupCreatesTheShopAndUpgradeUpgradesIt()
         {
             string iis = Desktop.UseIisStandIn();
-            using (TestServer.Start())
+            using (TestServer.Start(listed: true))
             {
                 var wizard = new frmGenericWizard(new SetupWizard());
                 Desktop.Run(wizard, () =>
@@ -118,13 +123,32 @@ namespace Install.Tests
                     Test(wizard, "btnTestAdminRights");
                     Type(wizard, "txtStoreEmail", "shop@demo.example");
                     Type(wizard, "txtAdminEmail", "admin@demo.example");
+                    Type(wizard, "txtAdminPassword", AdminPassword);
                     Desktop.Find<Button>(wizard, "btnNext").PerformClick();
                     Finish(wizard);
                 });
-                // The shop's folder is the new IIS application's, and holds the shop's connection to the server.
+                // The shop's folder is the new IIS application's. Served as it is (xsp4, the application /demo), the shop's
+                // client connects through the Config/eShopConnection.config the wizard wrote and its administrator logs on.
                 string web = new Install.CustomActions.WebServerTools().GetVirtualDirPath("1", "demo");
                 Assert.Equal(Path.Combine(m_Webs + "DefaultWeb", "1_demo"), web.Replace('\\', '/'));
-                Assert.Contains("User=\"eShop.ZDemo_AS\"", File.ReadAllText(Path.Combine(web.Replace('\\', '/'), "Config", "eShopConnection.config")));
+                int port = FusionServer.FreePort(0);
+                var start = new ProcessStartInfo(Path.Combine(FusionServer.Repo(), "stubs", "Xsp4", "xsp4"),
+                    $"--address 127.0.0.1 --port {port} --applications /demo:{web.Replace('\\', '/')} --nonstop") { UseShellExecute = false };
+                start.EnvironmentVariables["MONO_IOMAP"] = "all";
+                using (var xsp = Process.Start(start))
+                {
+                    try
+                    {
+                        var browser = new Browser($"http://127.0.0.1:{port}/demo/");
+                        Assert.True(Desktop.Pump(() => { try { return browser.Get("login.aspx").Body.Contains("id=\"loginform\""); } catch (WebException) { return false; } }, 120000));
+                        Assert.EndsWith("/demo/admin/admin.aspx", browser.Post("main.aspx", "userid=administrator&pwd=" + WebUtility.UrlEncode(Shop.LogonHash("administrator", AdminPassword))).Location);
+                        Assert.Contains("<title>Evvilix eShop administration</title>", browser.Get("admin/admin.aspx").Body);
+                    }
+                    finally
+                    {
+                        if (!xsp.HasExited) xsp.Kill();
+                    }
+                }
 
                 wizard = new frmGenericWizard(new UpgradeWizard());
                 Desktop.Run(wizard, () =>

@@ -1,4 +1,4 @@
-// Test helper linked into the test projects that browse a running shop (Admin, Plugins1-3, Web).
+// Test helper linked into the test projects that browse a running shop (Admin, Install, Plugins1-3, Web).
 using System;
 using System.Diagnostics;
 using System.IO;

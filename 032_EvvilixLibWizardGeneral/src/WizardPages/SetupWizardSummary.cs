@@ -1188,8 +1188,8 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 		/// </summary>
 		private static bool IsWithinFolder(string baseFolder, string path)
 		{
-			string fullBase = Path.GetFullPath(baseFolder).TrimEnd('\\', '/') + "\\";
-			string fullPath = Path.GetFullPath(path).TrimEnd('\\', '/') + "\\";
+			string fullBase = Path.GetFullPath(baseFolder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+			string fullPath = Path.GetFullPath(path).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
 			return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
 		}
 

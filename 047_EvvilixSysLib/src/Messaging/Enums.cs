@@ -28,7 +28,9 @@ namespace Evvilix.Sys.Lib.Messaging
     {
         Binary,
         Soap,
-        XML = Soap
+        // The name 032's connection settings write. Soap cannot carry a message: its body is a generic Dictionary,
+        // which SoapFormatter does not serialize (Mono's fails to read it back), so the name joins Binary.
+        XML = Binary
     }
 
     #endregion
