@@ -253,11 +253,11 @@ namespace Evvilix.eShop.Adapter
                         browseMessageTable.SetValue(EvvilixOrderFields.InvoiceAddress4, invoiceAddress.Address4, true);
                         browseMessageTable.SetValue(EvvilixOrderFields.InvoiceCountry, invoiceAddress.Country, true);
                         browseMessageTable.SetValue(EvvilixOrderFields.InvoiceZipCode, invoiceAddress.ZipCode, true);
-                        browseMessageTable.SetValue(EvvilixOrderFields.InvoicePlace, invoiceAddress.Place, true);
+                        browseMessageTable.SetValue(EvvilixOrderFields.InvoiceCity, invoiceAddress.Place, true);
                         browseMessageTable.SetValue(EvvilixOrderFields.InvoicePhone, invoiceAddress.Phone, true);
                         browseMessageTable.SetValue(EvvilixOrderFields.InvoiceEmail, invoiceAddress.Email, true);
                         browseMessageTable.SetValue(EvvilixOrderFields.InvoiceCulture, invoiceAddress.Culture, true);
-                        browseMessageTable.SetValue(EvvilixOrderFields.InvoiceStateRegion, invoiceAddress.StateRegion, true);
+                        browseMessageTable.SetValue(EvvilixOrderFields.InvoiceRegion, invoiceAddress.StateRegion, true);
 
                         string deliveryAddressXml = browseMessageTable.GetValue(EvvilixOrderFields.DeliveryAddress) as string;
                         WebUserAddress deliveryAddress = WebUserAddress.CreateWebUserAddress(deliveryAddressXml) ?? new WebUserAddress();
@@ -270,11 +270,11 @@ namespace Evvilix.eShop.Adapter
                         browseMessageTable.SetValue(EvvilixOrderFields.DeliveryAddress4, deliveryAddress.Address4, true);
                         browseMessageTable.SetValue(EvvilixOrderFields.DeliveryCountry, deliveryAddress.Country, true);
                         browseMessageTable.SetValue(EvvilixOrderFields.DeliveryZipCode, deliveryAddress.ZipCode, true);
-                        browseMessageTable.SetValue(EvvilixOrderFields.DeliveryPlace, deliveryAddress.Place, true);
+                        browseMessageTable.SetValue(EvvilixOrderFields.DeliveryCity, deliveryAddress.Place, true);
                         browseMessageTable.SetValue(EvvilixOrderFields.DeliveryPhone, deliveryAddress.Phone, true);
                         browseMessageTable.SetValue(EvvilixOrderFields.DeliveryEmail, deliveryAddress.Email, true);
                         browseMessageTable.SetValue(EvvilixOrderFields.DeliveryCulture, deliveryAddress.Culture, true);
-                        browseMessageTable.SetValue(EvvilixOrderFields.DeliveryStateRegion, deliveryAddress.StateRegion, true);
+                        browseMessageTable.SetValue(EvvilixOrderFields.DeliveryRegion, deliveryAddress.StateRegion, true);
 
                         string moreValues = browseMessageTable.GetValue(EvvilixOrderFields.MoreValues) as string;
                         OrderMoreValues orderMoreValues = OrderMoreValues.CreateOrderMoreValues(moreValues);
@@ -348,11 +348,11 @@ namespace Evvilix.eShop.Adapter
                 table.Columns.Add(EvvilixOrderFields.DeliveryAddress4.ToString(), stringType);
                 table.Columns.Add(EvvilixOrderFields.DeliveryCountry.ToString(), stringType);
                 table.Columns.Add(EvvilixOrderFields.DeliveryZipCode.ToString(), stringType);
-                table.Columns.Add(EvvilixOrderFields.DeliveryPlace.ToString(), stringType);
+                table.Columns.Add(EvvilixOrderFields.DeliveryCity.ToString(), stringType);
                 table.Columns.Add(EvvilixOrderFields.DeliveryPhone.ToString(), stringType);
                 table.Columns.Add(EvvilixOrderFields.DeliveryEmail.ToString(), stringType);
                 table.Columns.Add(EvvilixOrderFields.DeliveryCulture.ToString(), stringType);
-                table.Columns.Add(EvvilixOrderFields.DeliveryStateRegion.ToString(), stringType);
+                table.Columns.Add(EvvilixOrderFields.DeliveryRegion.ToString(), stringType);
 
                 table.Columns.Add(EvvilixOrderFields.InvoiceName.ToString(), stringType);
                 table.Columns.Add(EvvilixOrderFields.InvoiceAddress1.ToString(), stringType);
@@ -361,11 +361,11 @@ namespace Evvilix.eShop.Adapter
                 table.Columns.Add(EvvilixOrderFields.InvoiceAddress4.ToString(), stringType);
                 table.Columns.Add(EvvilixOrderFields.InvoiceCountry.ToString(), stringType);
                 table.Columns.Add(EvvilixOrderFields.InvoiceZipCode.ToString(), stringType);
-                table.Columns.Add(EvvilixOrderFields.InvoicePlace.ToString(), stringType);
+                table.Columns.Add(EvvilixOrderFields.InvoiceCity.ToString(), stringType);
                 table.Columns.Add(EvvilixOrderFields.InvoicePhone.ToString(), stringType);
                 table.Columns.Add(EvvilixOrderFields.InvoiceEmail.ToString(), stringType);
                 table.Columns.Add(EvvilixOrderFields.InvoiceCulture.ToString(), stringType);
-                table.Columns.Add(EvvilixOrderFields.InvoiceStateRegion.ToString(), stringType);
+                table.Columns.Add(EvvilixOrderFields.InvoiceRegion.ToString(), stringType);
                 response.Body["Data"] = new BrowseDataTable(table);
                 response.Head.ErrorCode = 0;
             }
@@ -415,9 +415,9 @@ namespace Evvilix.eShop.Adapter
                 invoiceAddress.Address4 = table.GetValue(EvvilixOrderFields.InvoiceAddress4) as string;
                 invoiceAddress.Country = table.GetValue(EvvilixOrderFields.InvoiceCountry) as string;
                 invoiceAddress.ZipCode = table.GetValue(EvvilixOrderFields.InvoiceZipCode) as string;
-                invoiceAddress.Place = table.GetValue(EvvilixOrderFields.InvoicePlace) as string;
+                invoiceAddress.Place = table.GetValue(EvvilixOrderFields.InvoiceCity) as string;
                 invoiceAddress.Culture = table.GetValue(EvvilixOrderFields.InvoiceCulture) as string;
-                invoiceAddress.StateRegion = table.GetValue(EvvilixOrderFields.InvoiceStateRegion) as string;
+                invoiceAddress.StateRegion = table.GetValue(EvvilixOrderFields.InvoiceRegion) as string;
                 invoiceAddress.Phone = table.GetValue(EvvilixOrderFields.InvoicePhone) as string;
                 invoiceAddress.Email = table.GetValue(EvvilixOrderFields.InvoiceEmail) as string;
 
@@ -429,9 +429,9 @@ namespace Evvilix.eShop.Adapter
                 deliveryAddress.Address4 = table.GetValue(EvvilixOrderFields.DeliveryAddress4) as string;
                 deliveryAddress.Country = table.GetValue(EvvilixOrderFields.DeliveryCountry) as string;
                 deliveryAddress.ZipCode = table.GetValue(EvvilixOrderFields.DeliveryZipCode) as string;
-                deliveryAddress.Place = table.GetValue(EvvilixOrderFields.DeliveryPlace) as string;
+                deliveryAddress.Place = table.GetValue(EvvilixOrderFields.DeliveryCity) as string;
                 deliveryAddress.Culture = table.GetValue(EvvilixOrderFields.DeliveryCulture) as string;
-                deliveryAddress.StateRegion = table.GetValue(EvvilixOrderFields.DeliveryStateRegion) as string;
+                deliveryAddress.StateRegion = table.GetValue(EvvilixOrderFields.DeliveryRegion) as string;
                 deliveryAddress.Phone = table.GetValue(EvvilixOrderFields.DeliveryPhone) as string;
                 deliveryAddress.Email = table.GetValue(EvvilixOrderFields.DeliveryEmail) as string;
 

@@ -94,7 +94,7 @@ namespace Evvilix.eShop.Web.Config
                         cart.bdSetValue((int)ShoppingCartFields.Amount, amount);
 
                         cart.bdSetValue((int)ShoppingCartFields.Number, article.bdGetString((int)ArticleFields.ItemNo));
-                        cart.bdSetValue((int)ShoppingCartFields.Name, article.bdGetString((int)ArticleFields.Description));
+                        cart.bdSetValue((int)ShoppingCartFields.Name, article.bdGetString((int)ArticleFields.Name));
                         cart.bdSetValue((int)ShoppingCartFields.StackableOrder, article.bdGetString((int)ArticleFields.InstallmentItemNo));
                         cart.bdSetValue((int)ShoppingCartFields.DimensionWidth, article.bdGetDecimal((int)ArticleFields.PackDepth));
                         cart.bdSetValue((int)ShoppingCartFields.DimensionHeight, article.bdGetDecimal((int)ArticleFields.PackHeight));

@@ -98,7 +98,7 @@ namespace Data.Tests
             using (Reader reader = Db.GetReader("Item", "ItemNo", -1))
                 table = reader.GetDataTable("Item");
             DataRow row = table.NewRow();
-            row["Name"] = "W-hammer";
+            row["Name"] = @"C:\Business\W-hammer.txt";
             row["Price"] = 10m;
             table.Rows.Add(row);
             Insert(row);
@@ -109,6 +109,8 @@ namespace Data.Tests
             Assert.True(Db.GetWriter(row).Update(), Db.LastError?.Message);
             Assert.Equal(11.5m, (decimal)Db.ExecuteScalar("SELECT Price FROM Item WHERE ItemNo = @n", "@n", key + 1));
             Assert.IsType<DateTime>(Db.ExecuteScalar("SELECT LastUpdate FROM Item WHERE ItemNo = @n", "@n", key + 1));
+            // Text is stored as it was given (MariaDB runs with NO_BACKSLASH_ESCAPES): no backslash doubled.
+            Assert.Equal(@"C:\Business\W-hammer.txt", Db.ExecuteScalar("SELECT Name FROM Item WHERE ItemNo = @n", "@n", key + 1));
 
             Assert.True(Db.GetWriter(row).Delete(), Db.LastError?.Message);
             Assert.Equal(0, Convert.ToInt32(Db.ExecuteScalar("SELECT COUNT(*) FROM Item WHERE ItemNo = @n", "@n", key + 1)));

@@ -100,7 +100,8 @@ namespace Plugins3.Tests
             admin.Get("main.aspx?page=shoppingcart&zaction=add&artno=HAM100&amount=2");
             string id = Regex.Match(admin.Get("klarna/checkout").Body, "data-order-id=\"([^\"]+)\"").Groups[1].Value;
             Assert.Matches("tp\\('createInvitation', \\{\"recipientEmail\":\"\",\"recipientName\":\"Administrator\",\"referenceId\":\"ORDER\\d+\",\"source\":\"InvitationScript\","
-                + "\"products\":\\[\\{\"sku\":\"HAM100\",\"productUrl\":\"https://127.0.0.1/verkt%C3%B8y/[^\"]+/HAM100\"", admin.Get("klarna/confirmation?klarna_order_id=" + id).Body);
+                + "\"products\":\\[\\{\"sku\":\"HAM100\",\"productUrl\":\"https://127.0.0.1/verkt%C3%B8y/hammer-500-g/HAM100\","
+                + "\"imageUrl\":\"https://127.0.0.1/ErpImages/HAM100\",\"name\":\"Hammer 500 g\"\\}\\]", admin.Get("klarna/confirmation?klarna_order_id=" + id).Body);
         }
 
         [Fact]

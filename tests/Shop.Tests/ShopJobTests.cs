@@ -81,6 +81,8 @@ namespace Shop.Tests
             string cart = visitor.Page("page=shoppingcart&zaction=add&artno=SKR200&amount=3");
             // The customer's agreed price (180 less 10 %) and the bonus price of SKR200 (80 less 10 %), 25 % VAT.
             Assert.Equal(new[] { "162.0000", "72.0000" }, Regex.Matches(cart, "class=\"price\">([^<]*)<").Cast<Match>().Select(m => m.Groups[1].Value));
+            // Each line is named by its article's name (not its note file, NOTENM).
+            Assert.Equal(new[] { "Hammer 500 g", "Skrue 4x40 eske" }, Regex.Matches(cart, "cartline\"><td>[^<]*</td><td>([^<]*)<").Cast<Match>().Select(m => m.Groups[1].Value));
             Assert.Equal("540.0000", Text(cart, "totalprice"));
             Assert.Equal("135.0000", Text(cart, "totalvat"));
             Assert.False(visitor.Page("page=shoppingcart&zaction=add&artno=NOSUCH&amount=1").Contains("NOSUCH"));
@@ -125,10 +127,10 @@ namespace Shop.Tests
                 string step1 = visitor.Page("page=orderstep1");
                 Assert.Equal(((int)CreditControlCodes.Ok).ToString(), Text(step1, "creditcontrol"));
                 Assert.Equal("162.0000", Text(step1, "ordertotal"));
-                string step2 = visitor.Page("page=orderstep2", "yourref=PO+17&deliveryname=Lager+Nord&customername%C2%A4orderstep1=Kari+Nordmann" +
-                    "&contactemail%C2%A4orderstep1=kari%40byggnord.no&paymentmethod=0");
+                string step2 = visitor.Page("page=orderstep2", "yourref=PO+17&deliveryname=Lager+Nord&deliveryaddress1=Storgata+1&deliveryzipcode=0155" +
+                    "&deliverycity=Oslo&invoicecity=Bergen&customername%C2%A4orderstep1=Kari+Nordmann&contactemail%C2%A4orderstep1=kari%40byggnord.no&paymentmethod=0");
                 Assert.Equal("PO 17", Text(step2, "yourref"));
-                Assert.Equal("Lager Nord", Text(step2, "deliveryname"));
+                Assert.Contains("Lager Nord</span>, Storgata 1, 0155 Oslo</p>", step2);
                 // No licence: the transaction is not authorised and the order stays in the shop.
                 Assert.Equal("license_auth_trans_unauthorized", Text(visitor.Page("page=orderstep3", "x=1"), "error"));
 
@@ -160,6 +162,7 @@ namespace Shop.Tests
                     Assert.Equal((int)EvvilixOrderState.Sent, order.bdGetInt(EvvilixOrderFields.OrderState));
                     Assert.Equal("T-" + no, order.bdGetString(EvvilixOrderFields.CreditCardTransactionId));
                     Assert.Equal("VISA", order.bdGetString(EvvilixOrderFields.CreditCardType));
+                    Assert.Equal("Bergen", order.bdGetString(EvvilixOrderFields.InvoiceCity));
                 });
                 ShopHost.Result = no;
             });

@@ -373,7 +373,7 @@ namespace eShop.Tests
             table.SetValue(EvvilixOrderFields.OrderState, (int)EvvilixOrderState.ShoppingCart);
             table.SetValue(EvvilixOrderFields.Label, "Test order");
             table.SetValue(EvvilixOrderFields.BuyerName, "Ola Nordmann");
-            table.SetValue(EvvilixOrderFields.DeliveryPlace, "Oslo");
+            table.SetValue(EvvilixOrderFields.DeliveryCity, "Oslo");
             int orderNo = (int)Ok(f.Send("eShop.Order", "SaveOrder", "Data", table)).Body["EvvilixOrderNo"];
             Assert.True(orderNo > 0);
 
@@ -382,7 +382,7 @@ namespace eShop.Tests
             Assert.Equal(orderNo, order.GetValue(EvvilixOrderFields.EvvilixOrderNo));
             // The addresses travel as XML in one column and come back split into their fields.
             Assert.Equal("Ola Nordmann", order.GetValue(EvvilixOrderFields.BuyerName));
-            Assert.Equal("Oslo", order.GetValue(EvvilixOrderFields.DeliveryPlace));
+            Assert.Equal("Oslo", order.GetValue(EvvilixOrderFields.DeliveryCity));
             Assert.Equal(true, Ok(f.Send("eShop.Order", "OrderExists", "Label", "Test order")).Body["OrderFound"]);
 
             var rows = (BrowseDataTable)Ok(f.Send("eShop.Order", "GetOrder", "Conditions", new FilterElements(new FilterCondition("EvvilixOrderNo", orderNo)))).Body["Data"];

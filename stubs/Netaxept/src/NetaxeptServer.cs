@@ -359,7 +359,9 @@ namespace Stubs.Netaxept
         static X509Certificate2 LoadOrCreateCertificate(string directory)
         {
             string pfx = Path.Combine(directory, "netaxept-standin.pfx");
-            if (!File.Exists(Path.ChangeExtension(pfx, ".pem")))
+            X509Certificate2 certificate;
+            // Now and then Mono reads no key back from a .pfx it wrote: such a one is made anew.
+            while (!File.Exists(Path.ChangeExtension(pfx, ".pem")) || !(certificate = new X509Certificate2(pfx, "standin", X509KeyStorageFlags.Exportable)).HasPrivateKey)
             {
                 var rsa = new RSACryptoServiceProvider(2048);
                 // A name of its own: Mono's trust store files certificates by the hash of their name.
@@ -387,7 +389,7 @@ namespace Stubs.Netaxept
                     pem.Append(base64, i, Math.Min(64, base64.Length - i)).Append('\n');
                 File.WriteAllText(Path.ChangeExtension(pfx, ".pem"), pem.Append("-----END CERTIFICATE-----\n").ToString());
             }
-            return new X509Certificate2(pfx, "standin", X509KeyStorageFlags.Exportable);
+            return certificate;
         }
     }
 }

@@ -131,7 +131,7 @@ namespace SqlServerStandIn
                 Server = Program.MariaDbHost, Port = (uint)Program.MariaDbPort, UserID = m_user, Password = password,
                 Database = database, AllowUserVariables = true, GuidFormat = MySqlGuidFormat.Char36, Pooling = false,
                 ConvertZeroDateTime = true, DefaultCommandTimeout = 0, SslMode = MySqlSslMode.None,
-                AllowPublicKeyRetrieval = true, CharacterSet = "utf8mb4"
+                AllowPublicKeyRetrieval = true, CharacterSet = "utf8mb4", NoBackslashEscapes = true // MariaDB runs with NO_BACKSLASH_ESCAPES (start.sh)
             };
             try
             {
