@@ -165,7 +165,7 @@ namespace Plugins1.Tests
         }
 
         /// <summary>The mails the SMTP stand-in received.</summary>
-        public string[] Mails() => Directory.Exists(Path.Combine(work, "mails")) ? Directory.GetFiles(Path.Combine(work, "mails")).Select(File.ReadAllText).ToArray() : new string[0];
+        public string[] Mails() => Directory.Exists(Path.Combine(work, "mails")) ? Directory.GetFiles(Path.Combine(work, "mails"), "*.eml").Select(File.ReadAllText).ToArray() : new string[0];
 
         public void Dispose()
         {

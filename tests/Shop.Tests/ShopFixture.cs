@@ -117,7 +117,7 @@ namespace Shop.Tests
         {
             for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end; Thread.Sleep(200))
             {
-                string mail = Directory.GetFiles(Smtp.Folder).Select(File.ReadAllText).Where(m => m.Contains("X-Envelope-To: " + to))
+                string mail = Directory.GetFiles(Smtp.Folder, "*.eml").Select(File.ReadAllText).Where(m => m.Contains("X-Envelope-To: " + to))
                     .Select(m => m + string.Concat(Regex.Matches(m, "(?m)^([A-Za-z0-9+/=]{40,}\\r?\\n)+").Cast<Match>()
                         .Select(b => Encoding.UTF8.GetString(Convert.FromBase64String(b.Value.Replace("\\r", "").Replace("\\n", ""))))))
                     .FirstOrDefault(m => m.Contains(text));
