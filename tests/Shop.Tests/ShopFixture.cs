@@ -47,11 +47,15 @@ namespace Shop.Tests
             {
                 m_globalDb = ClientName + "Erp";
                 FusionServer.Run("sed 's/GlobalDemo/" + m_globalDb + "/g' '" + repo + "/stubs/GlobalErp/seed.sql' | mariadb --protocol=socket -uroot --default-character-set=utf8mb4");
+                Directory.CreateDirectory("/tmp/globaldemo-docs"); // the document the seed links to H-100
+                File.WriteAllText("/tmp/globaldemo-docs/ds-h-100.pdf", "pdf");
             }
             else
             {
                 FusionServer.Run("mariadb --protocol=socket -uroot -e 'USE F0001' 2>/dev/null || bash '" + repo + "/stubs/BusinessErp/seed.sh'");
                 m_lastActor = Sql("SELECT MAX(ActNo) FROM F0001.Actor");
+                Directory.CreateDirectory("/tmp/business-erp-docs"); // the document the seed links to HAM100
+                File.WriteAllText("/tmp/business-erp-docs/ham100.pdf", "%PDF");
             }
 
             m_work = Path.Combine(Path.GetTempPath(), "shop-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
