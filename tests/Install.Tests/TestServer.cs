@@ -18,7 +18,8 @@ namespace Install.Tests
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             FusionServer.Copy(bin, work, "Config", "eShop.adapter", "global.adapter");
             FusionServer.NoLicence(work);
-            if (listed) FusionServer.FusionPort(); else FusionClient.FusionPorts[0] = FusionServer.FreePort(0);
+            // Listed: the list as the shop's client has it (an unlisted start before put a port of its own first).
+            if (listed) { FusionClient.FusionPorts[0] = 6792; FusionServer.FusionPort(); } else FusionClient.FusionPorts[0] = FusionServer.FreePort(0);
             return new FusionServer(work, FusionClient.FusionPorts[0], bin: bin);
         }
     }
