@@ -444,6 +444,17 @@ namespace Evvilix.eShop.Adapter
 				}
 				#endregion
 
+				#region Web: App_Data
+				if( !creator.FillFilearea(response, "Web", webRootPath, "App_Data", "App_Data", true, "*.*", 5000) ){
+					response.Head.ErrorCode = -36033;
+					response.Head.ErrorMessage = "Create eShop failed. Could not fill Web App_Data file area with files from the eShop Adapter.";
+					creator.Report.Append("Aborted - could not fill Web App_Data file area with files from the eShop Adapter.");
+					creator.SaveReport();
+					creator.Cleanup(response);
+					return;
+				}
+				#endregion
+
 				#region Initialize the connection for the eShop user
 				// Connections are set up only after the database, its connection and the web files
 				// exist, because they refer to the eShop's stores.

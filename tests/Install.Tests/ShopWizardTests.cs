@@ -143,6 +143,8 @@ namespace Install.Tests
                         Assert.True(Desktop.Pump(() => { try { return browser.Get("login.aspx").Body.Contains("id=\"loginform\""); } catch (WebException) { return false; } }, 120000));
                         Assert.EndsWith("/demo/admin/admin.aspx", browser.Post("main.aspx", "userid=administrator&pwd=" + WebUtility.UrlEncode(Shop.LogonHash("administrator", AdminPassword))).Location);
                         Assert.Contains("<title>Evvilix eShop administration</title>", browser.Get("admin/admin.aspx").Body);
+                        // The payment terminal page shows the providers of the App_Data/TerminalConfiguration.xml the creation copied.
+                        Assert.Contains("Nets Netaxept", browser.Get("admin/Pages/TerminalConfig.aspx").Body);
                     }
                     finally
                     {
