@@ -98,18 +98,26 @@ namespace Admin.Tests
         }
 
         [Fact]
-        public void FirstPageWizardsOpenWithTheirContentAndSaveTheirFile()
+        public void FirstPageContentOpensTheLayoutWizardWhosePreviewsAreStyledAndWhichSavesOnCommit()
         {
-            const string wizard = "admin/FPContentWizard.aspx?module=Start";
+            const string wizard = "admin/FPLayoutWizard.aspx";
             var a = f.Administrator();
             Assert.Contains("GotoPage&#39;, &#39;Admin_FirstPageAssign&#39;", a.Get("admin/FirstPage.aspx").Body);
             Assert.Contains("<p>Assign the layout to a site.</p>", a.Get("admin/FirstPageAssign.aspx").Body);
             Assert.Contains("<p>First page content</p>", a.Get("admin/FirstPageContent.aspx?module=Start").Body);
-            Assert.Contains("<p>First page content</p>", a.Get(wizard).Body);
-            a.Post(wizard, "Page_Number=3&Pg3_ContentLayout=Content3L");
-            a.Post(wizard, "Page_Number=4&Pg4_InfoLayout=Info0");
-            Assert.EndsWith("admin/FirstPageContent.aspx?Module=Start", a.Post(wizard, "Page_Number=5&Pg5_Name=Start&Page_Action=Finish").Location);
-            string saved = System.IO.File.ReadAllText(System.IO.Path.Combine(f.WebRoot, "Config", "SavedModules.config"));
+            Assert.EndsWith(wizard + "?Module=Start", a.Post("admin/FirstPageContent.aspx?module=Start", "Page_Action=Next").Location);
+            a.Get(wizard + "?Module=Start");
+            string frames = a.Post(wizard, "Page_Action=Next&Page_ActionData=1&Layout_SelectedAction=new").Body;
+            Assert.Contains("<table class=\"PreviewFirstpage\">", frames);
+            // The page links the stylesheet that draws the previews' cells (without it the choices are bare radio buttons).
+            string css = System.Text.RegularExpressions.Regex.Match(frames, "<link href=\"([^\"]+)\" type=\"text/css\"").Groups[1].Value;
+            Assert.Matches("\\.PreviewFirstpage td \\{[^}]*border", a.Get("admin/" + css).Body);
+            a.Post(wizard, "Page_Action=Next&Page_ActionData=2&Layout_MainFrame=Info1");
+            a.Post(wizard, "Page_Action=Next&Page_ActionData=3&Layout_ContentFrame=Content3L");
+            Assert.EndsWith("admin/FirstPageContent.aspx?Module=Start", a.Post(wizard, "Page_Action=Finish&Page_ActionData=4&Layout_Name_Value=Start").Location);
+            Assert.Contains("ActionCancel ('commitconfig')", a.Get("admin/CommitConfig.aspx?action=commit").Body);
+            string saved = System.IO.File.ReadAllText(System.IO.Directory.GetFiles(System.IO.Path.Combine(f.WebRoot, "..", "fusion", "Users"),
+                "eShop.custom.config", System.IO.SearchOption.AllDirectories)[0]);
             Assert.Contains("<TextValue>Start_Content</TextValue>", saved);
             Assert.Contains("<TextValue>Content3L</TextValue>", saved);
         }

@@ -4,6 +4,7 @@
 <head>
 <meta charset="utf-8" />
 <title><%: WebPageTitle %></title>
+<link href="Styles/FirstPagePreview.css" type="text/css" rel="stylesheet" />
 <script src="Scripts/PageNav.js" type="text/javascript"></script>
 <script src="Scripts/DPopup.js" type="text/javascript"></script>
 <script src="Scripts/DualListBox.js" type="text/javascript"></script>

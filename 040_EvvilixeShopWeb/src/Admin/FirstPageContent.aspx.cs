@@ -154,7 +154,7 @@ namespace Evvilix.eShop.Web.Admin
             else if (m_PageAction.Length > 0)
             {
                 // The module value is appended to the URL without encoding.
-                Response.Redirect("FPContentWizard.aspx?Module=" + m_PageModule, true);
+                Response.Redirect("FPLayoutWizard.aspx?Module=" + m_PageModule, true);
             }
             return true;
         }
