@@ -86,6 +86,39 @@ namespace Admin.Tests
         }
 
         [Fact]
+        public void FrameWizardSavesTheColoursTheFrontShows()
+        {
+            const string wizard = "admin/FrameWizard.aspx";
+            var a = f.Administrator();
+            Assert.Contains("Layout_SelectedAction", a.Get(wizard).Body);
+            Assert.Contains("StandardInfoBottom", a.Post(wizard, "Page_Action=Next&Page_ActionData=1&Layout_SelectedAction=new").Body);
+            a.Post(wizard, "Page_Action=Next&Page_ActionData=2&Layout_MainFrame=StandardInfoBottom");
+            Assert.Contains("FrameWiz_MainBgColor_ColorCode", a.Post(wizard, "Page_Action=Next&Page_ActionData=3").Body);
+            a.Post(wizard, "Page_Action=Next&Page_ActionData=4&FrameWiz_MainBgColor_ColorCode=%23123456&FrameWiz_BoxFrame1BgColor_ColorCode=%23654321");
+            Assert.EndsWith("PopUpClose.aspx", a.Post(wizard, "Page_Action=Finish&Page_ActionData=5").Location);
+            a.Get("admin/CommitConfig.aspx?action=commit");
+            string page = f.Administrator().Get("main.aspx").Body;
+            Assert.Contains("BODY\t\t{ background-color: #123456;", page);
+            Assert.Contains(".boxbackground_dark\t\t{ background-color: #654321;", page);
+        }
+
+        [Fact]
+        public void HomePageWizardSavesThePromotionsTheFrontPageShows()
+        {
+            const string wizard = "admin/WizardHomePage.aspx";
+            var a = f.Administrator();
+            // The footer's buttons submit the page's own form wizardinput, so no other form may hold it.
+            string step1 = a.Get(wizard).Body;
+            Assert.StartsWith("<form id=\"wizardinput\"", step1.Substring(step1.IndexOf("<form")));
+            a.Send("admin/FileUpload.aspx?filearea=Images&filename=promo.gif", Browser.File("UploadFile", "promo.gif", Encoding.ASCII.GetBytes("GIF89a promo")));
+            Assert.Contains("name=\"texttop\"", a.Post(wizard, "wizardstep=1&wizardaction=next&hplayout=TxtImg").Body);
+            Assert.Contains("window.close()", a.Post(wizard, "wizardstep=2&wizardaction=finish&texttop=Kaffe+i+dag&imagebottom=promo.gif").Body);
+            a.Get("admin/CommitConfig.aspx?action=commit");
+            Assert.Contains("<div id=\"promo\"><div class=\"promotop\"><span>Kaffe i dag</span></div><div class=\"promobottom\"><img src=\"/Cache/fusion/images/promo.gif\" /></div></div>",
+                            f.Administrator().Get("main.aspx").Body);
+        }
+
+        [Fact]
         public void OrderStatusListDeletesTheSelectedStatus()
         {
             const string details = "admin/Pages/SAdm_OrderStatusDetails.aspx";

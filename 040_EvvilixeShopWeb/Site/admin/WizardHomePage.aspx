@@ -9,8 +9,6 @@
 <script src="Scripts/DualListBox.js" type="text/javascript"></script>
 </head>
 <body class="WizardHomePage">
-<form id="PageNav" name="PageNav" method="post">
 <asp:Literal ID="bodyContent" runat="server" />
-</form>
 </body>
 </html>

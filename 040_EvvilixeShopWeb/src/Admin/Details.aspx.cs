@@ -93,7 +93,7 @@ namespace Evvilix.eShop.Web.Admin
         #region RunColorDetails
 
         // A color value is written into a style declaration, so it must not contain characters that end the declaration or the element
-        private static bool IsCssColorValue(string value)
+        internal static bool IsCssColorValue(string value)
         {
             return value == null || value.IndexOfAny(new char[] { ';', '{', '}', '<', '>', '"', '\'', '\\', '\r', '\n' }) < 0;
         }

@@ -1,4 +1,6 @@
 using System;
+using Evvilix.eShop.Lib.Configuration;
+using Evvilix.eShop.Web.Base;
 
 namespace Evvilix.eShop.Web.Admin
 {
@@ -185,7 +187,7 @@ namespace Evvilix.eShop.Web.Admin
 				m_ThisData.LogoColor = tempValue;
 			}
 
-			tempValue = Request.Params.Get("Frame_Logo_LogoImg");
+			tempValue = Request.Params.Get("Frame_Logo_Logo");
 			if ((tempValue != null) && (tempValue.Length > 0))
 			{
 				m_ThisData.LogoPicture = tempValue;
@@ -390,7 +392,70 @@ namespace Evvilix.eShop.Web.Admin
 
 		private bool ProcessSave()
 		{
+			// The main and box colours go into the site's AdminCustom stylesheet, under the style
+			// names the Colours details page (Details.aspx) reads and writes.
+			StyleSheet style = Domain.Site.StyleSheets["AdminCustom"] as StyleSheet;
+			if (style == null)
+			{
+				style = new StyleSheet("AdminCustom");
+				Domain.Site.StyleSheets.Add(style);
+			}
+			if (!string.IsNullOrEmpty(m_ThisData.MainBgColor) && Details.IsCssColorValue(m_ThisData.MainBgColor))
+				GetCustomStyleFormat(style, "BODY").BackgroundColor = m_ThisData.MainBgColor;
+			if (!string.IsNullOrEmpty(m_ThisData.MainColor) && Details.IsCssColorValue(m_ThisData.MainColor))
+				GetCustomStyleFormat(style, "BODY, SPAN, A, DIV").Color = m_ThisData.MainColor;
+			if (!string.IsNullOrEmpty(m_ThisData.Box1BgColor) && Details.IsCssColorValue(m_ThisData.Box1BgColor))
+				GetCustomStyleFormat(style, ".boxbackground_dark").BackgroundColor = m_ThisData.Box1BgColor;
+			if (!string.IsNullOrEmpty(m_ThisData.Box1Color) && Details.IsCssColorValue(m_ThisData.Box1Color))
+				GetCustomStyleFormat(style, ".boxheading_dark").Color = m_ThisData.Box1Color;
+			if (!string.IsNullOrEmpty(m_ThisData.Box2BgColor) && Details.IsCssColorValue(m_ThisData.Box2BgColor))
+				GetCustomStyleFormat(style, ".boxbackground_light").BackgroundColor = m_ThisData.Box2BgColor;
+			if (!string.IsNullOrEmpty(m_ThisData.Box2Color) && Details.IsCssColorValue(m_ThisData.Box2Color))
+				GetCustomStyleFormat(style, ".boxheading_light").Color = m_ThisData.Box2Color;
+
+			// The logo is kept where the company information wizard keeps it: the BANNER module's
+			// logo image. The layout and the table and logo colours have no setting in the shop.
+			Module banner = m_ThisConfig.Modules["BANNER"] as Module;
+			if (banner != null && m_ThisData.LogoPicture.Length > 0)
+			{
+				Image logo = banner.Images["banner_110.logo"] as Image;
+				ImageFile logoFile = logo == null ? null : logo.ImageFiles.GetImageFile(null, null);
+				if (logoFile != null)
+				{
+					logoFile.FileName = m_ThisData.LogoPicture;
+				}
+			}
+
+			// Save administrator config
+			Main main = Domain.MainClass;
+			if (main != null)
+			{
+				try
+				{
+					main.Library.eShopSession.SaveAdministratorConfiguration(false);
+				}
+				catch
+				{
+					return false;
+				}
+			}
 			return true;
+		}
+
+		private static StyleFormat GetCustomStyleFormat(StyleSheet style, string name)
+		{
+			Style attribute = style.Styles[name] as Style;
+			if (attribute == null)
+			{
+				attribute = new Style(name);
+				style.Styles.Add(attribute);
+			}
+			if (attribute.StyleFormat == null)
+			{
+				attribute.StyleFormat = new StyleFormat();
+			}
+			attribute.Selectable = false;
+			return attribute.StyleFormat;
 		}
 
 		private void BuildPage()
