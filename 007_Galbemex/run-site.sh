@@ -6,6 +6,7 @@
 # with the followup configs (Base/Posten/Bbs.config) imported for this machine. The stand-ins hold one authorized payment
 # for each followup client's merchant (Posten 1001 transaction 7100001 ref F1, Netaxept 2002 transaction F2, 100.00 NOK)
 # for the followup test page. NOBUILD=1 skips the builds. Stop with Ctrl+C or kill (SIGTERM): the stand-ins stop too.
+# With a command (run-site.sh CMD ARGS...), CMD runs in the web root in place of xsp4 (046's start.sh: the launcher).
 set -e
 cd "$(dirname "$0")/.."
 root=$PWD
@@ -35,13 +36,13 @@ fi
 standins=$!
 (cd stubs/PostenFollowup/bin/Debug && exec mono PostenFollowup.exe --port $posten --merchant 1234:Posten-secret --merchant 1001:posten-secret --authorized 1001:7100001:F1:10000:NOK:CARD) &
 standins="$standins $!"
-trap 'kill $standins $xsp 2>/dev/null' EXIT INT TERM
+trap 'kill $standins $xsp 2>/dev/null || true' EXIT INT TERM
 # The stand-in makes its certificate on its first start.
 for i in $(seq 1 60); do [ -f stubs/Netaxept/bin/Debug/netaxept-standin.pem ] && break; sleep 0.5; done
 # xsp4's process (Mono's BTLS) trusts the Netaxept stand-in's self-signed certificate: cert-sync puts its PEM into
 # this user's Mono trust store (~/.config/.mono/new-certs/Trust).
 cert-sync --quiet --user stubs/Netaxept/bin/Debug/netaxept-standin.pem
 cd $site
-MONO_IOMAP=all $root/stubs/Xsp4/xsp4 --address 127.0.0.1 --port ${PORT:-18460} --root $site --nonstop &
+if [ $# -gt 0 ]; then "$@" & else MONO_IOMAP=all $root/stubs/Xsp4/xsp4 --address 127.0.0.1 --port ${PORT:-18460} --root $site --nonstop & fi
 xsp=$!
 wait $xsp

@@ -9,8 +9,9 @@ using Xunit;
 namespace Terminal.Tests
 {
     /// <summary>
-    /// The payment launcher (046) as 046_GalbemexPaymentLauncher/start.sh starts it under the tests' Xvfb, with trayer
-    /// as the system tray (at the top, so the tray menu opens below its icon). xdg-open is a script that notes the URL.
+    /// The payment launcher (046) as 046_GalbemexPaymentLauncher/start.sh starts it in the payment site (007), under the
+    /// tests' Xvfb, with trayer as the system tray (at the top, so the tray menu opens below its icon). xdg-open is a
+    /// script that notes the URL.
     /// </summary>
     public class LauncherTests
     {
@@ -27,15 +28,17 @@ namespace Terminal.Tests
             var tray = Process.Start(new ProcessStartInfo("trayer", "--edge top") { UseShellExecute = false });
             var start = new ProcessStartInfo("sh", "046_GalbemexPaymentLauncher/start.sh") { WorkingDirectory = repo, UseShellExecute = false };
             start.EnvironmentVariables["NOBUILD"] = "1";
+            start.EnvironmentVariables["SITE"] = Path.Combine(dir, "site");
             start.EnvironmentVariables["PATH"] = dir + ":" + start.EnvironmentVariables["PATH"];
             var launcher = Process.Start(start);
             try
             {
-                for (int i = 0; i < 300 && !launcher.HasExited && !Listening(); i++) Thread.Sleep(200);
+                for (int i = 0; i < 600 && !launcher.HasExited && !Listening(); i++) Thread.Sleep(200);
                 Thread.Sleep(3000);
                 Assert.False(launcher.HasExited);
-                // The launcher's own folder is the site.
-                using (var web = new WebClient()) Assert.NotEmpty(web.DownloadData("http://127.0.0.1:1520/Galbemex.Payment.Launcher.pdb"));
+                // The launcher's folder is the payment site: its login page, run by ASP.NET.
+                using (var web = new WebClient())
+                    Assert.Contains("<input type=\"submit\" name=\"LoginButton\" value=\"Log in\"", web.DownloadString("http://127.0.0.1:1520/Login.aspx"));
                 Assert.Equal("http://localhost:1520/\n", File.ReadAllText(opened));
 
                 Tray(82); // Details
