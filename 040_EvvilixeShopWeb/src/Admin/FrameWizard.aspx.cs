@@ -400,18 +400,12 @@ namespace Evvilix.eShop.Web.Admin
 				style = new StyleSheet("AdminCustom");
 				Domain.Site.StyleSheets.Add(style);
 			}
-			if (!string.IsNullOrEmpty(m_ThisData.MainBgColor) && Details.IsCssColorValue(m_ThisData.MainBgColor))
-				GetCustomStyleFormat(style, "BODY").BackgroundColor = m_ThisData.MainBgColor;
-			if (!string.IsNullOrEmpty(m_ThisData.MainColor) && Details.IsCssColorValue(m_ThisData.MainColor))
-				GetCustomStyleFormat(style, "BODY, SPAN, A, DIV").Color = m_ThisData.MainColor;
-			if (!string.IsNullOrEmpty(m_ThisData.Box1BgColor) && Details.IsCssColorValue(m_ThisData.Box1BgColor))
-				GetCustomStyleFormat(style, ".boxbackground_dark").BackgroundColor = m_ThisData.Box1BgColor;
-			if (!string.IsNullOrEmpty(m_ThisData.Box1Color) && Details.IsCssColorValue(m_ThisData.Box1Color))
-				GetCustomStyleFormat(style, ".boxheading_dark").Color = m_ThisData.Box1Color;
-			if (!string.IsNullOrEmpty(m_ThisData.Box2BgColor) && Details.IsCssColorValue(m_ThisData.Box2BgColor))
-				GetCustomStyleFormat(style, ".boxbackground_light").BackgroundColor = m_ThisData.Box2BgColor;
-			if (!string.IsNullOrEmpty(m_ThisData.Box2Color) && Details.IsCssColorValue(m_ThisData.Box2Color))
-				GetCustomStyleFormat(style, ".boxheading_light").Color = m_ThisData.Box2Color;
+			SetCustomColor(style, "BODY", m_ThisData.MainBgColor, true);
+			SetCustomColor(style, "BODY, SPAN, A, DIV", m_ThisData.MainColor, false);
+			SetCustomColor(style, ".boxbackground_dark", m_ThisData.Box1BgColor, true);
+			SetCustomColor(style, ".boxheading_dark", m_ThisData.Box1Color, false);
+			SetCustomColor(style, ".boxbackground_light", m_ThisData.Box2BgColor, true);
+			SetCustomColor(style, ".boxheading_light", m_ThisData.Box2Color, false);
 
 			// The logo is kept where the company information wizard keeps it: the BANNER module's
 			// logo image. The layout and the table and logo colours have no setting in the shop.
@@ -442,8 +436,13 @@ namespace Evvilix.eShop.Web.Admin
 			return true;
 		}
 
-		private static StyleFormat GetCustomStyleFormat(StyleSheet style, string name)
+		// Sets a colour (or a background colour) of a style of the stylesheet, as the Colours details page does.
+		private static void SetCustomColor(StyleSheet style, string name, string color, bool background)
 		{
+			if (string.IsNullOrEmpty(color) || !Details.IsCssColorValue(color))
+			{
+				return;
+			}
 			Style attribute = style.Styles[name] as Style;
 			if (attribute == null)
 			{
@@ -455,7 +454,14 @@ namespace Evvilix.eShop.Web.Admin
 				attribute.StyleFormat = new StyleFormat();
 			}
 			attribute.Selectable = false;
-			return attribute.StyleFormat;
+			if (background)
+			{
+				attribute.StyleFormat.BackgroundColor = color;
+			}
+			else
+			{
+				attribute.StyleFormat.Color = color;
+			}
 		}
 
 		private void BuildPage()
