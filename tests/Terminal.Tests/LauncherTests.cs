@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Xunit;
@@ -36,10 +35,16 @@ namespace Terminal.Tests
                 for (int i = 0; i < 600 && !launcher.HasExited && !Listening(); i++) Thread.Sleep(200);
                 Thread.Sleep(3000);
                 Assert.False(launcher.HasExited);
-                // The launcher's folder is the payment site: its login page, run by ASP.NET.
-                using (var web = new WebClient())
-                    Assert.Contains("<input type=\"submit\" name=\"LoginButton\" value=\"Log in\"", web.DownloadString("http://127.0.0.1:1520/Login.aspx"));
                 Assert.Equal("http://localhost:1520/\n", File.ReadAllText(opened));
+                // The launcher's folder is the payment site: the address it opened logs on, run by ASP.NET.
+                var web = new WebSession();
+                web.Open("http://localhost:1520/");
+                web.Submit("LoginButton", "UserName=admin", "Password=wrong");
+                Assert.Contains("/Login.aspx?ReturnUrl=%2f", web.Url);
+                Assert.Contains("Unknown user or wrong password", web.Html);
+                web.Submit("LoginButton", "UserName=admin", "Password=admin");
+                Assert.Equal("http://localhost:1520/Terminal/Default.aspx", web.Url);
+                Assert.Contains("Logged in as <span id=\"ctl00_LoginName1\">admin</span>", web.Html);
 
                 Tray(82); // Details
                 Assert.NotEmpty(Xdotool("search --onlyvisible --name \"Evvilix Payment Web Administration\""));

@@ -51,7 +51,8 @@ namespace Terminal.Tests
 
     /// <summary>
     /// A browser for the site tests: keeps cookies, follows redirects and posts a page's form as a browser does (its
-    /// fields, the clicked button or the __doPostBack target of a link or auto-posting check box).
+    /// fields, the clicked button or the __doPostBack target of a link or auto-posting check box). It uses WebUtility, not
+    /// System.Web's HttpUtility (see GatewayFixture), as the launcher test may run before the Bbs tests.
     /// </summary>
     internal sealed class WebSession
     {
@@ -81,7 +82,7 @@ namespace Terminal.Tests
                 string value = type == "checkbox" ? (a.ContainsKey("checked") ? "on" : null)
                     : m.Value.StartsWith("<select") ? Regex.Matches(m.Value, "<option([^>]*)>").Cast<Match>().Select(o => Attributes(o.Value))
                         .OrderBy(o => o.ContainsKey("selected") ? 0 : 1).Select(o => o["value"]).FirstOrDefault()
-                    : m.Value.StartsWith("<textarea") ? HttpUtility.HtmlDecode(m.Groups[1].Value.TrimStart('\r', '\n'))
+                    : m.Value.StartsWith("<textarea") ? WebUtility.HtmlDecode(m.Groups[1].Value.TrimStart('\r', '\n'))
                     : a.ContainsKey("value") ? a["value"] : "";
                 values.Add(new KeyValuePair<string, string>(a["name"], value));
             }
@@ -96,13 +97,13 @@ namespace Terminal.Tests
             if (control != null)
             {
                 Match button = Regex.Match(form, "<input type=\"submit\" name=\"([^\"]*" + Regex.Escape(control) + ")\" value=\"([^\"]*)\"");
-                if (button.Success) values.Add(new KeyValuePair<string, string>(button.Groups[1].Value, HttpUtility.HtmlDecode(button.Groups[2].Value)));
+                if (button.Success) values.Add(new KeyValuePair<string, string>(button.Groups[1].Value, WebUtility.HtmlDecode(button.Groups[2].Value)));
                 else values = values.Select(v => v.Key == "__EVENTTARGET" ? new KeyValuePair<string, string>(v.Key, Name(form, control)) : v).ToList();
             }
-            string action = new Uri(new Uri(Url), HttpUtility.HtmlDecode(Attributes(Regex.Match(form, "<form[^>]*>").Value)["action"])).ToString();
+            string action = new Uri(new Uri(Url), WebUtility.HtmlDecode(Attributes(Regex.Match(form, "<form[^>]*>").Value)["action"])).ToString();
             var sent = values.Where(v => v.Value != null);
             if (file == null)
-                return Send(action, "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(string.Join("&", sent.Select(v => HttpUtility.UrlEncode(v.Key) + "=" + HttpUtility.UrlEncode(v.Value)))));
+                return Send(action, "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(string.Join("&", sent.Select(v => WebUtility.UrlEncode(v.Key) + "=" + WebUtility.UrlEncode(v.Value)))));
             var body = new StringBuilder();
             foreach (var v in sent) body.Append("--b0undary\r\nContent-Disposition: form-data; name=\"" + v.Key + "\"\r\n\r\n" + v.Value + "\r\n");
             string[] upload = file.Split(new[] { '=' }, 2);
@@ -118,7 +119,7 @@ namespace Terminal.Tests
         private static Dictionary<string, string> Attributes(string tag)
         {
             return Regex.Matches(tag, "([\\w-]+)=\"([^\"]*)\"").Cast<Match>().GroupBy(m => m.Groups[1].Value)
-                .ToDictionary(g => g.Key, g => HttpUtility.HtmlDecode(g.First().Groups[2].Value));
+                .ToDictionary(g => g.Key, g => WebUtility.HtmlDecode(g.First().Groups[2].Value));
         }
 
         private string Send(string url, string contentType, byte[] body)
@@ -200,10 +201,12 @@ namespace Terminal.Tests
             web.Submit("ButtonClear");
             Assert.Equal("Cleared", Status(web));
 
+            // A login that begins at the site's root ends on the site's default page.
             var direct = new WebSession();
-            direct.Open(SiteFixture.Root + "Login.aspx");
+            direct.Open(SiteFixture.Root);
             direct.Submit("LoginButton", "UserName=admin", "Password=admin");
             Assert.EndsWith("/Terminal/Default.aspx", direct.Url);
+            Assert.Contains("Logged in as <span id=\"ctl00_LoginName1\">admin</span>", direct.Html);
         }
 
         [Fact]
