@@ -82,7 +82,7 @@ namespace eShop.Tests
         public string Mail(string to, string text)
         {
             for (var end = DateTime.Now.AddSeconds(15); DateTime.Now < end; Thread.Sleep(200))
-                foreach (string mail in Directory.GetFiles(Smtp.Folder).Select(File.ReadAllText).Where(m => m.Contains("X-Envelope-To: " + to)))
+                foreach (string mail in Directory.GetFiles(Smtp.Folder, "*.eml").Select(File.ReadAllText).Where(m => m.Contains("X-Envelope-To: " + to)))
                 {
                     string body = mail.Substring(mail.IndexOf("\r\n\r\n") + 4);
                     if (mail.Contains("Content-Transfer-Encoding: base64")) body = Encoding.UTF8.GetString(Convert.FromBase64String(body));
