@@ -59,6 +59,8 @@ namespace Galbemex.Payment.Base
             Clients.Add(new Client
                             {
                                 Disabled = oldClient.Disabled,
+                                Disconnected = oldClient.Disconnected,
+                                Role = oldClient.Role,
                                 TestMode = oldClient.TestMode,
                                 Trace = oldClient.Trace,
                                 Psp = oldClient.Psp,
