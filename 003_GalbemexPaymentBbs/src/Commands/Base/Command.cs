@@ -77,11 +77,10 @@ namespace Galbemex.Payment.Bbs.Commands.Base
     }
 
     /// <summary>
-    /// These fields are static and shared by every command and client. The endpoint address is
-    /// resolved from whichever command first builds a client, so later changes to the client's
-    /// test-mode or followup URL are not picked up by the process.
+    /// The binding is static and shared by every command and client. The endpoint address is
+    /// resolved per command from its own client's test-mode and followup URL settings.
     /// </summary>
-    static EndpointAddress _endpointAddress;
+    EndpointAddress _endpointAddress;
     static BasicHttpBinding _endpointBinding;
 
     public NetaxeptClient ServiceClient
