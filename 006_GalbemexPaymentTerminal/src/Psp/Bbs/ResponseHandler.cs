@@ -228,6 +228,11 @@ namespace Galbemex.Payment.Terminal.Psp.Bbs
                         TransactionId = transactionId,
                         TransactionAmount = Math.Round(request.Amount * 100M, 0).ToString(System.Globalization.CultureInfo.InvariantCulture)
                     });
+                    if (!string.Equals(processResponse.ResponseCode, "OK", StringComparison.OrdinalIgnoreCase)) {
+                        response.StatusCode = Errors.BbsGenericExceptionCode + '-' + processResponse.ResponseCode + '-' + processResponse.ResponseSource;
+                        response.StatusMessage = processResponse.ResponseText;
+                        return response;
+                    }
                     response.StatusCode = processResponse.AuthorizationId;
                     response.StatusMessage = operation + "-OK. " + processResponse.ResponseText;
                 }
