@@ -174,11 +174,11 @@ namespace Galbemex.Payment.Terminal.Psp.Posten
          TransactionTypes result = TransactionTypes.None;
          // A URL containing neither path leaves only the Sale or Authorize flag. The caller then
          // throws because no payment method is defined.
-         if (context.TerminalPaymentMethodDetails.RequestUrl.IndexOf("/paymentgw") > 0)
+         if (Common.GetTerminalUrl(context).IndexOf("/paymentgw") > 0)
          {
             result = TransactionTypes.DirectBankPayment;
          }
-         else if (context.TerminalPaymentMethodDetails.RequestUrl.IndexOf("/paypagegw") > 0)
+         else if (Common.GetTerminalUrl(context).IndexOf("/paypagegw") > 0)
          {
             result = TransactionTypes.CreditCard;
          }
