@@ -112,7 +112,8 @@ namespace Galbemex.Payment.Terminal.UI.Controls
             // it.
             this.PSPDataSource.Table.AcceptChanges();
             // -1 clears the selection so Page_Load picks the first enabled provider again.
-            this.GridViewPsp.SelectedIndex = this.DetailsViewPsp.PageIndex = -1;
+            this.DetailsViewPsp.PageIndex = 0;
+            this.GridViewPsp.SelectedIndex = -1;
         }
 
         protected void ButtonRestore_Click(object sender, EventArgs e)
