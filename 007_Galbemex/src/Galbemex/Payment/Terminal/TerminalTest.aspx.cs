@@ -36,7 +36,10 @@ namespace Galbemex.Payment.Terminal
 		{
 			PaymentRequest request = new PaymentRequest();
 			request.InternalRef = OrderNumberBox.Text;
-			request.Amount = decimal.Parse(AmountBox.Text, CultureInfo.InvariantCulture);
+			decimal amount;
+			if (!decimal.TryParse(AmountBox.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out amount))
+				return;
+			request.Amount = amount;
 			request.Currency = CurrencyBox.Text;
 			request.Language = LanguageDropDown.SelectedValue;
 			request.Customer.Number = CustomerNoBox.Text;
