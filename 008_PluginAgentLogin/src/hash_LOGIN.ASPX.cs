@@ -28,7 +28,7 @@ namespace Plugin.AgentLogin
 				// Login if a hash of the customer number has been provided that matches
 				if (!String.IsNullOrEmpty(Request["hash"])) // Login if provided hash matches system generated.
 				{
-					LoginFunctions.LoginWithHash(MainClass, customerNo, Request["hash"], null, !String.IsNullOrEmpty(Request["actorno"]));
+					LoginFunctions.LoginWithHash(MainClass, customerNo, Request["hash"], null, String.IsNullOrEmpty(Request["cust"]));
 				}
 				else if (!String.IsNullOrEmpty(Request["x"])) {
 					LoginFunctions.LoginWithPermanent(MainClass, customerNo, Request["x"], Request["returnurl"]);
