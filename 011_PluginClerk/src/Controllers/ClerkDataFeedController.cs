@@ -146,9 +146,8 @@ public class ClerkDataFeedController(
         catch (Exception ex)
         {
             Logging.Log(LogContent.Development, "LuceneSearch::GetAllProducts Error " + ex.Message, ex.ToString());
+            throw;
         }
-
-        return null;
     }
 
     public DataTable ExecuteDataRequest(IMessageBody body, string service, string method, int timeout,
