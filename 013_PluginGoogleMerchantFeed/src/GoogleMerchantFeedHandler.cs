@@ -288,6 +288,8 @@ namespace Plugin.GoogleMerchantFeed
             var module = configuration.Modules["GOOGLE_MERCHANT_FEED"] as Module;
 
             var articles = GetAllProducts(culture);
+            if (articles == null)
+                throw new InvalidOperationException("Product list could not be retrieved.");
 
             if (articles != null && articles.Rows.Count > 0)
             {
@@ -409,6 +411,7 @@ namespace Plugin.GoogleMerchantFeed
             var query = freights.Select(x => new ArticlePrice(x.ProductNo, customerNo, 1)).ToDictionary(x => x.ArticleNo, x => x);
             var pricesByArticleNo = GetAgreedPrice(Domain.eShopClient, Domain.Configuration, query);
 
+            var priceIncVat = freights.ToDictionary(x => x, x => x.PriceIncVat);
             string currency = null;
             foreach (var freight in freights)
             {
@@ -416,8 +419,7 @@ namespace Plugin.GoogleMerchantFeed
                 // price values.
                 if (pricesByArticleNo.TryGetValue(freight.ProductNo, out var v))
                 {
-                    freight.PriceExVat = v.CustomerPrice.Convert<double>();
-                    freight.PriceIncVat = v.CustomerGrossPrice.Convert<double>();
+                    priceIncVat[freight] = v.CustomerGrossPrice.Convert<double>();
                     // The currency is taken from the last priced freight and is used for every
                     // shipping line.
                     currency = v.Currency?.ToUpper() ?? currency;
@@ -427,19 +429,19 @@ namespace Plugin.GoogleMerchantFeed
             // Freights with a non-positive price are dropped. Order is by SortOrder descending,
             // then by cheapest.
             var result = freights
-                .Where(x => x.PriceIncVat > 0)
+                .Where(x => priceIncVat[x] > 0)
                 .OrderByDescending(x => x.SortOrder)
-                .ThenBy(x => x.PriceIncVat)
+                .ThenBy(x => priceIncVat[x])
                 .Select(x => new Shipping
                 {
                     Service = RemoveInvalidXmlSubstrs(x.Title.Localized(false, x.Name)),
-                    Price = x.PriceIncVat.ToString("f2", CultureInfo.InvariantCulture) + " " + currency
+                    Price = priceIncVat[x].ToString("f2", CultureInfo.InvariantCulture) + " " + currency
                 }).ToList();
 
             return result;
         }
         /// <summary>
-        /// Returns null after logging on any error, so the feed is then written empty of entries.
+        /// Returns null after logging on any error, so the feed is then not built.
         /// </summary>
         private DataTable GetAllProducts(string culture = null)
         {
