@@ -51,7 +51,7 @@ namespace Plugin.ImageUpload.Config
                     _pictureFileName = articleNo;
                     if (IsValidFileExtention(_pictureFileName))
                     {
-                        _pictureFileName = HttpUtility.UrlDecode(_pictureFileName);
+                        _pictureFileName = Path.GetFileName(HttpUtility.UrlDecode(_pictureFileName));
                         return _pictureFileName;
                     }
                 }
@@ -185,7 +185,11 @@ namespace Plugin.ImageUpload.Config
                 if (string.IsNullOrEmpty(_folder))
                     return Path.Combine(physicalApplicationPath, WebServerFolder, PictureFileName);
 
-                return Path.Combine(physicalApplicationPath, WebServerFolder, _folder, PictureFileName);
+                string baseDir = Path.GetFullPath(Path.Combine(physicalApplicationPath, WebServerFolder));
+                string fullPath = Path.GetFullPath(Path.Combine(baseDir, _folder, PictureFileName));
+                if (!fullPath.StartsWith(baseDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                    throw new ImageResizerException("Folder must be inside the picture folder!");
+                return fullPath;
             }
         }
 
@@ -260,7 +264,7 @@ namespace Plugin.ImageUpload.Config
         {
             string hc = ExtractHexDigits(hexColor);
             if (hc.Length == 3)
-                hc = string.Format("{0}{0}", hc);
+                hc = string.Format("{0}{0}{1}{1}{2}{2}", hc[0], hc[1], hc[2]);
             if (hc.Length != 6)
                 return Color.Empty;
 
