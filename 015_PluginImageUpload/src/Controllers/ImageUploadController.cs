@@ -58,6 +58,7 @@ namespace Plugin.ImageUpload.Controllers
 		/// </summary>
 		/// <param name="request"></param>
 		/// <returns></returns>
+		[HttpPost]
 		public ActionResult Delete(SaveFromInternetRequest request)
 		{
 			VerifyEditorialAccess();
@@ -183,7 +184,7 @@ namespace Plugin.ImageUpload.Controllers
 
 				var localpath = uri.LocalPath;
 				var localfilePath = HostingEnvironment.MapPath(localpath);
-				if (System.IO.File.Exists(localfilePath)) {
+				if (Array.IndexOf(new[] { ".jpg", ".png", ".gif" }, Path.GetExtension(localfilePath).ToLowerInvariant()) > -1 && System.IO.File.Exists(localfilePath)) {
 					if(System.IO.File.Exists(path))
 					{System.IO.File.Delete(path);}
  					System.IO.File.Copy(localfilePath, path);
