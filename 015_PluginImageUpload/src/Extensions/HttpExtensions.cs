@@ -44,7 +44,7 @@ namespace Plugin.ImageUpload.Extensions {
 					{ response.StatusCode = 404; }
 				}
 				response.Cookies.Clear();   // Avoid Cookie Being send for Static Images.
-				response.Expires = 60 * 60 * 24;
+				response.Expires = noCache ? 1 : 60 * 24;
 				if (response.Headers["Set-Cookie"] != null) {
 					response.Headers.Remove("Set-Cookie");
 				}
