@@ -74,7 +74,7 @@ namespace Plugin.Matinfo.Controllers
                 Logging.Log(LogContent.Warning, e.Message, e.ToString());
             }
             // Error. Add to cache anyway that we failed to find it. Retry in a week...
-            cache.Add(cacheKey, new byte[0], gtin + ".json", cache.NoAbsoluteExpiration, TimeSpan.FromDays(7));
+            cache.Add(cacheKey, new byte[0], gtin + ".json", DateTime.Now.AddDays(7), cache.NoSlideExpiration);
             return ProviderRetval.Failed;
         }
 
