@@ -195,6 +195,6 @@ public class oci_button : BaseControl
 
     static string GetCustomMvaForItem(ShoppingCartDataClass item)
     {
-        return ((int)CalculateVat(item.bdGetDecimal(1110), item.bdGetDecimal(1111))).ToString(CultureInfo.InvariantCulture);
+        return ((int)Math.Round(CalculateVat(item.bdGetDecimal(1110), item.bdGetDecimal(1111)), MidpointRounding.AwayFromZero)).ToString(CultureInfo.InvariantCulture);
     }
 }
