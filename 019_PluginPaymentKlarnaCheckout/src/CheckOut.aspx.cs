@@ -253,9 +253,9 @@ namespace Plugin.Payment.KlarnaCheckout
 
                 if (!string.IsNullOrEmpty(config.GetProperty<string>("ShippingCountries")))
                 {
-                    // Countries may be separated by spaces or commas. A value such as "NO, SE"
-                    // yields an empty entry between the separators.
-                    order.ShippingCountries = config.GetProperty<string>("ShippingCountries").Split(' ', ',');
+                    // Countries may be separated by spaces or commas. Empty entries between
+                    // separators, as in "NO, SE", are dropped.
+                    order.ShippingCountries = config.GetProperty<string>("ShippingCountries").Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
                 }
 
                 // Options are filled by reflection: each CheckoutOptions property reads the
@@ -604,9 +604,9 @@ namespace Plugin.Payment.KlarnaCheckout
                 }
             }
 
-            // The tax percent is truncated to a whole number, for example 24.6 becomes 24, before
+            // The tax percent is rounded to a whole number, for example 24.6 becomes 25, before
             // being used below.
-            var actualVatPercent = (int)(GetVATPercent(agreedPrice.CustomerPrice, agreedPrice.CustomerGrossPrice) * 100 / 100).Convert<decimal>();
+            var actualVatPercent = (int)Math.Round((GetVATPercent(agreedPrice.CustomerPrice, agreedPrice.CustomerGrossPrice) * 100 / 100).Convert<decimal>(), MidpointRounding.AwayFromZero);
             // Example: 125 including 25 percent gives 100 excluding tax.
             var customerPriceExVat = customerPrice / (((decimal)(actualVatPercent + 100) / 100));
             // Line totals are truncated to minor units separately, and tax is their difference.
