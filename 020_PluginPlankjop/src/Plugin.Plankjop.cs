@@ -183,11 +183,11 @@ ORDER BY COUNT(COLC.ArticleNo) DESC, SUM(COLC.Quantity) DESC";
 
                     if (Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal)
                     {
-                        return $"ART.ArticleNo IN ({string.Join(",", userConfig.Exclude.Select(x =>$"'{x.Replace("'", "")}'"))})".Convert<T>();
+                        return $"ART.ArticleNo IN ({(userConfig.Exclude.Count > 0 ? string.Join(",", userConfig.Exclude.Select(x =>$"'{x.Replace("'", "")}'")) : "NULL")})".Convert<T>();
                     }
                     else
                     {
-                        return $"Prod.ProdNo IN ({string.Join(",", userConfig.Exclude.Select(x => $"'{x.Replace("'", "")}'"))})".Convert<T>();
+                        return $"Prod.ProdNo IN ({(userConfig.Exclude.Count > 0 ? string.Join(",", userConfig.Exclude.Select(x => $"'{x.Replace("'", "")}'")) : "NULL")})".Convert<T>();
                     }
                 case "excluded":
                     BaseDataClass excluded = MainClass.GetOrCreateSetDataClass("article", "page", name);
