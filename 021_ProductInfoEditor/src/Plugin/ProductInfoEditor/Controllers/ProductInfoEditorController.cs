@@ -21,6 +21,7 @@ namespace Plugin.ProductInfoEditor.Controllers {
 		#region private members
 		private const string uploadPath = "Uploads";
 		private const string ImagePath = "JALLEVEX.Images";
+		private static readonly string[] ExecutableExtensions = { ".aspx",".asp",".asa",".ashx",".asmx",".ascx",".asax",".axd",".cer",".cdx",".cshtml",".vbhtml",".config",".svc",".master",".rem",".soap",".shtml",".shtm",".stm",".cs",".vb",".dll",".exe",".bat",".cmd",".ps1",".php",".xamlx" };
 		#endregion
 
 		#region Action methods
@@ -146,14 +147,17 @@ namespace Plugin.ProductInfoEditor.Controllers {
 				var stream = file.InputStream;
 				var data = new byte[file.ContentLength];
 				var filename = Path.GetFileName(file.FileName);
+				if(ExecutableExtensions.Contains(Path.GetExtension(filename.TrimEnd('.',' ')),StringComparer.OrdinalIgnoreCase)) {
+					return string.Format("<html><body><script type='text/javascript'>window.parent.CKEDITOR.tools.callFunction('{0}', '', '{1}');</script></body></html>",HttpUtility.JavaScriptStringEncode(Request["CKEditorFuncNum"]),"File type not allowed");
+				}
 				stream.Read(data,0,file.ContentLength);
 				var url = Request.ApplicationPath.TrimEnd('/') + "/" + PutPath + "/" + filename;
 				var path = Path.Combine(UploadPath(),filename);
 				try {
 					file.SaveAs(path);
-					return string.Format("<html><body><script type='text/javascript'>window.parent.CKEDITOR.tools.callFunction('{0}', '{1}');</script></body></html>",Request["CKEditorFuncNum"],url);
+					return string.Format("<html><body><script type='text/javascript'>window.parent.CKEDITOR.tools.callFunction('{0}', '{1}');</script></body></html>",HttpUtility.JavaScriptStringEncode(Request["CKEditorFuncNum"]),HttpUtility.JavaScriptStringEncode(url));
 				} catch (Exception ex) {
-					return string.Format("<html><body><script type='text/javascript'>window.parent.CKEDITOR.tools.callFunction('{0}', '', '{1}');</script></body></html>",Request["CKEditorFuncNum"],ex.Message);
+					return string.Format("<html><body><script type='text/javascript'>window.parent.CKEDITOR.tools.callFunction('{0}', '', '{1}');</script></body></html>",HttpUtility.JavaScriptStringEncode(Request["CKEditorFuncNum"]),HttpUtility.JavaScriptStringEncode(ex.Message));
 				}
 			}
 
