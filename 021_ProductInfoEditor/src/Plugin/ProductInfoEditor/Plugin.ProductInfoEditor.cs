@@ -160,7 +160,7 @@ namespace Plugin.ProductInfoEditor
             // Absolute URLs starting with "http" go out as is, others are made
             // application-relative.
             if (!string.IsNullOrEmpty(memoFile.RedirectUrl)
-                && !Evvilix.eShop.Web.Base.Domain.MainClass.Library.eShopSession.User.IsMemberOfGroup("Administrators"))
+                && Evvilix.eShop.Web.Base.Domain.MainClass.Library.eShopSession?.User?.IsMemberOfGroup("Administrators") != true)
             {
                 if (memoFile.RedirectUrl.StartsWith("http"))
                     Response.RedirectPermanent(memoFile.RedirectUrl);
