@@ -13,7 +13,7 @@ namespace Plugin.Search.Lucene
         {
             // Set replaces any values already stored under the key rather than adding a second
             // one.
-            return UpdateQueryString(url.TrimStart('&', '?'), q => q.Set(key, value));
+            return UpdateQueryString(url.TrimEnd('&', '?'), q => q.Set(key, value));
         }
 
 
