@@ -47,7 +47,7 @@ namespace Plugin.UnitSupport
                 case "units":
                     var dataClass = GetDataClass("page", "article");
                     var str = dataClass?["UnitInfo"]?.Convert<string>();
-                    if (str != null) {
+                    if (!string.IsNullOrEmpty(str)) {
                         var xmlDataClass = new XmlDataClass(str);
                         Domain.MainClass.SetDataClass("page", "units", xmlDataClass);
                     } else {
