@@ -72,7 +72,7 @@ namespace Plugin.UnitSupport
             }
             catch (Exception error)
             {
-                Document = XDocument.Parse(xmlData, LoadOptions.None);
+                Document = new XDocument(new XElement("root"));
                 XmlData = xmlData; // Display error
 
                 Error = error.Message;
