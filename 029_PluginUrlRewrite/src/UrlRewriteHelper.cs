@@ -64,8 +64,9 @@ namespace Plugin.UrlRewrite
                         else
                         {
                             // Only adds a redirect when the translated path differs, so a path
-                            // never redirects to itself.
-                            if (culture_url != url)
+                            // never redirects to itself, and only when no segment of it is empty
+                            // (a title the canonicalizer drops whole).
+                            if (culture_url != url && !culture_url.Split('/').Contains(""))
                             {
                                 // Every culture reuses the name "group-{id}-old", so the name
                                 // identifies nothing. Only the URL pattern matters for matching.
@@ -119,7 +120,7 @@ namespace Plugin.UrlRewrite
                         {
                             // Same rule as for groups. A redirect is added only when the
                             // translated path differs from the default one.
-                            if (culture_url != url)
+                            if (culture_url != url && !culture_url.Split('/').Contains(""))
                             {
                                 routes.Redirect(map => map.MapRoute(
                                             string.Format("prod-{0}-old", group.Id),
