@@ -211,7 +211,7 @@ namespace Evvilix.Lib.WizardGeneral
 			
 			// The user name is the entropy: changing User after SetPassword makes Unprotect fail,
 			// so set User first.
-			byte[] baEntropy = System.Text.Encoding.UTF8.GetBytes(this.m_strUser);
+			byte[] baEntropy = System.Text.Encoding.UTF8.GetBytes(this.m_strUser ?? "");
 			byte[] baPassword = System.Text.Encoding.UTF8.GetBytes(password);
 			// LocalMachine scope means any account on this machine can unprotect it, but another
 			// machine cannot; a copied config must have its password set again.
@@ -227,7 +227,7 @@ namespace Evvilix.Lib.WizardGeneral
 		{
 			// Needs the same User as when the password was protected; a wrong user, a different
 			// machine or non-Base64 text makes this throw.
-			byte[] baEntropy = System.Text.Encoding.UTF8.GetBytes(this.m_strUser);
+			byte[] baEntropy = System.Text.Encoding.UTF8.GetBytes(this.m_strUser ?? "");
 			byte[] baEncryptedPassword = Convert.FromBase64String(this.m_strPassword);
 			byte[] baDecryptedPassword = System.Security.Cryptography.ProtectedData.Unprotect(baEncryptedPassword, baEntropy, System.Security.Cryptography.DataProtectionScope.LocalMachine);
 			return System.Text.Encoding.UTF8.GetString(baDecryptedPassword);
