@@ -880,7 +880,7 @@ namespace Install.CustomActions
 			{
 				if (UseDirectoryServices == true)
 				{
-					// A zero or negative port falls back to 80; the managed branch always uses 80.
+					// A zero or negative port falls back to 80, in both branches.
 					if (portnr <= 0) portnr = 80;
 
 					pathToRoot = Path.Combine(pathToRoot, webSiteName);
@@ -901,10 +901,12 @@ namespace Install.CustomActions
 					}
 					else
 					{
+						var bindings = new List<object>();
 						foreach (var hostHeader in hostHeaders)
 						{
-							objSite.Invoke("Put", new object[] { "ServerBindings", ":" + portnr + ":" + hostHeader });
+							bindings.Add(":" + portnr + ":" + hostHeader);
 						}
+						objSite.Invoke("Put", new object[] { "ServerBindings", bindings.ToArray() });
 					}
 					objSite.Invoke("Put", new object[] { "ServerState", 2 });
 					objSite.Invoke("Put", new object[] { "FrontPageWeb", 1 });
@@ -944,7 +946,9 @@ namespace Install.CustomActions
 
 						System.IO.Directory.CreateDirectory(pathToRoot);
 
-						var newSite = serverManager.Sites.Add(webSiteName, pathToRoot, 80);
+						if (portnr <= 0) portnr = 80;
+
+						var newSite = serverManager.Sites.Add(webSiteName, pathToRoot, portnr);
 
 						if (!string.IsNullOrEmpty(appPool))
 							newSite.ApplicationDefaults.ApplicationPoolName = appPool;
@@ -957,7 +961,7 @@ namespace Install.CustomActions
 							foreach (var hostHeader in hostHeaders)
 							{
 								// ip:port:hostname
-								newSite.Bindings.Add("*:80:" + hostHeader, "http");
+								newSite.Bindings.Add("*:" + portnr + ":" + hostHeader, "http");
 							}
 						}
 
@@ -1070,6 +1074,18 @@ namespace Install.CustomActions
 				string findWebSite = "IIS://Localhost/W3SVC/" + id + "/Root";
 				try
 				{
+					if (UseDirectoryServices == false)
+					{
+						using (ServerManager serverManager = new ServerManager())
+						{
+							var site = serverManager.Sites.Cast<Site>().First(x => x.Id == id);
+							res.AddRange(site.Applications.Select(app => (app.Path ?? String.Empty).Trim('/'))
+								.Concat(site.Applications["/"].VirtualDirectories.Select(v => (v.Path ?? String.Empty).Trim('/')))
+								.Where(name => name.Length > 0 && !name.Contains("/"))
+								.Distinct(StringComparer.OrdinalIgnoreCase));
+						}
+						return res;
+					}
 					DirectoryEntry serverPath = new DirectoryEntry(findWebSite);
 					// Only the direct children of the site root are returned; any failure yields
 					// the list built so far.
