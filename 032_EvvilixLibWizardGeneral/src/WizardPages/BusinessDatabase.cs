@@ -441,7 +441,8 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 					lblInfo.ForeColor = Color.Red;
 					break;
 				case GuiChanges.EnableNext:
-                    if (null != btnNext)
+					m_fTestedSuccessfully = m_fTestedSuccessfully && cboDbServerName.Text == m_dbServer && txtDBLogin.Text == m_dbLogin && txtDBPassword.Text == m_dbPassword && txtDBName.Text == m_dbName;
+                    if (null != btnNext && m_fTestedSuccessfully)
                     {
                         btnNext.Enabled = true;
                     }
