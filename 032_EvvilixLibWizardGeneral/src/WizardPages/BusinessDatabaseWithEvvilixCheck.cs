@@ -303,10 +303,17 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
         /// </summary>
         private void UpdateGui(GuiChanges changes, Object obj)
         {
+            if (IsDisposed)
+                return;
             if (InvokeRequired)
             {
                 ChangeGuiCallback cb = new ChangeGuiCallback(ChangeGui);
-                Invoke(cb, new object[] { changes, obj });
+                try
+                {
+                    Invoke(cb, new object[] { changes, obj });
+                }
+                catch (ObjectDisposedException) { }
+                catch (InvalidOperationException) { }
             }
             else
                 ChangeGui(changes, obj);
