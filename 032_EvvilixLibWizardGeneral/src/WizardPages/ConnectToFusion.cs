@@ -57,6 +57,7 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
         private System.Windows.Forms.TextBox txtStepPrePassword;
 
         private FusionConnectionClient m_FusionClient = null;
+        private Thread m_TestThread = null;
         /// <summary>
         /// Set only after a successful logon and cleared by any edit to server, username or
         /// password, so Next stays disabled until the current inputs have been tested.
@@ -358,9 +359,13 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
         private void btnTestFusionConnection_Click(object sender, System.EventArgs e)
         {
             // Logon runs off the UI thread so the form keeps painting; every control access from
-            // there goes through UpdateGui.
-            var thr = new Thread(new ThreadStart(SubTask));
-            thr.Start();
+            // there goes through UpdateGui or ReadGui.
+            if (m_TestThread != null && m_TestThread.IsAlive)
+            {
+                return;
+            }
+            m_TestThread = new Thread(new ThreadStart(SubTask));
+            m_TestThread.Start();
         }
         /// <summary>
         /// Shared by the server, username and password boxes: any change invalidates an earlier
@@ -398,6 +403,10 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
         void UpdateGui(GuiChanges changes)
         {
             UpdateGui(changes, null);
+        }
+        private T ReadGui<T>(Func<T> read)
+        {
+            return InvokeRequired ? (T)Invoke(read) : read();
         }
         /// <summary>
         /// Marshals the change onto the UI thread with a blocking Invoke, so the worker waits until
@@ -578,8 +587,8 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
                 m_FusionClient = new FusionConnectionClient();
             }
             FusionConnectionConfig fusionConConfig = new FusionConnectionConfig();
-            // Text is read on the worker thread directly rather than through UpdateGui.
-            string server = txtStepPreFusionServerLocation.Text.Trim();
+            // Text is read on the UI thread through ReadGui.
+            string server = ReadGui(() => txtStepPreFusionServerLocation.Text.Trim());
             // Blank, ".", "local" and "localhost" (any case) are replaced with this machine's host
             // name, which is then written back to the box.
             if (server == "" || server == "." || server.ToUpper() == "LOCAL" || server.ToUpper() == "LOCALHOST")
@@ -597,7 +606,7 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
             }
             // Username is required only when default credentials are turned off; the password may
             // be empty.
-            if (txtStepPreLoginName.Text.Trim().Length == 0 && !chkStepPreUseStandardLogin.Checked)
+            if (ReadGui(() => txtStepPreLoginName.Text.Trim().Length == 0 && !chkStepPreUseStandardLogin.Checked))
             {
                 UpdateGui(GuiChanges.SetInfoTextRed);
                 UpdateGui(GuiChanges.SetInfoText, "You must fill in an valid Username before clicking Test.");
@@ -607,14 +616,14 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
             UpdateGui(GuiChanges.IncreaseProgressBar);
             // With default credentials the boxes are reset to "Administrator" and an empty
             // password before being read below, so those values are what gets sent.
-            if (chkStepPreUseStandardLogin.Checked)
+            if (ReadGui(() => chkStepPreUseStandardLogin.Checked))
             {
                 UpdateGui(GuiChanges.SetLoginText, "Administrator");
                 UpdateGui(GuiChanges.SetPasswordText, "");
             }
             fusionConConfig.FusionServer = server;
-            fusionConConfig.User = txtStepPreLoginName.Text;
-            fusionConConfig.SetPassword(txtStepPrePassword.Text);
+            fusionConConfig.User = ReadGui(() => txtStepPreLoginName.Text);
+            fusionConConfig.SetPassword(ReadGui(() => txtStepPrePassword.Text));
             // The client is configured before Initialize because Initialize connects with these
             // settings.
             m_FusionClient.m_fusionConnectionConfig = fusionConConfig;
