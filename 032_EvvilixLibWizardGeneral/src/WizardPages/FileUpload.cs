@@ -134,6 +134,7 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages {
 			}
 			// DataSource is only assigned after a successful reply, so on errors the file area
 			// list keeps its previous content.
+			cboFileArea.DataSource = null;
 			cboFileArea.DataSource = m_arrFileAreas;
 			cboFileArea.Enabled	= true;
 		}
