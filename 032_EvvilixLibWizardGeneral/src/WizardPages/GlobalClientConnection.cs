@@ -238,7 +238,7 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 		}
 
         /// <summary>
-        /// Wired to the server, login and password controls but not the company combo. Any edit to
+        /// Wired to the server, login, password and company controls. Any edit to
         /// those invalidates the earlier test and disables Next and Finish.
         /// </summary>
         private void txtGlobalClientName_TextChanged(object sender, System.EventArgs e)
@@ -400,6 +400,8 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 			this.cboCompanyName.Name = "cboCompanyName";
 			this.cboCompanyName.Size = new System.Drawing.Size(186, 21);
 			this.cboCompanyName.TabIndex = 4;
+			this.cboCompanyName.TextChanged += new System.EventHandler(this.txtGlobalClientName_TextChanged);
+			this.cboCompanyName.SelectedIndexChanged += new System.EventHandler(this.txtGlobalClientName_TextChanged);
 			// 
 			// GlobalClientConnection
 			// 
@@ -690,6 +692,13 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 			{
 				UpdateGui(GuiChanges.SetInfoTextRed);
 				UpdateGui(GuiChanges.SetInfoText, "Server name, company login name and company password must be specified before fetching available companies");
+				return;
+			}
+
+			if (m_FusionClient == null)
+			{
+				UpdateGui(GuiChanges.SetInfoTextRed);
+				UpdateGui(GuiChanges.SetInfoText, "Error: Not a valid connection to Evvilix Application Server. Please restart the Wizard.");
 				return;
 			}
 
