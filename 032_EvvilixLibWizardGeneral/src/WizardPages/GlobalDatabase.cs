@@ -415,6 +415,7 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 		private void TestFromInsideTheGui()
 		{
 			UpdateGui(GuiChanges.SetWaitCursor);
+			UpdateGui(GuiChanges.DisableAll);
 			UpdateGui(GuiChanges.SetInfoText, "");
 			UpdateGui(GuiChanges.DisableNext);
 
@@ -432,6 +433,7 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 				UpdateGui(GuiChanges.DisableNext);
 			}
 
+			UpdateGui(GuiChanges.EnableAll);
 			UpdateGui(GuiChanges.SetArrowCursor);
 		}
 
