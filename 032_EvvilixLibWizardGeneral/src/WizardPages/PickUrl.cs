@@ -393,6 +393,7 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 
             // The arrow cursor is restored on every path, including both error paths.
             UpdateGui(GuiChanges.SetArrowCursor);
+            Invoke(new MethodInvoker(() => btnTestUrl.Enabled = true));
         }
 
         /// <summary>
@@ -794,8 +795,8 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 
         private void btnTestUrl_Click(object sender, EventArgs e)
         {
-            // Test stays disabled until the worker re-enables it through EnableNext or
-            // DisableNext. Neither error path re-enables it.
+            // Test stays disabled until the worker re-enables it when it finishes, on every path
+            // including the error paths.
             btnTestUrl.Enabled = false;
 
             var worker = new Thread(SubTask);
