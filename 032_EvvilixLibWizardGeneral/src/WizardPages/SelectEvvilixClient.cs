@@ -596,7 +596,7 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 				return;
 			}
 
-			m_webUrl = m_webUrl.Replace("http://", "");
+			m_webUrl = m_webUrl.Replace("http://", "").Replace("https://", "");
 			string[] urlArray = m_webUrl.Split('/');
 
 			string hostHeader = urlArray[0];
@@ -687,8 +687,11 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 						dc.Expression = "eshop+' ('+versionno+')'";
 						tb.Columns.Add(dc);
 
-						cboEshopClients.DataSource = tb;
-						cboEshopClients.DisplayMember = "nameVersion";
+						this.Invoke((MethodInvoker)delegate
+						{
+							cboEshopClients.DataSource = tb;
+							cboEshopClients.DisplayMember = "nameVersion";
+						});
 						// An empty string clears the wait message.
 						UpdateGui(GuiChanges.SetInfoText, "");
 					}
