@@ -1043,7 +1043,7 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 									switch (currentAttatchment.ContentType)
 									{
 										case AttachmentContentType.Byte:	// write bytes to file
-											using (FileStream fs = new FileStream(targetFileName, FileMode.OpenOrCreate))
+											using (FileStream fs = new FileStream(targetFileName, FileMode.Create))
 											{
 												BinaryWriter bw = new BinaryWriter(fs);
 												bw.Write((byte[])currentAttatchment.Content);
@@ -1061,7 +1061,7 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 											nFiles++;
 											break;
 										case AttachmentContentType.Stream:	// write from stream
-											using (FileStream fs = new FileStream(targetFileName, FileMode.OpenOrCreate))
+											using (FileStream fs = new FileStream(targetFileName, FileMode.Create))
 											{
 												BinaryWriter bw = new BinaryWriter(fs);
 												byte[] buffer = new byte[65536];
@@ -1116,10 +1116,15 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
 								sb.Append("and it created the web site successfully.\n");
 								sb.Append("However the Setup Wizard failed to copy all files. Click the link to view the error.\n");
 								sb.Append("Run the Upgrade Wizard to reinstall the files on the web\n");
+								UpdateGui(GuiChanges.SetSummaryText, sb.ToString());
 
 								UpdateGui(GuiChanges.SetInfoTextRed);
 								UpdateGui(GuiChanges.SetInfoText, "Setup Wizard failed. Run Upgrade Wizard to reinstall files.");
 								UpdateGui(GuiChanges.SetLinkText, strInstallationPath+@"log\SetupReport.txt");
+								if (fIisConfigSuccess)
+								{
+									return false;
+								}
 							}
 						}
 						else
