@@ -1274,7 +1274,7 @@ viewBox=""0 0 53.4384 66.3468""
                 switch (att.ContentType)
                 {
                     case AttachmentContentType.Binary:
-                        using (FileStream fs = new FileStream(targetPath, FileMode.OpenOrCreate))
+                        using (FileStream fs = new FileStream(targetPath, FileMode.Create))
                         {
                             BinaryWriter bw = new BinaryWriter(fs);
                             bw.Write((byte[])att.Content);
@@ -1291,7 +1291,7 @@ viewBox=""0 0 53.4384 66.3468""
                         File.Delete(filePath);
                         break;
                     case AttachmentContentType.Stream:
-                        using (FileStream fs = new FileStream(targetPath, FileMode.OpenOrCreate))
+                        using (FileStream fs = new FileStream(targetPath, FileMode.Create))
                         {
                             BinaryWriter bw = new BinaryWriter(fs);
                             byte[] buffer = new byte[65536];
