@@ -264,9 +264,9 @@ namespace Evvilix.Lib.WizardGeneral.Wizards
                 if (m_Step2.Password == null || m_Step2.Password == "")
                     m_Step2.Password = m_Step1.SuggestedDBPassword;
 
-                // Object data is copied only once; after that the database page keeps its own copy
-                // even if the first page changes.
-                if (m_Step2.ObjectData == null)
+                // Object data is copied whenever it differs, so the database page follows the
+                // connection currently chosen on the first page.
+                if (m_Step2.ObjectData != m_Step1.ObjectData)
                     m_Step2.ObjectData = m_Step1.ObjectData;
 
                 // forward the test after copying Multiclient and
