@@ -20,10 +20,10 @@ namespace Evvilix.Lib.WizardGeneral
 		IWizardPage m_OldPage;
 		bool m_fSubWizardShown;
 		/// <summary>
-		/// Static, so it is shared by all open wizard forms; _LoadData and _RefreshPages overwrite
-		/// it with the page count of this form.
+		/// Held per form; _LoadData and _RefreshPages overwrite it with the page count of this
+		/// form.
 		/// </summary>
-		private static int NUMBER_OF_STEPS = 7;
+		private int NUMBER_OF_STEPS = 7;
 
 		private System.Windows.Forms.Button btnBack;
 		private System.Windows.Forms.Button btnCancel;
@@ -39,10 +39,10 @@ namespace Evvilix.Lib.WizardGeneral
 		private readonly Color STANDARD_WIZ_BACKCOLOR = Color.White;
 		private readonly Color STANDARD_WIZ_DONE_BACKCOLOR = Color.LightGreen;
 		/// <summary>
-		/// Sized from the initial static value; _BuildMarkerBar replaces it once the real page
+		/// Empty at first; _BuildMarkerBar replaces it once the real page
 		/// count is known.
 		/// </summary>
-		Label[] m_arrSteps = new Label[NUMBER_OF_STEPS];
+		Label[] m_arrSteps = new Label[0];
 		int STARTXVALUEREV = 10;
 		int STARTYVALUEREV = 5;
 		int STEPHEIGHT = 10;
@@ -313,8 +313,8 @@ namespace Evvilix.Lib.WizardGeneral
 					IWizard sub = m_arrUserControls[iStep] as IWizard;
 					if (sub != null)
 					{
-						// Sub-wizard pages are chosen by m_CurrentSubWizPos, which is not reset
-						// when entering a different sub-wizard.
+						// Sub-wizard pages are chosen by m_CurrentSubWizPos, which Next resets
+						// when a plain page moves on, so Back into a sub-wizard shows its last page.
 						wizPage = sub.Pages[this.m_CurrentSubWizPos] as IWizardPage;
 						if (wizPage != null)
 						{
@@ -334,6 +334,11 @@ namespace Evvilix.Lib.WizardGeneral
 										// header switches from the "n.m" sub-step form to the
 										// plain step number.
 										this.m_fSubWizardShown = false;
+									}
+									else
+									{
+										sub = this.m_arrUserControls[iStep] as IWizard;
+										wizPage = sub.Pages[this.m_CurrentSubWizPos] as IWizardPage;
 									}
 
 								}
@@ -603,7 +608,7 @@ namespace Evvilix.Lib.WizardGeneral
 						this.m_CurrentSubWizPos++;
 						this._DisplayStep();
 					}
-					else
+					else if (this.m_CurrentStep + 1 < this.m_arrUserControls.Count)
 					{
 						this.m_OldPage = oSub.Pages[this.m_CurrentSubWizPos] as IWizardPage;
 						this.m_CurrentStep++;
@@ -623,6 +628,7 @@ namespace Evvilix.Lib.WizardGeneral
 				if (this.m_CurrentStep + 1 < this.m_arrUserControls.Count)
 				{
 					m_CurrentStep++;
+					this.m_CurrentSubWizPos = 0;
 					this._DisplayStep();
 				}
 			}
@@ -650,7 +656,7 @@ namespace Evvilix.Lib.WizardGeneral
 						this.m_CurrentSubWizPos--;
 						this._DisplayStep();
 					}
-					else
+					else if (this.m_CurrentStep > 0)
 					{
 						this.m_OldPage = oSub.Pages[this.m_CurrentSubWizPos] as IWizardPage;
 						this.m_CurrentStep--;
