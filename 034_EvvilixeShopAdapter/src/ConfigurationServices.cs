@@ -363,17 +363,17 @@ namespace Evvilix.eShop.Adapter
                     }
                 }
 
+                // The old settings are read before the file is written and before the cache
+                // entries are replaced below, or the old import profiles would be lost for the
+                // comparison.
+                eShopConfiguration oldConfig = working ? null : GetConfiguration(session, false);
+
                 if (configFile.SaveConfiguration(customConfig))
                 {
                     if (!working)
                     {
                         //Delete working configuration if new configuration is saved
                         FileUtil.DeleteFile(workingFilePath);
-
-                        // This reads the joined settings still cached from before the save. It has
-                        // to happen before the cache entries are replaced below, or the old import
-                        // profiles would be lost for the comparison.
-                        eShopConfiguration oldConfig = GetConfiguration(session, false);
 
                         // Caching customConfig keeps the cache equal to what was just written to
                         // the file.
