@@ -482,7 +482,9 @@ namespace Evvilix.eShop.Adapter
 
             bool result = true;
             Writer writer = database.GetWriter("EvvilixOrder");
-            foreach (DataRow row in table.Rows)
+            DataRow[] rows = new DataRow[table.Rows.Count];
+            table.Rows.CopyTo(rows, 0);
+            foreach (DataRow row in rows)
             {
                 writer.Row = row;
                 result &= writer.Delete();
