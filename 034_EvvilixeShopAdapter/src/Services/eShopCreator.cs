@@ -108,6 +108,7 @@ namespace Evvilix.eShop.Adapter.Services
                 var msg = FusionTexts.SetError(response, FusionErrorCode.MissingInputParameter, "erp");
                 Console.WriteLine(msg);
                 Logging.Log(LogContent.Error, msg);
+                return false;
             }
 
             _url = (string)request.Body["url"];
@@ -116,6 +117,7 @@ namespace Evvilix.eShop.Adapter.Services
                 var msg = FusionTexts.SetError(response, FusionErrorCode.MissingInputParameter, "url");
                 Console.WriteLine(msg);
                 Logging.Log(LogContent.Error, msg);
+                return false;
             }
 
             _dbConnectionServer = (string)request.Body["dbconnectionserver"];
@@ -823,7 +825,7 @@ namespace Evvilix.eShop.Adapter.Services
             };
 
 
-            _userPassword = string.Concat(ClientName, Guid.NewGuid().ToString().Substring(9, 4));
+            _userPassword = RandomPassword.Generate(20);
 
             request.Body["userid"] = UserId;
             request.Body["password"] = _userPassword;
@@ -903,7 +905,7 @@ namespace Evvilix.eShop.Adapter.Services
             }
 
             _userCreated = true;
-            Report.Append($"Fusion User {UserId} created with password {_userPassword}");
+            Report.Append($"Fusion User {UserId} created");
 
             var users = myresponse.Body["users"] as DataTable;
             if (users != null)
@@ -1154,7 +1156,7 @@ namespace Evvilix.eShop.Adapter.Services
             var hash = Crypto.GeneratePasswordHash("administrator", EvvilixAdminPassword);
             db.ExecuteNonQuery("UPDATE WebUser SET [Password] = @Pwd WHERE WebUserNo = 1", "Pwd", hash);
             Report.Append(
-                $"Database {_evvilixDbName} created on server {_evvilixDbServer}, user: {_evvilixOwner}, password: {_evvilixOwnerPassword}");
+                $"Database {_evvilixDbName} created on server {_evvilixDbServer}, user: {_evvilixOwner}");
             _databaseCreated = true;
             return true;
         }
