@@ -75,6 +75,9 @@ namespace Evvilix.eShop.Adapter
 
 			base.AddMethod("ForgottenPassword", null, typeof(IMessageBody), delegate(IMessage request, IMessage response, AdapterService adapterService, IFusionSession session)
 			                                                                	{
+			                                                                		request.Body["LoginID"] = null;
+			                                                                		request.Body["Password"] = null;
+			                                                                		request.Body["Name"] = null;
 			                                                                		this.ForgottenPassword(request, response, adapterService, session);
 			                                                                	});
 
@@ -514,8 +517,7 @@ namespace Evvilix.eShop.Adapter
 						if (reader != null && reader.Read())
 						{
 							string storedPassword = reader[WebUserFields.Password] as string;
-							string storedLoginId = reader[WebUserFields.LoginId] as string;
-							passwordChanged = (password != storedPassword || storedLoginId != data.GetValue(WebUserFields.LoginId) as string);
+							passwordChanged = (password != storedPassword);
 						}
 					}
 					if (passwordChanged)
@@ -841,6 +843,10 @@ namespace Evvilix.eShop.Adapter
 				response.Body["SupportImportProfile"] = this._SupportImportProfile(session);
 				return;
 			}
+			if (reader != null)
+			{
+				reader.Close();
+			}
 			eShopError.SetError(response, eShopErrorCode.InvalidUserName, new object[0]);
 		}
 
@@ -865,7 +871,7 @@ namespace Evvilix.eShop.Adapter
                 }
                 var dbResult = database.ExecuteScalar("SELECT WebUserNo FROM WebUser WHERE WebUserNo = @WebUserNo AND IsLockedYesNo = 0 AND IsDisabledYesNo = 0 AND ImportProfile = 99", "@WebUserNo", request.Body["GuestWebUser"]);
 
-                if (dbResult != null && dbResult != DBNull.Value)
+                if (dbResult == null || dbResult == DBNull.Value)
                 {
                     eShopError.SetError(response, eShopErrorCode.InvalidUserName, new object[0]);
                 }
@@ -2812,7 +2818,7 @@ namespace Evvilix.eShop.Adapter
 					emptyUserTable.SetValue(WebUserFields.Password, newPassword);
 					var oldPasswordLength = String.IsNullOrEmpty(oldPassword) ? 0 : oldPassword.Length;
 					var verifyHash = oldPasswordLength < 16;
-					if (!verifyHash) break;
+					if (!verifyHash) continue;
 					var writer = database.GetWriter(emptyUserTable.Current);
 					writer.Update();
 				}
