@@ -256,7 +256,7 @@ namespace Evvilix.eShop.Lib.Configuration
             {
 				return 0;
             }
-            return Name.GetHashCode();
+            return System.StringComparer.InvariantCultureIgnoreCase.GetHashCode(Name);
         }
 
         /// <summary>
