@@ -335,7 +335,7 @@ namespace Evvilix.eShop.Lib.Configuration
 				string.Compare(this.ProductNo, to.ProductNo, true, CultureInfo.InvariantCulture) == 0 &&
 				this.PriceExVat == to.PriceExVat &&
 				this.PriceIncVat == to.PriceIncVat &&
-                this.Title.IsEqual(to.Title) &&
+                (this.Title == null ? to.Title == null : this.Title.IsEqual(to.Title)) &&
 				this.WeightFrom == to.WeightFrom &&
 				this.WeightTo == to.WeightTo &&
 				string.Compare(this.DeliveryMethod, to.DeliveryMethod, true, CultureInfo.InvariantCulture) == 0 &&
@@ -378,7 +378,9 @@ namespace Evvilix.eShop.Lib.Configuration
 			cf.PriceExVat = this.m_dPriceExVat;
 			cf.PriceIncVat = this.m_dPriceIncVat;
 			cf.DeliveryMethod = this.m_strDeliveryMethod;
-			cf.Title = this.m_Title.Clone();
+			if ( this.m_Title != null ) {
+				cf.Title = this.m_Title.Clone();
+			}
 			cf.Enabled = this.m_bEnabled;
 			cf.Guid = this.Guid;
 			cf.ShippingMethod = this.ShippingMethod;
