@@ -315,10 +315,12 @@ namespace Evvilix.eShop.Lib.Configuration
                 // AddChild.
                 if (ReferenceEquals(value, m_Parent) == false)
                 {
-                    // Setting null removes the item from its parent's list but does not clear
-                    // m_Parent, because only AddChild writes that field.
+                    // Setting null removes the item from its parent's list and clears m_Parent.
                     if (m_Parent != null)
+                    {
                         m_Parent.RemoveChild(this);
+                        m_Parent = null;
+                    }
 
                     if (value != null)
                         value.AddChild(this);
@@ -688,10 +690,9 @@ namespace Evvilix.eShop.Lib.Configuration
                                 if (string.Equals(kmi.Name, lmi.Name, StringComparison.OrdinalIgnoreCase))
                                 {
                                     kmi.Join(lmi);
-                                    // m_Menu is used here without a null check, unlike the branch
-                                    // below, so merging into an item whose menu is not set throws
-                                    // once a child name matches.
-                                    m_Menu.SetItemRecursively(kmi);
+                                    // The menu is updated only when this item belongs to one.
+                                    if (m_Menu != null)
+                                        m_Menu.SetItemRecursively(kmi);
                                     found = false;
                                     break;
                                 }
@@ -767,7 +768,7 @@ namespace Evvilix.eShop.Lib.Configuration
                                 bool found = true;
                                 // Children are matched case-insensitively by name. A child found
                                 // on both sides gives its own difference only when it differs; a
-                                // child missing on the system side is added as is.
+                                // child missing on the system side is added as a copy.
                                 for (int i = 0; i < sysobj.ChildCount; i++)
                                 {
                                     MenuItem sysm = sysobj.GetChild(i);
@@ -785,7 +786,7 @@ namespace Evvilix.eShop.Lib.Configuration
                                 }
 
                                 if (found)
-                                    diff.AddChild(mi);
+                                    diff.AddChild(mi.Clone());
                             }
                         }
 
