@@ -775,6 +775,7 @@ namespace Evvilix.eShop.Lib.Configuration
 					m_RootItem.Parent = null;
 					m_RootItem.SetLevel(0);
 					this.m_Nodes.Clear();
+					this.m_MenuItems.Clear();
 					// int.TryParse writes 0 to m_iMaxKey when it fails, so the fallback of 200
 					// must be assigned afterwards.
 					if (!int.TryParse(this.m_StartNumbering, out this.m_iMaxKey))
@@ -983,7 +984,7 @@ namespace Evvilix.eShop.Lib.Configuration
 					item.Menu = this;
 				}
 
-				this.SetMenuItem(menuItem, item);
+				return this.SetMenuItem(menuItem, item);
 			}
 
 			return -1;
@@ -1239,7 +1240,7 @@ namespace Evvilix.eShop.Lib.Configuration
 			m.Guid = this.Guid;
 			m.Position = this.Position;
 			m.UserGroups = this.UserGroups.Clone();
-			m.RootItem = this.RootItem.Clone();
+			m.RootItem = this.RootItem != null ? this.RootItem.Clone() : null;
 			return m;
 		}
 
@@ -1251,7 +1252,7 @@ namespace Evvilix.eShop.Lib.Configuration
 				&& (string.Compare(this.Description, m.Description, false, CultureInfo.InvariantCulture) == 0)
 				&& (string.Compare(this.Position, m.Position, true, CultureInfo.InvariantCulture) == 0)
 				&& this.UserGroups.IsEqual(m.UserGroups)
-				&& this.RootItem.IsEqual(m.RootItem))
+				&& (this.RootItem == null ? m.RootItem == null : this.RootItem.IsEqual(m.RootItem)))
 			{
 				return true;
 			}
@@ -1341,7 +1342,7 @@ namespace Evvilix.eShop.Lib.Configuration
 			}
 			else
 			{
-				object item = this.RootItem.GetObjectByGuid(guid);
+				object item = this.RootItem != null ? this.RootItem.GetObjectByGuid(guid) : null;
 				if (item == null)
 				{
 					item = this.UserGroups.GetObjectByGuid(guid);
