@@ -162,14 +162,14 @@ namespace Evvilix.eShop.Lib.Configuration
         }
 
         /// <summary>
-        /// Hashes the name with case, while Equals compares it ignoring case, so "Admin" and
-        /// "admin" are equal yet can hash differently.
+        /// Hashes the name ignoring case, as Equals compares it, so "Admin" and "admin" are
+        /// equal and hash alike.
         /// </summary>
         public override int  GetHashCode()
         {
             if (Name == null)
                 return 0;
-            return Name.GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(Name);
         }
 
         /// <summary>
