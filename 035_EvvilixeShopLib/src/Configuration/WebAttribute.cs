@@ -417,6 +417,7 @@ public class WebAttribute : IComparable, IGuidSupport
             PlaceholderText = PlaceholderText,
 
             HeaderStyle = HeaderStyle,
+            Description = Description,
             Category = Category,
             KeyAttribute = KeyAttribute,
             UserGroupsAsString = UserGroupsAsString,
