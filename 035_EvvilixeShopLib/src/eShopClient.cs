@@ -37,6 +37,7 @@ namespace Evvilix.eShop.Lib
         private readonly string m_domainBaseFolder;
 
         private eShopConfiguration m_configuration;
+        private volatile bool m_configurationExpired;
 
         #endregion
 
@@ -299,10 +300,10 @@ namespace Evvilix.eShop.Lib
 
                 if (!IsAuthenticated)
                 {
-                    // A new session drops the cached configuration and site, so both are fetched
-                    // again under the new login.
+                    // A new session drops the cached site and marks the configuration for a fetch
+                    // under the new login. The previous configuration stays readable until replaced.
                     m_site = null;
-                    m_configuration = null;
+                    m_configurationExpired = true;
                     if (Logon(userName, password))
                     {
                         Logging.Assert(true, "Authentication OK. Authenticated as " + ConnectionConfig.User);
@@ -323,12 +324,16 @@ namespace Evvilix.eShop.Lib
         public bool ConnectAndAuthenticate()
         {
             bool success = ConnectAndAuthenticate(ConnectionConfig.User, ConnectionConfig.PlainTextPassword);
-            // The configuration is fetched only when none is cached. Otherwise a successful logon
-            // alone is enough.
-            if (success && Configuration == null)
+            // The configuration is fetched only when none is cached or a new session marked it.
+            // Otherwise a successful logon alone is enough.
+            if (success && (Configuration == null || m_configurationExpired))
             {
                 // No requested configuration.
                 success = GetConfigurationFromFusion(false);
+                if (success)
+                {
+                    m_configurationExpired = false;
+                }
             }
             return success;
         }
