@@ -858,9 +858,10 @@ namespace Evvilix.eShop.Web.Base
 							}
 						}
 
-						int cursor = 0;
+						int cursor = -1;
 						if ((DataStatus)dataClass.bdFetchFirst() == DataStatus.OK)
 						{
+							cursor = 0;
 							// The cursor advances record by record to the offset. For example, an
 							// offset of 40 calls bdFetchNext 40 times after the first fetch.
 							while (cursor < offset && (DataStatus)dataClass.bdFetchNext() == DataStatus.OK)
@@ -1884,7 +1885,7 @@ namespace Evvilix.eShop.Web.Base
 
 			if (Main.VisualEditMode && image != null)
 			{
-				string veLink = VisualEditLink(image.Guid, "PageDetails", Domain.GetCurrentPageName(), null, "IMAGE", null, "_top");
+				string veLink = VisualEditLink(image.Guid, "PageDetails", main.Library.CurrentModule?.Name, Domain.GetCurrentPageName(), "IMAGE", null, "_top");
 				imageTag.Append(veLink);
 			}
 
