@@ -21,7 +21,7 @@ namespace Evvilix.eShop.Web.Base.Extensions
 				if (webAttribute.Title != null)
 				{
 					returnString = webAttribute.Title.TextValues.GetText(libraryClass.CurrentCulture,
-						libraryClass.eShopSession.User.UserGroups);
+						libraryClass.eShopSession?.User?.UserGroups);
 				}
 				// In visual edit mode the edit link is appended, even when the title is null.
 				if (allowVisualEdit && Main.VisualEditMode)
