@@ -22,7 +22,7 @@ namespace Evvilix.eShop.Web.Base.Extensions
 				var model = Domain.MainClass;
 				// Members of Administrators pass from any address; everyone else only when the
 				// request is local.
-				if (model != null && model.Library != null && model.Library.eShopSession != null && model.Library.eShopSession.User.IsMemberOfGroup("Administrators"))
+				if (model != null && model.Library != null && model.Library.eShopSession != null && model.Library.eShopSession.User != null && model.Library.eShopSession.User.IsMemberOfGroup("Administrators"))
 				{
 					return true;
 				}
