@@ -495,7 +495,21 @@ namespace Evvilix.eShop.Web.Base.Plugins
 			{
 				// Each description.json is keyed by its own folder, where the plugin's DLLs are
 				// looked up. Folders under both Plugins and Themes are scanned.
-				yield return new KeyValuePair<DirectoryInfo, PluginStatement>(descriptionFile.Directory, JsonConvert.DeserializeObject<PluginStatement>(File.ReadAllText(descriptionFile.FullName)));
+				PluginStatement statement;
+				try
+				{
+					statement = JsonConvert.DeserializeObject<PluginStatement>(File.ReadAllText(descriptionFile.FullName));
+				}
+				catch (Exception ex)
+				{
+					Logging.Log(LogContent.DetailedDebug, ex.Message, ex.ToString());
+					continue;
+				}
+				if (statement == null)
+				{
+					continue;
+				}
+				yield return new KeyValuePair<DirectoryInfo, PluginStatement>(descriptionFile.Directory, statement);
 			}
 		}
 
