@@ -156,7 +156,7 @@ namespace Evvilix.eShop.Web.Base.Plugins.Providers.Implementations
 			{
 				// A friendly path has no query yet, so it starts with "?"; the plain link already
 				// has one, so it continues with "&".
-				if (IsEnabled)
+				if (!url.Contains("?"))
 				{
 					url = $"{url}{ToQueryString(attributes, "?")}";
 				}
