@@ -139,7 +139,7 @@ namespace Evvilix.eShop.Web.Business
                 case (int)ContactFields.InvoiceCountry:
                     return "InvCountryNo";
                 case (int)ContactFields.InvoiceCulture:
-                    return "InvCulture";
+                    return "InvLanguage";
                 case (int)ContactFields.InvoicePhone:
                     return "InvPhone";
                 case (int)ContactFields.InvoiceEmail:
