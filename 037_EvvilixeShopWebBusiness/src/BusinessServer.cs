@@ -440,7 +440,7 @@ namespace Evvilix.eShop.Web.Business
               }
 
               string priceCur = orderLines.bdGetString((int)EvvilixOrderLineFields.PriceCur);
-              bool isSpecialPriceOffer = orderLines.bdGetInt((int)EvvilixOrderLineFields.ItemNo) == 2;
+              bool isSpecialPriceOffer = orderLines.bdGetInt((int)EvvilixOrderLineFields.ItemType) == 2;
               // Article lines always carry currency, price and price groups. When the currency is
               // unknown to the ERP, GetCurrencyInfo returns null and currency 0 is sent.
               if (isArticle)
