@@ -65,9 +65,9 @@ public class AttributesDataClass : BaseDataClass
     {
         get
         {
-            // Throws before the first successful requery, and again after a requery for an unknown
-            // module, because the list is then null.
-            return m_attributesList.Count;
+            // Reports zero before the first successful requery, and again after a requery for an
+            // unknown module, because the list is then null.
+            return m_attributesList?.Count ?? 0;
         }
     }
 
