@@ -218,7 +218,7 @@ namespace Evvilix.eShop.Web.Config
             {
                 // Rows are only marked as deleted here; bdDeleteSelection sends them and then
                 // commits or rolls back the marks.
-                foreach (System.Data.DataRow row in BrowseTable.Rows)
+                foreach (System.Data.DataRow row in new System.Collections.ArrayList(BrowseTable.Rows)) // the list gets modified in the loop
                     row.Delete();
             }
             return bdDeleteSelection();
