@@ -627,9 +627,8 @@ namespace Evvilix.eShop.Web.Config
                 // still walked.
                 if (item.Id > 0)
                 {
-                    // With a set of ids, only matching items are written. A matching item whose
-                    // visible parent does not match is not reached, because the recursion goes
-                    // only through written rows or id-0 items.
+                    // With a set of ids, only matching items are written. Items that do not match
+                    // are still walked, so matching items below them are reached.
                     if (hashset == null || hashset.Contains(item.Id))
                     {
                         try
@@ -705,7 +704,7 @@ namespace Evvilix.eShop.Web.Config
                         }
                     }
                 }
-                if ((item.Id == 0 && item.ChildCount > 0) & recursive)
+                if ((item.ChildCount > 0) & recursive)
                 {
                     QuickFillTable(item.Children, hashset);
                 }
