@@ -215,7 +215,9 @@ namespace Evvilix.eShop.Web.Config {
         // Get group or item never should bee needed manually 
         int itemNo = ((object)bdGetFilterCondition(MenuFields.ProductNo)).Convert<int>();
         ProductGroupItem item = configuration.GetProductGroupItem(itemNo, m_userGroups);
-        QuickFillTable(new ProductGroupItem[] { item }, null, recursive: false);
+        if (item != null) {
+          QuickFillTable(new ProductGroupItem[] { item }, null, recursive: false);
+        }
 
       } else if (bdGetFilterCondition(MenuFields.ParentNo) != null) {
         // Get group content
@@ -464,12 +466,12 @@ namespace Evvilix.eShop.Web.Config {
           }
           newRow.SetValue(ProductGroupFields.Text, text);
           m_dataTable.Rows.Add(newRow);
-          // Children are visited only after their parent has passed the filter and been added. If
-          // a parent is filtered out, its whole subtree is dropped with it.
+          // Children of an added parent are visited here. If a parent is filtered out, its
+          // children are still visited below and checked against the filter.
           if (item.ChildCount > 0 && recursive) {
             QuickFillTable(item.Children, filter);
           }
-        } else if (item.Id == 0 && item.ChildCount > 0) {
+        } else if ((item.Id == 0 || filter != null) && item.ChildCount > 0) {
           QuickFillTable(item.Children, filter);
         }
       }
