@@ -149,6 +149,10 @@ namespace Evvilix.eShop.Web.Config
                         newUser.ErrorValue = 3;
                     }
                 }
+                else
+                {
+                    newUser.ErrorValue = 3;
+                }
             }        
             return 0;
         }
