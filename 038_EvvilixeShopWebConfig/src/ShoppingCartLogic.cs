@@ -902,7 +902,7 @@ namespace Evvilix.eShop.Web.Config
                 do
                 {
                     var shoppingCartNo = genCart.bdGetInt((int) ShoppingCartFields.ShoppingCartNo);
-                    SaveCart(cartType, shoppingCartNo, false);
+                    SaveCart(CartTypes.ShoppingCart, shoppingCartNo, false);
                 } while (genCart.bdFetchNext() == ErrorCodes.NoError);
             }
 
