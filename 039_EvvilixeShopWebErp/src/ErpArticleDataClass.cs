@@ -97,7 +97,8 @@ public class ErpArticleDataClass : ErpBaseDataClass
             //Overriden method. Do not throw any exceptions (return Result enumeration instead).
             //
 
-            if (base.bdRequeryFilterCondition() == ErrorCodes.Succeeded)
+            var result = base.bdRequeryFilterCondition();
+            if (result == ErrorCodes.Succeeded)
             {
                 //
                 //#568 Param that decides wether or not freight articles should be included
@@ -243,7 +244,8 @@ public class ErpArticleDataClass : ErpBaseDataClass
                 //#568 There are some changes in parameters.
                 //
 
-                if (ExecuteRequest(body, "Global.Article", "GetArticles", 10_000) == ErrorCodes.Succeeded)
+                result = ExecuteRequest(body, "Global.Article", "GetArticles", 10_000);
+                if (result == ErrorCodes.Succeeded)
                 {
                     // Prices and stock are filled in for every row here, which costs one lookup
                     // per row, so that the sort columns have values.
@@ -257,9 +259,9 @@ public class ErpArticleDataClass : ErpBaseDataClass
                     return ErrorCodes.Succeeded;
                 }
             }
-            // Success is returned even when the base requery or the request failed, unlike the
-            // document and contact classes.
-            return ErrorCodes.Succeeded;
+            // The error from the base requery or the request is returned, as in the document
+            // and contact classes.
+            return result;
         }
 
         /// <summary>
