@@ -57,7 +57,7 @@ public class ErpBaseDataClass : BaseTableDataClass
                 // column name.
                 if (objectId <= 0)
                 {
-                    return BrowseTable.GetValue(keyword);
+                    return BrowseTable?.GetValue(keyword);
                 }
                 
                 return bdGetValue(objectId);
