@@ -157,7 +157,7 @@ namespace Evvilix.eShop.Web.Admin
         // ------------------------------------------------------
         private bool BuildPageContent()
         {
-            // Only m_ThisModule is checked here; m_ThisData is dereferenced below without a check.
+            // Only m_ThisModule is checked here; m_ThisData is checked below before its first use.
             if (m_ThisModule != null)
             {
                 var sTitle = ConfigClassHelper.GetTextValue(m_ThisModule, "LoginModeText");
@@ -263,6 +263,8 @@ namespace Evvilix.eShop.Web.Admin
                 // skip it.
                 m?.Dispose();
                 fcTemplate?.Dispose();
+
+                if (m_ThisData == null) return false;
 
                 // Both dropdowns share the same user array; arUsers stays null when the reply has
                 // no body or no data table.
