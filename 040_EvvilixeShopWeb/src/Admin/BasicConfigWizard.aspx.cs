@@ -350,12 +350,14 @@ namespace Evvilix.eShop.Web.Admin
 			{
 				try
 				{
-					// A save error makes ProcessData skip navigation, so the window stays open.
+					// A save error keeps the window open and shows the current step with an error message.
 					main.Library.eShopSession.SaveAdministratorConfiguration(false);
 				}
 				catch
 				{
-					return false;
+					m_PageError = "The configuration could not be saved. ";
+					m_PageAction = "";
+					return true;
 				}
 			}
 			return true;
