@@ -30,6 +30,7 @@ namespace Evvilix.eShop.Web.Admin
         private string ERR_EMAIL = "Error in email address, please correct the email address.";
         private string ERR_PHONE = "Error in phone number, please correct the phone number.";
         private string ERR_URL = "Error in URL, No URL Defined.";
+        private string ERR_SAVE = "Error saving the configuration, please try again.";
         private string m_CurrentModule = "";
         private string m_CurrentPage = "";
         private int m_PageID = 0;
@@ -659,11 +660,19 @@ namespace Evvilix.eShop.Web.Admin
                 case "finish":
                     {
                         // Configuration is written before the session entry is dropped; on failure
-                        // the return value is ignored and the window still closes, so unsaved
-                        // entries are lost.
-                        ProcessSave();
-                        Session[c_AdminData] = null;
-                        HtmlBlock.CloseHtmlWindow();
+                        // the entries stay in session and the current page is shown again with an
+                        // error.
+                        if (ProcessSave() == true)
+                        {
+                            Session[c_AdminData] = null;
+                            HtmlBlock.CloseHtmlWindow();
+                        }
+                        else
+                        {
+                            m_PageAction = "Error";
+                            PageNavigate();
+                            m_PageError = ERR_SAVE;
+                        }
                     }
                     break;
 
