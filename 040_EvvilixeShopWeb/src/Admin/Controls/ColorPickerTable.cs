@@ -68,7 +68,7 @@ namespace Evvilix.eShop.Web.Admin.Controls
                     prop[0, 0] = "style";
                     // The colour is passed to doMouseOver and doClick, which must be defined by
                     // the page.
-                    prop[0, 1] = "{background-color: " + colors[cnt] + ";}";
+                    prop[0, 1] = "background-color: " + colors[cnt] + ";";
                     prop[1, 0] = "onmouseover";
                     prop[1, 1] = "javascript:doMouseOver('" + colors[cnt] + "');";
                     prop[2, 0] = "onmouseout";
