@@ -522,9 +522,9 @@ namespace Evvilix.eShop.Web.Admin.Controls
 					onclick = m_OnClickScript.Replace("@Action", "edit");
 				}
 				if (m_SelectedAction == "edit") {
-					element = HtmlInput.BuildRadio(ID + "_SelectedAction", null, "copy", m_ActionEditText, true, onclick);
+					element = HtmlInput.BuildRadio(ID + "_SelectedAction", null, "edit", m_ActionEditText, true, onclick);
 				} else {
-					element = HtmlInput.BuildRadio(ID + "_SelectedAction", null, "copy", m_ActionEditText, false, onclick);
+					element = HtmlInput.BuildRadio(ID + "_SelectedAction", null, "edit", m_ActionEditText, false, onclick);
 				}
 				buf.Append( HtmlList.BuildDefTitle(element) );
 				if (m_ActionEditDesc.Length > 0) {
