@@ -49,9 +49,9 @@ namespace Evvilix.eShop.Web.Admin.Controls
                 finalTag = HtmlList.BuildDefTitle(m_Title);
                 finalTag += HtmlList.BuildDefData(m_Desc);
 
-                // In the labelled form the field is a single-line text input, not a textarea, with
-                // the ID and a "_Value" name.
-                string value = HtmlInput.BuildText(this.ID, this.ID + "_Value", "TInputLrg", m_Value);
+                // In the labelled form the field is a textarea, with
+                // a "_Value" name.
+                string value = HtmlInput.BuildTextarea(this.ID + "_Value", "TInputLrgT", null, m_Value, null);
                 finalTag += HtmlList.BuildDefData(value);
 
                 finalTag = HtmlList.BuildDefList(finalTag);
