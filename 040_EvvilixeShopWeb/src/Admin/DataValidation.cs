@@ -7,9 +7,9 @@ namespace Evvilix.eShop.Web.Admin
 	public class DataValidation
 	{
 
-		private static string match_Email = @"^[A-Za-z0-9](([_\.\-?[a-zA-Z0-9]+)*)@([A-Za-z0-9]+)(([\.\-]?[a-zA-Z0-9]+)*)\.([A-Za-z]{2,})$";
+		private static string match_Email = @"^[A-Za-z0-9]([a-zA-Z0-9]*([_\.\-][a-zA-Z0-9]+)*)@([A-Za-z0-9]+)(([\.\-][a-zA-Z0-9]+)*)\.([A-Za-z]{2,})$";
 		private static string match_HtmlSafe = "<|>";
-		private static string match_PhoneGeneric = @"^[\+]?([0-9 ()\-]+)*$";
+		private static string match_PhoneGeneric = @"^[\+]?([0-9 ()\-]*)$";
 
 
 		/// <summary>
