@@ -355,7 +355,7 @@ namespace Evvilix.eShop.Web.Admin
 
 			// Modules are created only on the last page. Order matters: the frame module reads
 			// Module_Content and Module_Information set by the two steps before it.
-			if (m_PageNumber == 5)
+			if (m_PageNumber == 5 && m_PageAction == "Finish")
 			{
 				if (okSoFar == true) {okSoFar = AddContentModule();}
 				if (okSoFar == true) {okSoFar = AddInfoModule();}
