@@ -206,9 +206,8 @@ namespace Evvilix.eShop.Web.Admin
 				Layout.ActionNewDesc	= ConfigClassHelper.GetTextValue(m_ThisModule, "Page_ActionNewDesc");
 
 				Layout.ActionCopyText	= ConfigClassHelper.GetTextValue(m_ThisModule, "Page_ActionCopyText");
- 				// This assigns ActionCopyText a second time, so the value read from
- 				// Page_ActionCopyText is overwritten.
- 				Layout.ActionCopyText	= ConfigClassHelper.GetTextValue(m_ThisModule, "Page_ActionCopyDesc");
+ 				// The copy action description is read from Page_ActionCopyDesc.
+ 				Layout.ActionCopyDesc	= ConfigClassHelper.GetTextValue(m_ThisModule, "Page_ActionCopyDesc");
 
 				// selected actions
 				// ========================================================
