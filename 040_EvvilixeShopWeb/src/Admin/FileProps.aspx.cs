@@ -48,7 +48,7 @@ namespace Evvilix.eShop.Web.Admin
 			m_thisAction	= Request.Params.Get("action");
 			// The view mode is lowered so the switches below match it regardless of the case used
 			// in the query string.
-			m_viewMode		= Request.Params.Get("viewmode").ToLower();
+			m_viewMode		= (Request.Params.Get("viewmode") ?? "").ToLower();
 			m_fileArea	= Request.Params.Get("filearea");
 			m_fileName	= Request.Params.Get("filename");
 
