@@ -126,6 +126,9 @@ namespace Evvilix.eShop.Web.Admin
                 mfLogo.LogoImageText = "Logo";
                 mfLogo.MenuSampleText = "Menu Text";
 
+                if (m_ThisData == null)
+                    InitCurrentData();
+
                 // URLs are passed on as stored. A new data object gives its default values, which
                 // here means the values of an empty wizard.
                 mfLogo.LogoImageUrl   = m_ThisData.Logo;
