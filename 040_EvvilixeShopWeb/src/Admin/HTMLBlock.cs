@@ -87,7 +87,7 @@ namespace Evvilix.eShop.Web.Admin
 			controlHtml.Append("<div id=\"" + controlClassSelectDiv + "\">\n");
 			controlHtml.Append("<select id=\"" + controlClassSelectItemSelect + "\" name=\"" + controlClassSelectItemSelect + "\" size=\"10\" class=\"" + controlClassSelectItemList + "\" onclick=\"");
 
-			if (string.Compare(itemOnClickEvent, "JavaScript:", true, System.Globalization.CultureInfo.InvariantCulture) != 0) {
+			if (string.Compare(itemOnClickEvent, 0, "JavaScript:", 0, 11, true, System.Globalization.CultureInfo.InvariantCulture) != 0) {
 				controlHtml.Append("JavaScript:");
 			}
 
@@ -95,14 +95,14 @@ namespace Evvilix.eShop.Web.Admin
 
 			if (itemOnDblClickEvent != null && itemOnDblClickEvent.Length > 0) {
 				controlHtml.Append("\" ondblclick=\"");
-				if (string.Compare(itemOnDblClickEvent, "JavaScript:", true, System.Globalization.CultureInfo.InvariantCulture) != 0) {
+				if (string.Compare(itemOnDblClickEvent, 0, "JavaScript:", 0, 11, true, System.Globalization.CultureInfo.InvariantCulture) != 0) {
 					controlHtml.Append("JavaScript:");
 				}
 				controlHtml.Append(itemOnDblClickEvent);
 			}
 
 			controlHtml.Append("\" onkeyup=\"");
-			if (string.Compare(itemOnClickEvent, "JavaScript:", true, System.Globalization.CultureInfo.InvariantCulture) != 0) {
+			if (string.Compare(itemOnClickEvent, 0, "JavaScript:", 0, 11, true, System.Globalization.CultureInfo.InvariantCulture) != 0) {
 				controlHtml.Append("JavaScript:");
 			}
 			controlHtml.Append(itemOnClickEvent);
@@ -523,7 +523,7 @@ namespace Evvilix.eShop.Web.Admin
 				switch (thisData.Layout) {
 					case "TxtImg":
 				strInput.Append("<td height=\"146px\" colspan=\"2\" style=\"{border: 1 solid black; text-align: left; vertical-align: top;}\">");
-					strInput.Append("<textarea style=\"{width:335px; height:140px;}\" name=\"" + localTextTextAreaInput + "\">" + thisData.Text + "</textarea>");
+					strInput.Append("<textarea style=\"{width:335px; height:140px;}\" name=\"" + localTextTextAreaInput + "\">" + HttpUtility.HtmlEncode(thisData.Text) + "</textarea>");
 				strInput.Append("</td>");
 						break;
 
@@ -538,7 +538,7 @@ namespace Evvilix.eShop.Web.Admin
 						strInput.Append(BuildControl.FileSelect(localImgTop1FileInput, localImageFolder, thisData.ImageT1Name));
 					strInput.Append("</td>");
 					strInput.Append("<td width=\"170px\" height=\"146px\" style=\"{border: 1 solid black; text-align: center; vertical-align: middle;}\">");
-						strInput.Append("<textarea style=\"{width:165px; height:140px;}\" name=\"" + localTextTextAreaInput + "\">" + thisData.Text + "</textarea>");
+						strInput.Append("<textarea style=\"{width:165px; height:140px;}\" name=\"" + localTextTextAreaInput + "\">" + HttpUtility.HtmlEncode(thisData.Text) + "</textarea>");
 					strInput.Append("</td>");
 
 						break;
