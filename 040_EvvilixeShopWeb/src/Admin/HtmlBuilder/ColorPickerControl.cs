@@ -12,7 +12,7 @@ namespace Evvilix.eShop.Web.Admin.HtmlBuilder
 				HtmlTable.BuildTable(ID+"_ColorPreview", "ColorPickerPreview", 
 				HtmlTable.BuildTR(null, null, 
 				HtmlTable.BuildTD(null, null, null, null), null), 
-				ColorCode.Length>0?new string[1,2]{{"style", "{background-color:"+ColorCode+";}"}}:null) +
+				ColorCode.Length>0?new string[1,2]{{"style", "background-color:"+ColorCode+";"}}:null) +
 			HtmlInput.BuildInput(ID+"_ColorCode", "ColorPickerCode", "text", ColorCode, null, new string[1,2]{{"onchange", "javascript:UpdateColorPicker('"+ID+"');"+ChangeScript}})+
 			HtmlContent.BuildAnchor(null, "ColorSelectButton", "javascript:OpenColorPicker('"+ID+"');", "&nbsp;", null);
 
