@@ -172,7 +172,7 @@ namespace Evvilix.eShop.Web.Admin.HtmlBuilder
             {
                 oExtraAttributes = new string[1,2];
                 oExtraAttributes[0, 0] = "style";
-                oExtraAttributes[0, 1] = "{background-color:" + ColorCode + ";}";
+                oExtraAttributes[0, 1] = "background-color:" + ColorCode + ";";
             }
             stmpHTML.Append(HtmlTable.BuildTable(ID + "_ColorPreview", "ColorPickerPreview", sHTML, oExtraAttributes));
 
