@@ -344,7 +344,7 @@ namespace Evvilix.eShop.Web.Admin.HtmlBuilder
 
         public static string BuildTextarea(string Id, string cssClass, string inputValue)
         {
-            return BuildTextarea(Id, cssClass, inputValue, null, null);
+            return BuildTextarea(Id, cssClass, inputValue, HttpUtility.HtmlEncode(inputValue), null);
         }
 
         /// <summary>
