@@ -45,11 +45,11 @@ namespace Evvilix.eShop.Web.Admin.HtmlBuilder
                     strText = strText.Substring(0, strText.Length - 1);
                 }
             }
-            output = "<input type='hidden' name='" + Id + "' value='" + strText + "'>";
+            output = "<input type='hidden' name='" + Id + "' value='" + HttpUtility.HtmlEncode(strText) + "'>";
 
             // A disabled input is not posted with the form, so only the hidden field named Id
             // carries the value back.
-            output = output + "<input class='TInputMedL' type='text' name='" + Id + "_dis" + "' value='" + strText +
+            output = output + "<input class='TInputMedL' type='text' name='" + Id + "_dis" + "' value='" + HttpUtility.HtmlEncode(strText) +
                      "' onChange='" + onChangeEvent + "' disabled='disabled'>";
 
 
