@@ -21,7 +21,7 @@ namespace Evvilix.eShop.Web.Admin.HtmlBuilder
             string Text = HttpContext.Current.Request.Params.Get(ID + "_Text");
 
             //Update Text Item
-            if (textItem != null && Text != null && Text.Length > 0)
+            if (textItem != null && Text != null)
             {
                 string DefaultCulture = null;
                 if (Domain.Site != null)
