@@ -262,10 +262,10 @@ namespace Evvilix.eShop.Web.Admin
                         sEditUrl = sUrl.Replace(sOpenTree, "Templates:" + Entry.FileName + "-()");
                     }
                     sEditUrl = sEditUrl.Replace("Templates", "Template");
-                    lblData.Text += "<TR><TD><A HREF='" + HttpUtility.HtmlEncode(sEditUrl) + "'>" + Entry.FileName + "</A></TD>";
-                    lblData.Text += "<TD>" + Entry.Culture + "</TD>";
-                    lblData.Text += "<TD>" + Entry.Design + "</TD>";
-                    lblData.Text += "<TD>" + Entry.Description + "</TD>";
+                    lblData.Text += "<TR><TD><A HREF='" + HttpUtility.HtmlEncode(sEditUrl) + "'>" + HttpUtility.HtmlEncode(Entry.FileName) + "</A></TD>";
+                    lblData.Text += "<TD>" + HttpUtility.HtmlEncode(Entry.Culture) + "</TD>";
+                    lblData.Text += "<TD>" + HttpUtility.HtmlEncode(Entry.Design) + "</TD>";
+                    lblData.Text += "<TD>" + HttpUtility.HtmlEncode(Entry.Description) + "</TD>";
                     lblData.Text += "<TD><a href='" + HttpUtility.HtmlEncode(sUrl + "&action=delete&filename=" + Entry.FileName + "&culture=" + Entry.Culture + "&design=" + Entry.Design) + "'>Remove</A></TD>";
                     lblData.Text += "</TR>";
                 }
