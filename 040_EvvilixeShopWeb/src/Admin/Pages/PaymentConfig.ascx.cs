@@ -30,7 +30,11 @@ namespace Evvilix.eShop.Web.Admin.Pages
 
 			// Appends to the text rather than replacing it, so any help markup already set in the
 			// control is kept.
-			litHelpButton.Text += _GetHelpMenuUrl( "PaymentConfig" );
+			string helpButton = _GetHelpMenuUrl( "PaymentConfig" );
+			if (!litHelpButton.Text.Contains( helpButton ))
+			{
+				litHelpButton.Text += helpButton;
+			}
 
 			lblTitle.Text = "Payment Terminal Configuration";
 			litDesc.Text  = "Configure the payment terminal for this eShop.";
