@@ -346,7 +346,7 @@ namespace Evvilix.eShop.Web.Admin.Pages
         }
         response = Domain.eShopClient.SendRequestMessage(body,
           "Fusion.Files", "GetFileList", 3000);
-        if (response.Body != null) {
+        if (response != null && response.Body != null) {
           DataTable table = response.Body["files"] as DataTable;
           if (table != null && table.Rows.Count > 0) {
             table.DefaultView.Sort = "Name asc";
