@@ -84,34 +84,35 @@ namespace Evvilix.eShop.Web.Admin.Pages
 			}
 			else if(strAction!=null && strAction=="save")
 			{
+				int			intShowInArea = showElement.ShowInArea;
 				try
 				{
-					showElement.ShowInArea = Int32.Parse(strShowInArea);
+					intShowInArea = Int32.Parse(strShowInArea);
 				}
 				catch
 				{
 					strMessageArea += "<font color='red'><BR><LI>Cant save: Show in area is not a number</font>";
 				}
 
-				DateTime	oldFromDate = showElement.FromDate;
+				DateTime	fromDate = showElement.FromDate;
 				try
 				{
-					showElement.FromDate = DateTime.Parse(strFromdate);
+					fromDate = DateTime.Parse(strFromdate);
 				}
 				catch
 				{
 					strMessageArea += "<font color='red'><BR><LI>Cant save: From date is not a valid date</font>";
 				}
+				DateTime	newToDate = showElement.ToDate;
 				try
 				{
 					DateTime	toDate = DateTime.Parse(strToDate);
-					if(toDate>=showElement.FromDate)
+					if(toDate>=fromDate)
 					{
-						showElement.ToDate = toDate;
+						newToDate = toDate;
 					}
 					else
 					{
-						showElement.FromDate = oldFromDate;
 						strMessageArea += "<font color='red'><BR><LI>Cant save: To date must be after from date</font>";
 					}
 				}
@@ -120,47 +121,53 @@ namespace Evvilix.eShop.Web.Admin.Pages
 					strMessageArea += "<font color='red'><BR><LI>Cant save: To date is not a valid date</font>";
 				}
 
-				if(strTitle!=null && showElement.Title!=null)
+				if(strMessageArea.Length==0)
 				{
-					showElement.Title.TextValues.DefaultText = strTitle;
-				}
-				if(strDescription!=null && showElement.Description!=null)
-				{
-					showElement.Description.TextValues.DefaultText = strDescription;
-				}
-				if(strHeading!=null && showElement.Heading!=null)
-				{
-					showElement.Heading.TextValues.DefaultText = strHeading;
-				}
-				if(strUseErpDescription!=null && strUseErpDescription=="on")
-				{
-					showElement.UseErpDescription = true;
-				}
-				else
-				{
-					showElement.UseErpDescription = false;
-				}
-				if(strUseErpImage!=null && strUseErpImage=="on")
-				{
-					showElement.UseErpImage = true;
-				}
-				else
-				{
-					showElement.UseErpImage = false;
-				}
-				if(!string.IsNullOrEmpty(strProductNumber))
-				{
-					if(showElement.Link==null)
+					showElement.ShowInArea = intShowInArea;
+					showElement.FromDate = fromDate;
+					showElement.ToDate = newToDate;
+					if(strTitle!=null && showElement.Title!=null)
 					{
-						showElement.Link = new Link();
+						showElement.Title.TextValues.DefaultText = strTitle;
 					}
-					if(String.IsNullOrEmpty(showElement.Link.Target))
+					if(strDescription!=null && showElement.Description!=null)
 					{
-						showElement.Link.Target = "main";
+						showElement.Description.TextValues.DefaultText = strDescription;
 					}
-					showElement.Link.Name = "ProductNumber_" + strProductNumber;
-					showElement.Link.LinkType = LinkType.Product;
-					showElement.Link.Url = strProductNumber;
+					if(strHeading!=null && showElement.Heading!=null)
+					{
+						showElement.Heading.TextValues.DefaultText = strHeading;
+					}
+					if(strUseErpDescription!=null && strUseErpDescription=="on")
+					{
+						showElement.UseErpDescription = true;
+					}
+					else
+					{
+						showElement.UseErpDescription = false;
+					}
+					if(strUseErpImage!=null && strUseErpImage=="on")
+					{
+						showElement.UseErpImage = true;
+					}
+					else
+					{
+						showElement.UseErpImage = false;
+					}
+					if(!string.IsNullOrEmpty(strProductNumber))
+					{
+						if(showElement.Link==null)
+						{
+							showElement.Link = new Link();
+						}
+						if(String.IsNullOrEmpty(showElement.Link.Target))
+						{
+							showElement.Link.Target = "main";
+						}
+						showElement.Link.Name = "ProductNumber_" + strProductNumber;
+						showElement.Link.LinkType = LinkType.Product;
+						showElement.Link.Url = strProductNumber;
+					}
 				}
 
 				if(strMessageArea.Length==0)
@@ -173,9 +180,9 @@ namespace Evvilix.eShop.Web.Admin.Pages
 			StringBuilder	sbResult = new StringBuilder();
 
 			// Edit element form
-			sbResult.Append("<form name='form' id='form' method='post' action='");
-			sbResult.Append(HttpContext.Current.Request.Path);
-			sbResult.Append("'>");
+			sbResult.Append("<form name='form' id='form' method='post' action=\"");
+			sbResult.Append(HttpUtility.HtmlAttributeEncode(HttpContext.Current.Request.Path));
+			sbResult.Append("\">");
 			sbResult.Append("<input type='hidden' name='action' id='action' value='save'>");
 			sbResult.Append("<input type='hidden' name='itemguid' id='itemguid' value='");
 			if(showElement!=null)
