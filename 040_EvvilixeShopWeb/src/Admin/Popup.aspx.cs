@@ -209,16 +209,22 @@ namespace Evvilix.eShop.Web.Admin
 
 						// format the selected string
 						string SelectedTextValue = 
-							oCulture.Text.TextValues.GetText(Evvilix.eShop.Web.Base.Domain.Site.DefaultCulture, null);
+							(oCulture.Text != null) ? oCulture.Text.TextValues.GetText(Evvilix.eShop.Web.Base.Domain.Site.DefaultCulture, null) : null;
 
 						// Retrieve default text value instead as this is used in selection list.
-						if ((SelectedTextValue == null) || (SelectedTextValue.Length == 0))
+						if (((SelectedTextValue == null) || (SelectedTextValue.Length == 0)) && (oCulture.Text != null))
 						{
 							SelectedTextValue = oCulture.Text.TextValues.GetText(null, null);
 						}
 
+						// No text, go back to culture name
+						if ((SelectedTextValue == null) || (SelectedTextValue.Length == 0))
+						{
+							SelectedTextValue = oCulture.Name;
+						}
+
 						// mark enabled if selected
-						if (sSelected.ToLower().IndexOf(SelectedTextValue.ToLower()) >= 0)
+						if (Array.Exists(sSelected.Split(';'), sItem => string.Equals(sItem, SelectedTextValue, StringComparison.OrdinalIgnoreCase)))
 						{
 							oCulture.Enabled = true;
 						}
@@ -811,7 +817,7 @@ namespace Evvilix.eShop.Web.Admin
 						}
 
 						// new entry, add now
-						if (bFound == false)
+						if ((bFound == false) && (sValue != null) && (sValue.Length > 0) && ((sDelete == null) || (sDelete != "true")))
 						{
 							oImageFile = new ImageFile(sValue);
 							oImageFile.Culture = sLanguage;
@@ -1057,7 +1063,7 @@ namespace Evvilix.eShop.Web.Admin
 								}
 								else
 								{
-									sb.Append(sLNG);
+									sb.Append(HttpUtility.HtmlEncode(sLNG));
 								}
 							}
 						}
@@ -1083,7 +1089,7 @@ namespace Evvilix.eShop.Web.Admin
 							}
 							else
 							{
-								sb.Append(FieldValue.Split(';')[1]);
+								sb.Append(HttpUtility.HtmlEncode(FieldValue.Split(';')[1]));
 							}
 						}
 						sb.Append("</td>\n");
@@ -1104,7 +1110,7 @@ namespace Evvilix.eShop.Web.Admin
 						// Default to New, if missing
 						if ((FieldValue == null) || (FieldValue.Length == 0))
 							FieldValue = "new";
-						sb.Append(FieldValue);
+						sb.Append(HttpUtility.HtmlAttributeEncode(FieldValue));
 						sb.Append("\" />\n");
 						sb.Append("</td>\n");
 
@@ -1514,7 +1520,7 @@ namespace Evvilix.eShop.Web.Admin
 						}
 
 						// new entry, add now
-						if (bFound == false)
+						if ((bFound == false) && (sValue != null) && (sValue.Length > 0) && ((sDelete == null) || (sDelete != "true")))
 						{
 							oText.TextValues.Add(sLanguage, sGroup, sValue);
 						}
@@ -1750,7 +1756,7 @@ namespace Evvilix.eShop.Web.Admin
 								}
 								else
 								{
-									sb.Append(sLNG);
+									sb.Append(HttpUtility.HtmlEncode(sLNG));
 								}
 							}
 						}
@@ -1776,7 +1782,7 @@ namespace Evvilix.eShop.Web.Admin
 							}
 							else
 							{
-								sb.Append(FieldValue.Split(';')[1]);
+								sb.Append(HttpUtility.HtmlEncode(FieldValue.Split(';')[1]));
 							}
 						}
 						sb.Append("</td>\n");
@@ -1796,7 +1802,7 @@ namespace Evvilix.eShop.Web.Admin
 						// Default to New, if missing
 						if ((FieldValue == null) || (FieldValue.Length == 0))
 							FieldValue = "new";
-						sb.Append(FieldValue);
+						sb.Append(HttpUtility.HtmlAttributeEncode(FieldValue));
 						sb.Append("\" />\n");
 						sb.Append("</td>\n");
 
