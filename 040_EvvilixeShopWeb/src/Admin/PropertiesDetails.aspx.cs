@@ -95,7 +95,7 @@ namespace Evvilix.eShop.Web.Admin
 				
 				lblPropertiesList.Text += "<TR><TD height='20'>Value:</TD>";
 				lblPropertiesList.Text += "<TD height='20' >";
-				lblPropertiesList.Text += "<input type='text' name='valuetochange' value='" + prop.Value + "' style='width:150;height:50'>";
+				lblPropertiesList.Text += "<input type='text' name='valuetochange' value='" + Server.HtmlEncode(Convert.ToString(prop.Value)) + "' style='width:150;height:50'>";
 				lblPropertiesList.Text += "</TD></TR>";
 
 				lblPropertiesList.Text += "<TR><TD colspan='3'>&nbsp;</TD></TR>";
