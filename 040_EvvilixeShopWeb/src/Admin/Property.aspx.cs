@@ -98,7 +98,7 @@ namespace Evvilix.eShop.Web.Admin
 						{
 							lblPropertiesList.Text += "<form method=post action='" + Server.HtmlEncode(strPageURL) + "'>";
 							lblPropertiesList.Text += "<input type='hidden' name='action' value='save'>";
-							lblPropertiesList.Text += "<input type='text' name='prop_" + prop.Name + "' value='" + prop.Value + "' style='width:150;height:50'><BR><input type='submit' value=' Save '></form>";
+							lblPropertiesList.Text += "<input type='text' name='prop_" + prop.Name + "' value='" + Server.HtmlEncode(Convert.ToString(prop.Value)) + "' style='width:150;height:50'><BR><input type='submit' value=' Save '></form>";
 						}
 						else if (action == "save")
 						{
@@ -109,12 +109,12 @@ namespace Evvilix.eShop.Web.Admin
 								prop.StringValue = strValue;
 								Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration(false);
 							}
-							lblPropertiesList.Text += prop.Value;
+							lblPropertiesList.Text += Server.HtmlEncode(Convert.ToString(prop.Value));
 						} else {
-							lblPropertiesList.Text += prop.Value;
+							lblPropertiesList.Text += Server.HtmlEncode(Convert.ToString(prop.Value));
 						}
 					} else {
-						lblPropertiesList.Text += prop.Value;
+						lblPropertiesList.Text += Server.HtmlEncode(Convert.ToString(prop.Value));
 					}
 					lblPropertiesList.Text += "</TD></TR>";
 				}
