@@ -126,6 +126,10 @@ namespace Evvilix.eShop.Web.Admin
 							status = status.Clone();
 						}
 					}
+					else
+					{
+						status = status.Clone();
+					}
 					Session["orderstatus_obj"] = status;
 					// -------------------------------------------
 				}
@@ -245,7 +249,7 @@ namespace Evvilix.eShop.Web.Admin
 						_main.Library.eShopSession.SaveAdministratorConfiguration(false);
 					}
 
-					string configpage = Domain.GetApplicationPath("/admin/admin.aspx?load=OrderStatus&selectitem=" + status.Name);
+					string configpage = Domain.GetApplicationPath("/admin/admin.aspx?load=OrderStatus&selectitem=" + Server.UrlEncode(status.Name).Replace("'", "%27"));
 					sOutput += "<script>parent.location='" + configpage + "';</script>";
 
 					sOutput += "OrderStatus is saved!";
@@ -351,7 +355,7 @@ namespace Evvilix.eShop.Web.Admin
 				sb.Append("<div id='rightcontent'>\n");
 				sb.Append("<form name='detailsform' id='detailsform' method='post' action='" + strPageURL + "'>\n");
 				sb.Append("<input type='hidden' name='action' id='action' value='' />");
-				sb.Append("<input type='hidden' name='itemselected' id='itemselected' value='" + status.Name + "' />");
+				sb.Append("<input type='hidden' name='itemselected' id='itemselected' value='" + Server.HtmlEncode(status.Name).Replace("'", "&#39;") + "' />");
 				sb.Append("<input type='hidden' name='item' id='item' value='-1'>");
 
 				// Element to draw a selected system interfce object
@@ -429,7 +433,7 @@ namespace Evvilix.eShop.Web.Admin
 						// Open answer element
 						sb.Append("<TR>");
 						sb.Append("<TD>");
-						sb.Append("<select name='" + status.Name + "_" + i + "'>");
+						sb.Append("<select name='" + Server.HtmlEncode(status.Name).Replace("'", "&#39;") + "_" + i + "'>");
 						if (map.BitOrValue == 0)
 						{
 							sb.Append("<option value='1'>Bit</option>");
