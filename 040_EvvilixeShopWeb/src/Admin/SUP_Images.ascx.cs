@@ -93,7 +93,7 @@ namespace Evvilix.eShop.Web.Admin
 				sbList.Append("<TR><TD height='20' colspan='4'><table border='0' width='100%'><TR><TD width='100'><B>Images</B></td>");
 				sbList.Append("<TD>" + message + "</TD>");
 				sbList.Append("<TD align='right'>");
-				if(action != null && action != "addnew")
+				if(action != "addnew")
 				{
 					sbList.Append("<A HREF='"+HttpUtility.HtmlAttributeEncode(sUrl+"&action=addnew")+"'>Add new</A>");
 				}
@@ -123,7 +123,7 @@ namespace Evvilix.eShop.Web.Admin
 					sbList.Append("<TR>");
 					sbList.Append("<TD height='20'>");
 					string imageurl = Domain.GetApplicationPath("/admin/Details.aspx?load=imagedetails&itemguid=") + i.Guid;
-					sbList.Append("<A HREF='" +imageurl + "'>"+i.Name +"</A>");
+					sbList.Append("<A HREF='" +imageurl + "'>"+HttpUtility.HtmlEncode(i.Name) +"</A>");
 					sbList.Append("</TD>");
 					sbList.Append("<TD>");
 					if(i.DefaultImage != null)
