@@ -106,15 +106,15 @@ namespace Evvilix.eShop.Web.Admin
 					sbList.Append("<TR>");
 					sbList.Append("<TD height='20'>");
 					string texturl = Domain.GetApplicationPath("/admin/Details.aspx?load=textdetails&itemguid=") + t.Guid;
-					sbList.Append("<A HREF='" +texturl + "'>"+t.Name +"</A>");
+					sbList.Append("<A HREF='" +texturl + "'>"+HttpUtility.HtmlEncode(Convert.ToString(t.Name)) +"</A>");
 					sbList.Append("</TD>");
 					sbList.Append("<TD>");
-					sbList.Append(t.Style);
+					sbList.Append(HttpUtility.HtmlEncode(Convert.ToString(t.Style)));
 					sbList.Append("</TD>");
 					sbList.Append("<TD>");
 					if(t.Link != null)
 					{
-						sbList.Append(t.Link.Name);
+						sbList.Append(HttpUtility.HtmlEncode(Convert.ToString(t.Link.Name)));
 					}
 					else
 					{
@@ -124,7 +124,7 @@ namespace Evvilix.eShop.Web.Admin
 					sbList.Append("<TD>");
 					if(t.TextValues != null)
 					{
-						sbList.Append(t.TextValues.DefaultText);
+						sbList.Append(HttpUtility.HtmlEncode(Convert.ToString(t.TextValues.DefaultText)));
 					}
 					else
 					{
