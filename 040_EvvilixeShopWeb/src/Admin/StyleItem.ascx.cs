@@ -199,7 +199,7 @@ namespace Evvilix.eShop.Web.Admin
 
                 if (s.StyleFormat != null)
                 {
-                    lblData.Text += "<TR><TD height='20'>FontSize:</TD><TD><INPUT type='text' name='fontsize'  style='width:160;' value='" + s.StyleFormat.FontSize + "'></TD></TR>";
+                    lblData.Text += "<TR><TD height='20'>FontSize:</TD><TD><INPUT type='text' name='fontsize'  style='width:160;' value='" + HttpUtility.HtmlAttributeEncode(s.StyleFormat.FontSize) + "'></TD></TR>";
                 }
                 else
                 {
