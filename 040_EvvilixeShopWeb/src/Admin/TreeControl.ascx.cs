@@ -837,7 +837,7 @@ namespace Evvilix.eShop.Web.Admin
             if (im == null)
             {
                 modStr = Session["module"] as string;
-                if (modStr != null)
+                if (modStr != null && config != null)
                 {
                     module = config.Modules[modStr] as Module;
                 }
@@ -853,10 +853,12 @@ namespace Evvilix.eShop.Web.Admin
                 //Visual edit mode
                 if (Main.VisualEditMode)
                 {
-                    modStr = Session["module"] as string;
-                    if (modStr != null)
+                    var veModStr = Session["module"] as string;
+                    var veModule = veModStr != null ? config.Modules[veModStr] as Module : null;
+                    if (veModule != null)
                     {
-                        module = config.Modules[modStr] as Module;
+                        modStr = veModStr;
+                        module = veModule;
                     }
                 }
 
@@ -1128,9 +1130,8 @@ namespace Evvilix.eShop.Web.Admin
                                 string s = m_treeScript[i];
                                 // This is a substring scan. The first line containing the prefix
                                 // text fixes thePrefix to that line's id. Later lines are tested
-                                // for sp[1] while their id text contains thePrefix, and a line
-                                // without it resets the state. Matches are textual, so "1" also
-                                // matches ids like 12 or 21.
+                                // for sp[1] while their parent id is thePrefix, and a line that is
+                                // no such child resets the state.
                                 if (foundPrefix || s.IndexOf(sp[0]) > -1)
                                 {
                                     int start = s.IndexOf("(");
@@ -1142,7 +1143,7 @@ namespace Evvilix.eShop.Web.Admin
                                         thePrefix = str;
                                     }
                                     else
-                                        if (str.IndexOf(thePrefix) > -1)
+                                        if (s.IndexOf("," + thePrefix + ",") == end)
                                         {
                                             if (s.IndexOf(sp[1]) > -1)
                                             {
@@ -1180,6 +1181,7 @@ namespace Evvilix.eShop.Web.Admin
                                         {
                                             foundPrefix = false;
                                             thePrefix = "";
+                                            continue;
                                         }
                                     foundPrefix = true;
                                 }
