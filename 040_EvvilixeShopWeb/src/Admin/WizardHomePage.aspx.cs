@@ -58,6 +58,7 @@ namespace Evvilix.eShop.Web.Admin
 			if (data == null)
 			{
 				data = new WizardDataHomepage();
+				data.EnableShowWindow = Domain.Configuration.ShowWindowConfiguration.Enabled;
 				Module cm = Domain.Configuration.Modules["MAIN_PROMO"] as Module;
 				if (cm != null)
 				{
@@ -74,38 +75,34 @@ namespace Evvilix.eShop.Web.Admin
 						{
 							data.Layout = "TxtImg";
 							data.Text = eShopConfig.TextGetEshopDefaultText(wi4, true);
-							// The stored text is HTML-encoded before it is kept in session for
-							// display in the form.
-							data.Text = System.Web.HttpUtility.HtmlEncode(data.Text);
-							if (wi1.DefaultImage != null)
+							if (wi1 != null && wi1.DefaultImage != null)
 								data.ImageBName = wi1.DefaultImage.FileName;
 						}
 						else if (cp.Value.ToString() == "2")
 						{
 							data.Layout = "ImgImg";
-							if (wi1.DefaultImage != null)
+							if (wi1 != null && wi1.DefaultImage != null)
 								data.ImageT1Name = wi1.DefaultImage.FileName;
-							if (wi2.DefaultImage != null)
+							if (wi2 != null && wi2.DefaultImage != null)
 								data.ImageBName = wi2.DefaultImage.FileName;
 						}
 						else if (cp.Value.ToString() == "3")
 						{
 							data.Layout = "ImgTxtImg";
-							if (wi1.DefaultImage != null)
+							if (wi1 != null && wi1.DefaultImage != null)
 								data.ImageT1Name = wi1.DefaultImage.FileName;
 							data.Text = eShopConfig.TextGetEshopDefaultText(wi4, true);
-							data.Text = System.Web.HttpUtility.HtmlEncode(data.Text);
-							if (wi2.DefaultImage != null)
+							if (wi2 != null && wi2.DefaultImage != null)
 								data.ImageBName = wi2.DefaultImage.FileName;
 						}
 						else if (cp.Value.ToString() == "4")
 						{
 							data.Layout = "ImgImgImg";
-							if (wi1.DefaultImage != null)
+							if (wi1 != null && wi1.DefaultImage != null)
 								data.ImageT1Name = wi1.DefaultImage.FileName;
-							if (wi2.DefaultImage != null)
+							if (wi2 != null && wi2.DefaultImage != null)
 								data.ImageT2Name = wi2.DefaultImage.FileName;
-							if (wi3.DefaultImage != null)
+							if (wi3 != null && wi3.DefaultImage != null)
 								data.ImageBName = wi3.DefaultImage.FileName;
 						}
 
@@ -400,7 +397,7 @@ namespace Evvilix.eShop.Web.Admin
 			switch(intStep)
 			{
 				case 1:
-					sbCNT.Append(HtmlBlock.WizHP_BuildPgSelectLayout(data.Layout, Domain.Configuration.ShowWindowConfiguration.Enabled));
+					sbCNT.Append(HtmlBlock.WizHP_BuildPgSelectLayout(data.Layout, data.EnableShowWindow));
 					break;
 				case 2:
 					// Step 2 shows either the show window fields or the layout content fields,
