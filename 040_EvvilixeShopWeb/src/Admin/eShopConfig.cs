@@ -29,6 +29,9 @@ namespace Evvilix.eShop.Web.Admin {
 				if (strTextValue == null) {
 					strTextValue = string.Empty;
 				}
+				if (htmlDecode && strTextValue.Length > 0) {
+					strTextValue = System.Web.HttpUtility.HtmlDecode(strTextValue);
+				}
 			}
 			return strTextValue;
 		}
