@@ -113,7 +113,7 @@ namespace Evvilix.eShop.Web.eShop.Admin.Pages
 
         protected void AutoDetect_Click(object sender, EventArgs e)
         {
-            var sUrl = Request.Url.AbsoluteUri.Replace(Request.Url.AbsolutePath, Request.ApplicationPath);
+            var sUrl = Request.Url.GetLeftPart(UriPartial.Path).Replace(Request.Url.AbsolutePath, Request.ApplicationPath);
             TerminalContext.Current.GeneralDetails.RootURL = sUrl;
             TerminalContext.Current.GeneralDetails.CancelURL = sUrl + "/main.aspx?mpage=orderstep2";
             TerminalContext.Current.GeneralDetails.ReturnURL = sUrl + "/main.aspx?mpage=orderstep3&terminal=res";
