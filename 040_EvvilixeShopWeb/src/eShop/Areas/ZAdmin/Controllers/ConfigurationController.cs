@@ -34,6 +34,9 @@ namespace Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers
         {
             var config = Domain.Configuration.GeneralConfiguration;
 
+            if (!ModelState.IsValid)
+                return View(config);
+
             if (Request.IsSecureConnection || config.UseHttps)
                 config.UseHttps = update.UseHttps;
             config.LoginMode = update.LoginMode;
