@@ -26,7 +26,7 @@ namespace Evvilix.eShop.Web.eShop.Areas.ZAdmin.Controllers
 
             return View(new DashboardModel
             {
-                FusionStatus = msg.Body["Status"] as SystemStatus,
+                FusionStatus = msg != null ? msg.Body["Status"] as SystemStatus : null,
                 WebStatus = SystemStatus.GetSystemStatus()
             });
         }
