@@ -129,7 +129,7 @@ namespace Evvilix.eShop.Web.eShop.Controllers
             // create search array by split words by space
             // => search must words matched
 
-            string[] searchArray = q.ToLowerInvariant().Split(' ');
+            string[] searchArray = (q ?? string.Empty).ToLowerInvariant().Split(' ');
 
             // find all matching groups
             foreach (ProductGroupItem group in eShopConfiguration.ProductGroup.GetProductGroupItems(session.User.UserGroups))
