@@ -49,9 +49,9 @@ namespace Evvilix.eShop.Web.eShop.Controls
             string defaultValue = "?" + textId + "?";
             string text = MainClass.GetText(textId).Localized(true, defaultValue);
 
-            // With no args, params passes an empty array, not null, so string.Format still runs
-            // and braces in the text are parsed as placeholders.
-            return new HtmlString(args != null ? string.Format(text, args) : text);
+            // With no args, params passes an empty array, not null, so the text is returned as is
+            // and braces in it are not parsed as placeholders.
+            return new HtmlString(args != null && args.Length > 0 ? string.Format(text, args) : text);
         }
 
         /// <summary>
