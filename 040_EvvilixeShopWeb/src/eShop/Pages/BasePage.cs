@@ -181,6 +181,6 @@ public class BasePage : Page
     {
         string missingTextFormat = '?' + textId + '?';
         string formattedText = MainClass.GetText(textId).Localized(true, missingTextFormat);
-        return new HtmlString((args != null) ? String.Format(formattedText, args) : formattedText);
+        return new HtmlString((args != null && args.Length > 0) ? String.Format(formattedText, args) : formattedText);
     }
 }
