@@ -29,7 +29,7 @@ namespace Evvilix.Fusion.Lib {
             this.Errors = new ErrorHandler();
             this.FusionServer = server;
 
-            var random = new Random();
+            var random = new Random(Guid.NewGuid().GetHashCode());
 
             // Transport.Name is shared and is set only by the first client to run; later clients
             // keep it.
@@ -130,11 +130,17 @@ namespace Evvilix.Fusion.Lib {
         /// Convenience method setting the server name and then invoking <see cref="Connect()"/>.
         /// </summary>
         public bool Connect(string server) {
+            if (server != this.FusionServer) {
+                this.DestinationFusionServer = null;
+            }
             this.FusionServer = server;
             return this.Connect();
         }
 
         public bool Connect(string server, ConnectionEncryption encryption, ConnectionFormatter formatter) {
+            if (server != this.FusionServer) {
+                this.DestinationFusionServer = null;
+            }
             this.FusionServer = server;
             this.m_encryptionType = encryption;
             this.m_formatterType = formatter;
