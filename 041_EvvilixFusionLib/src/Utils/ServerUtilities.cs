@@ -29,7 +29,7 @@ namespace Evvilix.Fusion.Lib.Utils
             {
                 Arguments = "restart",
                 CreateNoWindow = true,
-                FileName = Environment.CommandLine
+                FileName = Process.GetCurrentProcess().MainModule.FileName
             };
 
 
