@@ -182,7 +182,7 @@ namespace Evvilix.Fusion.Server
 					if (m_scheduledTask.EndTime == DateTime.MinValue || m_dtNextTime <= m_scheduledTask.EndTime)
 					{
 						var time = m_dtNextTime - DateTime.Now;
-						m_timer.Interval = time.TotalMilliseconds;
+						m_timer.Interval = Math.Min(time.TotalMilliseconds, int.MaxValue);
 						m_timer.Enabled = true;
 					}
 					else
@@ -251,6 +251,12 @@ namespace Evvilix.Fusion.Server
 			// The timer is stopped first so it stays off while the task runs, however long that
 			// takes.
 			m_timer.Enabled = false;
+			// A run time beyond the longest timer interval is reached in several steps.
+			if (m_timer.Interval >= int.MaxValue && DateTime.Now < m_dtNextTime)
+			{
+				ScheduleTask();
+				return;
+			}
 			if (m_strState != "Running" && m_scheduledTask != null && m_taskConfig != null && m_valid && m_scheduledTask.Enabled)
 			{
 				ExecuteTask();
@@ -319,6 +325,8 @@ namespace Evvilix.Fusion.Server
 					m_message = new Message(MessageType.DataOut, testBody, new Address(m_endpoint.Name), new Address(endpoint.Name));
 					m_message.Head.Method = m_taskConfig.Method;
 					m_message.Head.SessionId = session.SessionId;
+					try
+					{
 					var failed = FusionContext.Connect(session);
 					// The task message is sent only when every connection of the user connected.
 					if (failed == null || failed.Count == 0)
@@ -372,9 +380,21 @@ namespace Evvilix.Fusion.Server
 						m_nFailureCount++;
 						m_nFailSequenceCount++;
 					}
+					}
+					catch (Exception ex)
+					{
+						Logging.LogError(Severity.Warning, "The task {0} with taskid{1} has failed to process: {2}", m_scheduledTask.Name, m_scheduledTask.Id, ex.Message);
+						m_strState = "Failure";
+						m_strError = ex.Message;
+						m_nFailureCount++;
+						m_nFailSequenceCount++;
+					}
+					finally
+					{
 					// Ends the session on both the success and failure paths so the connections
 					// opened for this run are released.
 					FusionContext.EndSession(session.SessionId);
+					}
 				}
 				else
 				{
