@@ -669,6 +669,11 @@ namespace Evvilix.Integration.Business.Adapter
                 int.TryParse(languages.GetLanguageCodeByLanguageIso(culture), out languageId);
                 columnName = "dbo.GetProdDesc(Prod.ProdNo," + languageId + ",Prod.Descr)";
             }
+            else if (columnName != null && !Regex.IsMatch(columnName, @"^[A-Za-z0-9_.]+$"))
+            {
+                // The column name is placed in the SQL text, so only plain column names are allowed
+                throw new ArgumentException("ColumnName is not a valid column name");
+            }
 
             object value;
 
