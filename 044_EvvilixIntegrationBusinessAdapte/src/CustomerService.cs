@@ -206,6 +206,7 @@ namespace Evvilix.Integration.Business.Adapter
                 else
                 {
                     DataTable dataTable = reader.GetDataTable("Result", startRecord, maxRecords);
+                    reader.Dispose();
                     if (dataTable != null)
                     {
                         foreach (DataRow dataRow in dataTable.Rows)
@@ -500,7 +501,7 @@ namespace Evvilix.Integration.Business.Adapter
                             }
                             else
                             {
-                                break;
+                                // Try again after a short pause.
                             }
                         }
                         catch (QueryExecutionException)
@@ -509,7 +510,7 @@ namespace Evvilix.Integration.Business.Adapter
                         }
                         catch (Exception ex)
                         {
-                            throw new BusinessAdapterException(ErrorMessages.InsertUpdateInActorFailed, ex);
+                            lastException = new BusinessAdapterException(ErrorMessages.InsertUpdateInActorFailed, ex);
                         }
                         finally
                         {
