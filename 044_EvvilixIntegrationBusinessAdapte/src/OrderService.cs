@@ -216,6 +216,11 @@ namespace Evvilix.Integration.Business.Adapter
 					orderWriter.Flush();
 					orderWriter.Close();
 				}
+
+				if (!iSaved)
+				{
+					throw new InvalidOperationException("The order contains no data to save.");
+				}
 			}
 			catch (Exception ex)
 			{
