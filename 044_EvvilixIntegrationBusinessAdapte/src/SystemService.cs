@@ -225,7 +225,7 @@ namespace Evvilix.Integration.Business.Adapter
 
         private static void CheckConnection(IMessage request, IMessage response, AdapterService adapterService, IFusionSession session)
         {
-            _GetDatabase(request, response);
+            Utilities.DisposeObject(_GetDatabase(request, response));
         }
 
         private static void GetCreditControl(IMessage request, IMessage response, AdapterService adapterService, IFusionSession session)
