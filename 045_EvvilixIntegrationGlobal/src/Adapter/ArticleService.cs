@@ -117,7 +117,11 @@ namespace Evvilix.Integration.Global.Adapter
             // Get article Details:
             var reader = database.GetReader("qry_Customer_Article", "@CustomerNo", price.CustomerNo, "@ArticleNo", price.ArticleNo);
             if (reader == null || !reader.Read())
+            {
+                if (reader != null)
+                    reader.Close();
                 return false;
+            }
 
             int vatCode, chainNo, projectNo, priceListNo, dgcustNo;
             decimal outputVatPer, inputPrice;
@@ -221,7 +225,11 @@ namespace Evvilix.Integration.Global.Adapter
             var reader = database.GetReader("qry_Customer_Article_Lookup", "@CustomerNo", price.CustomerNo,
                                             "@ArticleNo", price.ArticleNo);
             if (reader == null || !reader.Read())
+            {
+                if (reader != null)
+                    reader.Close();
                 return false;
+            }
 
             int projectNo, priceListNo, dgcustNo, dgartNo, currencyNo;
             string currencyCode;
@@ -316,7 +324,11 @@ namespace Evvilix.Integration.Global.Adapter
             // Get article Details:
             var reader = database.GetReader("qry_Customer_Article", "@CustomerNo", price.CustomerNo, "@ArticleNo", price.ArticleNo);
             if (reader == null || !reader.Read())
+            {
+                if (reader != null)
+                    reader.Close();
                 return false;
+            }
 
             int vatCode;
             decimal outputVatPer;
@@ -356,9 +368,9 @@ namespace Evvilix.Integration.Global.Adapter
             }
             else
             {
-                // In gross-only mode net is set to Price1 times the VAT factor here, the reverse
-                // of the division used in FillAgreedPrice.
-                price.CustomerPrice = price.Price = inputPrice*(1 + price.VatPercent/100);
+                // In gross-only mode net is Price1 divided by the VAT factor, as in
+                // FillAgreedPrice.
+                price.CustomerPrice = price.Price = inputPrice/(1 + price.VatPercent/100);
                 price.CustomerGrossPrice = price.GrossPrice = inputPrice;
             }
             return true;
@@ -624,17 +636,20 @@ namespace Evvilix.Integration.Global.Adapter
             var reader = database.GetReader("qry_MainGroup");
 
             if (reader != null)
-                response.Body["MainGroup"] = reader.GetDataTable("MainGroup");
+                using (reader)
+                    response.Body["MainGroup"] = reader.GetDataTable("MainGroup");
 
             reader = database.GetReader("qry_IntermediateGroup");
 
             if (reader != null)
-                response.Body["IntermediateGroup"] = reader.GetDataTable("IntermediateGroup");
+                using (reader)
+                    response.Body["IntermediateGroup"] = reader.GetDataTable("IntermediateGroup");
 
             reader = database.GetReader("qry_SubGroup");
 
             if (reader != null)
-                response.Body["SubGroup"] = reader.GetDataTable("SubGroup");
+                using (reader)
+                    response.Body["SubGroup"] = reader.GetDataTable("SubGroup");
 
             response.Head.ErrorCode = 0;
         }
