@@ -97,21 +97,23 @@ namespace Evvilix.Integration.Global.Adapter
 			if (reader != null)
 			{
 				response.Head.ErrorCode = 0;
-				// No null check is made here, unlike GetOrder, so a null table would throw on the
-				// first Columns.Add.
+				// As in GetOrder, a null table is returned without the computed columns.
 				DataTable result = reader.GetDataTable("Result", start, count);
-				// Aggregate values
-				result.Columns.Add("VatAmount", typeof(double), "GrossPrice - NetPrice");
-				result.Columns.Add("TotalVolume", typeof(double), "Volume * Qnty");
-				result.Columns.Add("TotalDiscountI", typeof(double), "NetPrice * (DiscountI / 100) * Qnty");
-				// Discount II and III are taken from the previous discount amount, not from the
-				// price. Example: TotalDiscountI 2 with DiscountII 10 gives 0.2.
-				result.Columns.Add("TotalDiscountII", typeof(double), "TotalDiscountI * (DiscountII / 100)");
-				result.Columns.Add("TotalDiscountIII", typeof(double), "TotalDiscountII * (DiscountIII / 100)");
-				// Uses TotalLinePrice from the query. Example: GrossPrice 12.5, Qnty 4,
-				// TotalLinePrice 40 gives 10.
-				result.Columns.Add("TotalLineVatAmount", typeof(double), "GrossPrice * Qnty - TotalLinePrice");
-				result.Columns.Add("TotalLineGrossPrice", typeof(double), "GrossPrice * Qnty");
+				if (result != null)
+				{
+					// Aggregate values
+					result.Columns.Add("VatAmount", typeof(double), "GrossPrice - NetPrice");
+					result.Columns.Add("TotalVolume", typeof(double), "Volume * Qnty");
+					result.Columns.Add("TotalDiscountI", typeof(double), "NetPrice * (DiscountI / 100) * Qnty");
+					// Discount II and III are taken from the line price left after the previous
+					// discounts. Example: NetPrice 10, Qnty 2, TotalDiscountI 2 with DiscountII 10 gives 1.8.
+					result.Columns.Add("TotalDiscountII", typeof(double), "(NetPrice * Qnty - TotalDiscountI) * (DiscountII / 100)");
+					result.Columns.Add("TotalDiscountIII", typeof(double), "(NetPrice * Qnty - TotalDiscountI - TotalDiscountII) * (DiscountIII / 100)");
+					// Uses TotalLinePrice from the query. Example: GrossPrice 12.5, Qnty 4,
+					// TotalLinePrice 40 gives 10.
+					result.Columns.Add("TotalLineVatAmount", typeof(double), "GrossPrice * Qnty - TotalLinePrice");
+					result.Columns.Add("TotalLineGrossPrice", typeof(double), "GrossPrice * Qnty");
+				}
 
 
 				response.Body["Data"] = result;
@@ -280,9 +282,9 @@ namespace Evvilix.Integration.Global.Adapter
                                 Evvilix.Sys.Lib.Log.LogContent.Error,
                                 msg,
                                 component.bcGetMessageText(retValue));
-						// Returning here gives back the order number already read, so the caller
-						// goes on to commit the lines written so far.
-						return result;
+						// Returning null here means no lines were written, so the caller
+						// cancels the order.
+						return null;
 					}
 					// Note = BuyerNote
 					ColumnDef columnNote = tableLines.GetColumnDefByName("Name");
