@@ -285,12 +285,13 @@ namespace Evvilix.Integration.Global.Adapter
                     reader.Close();
                 }
             }
+            reader?.Close();
             throw new QueryExecutionException(ErrorMessages.UnableToReadCreditControlInfo);
         }
 
         private static void CheckConnection(IMessage request, IMessage response, AdapterService adapterService, IFusionSession session)
         {
-            _GetDatabase(request, response);
+            Utilities.DisposeObject(_GetDatabase(request, response));
         }
 
         private static Database _GetDatabase(IMessage request, IMessage response)
