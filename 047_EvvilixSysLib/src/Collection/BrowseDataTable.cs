@@ -324,7 +324,7 @@ namespace Evvilix.Sys.Lib.Collection
 				int columnIndex = m_table.Columns.IndexOf(columnName);
 				if ((columnIndex == -1) & createColumn)
 				{
-					DataColumn column = m_table.Columns.Add(columnName, value?.GetType() ?? typeof(string));
+					DataColumn column = m_table.Columns.Add(columnName, ((value == null) || (value == DBNull.Value)) ? typeof(string) : value.GetType());
 					columnIndex = column.Ordinal;
 					Columns[columnIndex].ExtendedProperties["UserDefined"] = true;
 				}
