@@ -40,9 +40,9 @@ namespace Evvilix.Sys.Lib.Collection.Cache
         {
             //Add to instance count
             _instanceNumber += 1;
-            // The prefix is the decimal instance number, so instance 1 and key "23" give "123",
-            // the same as instance 12 and key "3".
-            _uniqueCacheIdentifier = _instanceNumber.ToString();
+            // The prefix is the decimal instance number followed by a colon, so instance 1 and
+            // key "23" give "1:23", distinct from instance 12 and key "3".
+            _uniqueCacheIdentifier = _instanceNumber.ToString() + ":";
 
             //Create a thread-safe Hashtable for delegate holding
             _hRemoveDelegate = Hashtable.Synchronized(new Hashtable());
@@ -151,7 +151,7 @@ namespace Evvilix.Sys.Lib.Collection.Cache
         #region Cache Key Maker (...)
 
         /// <summary>
-        /// The prefix plus the caller's key, for example "3" + "orders" gives "3orders".
+        /// The prefix plus the caller's key, for example "3:" + "orders" gives "3:orders".
         /// </summary>
         private string _GlobalKey(string localKey)
         {
@@ -159,7 +159,7 @@ namespace Evvilix.Sys.Lib.Collection.Cache
         }
 
         /// <summary>
-        /// Drops as many characters as the prefix holds, so "3orders" gives "orders"; the key
+        /// Drops as many characters as the prefix holds, so "3:orders" gives "orders"; the key
         /// passed in must carry this instance's prefix.
         /// </summary>
         private string _LocalKey(string globalKey)
@@ -307,15 +307,20 @@ namespace Evvilix.Sys.Lib.Collection.Cache
         {
             if ((key != null) && (value != null))
             {
-                //Set in removal delegate list
-                _hRemoveDelegate[key] = onRemoveCall;
-
                 // The cast relies on ZCacheItemPriority using the same numbers as
                 // CacheItemPriority.
                 CacheItemPriority cPriority = (CacheItemPriority)priority;
                 CacheDependency cDependency = _BuildDependencies(dependencies);
 
-                return _cache.Add(_GlobalKey(key), value, cDependency, absoluteExpiration, slidingExpiration, cPriority, this._callbackDelegate);
+                object existing = _cache.Add(_GlobalKey(key), value, cDependency, absoluteExpiration, slidingExpiration, cPriority, this._callbackDelegate);
+
+                //Set in removal delegate list
+                if (existing == null)
+                {
+                    _hRemoveDelegate[key] = onRemoveCall;
+                }
+
+                return existing;
             }
             else
             {
@@ -358,7 +363,7 @@ namespace Evvilix.Sys.Lib.Collection.Cache
 
         /// <summary>
         /// Unlike Add, this replaces any existing item; the runtime then reports the old one as
-        /// removed, and the callback stored here for the key is the one invoked.
+        /// removed to the old item's callback, before the new callback is stored for the key.
         /// </summary>
         public void Insert(string key, object value, ZCacheDependency dependencies, DateTime absoluteExpiration, TimeSpan slidingExpiration, ZCacheItemPriority priority, ZCacheItemRemovedCallback onRemoveCall)
         {
@@ -367,13 +372,13 @@ namespace Evvilix.Sys.Lib.Collection.Cache
                 // Mono's runtime cache throws when an existing NotRemovable item is replaced: take it out first.
                 _cache.Remove(_GlobalKey(key));
 
-                //Set in removal delegate list
-                _hRemoveDelegate[key] = onRemoveCall;
-
                 CacheItemPriority cPriority = (CacheItemPriority)priority;
                 CacheDependency cDependency = _BuildDependencies(dependencies);
 
                  _cache.Insert(_GlobalKey(key), value, cDependency, absoluteExpiration, slidingExpiration, cPriority, this._callbackDelegate);
+
+                //Set in removal delegate list
+                _hRemoveDelegate[key] = onRemoveCall;
             }
         }
 
