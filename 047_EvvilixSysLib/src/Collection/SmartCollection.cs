@@ -154,15 +154,15 @@ namespace Evvilix.Sys.Lib.Collection
                                             throw GetObjectExistsException(GetKey(value), "Item[index]");
                                         case >= 0:
                                             // The key being removed here is the new item's own
-                                            // key. The replaced item's old key is not removed from
-                                            // the hash when it differs.
+                                            // key.
                                             m_hash.Remove(key);
                                         break;
                                     }
 
-                                    // Done before the list write below, so the hash points at the
-                                    // index even if the assignment throws for an out-of-range
-                                    // index.
+                                    // The replaced item's key is dropped so that it no longer
+                                    // points at this slot. An out-of-range index throws here.
+                                    m_hash.Remove(GetKey(m_values[index]));
+                                    // Done before the list write below.
                                     m_hash[key] = index;
                                 }
                                 else
@@ -610,7 +610,7 @@ namespace Evvilix.Sys.Lib.Collection
         /// <summary>
         /// Gets an object that can be used to synchronize access to the SmartCollection.
         /// </summary>
-        public object SyncRoot => m_values?.SyncRoot;
+        public object SyncRoot => this;
 
         /// <summary>
         /// Implementation of IEnumerator interface.
@@ -737,9 +737,10 @@ namespace Evvilix.Sys.Lib.Collection
                                             int index = GetArrayListIndexByKey(key);
                                             if (index >= 0)
                                             {
-                                                // Unlike the hashed branch above, this replacement
-                                                // does not set the dirty flag.
+                                                // As in the hashed branch above, this replacement
+                                                // sets the dirty flag.
                                                 m_values[index] = value;
+                                                m_dirty = true;
                                             }
                                             else
                                             {
@@ -969,7 +970,7 @@ namespace Evvilix.Sys.Lib.Collection
             // earlier items stay added. The Contains check skips items that already exist.
             foreach (var o in cc)
             {
-                if (!Contains(o))
+                if (m_values == null || !Contains(o))
                     Add(o);
             }
         }
@@ -1037,11 +1038,10 @@ namespace Evvilix.Sys.Lib.Collection
         {
             if (value != null && m_strKeyProperty != null && value.GetType() == m_type)
             {
-                // Reads only public instance properties declared on m_type itself; inherited
-                // properties are not found. A property that does not return a string throws
-                // InvalidCastException.
+                // Reads public instance properties of m_type, inherited ones included. A property
+                // that does not return a string throws InvalidCastException.
                 return (string)m_type.InvokeMember(m_strKeyProperty, BindingFlags.GetProperty | BindingFlags.Instance |
-                    BindingFlags.Public | BindingFlags.DeclaredOnly, null, value, null);
+                    BindingFlags.Public, null, value, null);
             }
 
             return (null);
