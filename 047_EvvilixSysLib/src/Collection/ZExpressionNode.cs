@@ -95,15 +95,27 @@ namespace Evvilix.Sys.Lib.Collection
 						// You must have something to be operated
 						if(((ZExpressionNode)Current.Parent).NodeType == NodeType.NODEOPERATOR)
 						{
-							// Only the immediate parent's precedence is compared, not operators
-							// further up.
+							// The immediate parent's precedence is compared first; a lower
+							// precedence climbs past operators that bind at least as tightly.
 							if (precedence < ((ZExpressionNode)Current.Parent).Precedence)
 							{
 								// New operator has low precedence
 								// sit on top of the subtree
-								// Go all upright way to grow the tree up 
-								m_Root = (ZExpressionNode)Root.GrowUpRight(node);
-								m_Current = Root;
+								// Climb while the operator above binds at least as tightly
+								ZExpressionNode target = (ZExpressionNode)Current.Parent;
+								while (target != Root && ((ZExpressionNode)target.Parent).Precedence >= precedence)
+								{
+									target = (ZExpressionNode)target.Parent;
+								}
+								if (target == Root)
+								{
+									m_Root = (ZExpressionNode)Root.GrowUpRight(node);
+									m_Current = Root;
+								}
+								else
+								{
+									m_Current = (ZExpressionNode)target.InsertLeft(node);
+								}
 							}
 							else if (precedence > ((ZExpressionNode)Current.Parent).Precedence)
 							{
