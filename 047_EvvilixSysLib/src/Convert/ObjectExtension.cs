@@ -59,7 +59,13 @@ namespace Evvilix.Sys.Lib.Convert
                         return defaultValue;
                     }
 
-                    return (T)System.Convert.ChangeType(value, conversionType, provider ?? CultureInfo.InvariantCulture);
+                    Type targetType = Nullable.GetUnderlyingType(conversionType) ?? conversionType;
+                    if (targetType.IsEnum)
+                    {
+                        return (T)Enum.ToObject(targetType, System.Convert.ChangeType(value, Enum.GetUnderlyingType(targetType), provider ?? CultureInfo.InvariantCulture));
+                    }
+
+                    return (T)System.Convert.ChangeType(value, targetType, provider ?? CultureInfo.InvariantCulture);
                 }
             }
             catch (InvalidCastException)
