@@ -184,8 +184,12 @@ namespace Evvilix.Sys.Lib.Data.DbModel
                     case DatabaseType.Int16:
                     case DatabaseType.Int32:
                         return 56;
+                    case DatabaseType.Int64:
+                        return 127;
                     case DatabaseType.Double:
                         return 62;
+                    case DatabaseType.Decimal:
+                        return 106;
                     case DatabaseType.AnsiString:
                     case DatabaseType.String:
                         return 167;
