@@ -119,12 +119,12 @@ namespace Evvilix.Sys.Lib.Data.DbModel
         }
         
         /// <summary>
-        /// Equal keys can differ in the case of their names, yet this hash is case-sensitive, so a
-        /// hash-based set may keep such keys apart. Throws when Name is null.
+        /// Equal keys can differ in the case of their names, so this hash ignores case with the
+        /// invariant culture, as Equals does. Throws when Name is null.
         /// </summary>
         public override int GetHashCode()
         {
-            return this.Name.GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(this.Name);
         }
         
         /// <summary>
