@@ -18,6 +18,7 @@ namespace Evvilix.Sys.Lib.Data.DbModel
         public ProcedureParam()
         {
             this.SqlType = DatabaseType.String;
+            this.Direction = ParameterDirection.Input;
         }
 
         /// <summary>
@@ -29,6 +30,7 @@ namespace Evvilix.Sys.Lib.Data.DbModel
         {
             this.Name    = name;
             this.SqlType = dbType;
+            this.Direction = ParameterDirection.Input;
         }
 
         /// <summary>
@@ -42,6 +44,7 @@ namespace Evvilix.Sys.Lib.Data.DbModel
             this.Name    = name;
             this.Size    = size;
             this.SqlType = dbType;
+            this.Direction = ParameterDirection.Input;
         }
 
         /// <summary>
