@@ -126,7 +126,9 @@ public class QueryParam
                 {
                     // Invariant culture keeps parsing independent of machine locale: "1.5" parses
                     // as one and a half even where the decimal separator is a comma.
-                    val = System.Convert.ChangeType(m_defaultValue,tp, CultureInfo.InvariantCulture);
+                    val = tp == typeof(System.Guid)
+                        ? (object)new System.Guid(m_defaultValue)
+                        : System.Convert.ChangeType(m_defaultValue,tp, CultureInfo.InvariantCulture);
                 }
                 catch
                 {
