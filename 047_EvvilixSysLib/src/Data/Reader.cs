@@ -80,19 +80,20 @@ namespace Evvilix.Sys.Lib.Data
                 Log.Logging.Log(Log.LogContent.SqlTrace, "Execute reader command", m_command);
                 // Row limits are applied by rewriting the text into SELECT TOP n, only when it
                 // starts with SELECT and has no TOP yet. Example: maxRows 10 turns "SELECT * FROM
-                // T" into "SELECT TOP 10 * FROM T"; Substring(6) drops the leading "SELECT".
-                if (maxRows != null && maxRows > 0 && Regex.IsMatch(m_command.CommandText, @"^SELECT\s(?!\s*TOP\s)", RegexOptions.IgnoreCase))
+                // T" into "SELECT TOP 10 * FROM T"; a leading DISTINCT is kept before the TOP.
+                if (maxRows != null && maxRows > 0 && Regex.IsMatch(m_command.CommandText, @"^SELECT\s(?!\s*(DISTINCT\s+)?TOP\s)", RegexOptions.IgnoreCase))
                 {
-                    m_command.CommandText = "SELECT TOP " + maxRows + m_command.CommandText.Substring(6);
+                    m_command.CommandText = Regex.Replace(m_command.CommandText, @"^SELECT(\s+DISTINCT)?\s", "SELECT$1 TOP " + maxRows + " ", RegexOptions.IgnoreCase);
                 }
 
                 m_reader = m_command.ExecuteReader();
 
-                // Parameter values are copied after execution so output values stay readable
+                // Parameter values are copied after the reader is closed so output values stay readable
                 // through the indexer once the reader is closed.
                 bool storeProcedure = m_command.CommandType == CommandType.StoredProcedure && m_command.Parameters != null;
                 if (storeProcedure)
                 {
+                    m_reader.Close();
                     this.m_procedureParameters = new Dictionary<string, object>(m_command.Parameters.Count, System.StringComparer.OrdinalIgnoreCase);
                     foreach (IDataParameter para in m_command.Parameters)
                     {
