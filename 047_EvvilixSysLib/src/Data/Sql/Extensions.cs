@@ -20,6 +20,7 @@ namespace Evvilix.Sys.Lib.Data.Sql
             }
             DataColumnCollection columns = dataTable.Columns;
             DataTable schemeTable = reader.GetSchemaTable();
+            int firstColumn = columns.Count;
 
             // let tables have same Locale
             dataTable.Locale = schemeTable.Locale;
@@ -65,6 +66,7 @@ namespace Evvilix.Sys.Lib.Data.Sql
             // read records an put them into datatable
 
             object[] row = new object[dataTable.Columns.Count];
+            object[] values = new object[reader.FieldCount];
 
             // quickly move to the desired result
             for (; startRecord > 0; startRecord--)
@@ -77,7 +79,8 @@ namespace Evvilix.Sys.Lib.Data.Sql
 
             while (maxRecords > 0 && reader.Read())
             {
-                reader.GetValues(row);
+                reader.GetValues(values);
+                Array.Copy(values, 0, row, firstColumn, values.Length);
                 dataTable.LoadDataRow(row, true);
                 maxRecords--;
             }
@@ -431,7 +434,7 @@ namespace Evvilix.Sys.Lib.Data.Sql
                 : " TABLE (Value int PRIMARY KEY)");
             var i = 0;
             statement.AppendLine("SET NOCOUNT ON");
-            foreach (var item in collection)
+            foreach (var item in collection.Cast<object>().Where(o => !hasString || (o != null && o != DBNull.Value)).Distinct())
             {
                 if (i % 100 == 0)
                 {
