@@ -233,12 +233,14 @@ namespace Evvilix.Sys.Lib.Data.Sql
                 var es = e as FilterElements;
                 if (es != null)
                 {
+                    var lengthBefore = Where.Length;
                     if (isFirst)
                     {
                         es.Predicate = FilterPredicates.None;
-                        isFirst = false;
                     }
                     _AddConditions(es, parameters);
+                    if (Where.Length != lengthBefore)
+                        isFirst = false;
                     continue;
                 }
                 #endregion
