@@ -206,10 +206,11 @@ namespace Evvilix.Sys.Lib.Data
                         column = this.m_dataTable.Columns[col.Name];
                         if (column != null)
                         {
-                            // Both int and long columns are cast to int here.
+                            // Both int and long columns are compared as long here; an empty value always takes a key.
                             if (column.DataType == typeof(int) || column.DataType == typeof(long))
                             {
-                                if ((int)column.DefaultValue >= (int)this.m_dataRow[column.Ordinal])
+                                object current = this.m_dataRow[column.Ordinal];
+                                if (current == DBNull.Value || (column.DefaultValue != DBNull.Value && System.Convert.ToInt64(column.DefaultValue) >= System.Convert.ToInt64(current)))
                                 {
                                     this.m_dataRow[column.Ordinal] = this.m_db.GetKey(col.Sequence);
                                 }
