@@ -652,7 +652,7 @@ namespace Evvilix.Sys.Lib.Docs {
 				// The MemoryStream wraps the caller's buffer, so copied bytes land directly in it.
 				// At most count bytes are copied. A count of 0 copies the whole file and throws if
 				// the file exceeds the buffer.
-				using (MemoryStream ms = new MemoryStream(buffer, 0, count)) {
+				using (MemoryStream ms = new MemoryStream(buffer, 0, count == 0 ? buffer.Length : count)) {
 					using (Stream fs = File.OpenRead(this.Filepath)) {
 						MoveStream(fs, ms, count);
 						ms.Flush();
@@ -746,9 +746,8 @@ namespace Evvilix.Sys.Lib.Docs {
 				throw new ArgumentException("Parameter is required", "rendition");
 			}
 			using (MemoryStream ms = new MemoryStream(bytes, false)) {
-				// OpenOrCreate does not truncate, so a shorter rendition written over a longer one
-				// keeps the old tail bytes.
-				using (FileStream fs = File.Open(GetRenditionPath(rendition), FileMode.OpenOrCreate, FileAccess.Write)) {
+				// Create truncates an existing rendition, so no old tail bytes remain.
+				using (FileStream fs = File.Open(GetRenditionPath(rendition), FileMode.Create, FileAccess.Write)) {
 					MoveStream(ms, fs, 0);
 					fs.Flush();
 				}
@@ -779,7 +778,7 @@ namespace Evvilix.Sys.Lib.Docs {
 				// These are all the renditions, whatever their suffix.
 				string[] files = Directory.GetFiles(dir, m_name + ".*");
 				foreach (string f in files) {
-					string fp = String.Format(@"{0}\{1}", dir, f);
+					string fp = f;
 					try {
 						File.Delete(fp);
 					} catch (FileNotFoundException) {}
@@ -927,13 +926,13 @@ namespace Evvilix.Sys.Lib.Docs {
 
         /// <summary>
         /// Copies either the stream or the source file to the destination. A non-null stream takes
-        /// precedence and sourcePath is then ignored. The stream branch opens with OpenOrCreate,
-        /// which does not truncate, so writing a shorter file over a longer one leaves the old
-        /// trailing bytes in place. The path branch overwrites the destination outright.
+        /// precedence and sourcePath is then ignored. The stream branch opens with Create,
+        /// which truncates any existing destination. The path branch overwrites the destination
+        /// outright.
         /// </summary>
         private static void WriteFile(Stream s, string sourcePath, string destinationPath) {
 			if (s != null) {
-				using (FileStream fs = File.Open(destinationPath, FileMode.OpenOrCreate, FileAccess.Write)) {
+				using (FileStream fs = File.Open(destinationPath, FileMode.Create, FileAccess.Write)) {
 					MoveStream(s, fs, 0);
 					fs.Flush();
 				}
