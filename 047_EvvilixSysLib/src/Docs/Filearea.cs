@@ -11,6 +11,8 @@ namespace Evvilix.Sys.Lib.Docs
         private FileItemCollection m_FileItems;
         private StorageCollection m_Storages;
         private bool m_fIsDirty;
+        private bool m_fKeepVersions;
+        private bool m_fKeepDeleted;
         private int m_nMaxStorages;
         private string m_strName;
         private string m_strPath;
@@ -27,7 +29,7 @@ namespace Evvilix.Sys.Lib.Docs
             KeepDeleted = true;
             KeepVersions = true;
 
-            // Setting the Storages or FileItems properties later swaps the collection without
+            // Setting the Storages property later swaps the collection without
             // resetting its Filearea back-reference.
             m_Storages.Filearea = this;
             m_FileItems.Filearea = this;
@@ -52,14 +54,22 @@ namespace Evvilix.Sys.Lib.Docs
 		    }
 	    }
         /// <summary>
-        /// These two setters do not set the dirty flag, so changing only them is not written by
+        /// These two setters set the dirty flag, so changing only them is written by
         /// Save.
         /// </summary>
         [XmlElement]
-        public bool KeepVersions { get; set; }
+        public bool KeepVersions
+        {
+            get { return m_fKeepVersions; }
+            set { m_fKeepVersions = value; m_fIsDirty = true; }
+        }
 
         [XmlElement]
-        public bool KeepDeleted { get; set; }
+        public bool KeepDeleted
+        {
+            get { return m_fKeepDeleted; }
+            set { m_fKeepDeleted = value; m_fIsDirty = true; }
+        }
 
         [XmlIgnore]
         public string Path
@@ -96,7 +106,11 @@ namespace Evvilix.Sys.Lib.Docs
             set {
                 if (value == null)
                     m_FileItems.Clear();
-                else m_FileItems = value;
+                else
+                {
+                    m_FileItems = value;
+                    m_FileItems.Filearea = this;
+                }
             }
         }
         [XmlIgnore]
