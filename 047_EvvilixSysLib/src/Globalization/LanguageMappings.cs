@@ -13,8 +13,8 @@ namespace Evvilix.Sys.Lib.Globalization
 		/// <summary>
 		/// Row order matters: every lookup returns the first match in list order, so among rows
 		/// sharing a value the earlier one wins unless a first-pass filter skips it. Values repeat
-		/// across countries, for example "7" on the Armenia, Kazakhstan and Russia rows. A lookup
-		/// on the field holding "7" returns Armenia, because that row comes first and its culture
+		/// across countries, for example "7" on the Kazakhstan and Russia rows. A lookup
+		/// on the field holding "7" returns Kazakhstan, because that row comes first and its culture
 		/// ends with its region. Reordering rows changes lookup results.
 		/// </summary>
 		private static readonly LanguageMapping[] DefaultMappings = new[] {
@@ -29,7 +29,7 @@ namespace Evvilix.Sys.Lib.Globalization
 			new LanguageMapping("1264", "660", "ai", "AI", "Anguilla", "Anguilla"),
 			new LanguageMapping("1268", "28", "ag", "AG", "Antigua and Barbuda", "Antigua and Barbuda"),
 			new LanguageMapping("54", "32", "es-AR", "AR", "Spanish (Argentina)", "Argentina"),
-			new LanguageMapping("7", "51", "hy-AM", "AM", "Armenian (Armenia)", "Armenia"),
+			new LanguageMapping("374", "51", "hy-AM", "AM", "Armenian (Armenia)", "Armenia"),
 			new LanguageMapping("297", "533", "aw", "AW", "Aruba", "Aruba"),
 			new LanguageMapping("61", "36", "en-AU", "AU", "English (Australia)", "Australia"),
 			new LanguageMapping("43", "40", "de-AT", "AT", "German (Austria)", "Austria"),
