@@ -210,7 +210,7 @@ namespace Evvilix.Sys.Lib.Log
 		{
 			base.CopyTo(element);
 
-			// Password, Username, Port and RequireSsl are not copied here.
+			// Password, Username, Port and RequireSsl are copied along with the other settings.
 			if (element != null && element.GetType() == this.GetType())
 			{
 				MailElement mailElement = (MailElement) element;
@@ -221,6 +221,10 @@ namespace Evvilix.Sys.Lib.Log
 				mailElement.Server	= this.Server;
 				mailElement.Subject	= this.Subject;
 				mailElement.To		= this.To;
+				mailElement.Port	= this.Port;
+				mailElement.RequireSsl = this.RequireSsl;
+				mailElement.Username = this.Username;
+				mailElement.Password = this.Password;
 			}
 		}
 	}
