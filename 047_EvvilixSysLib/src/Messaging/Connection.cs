@@ -272,7 +272,13 @@ namespace Evvilix.Sys.Lib.Messaging
                 | (stream.ReadByte() << 8)
                 | (stream.ReadByte());
             var array = new byte[length];
-            stream.Read(array, 0, length);
+            int offset = 0;
+            while (offset < length)
+            {
+                int read = stream.Read(array, offset, length - offset);
+                if (read <= 0) break;
+                offset += read;
+            }
             return array;
         }
 
