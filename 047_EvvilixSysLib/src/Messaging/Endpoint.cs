@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using Evvilix.Sys.Lib.Log;
 
@@ -188,10 +189,24 @@ namespace Evvilix.Sys.Lib.Messaging
                         if (OnReceiveMessage != null)
                         {
                             Thread messageProcessingThread = null;
+                            var syncRoot = new object();
                             Action processAction = () =>
                                 {
-                                    messageProcessingThread = Thread.CurrentThread;
-                                    OnReceiveMessage(message);
+                                    lock (syncRoot)
+                                        messageProcessingThread = Thread.CurrentThread;
+                                    Exception error = null;
+                                    try
+                                    {
+                                        OnReceiveMessage(message);
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        error = e;
+                                    }
+                                    lock (syncRoot)
+                                        messageProcessingThread = null;
+                                    if (error != null)
+                                        ExceptionDispatchInfo.Capture(error).Throw();
                                 };
 
                             var asyncResult = processAction.BeginInvoke(null, null);
@@ -205,14 +220,16 @@ namespace Evvilix.Sys.Lib.Messaging
                             }
                             else
                             {
-                                if (messageProcessingThread != null)
+                                lock (syncRoot)
                                 {
-                                    Logging.Log(LogContent.Error,
-                                                string.Format("Timeout ({0}s) reached for message sent to {1}.{2}.",
-                                                              message.Head.Timeout/1000.0,
-                                                              message.Head.Address.Endpoint, message.Head.Method));
-                                    lock (messageProcessingThread)
+                                    if (messageProcessingThread != null)
+                                    {
+                                        Logging.Log(LogContent.Error,
+                                                    string.Format("Timeout ({0}s) reached for message sent to {1}.{2}.",
+                                                                  message.Head.Timeout/1000.0,
+                                                                  message.Head.Address.Endpoint, message.Head.Method));
                                         messageProcessingThread.Abort();
+                                    }
                                 }
                                 message.Head.Status = MessageStatus.Timeout;
                             }
