@@ -53,9 +53,9 @@ namespace Evvilix.Sys.Lib.Messaging
                 MemoryStream dataStream = null;
                 try
                 {
-                    Stream.Read(header, 0, 4);
+                    ReadHeader(header);
                     var streamHeader = (StreamHeader) BitConverter.ToInt32(header, 0);
-                    Stream.Read(header, 0, 4);
+                    ReadHeader(header);
                     var sizeToRead = BitConverter.ToInt32(header, 0);
                     Stream streamer;
                     dataStream = new MemoryStream(sizeToRead);
@@ -212,9 +212,25 @@ namespace Evvilix.Sys.Lib.Messaging
             while (size > 0)
             {
                 var bytesRead = sourceStream.Read(buffer, 0, size > buffer.Length ? buffer.Length : (int) size);
+                if (bytesRead <= 0)
+                    throw new EndOfStreamException();
                 destinationStream.Write(buffer, 0, bytesRead);
                 destinationStream.Flush();
                 size -= bytesRead;
+            }
+        }
+        private void ReadHeader(byte[] header)
+        {
+            var offset = 0;
+            while (offset < header.Length)
+            {
+                var read = Stream.Read(header, offset, header.Length - offset);
+                if (read <= 0)
+                {
+                    Dispose(true);
+                    throw new EndOfStreamException();
+                }
+                offset += read;
             }
         }
         internal void StartWorker()
