@@ -139,7 +139,10 @@ public static class Transport
             return;
         }
 
-        _endpoints[endpoint.Name] = endpoint;
+        lock (_endpoints)
+        {
+            _endpoints[endpoint.Name] = endpoint;
+        }
     }
 
     /// <summary>
@@ -153,7 +156,10 @@ public static class Transport
 
         if (!_disposed && name != null)
         {
-            _endpoints.TryGetValue(name, out endpoint);
+            lock (_endpoints)
+            {
+                _endpoints.TryGetValue(name, out endpoint);
+            }
         }
         else
         {
@@ -175,9 +181,12 @@ public static class Transport
             return;
         }
 
-        if (_endpoints.ContainsKey(name))
+        lock (_endpoints)
         {
-            _endpoints.Remove(name);
+            if (_endpoints.ContainsKey(name))
+            {
+                _endpoints.Remove(name);
+            }
         }
     }
 
@@ -361,18 +370,25 @@ public static class Transport
             {
                 //Dispatch messages to local endpoints
                 var endpointName = message.Head.Address.Endpoint;
-                var names = endpointName.StartsWith("@")
-                    ? _channels.GetValues(endpointName)
-                    : [endpointName];
+                string[] names;
+                lock (_channels)
+                {
+                    names = endpointName.StartsWith("@")
+                        ? _channels.GetValues(endpointName)
+                        : [endpointName];
+                }
 
                 if (names != null)
                 {
                     foreach (var name in names)
                     {
                         Endpoint endpoint = null;
-                        if (name == null || !_endpoints.TryGetValue(name, out endpoint))
+                        lock (_endpoints)
                         {
-                            endpoint = null;
+                            if (name == null || !_endpoints.TryGetValue(name, out endpoint))
+                            {
+                                endpoint = null;
+                            }
                         }
 
                         if (endpoint != null)
@@ -477,6 +493,7 @@ public static class Transport
 
         //Terminate the connection listener
         _connectionListener?.Dispose();
+        _connectionListener = null;
 
         try
         {
