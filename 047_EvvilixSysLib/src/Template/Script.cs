@@ -367,6 +367,8 @@ namespace Evvilix.Sys.Lib.Template {
                 }
                 m_iOffset++;
             }
+            if (word.Length > 0)
+                words.Add(word.ToString());
             return words;
         }
 
