@@ -145,7 +145,10 @@ namespace Evvilix.Sys.Lib.Template
                                             if (vScript.Name == "include")
                         {
                             var vIncludeTag = _MakeIncludeTagItem(vScript.Namespace, vScript.Value);
-                            pScript.AddItem(vIncludeTag);
+                            if (vIncludeTag != null)
+                            {
+                                pScript.AddItem(vIncludeTag);
+                            }
                         }
                         else
                                                 if (vScript.IsClosingTag)
