@@ -964,6 +964,7 @@ namespace Evvilix.Sys.Lib.Template
                             logicString = _LogicReplaceChar(logicString, i, i + 2, cRes);
 
                             size = logicString.Length;
+                            i--;
                         }
                     }
                 }
