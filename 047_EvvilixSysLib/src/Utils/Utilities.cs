@@ -102,7 +102,7 @@ namespace Evvilix.Sys.Lib.Utils
                 {
                     // Releases until the count stops falling or reaches 0, so the loop ends even
                     // if the count never drops.
-                    int lastCount = 1;
+                    int lastCount = int.MaxValue;
                     while (lastCount > 0)
                     {
                         int refcount = Marshal.ReleaseComObject(obj);
