@@ -122,7 +122,7 @@ namespace Evvilix.Sys.Lib.Xml
         {
             // Stricter than Equals: it compares name, type and the text form of the value, and two
             // null values count as equal.
-            if (obj is Property prop && Name != null && prop.Name.IsEqual(Name) && DataType == prop.DataType)
+            if (obj is Property prop && Name != null && prop.Name.IsEqual(Name) && string.Equals(DataType, prop.DataType, StringComparison.OrdinalIgnoreCase))
             {
                 if (Value != null && prop.Value != null)
                 {
