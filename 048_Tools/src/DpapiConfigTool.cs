@@ -163,6 +163,7 @@ namespace Tools
                 var fusionUsers = XDocument.Load(filename);
                 var modified = false;
                 var login = true;
+                var encrypting = fusionUsers.Root.DescendantsAndSelf().Attributes().Any(a => (a.Name == decryptedPasswordFiled || a.Name == "Decrypted") && a.Value != "" || a.Name == "decrypted");
                 // SubConnection
                 foreach (var subCon in fusionUsers.Root.Descendants("SubConnection"))
                 {
@@ -175,7 +176,7 @@ namespace Tools
                         subCon.Attribute(decryptedPasswordFiled)?.Remove();
                         modified = true;
                     }
-                    else
+                    else if (!encrypting)
                     {
                         var password = DecryptPassword(subCon.Attribute(passwordField)?.Value, scheme);
                         subCon.SetAttributeValue(decryptedPasswordFiled, password);
@@ -201,7 +202,7 @@ namespace Tools
                             Console.WriteLine("[HASH] " + userId + " = " + Crypto.ComputeHash(password + userId, DigestAlgorithm.Sha1));
                             Console.WriteLine();
                         }
-                        else
+                        else if (!encrypting)
                         {
                             var password = DecryptPassword(user.Attribute(passwordField)?.Value, userId);
                             user.SetAttributeValue(decryptedPasswordFiled, password);
@@ -224,7 +225,7 @@ namespace Tools
                             password.Attribute("decrypted").Remove();
                             modified = true;
                         }
-                        else if (password.Attribute("value") != null)
+                        else if (!encrypting && password.Attribute("value") != null)
                         {
                             password.SetAttributeValue("decrypted", DecryptPassword(password.Attribute("value").Value, entrophy));
                             password.Attribute("value").Remove();
@@ -241,7 +242,7 @@ namespace Tools
                                 password.Attribute("decrypted").Remove();
                                 modified = true;
                             }
-                            else if (password.Attribute("id") != null)
+                            else if (!encrypting && password.Attribute("id") != null)
                             {
                                 password.SetAttributeValue("decrypted", DecryptPassword(password.Attribute("id").Value, entrophy));
                                 password.Attribute("id").Remove();
@@ -259,7 +260,7 @@ namespace Tools
                                 password.Attribute("decrypted").Remove();
                                 modified = true;
                             }
-                            else if (password.Attribute("password") != null)
+                            else if (!encrypting && password.Attribute("password") != null)
                             {
                                 password.SetAttributeValue("decrypted", DecryptPassword(password.Attribute("password").Value, entrophy));
                                 password.Attribute("password").Remove();
@@ -272,10 +273,10 @@ namespace Tools
 
                 foreach (var password in fusionUsers.Root.Descendants(ns.GetName("TerminalPaymentMethod")))
                 {
-                    if (EncryptDecryptField(password, ns, "MerchantId", entropyString))
+                    if (EncryptDecryptField(password, ns, "MerchantId", entropyString, !encrypting))
                         modified = true;
 
-                    if (EncryptDecryptField(password, ns, "MerchantSecret", entropyString))
+                    if (EncryptDecryptField(password, ns, "MerchantSecret", entropyString, !encrypting))
                         modified = true;
                 };
 
@@ -345,7 +346,7 @@ namespace Tools
             }
         }
 
-        private static bool EncryptDecryptField(XElement password, XNamespace ns, string fieldName, string entrophy)
+        private static bool EncryptDecryptField(XElement password, XNamespace ns, string fieldName, string entrophy, bool decrypt)
         {
             var id = password.Element(ns.GetName(fieldName));
             if (!string.IsNullOrEmpty(id?.Attribute("Decrypted")?.Value))
@@ -355,7 +356,7 @@ namespace Tools
                 return true;
             }
 
-            if (!string.IsNullOrEmpty(id?.Value))
+            if (decrypt && !string.IsNullOrEmpty(id?.Value))
             {
                 id.SetAttributeValue("Decrypted", DecryptPassword(id.Value, entrophy));
                 id.SetValue("");
