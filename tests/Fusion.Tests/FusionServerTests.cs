@@ -241,6 +241,8 @@ namespace Fusion.Tests
         {
             var task = new ScheduledTask("Tick", "Test", "s", 1, DateTime.Now) { EndTime = DateTime.Now.AddSeconds(6) };
             Assert.Equal(0, f.Send("Fusion.User", "SaveScheduledTask", Body("userid", "Administrator", "tasks", task)).Head.ErrorCode);
+            // Every four weeks lies beyond the longest timer interval (about 24.8 days); the scheduler still starts.
+            Assert.Equal(0, f.Send("Fusion.User", "SaveScheduledTask", Body("userid", "Administrator", "tasks", new ScheduledTask("Monthly", "Test", "w", 4, DateTime.Now))).Head.ErrorCode);
             Assert.Equal(0, f.Send("Fusion.System", "StartScheduler").Head.ErrorCode);
             Assert.True(Eventually(() => Calls().Count(c => c == "Tick:Administrator") >= 2));
 
