@@ -347,7 +347,8 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
                     break;
 
                 case GuiChanges.EnableNext:
-                    if (null != btnNext)
+                    m_fTestedSuccessfully = m_fTestedSuccessfully && cboDbServerName.Text == m_dbServer && txtDBLogin.Text == m_dbLogin && txtDBPassword.Text == m_dbPassword && txtDBName.Text == m_dbName;
+                    if (null != btnNext && m_fTestedSuccessfully)
                         btnNext.Enabled = true;
                     break;
                 case GuiChanges.DisableFinish:
@@ -382,8 +383,8 @@ namespace Evvilix.Lib.WizardGeneral.WizardPages
             UpdateGui(GuiChanges.SetInfoText, "");
             UpdateGui(GuiChanges.DisableNext);
 
-            // m_fTestedSuccessfully is written from the worker thread. A field edit made while a
-            // test is running can be overwritten by that test's result.
+            // m_fTestedSuccessfully is written from the worker thread; EnableNext clears it again
+            // when a field was edited while the test was running.
             if (_TestErpDbConnection())
             {
                 m_fTestedSuccessfully = true;
