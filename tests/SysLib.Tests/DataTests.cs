@@ -25,6 +25,15 @@ namespace SysLib.Tests
         }
 
         [Fact]
+        public void QueryBuilderJoinsNoPredicateAfterAFirstGroupWithoutConditions()
+        {
+            var builder = new QueryBuilder("SELECT c.No FROM Customer c");
+            builder.AddConditions(new FilterElements(new FilterElements(new SortCondition("No", "DESC")),
+                new FilterCondition(FilterPredicates.Or, "No", ">", 10)));
+            Assert.Equal("SELECT c.No\nFROM Customer c\nWHERE (c.No > @P0)\nORDER BY c.No DESC", builder.ToString());
+        }
+
+        [Fact]
         public void SmartCollectionFindsItemsByKeyIgnoringCaseAfterRemoves()
         {
             var props = new PropertyCollection();
