@@ -44,9 +44,9 @@ namespace Shop.Tests
             {
                 m.SetRequestAttributes();
                 Assert.Equal("[10][20]", Script(m, "<z:prepare alias=\"groups\" dataclass=\"maingroup\"><z:foreach alias=\"groups\">[$z:value[groups.Number];]</z:foreach></z:prepare>"));
-                // An entity in an unquoted attribute is evaluated; a prepare without rows skips its body.
+                // An entity in an unquoted attribute is evaluated; a prepare or foreach without rows skips its body.
                 Assert.Equal("Sag japansk|.", Script(m, "<z:prepare alias=\"a\" dataclass=\"article\" number=$z:get[request.no];>$z:value[a.Name];</z:prepare>|" +
-                    "<z:prepare alias=\"b\" dataclass=\"article\" number=\"NOSUCH\">x</z:prepare>."));
+                    "<z:prepare alias=\"b\" dataclass=\"article\" number=\"NOSUCH\">x</z:prepare>.<z:foreach alias=\"b\">y</z:foreach>"));
                 Assert.Equal("one", Script(m, "<z:if $z:get[request.x]; eq \"1\">one</z:if><z:if $z:get[request.x]; ne \"1\">other</z:if>"));
                 Assert.Equal("Byggmakker Nord AS|Order confirmation", Script(m, "$z:value[webuser.Name];|$z:text[TXT_EMAIL_CONFIRMATION_SUBJECT];"));
                 // The session scope keeps a prepared data class until it is unprepared.
