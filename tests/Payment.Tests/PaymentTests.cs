@@ -138,6 +138,7 @@ namespace Payment.Tests
             fixture.Netaxept.AddAuthorized("2002", "B100", 20000, "NOK");
             fixture.Netaxept.AddAuthorized("2002", "B200", 5000, "NOK");
             fixture.Netaxept.AddAuthorized("2002", "B300", 10000, "NOK");
+            fixture.Netaxept.AddAuthorized("2002", "B400", 1000, "NOK");
             var followup = Connect("DemoBbs", "bbs-client");
             string tid = "B100";
             followup.Sale(200m, "NOK", "KID=123", ref tid);
@@ -150,6 +151,11 @@ namespace Payment.Tests
             followup.Sale(60m, "NOK", "CARTID=10", ref tid);
             Assert.Throws<ExecuteException>(() => followup.Sale(60m, "NOK", "CARTID=10", ref tid));
             Assert.Throws<CommandException>(() => followup.Ping());
+            // A changed followup URL is used by the next command, not the first one's endpoint.
+            Galbemex.Payment.Bbs.Config.GetConfig().GetSection("DemoBbs").FollowupUrl.Value = "https://127.0.0.1:1/Netaxept.svc";
+            tid = "B400";
+            try { Assert.Throws<ExecuteException>(() => followup.Sale(10m, "NOK", "CARTID=11", ref tid)); }
+            finally { Galbemex.Payment.Bbs.Config.GetConfig().GetConfig(true); }
             followup.Disconnect();
         }
 
