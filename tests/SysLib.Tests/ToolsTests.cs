@@ -74,6 +74,13 @@ namespace SysLib.Tests
             Protect(users, connection);
             Assert.Equal("erp-pw", XDocument.Load(users + ".decrypted").Descendants("SubConnection").Single().Attribute("DecryptedPassword").Value);
             Assert.Equal("web-pw", XDocument.Load(connection + ".decrypted").Root.Attribute("DecryptedPassword").Value);
+
+            // One new clear-text entry beside an encrypted one: both are saved encrypted.
+            var doc = XDocument.Load(users);
+            doc.Descendants("SubConnections").Single().Add(new XElement("SubConnection", new XAttribute("Adapter", "Global"), new XAttribute("DecryptedPassword", "global-pw")));
+            doc.Save(users);
+            Protect(users, connection);
+            Assert.All(XDocument.Load(users).Descendants("SubConnection"), s => Assert.Null(s.Attribute("DecryptedPassword")));
         }
     }
 }
