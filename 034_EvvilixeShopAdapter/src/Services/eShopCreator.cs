@@ -936,7 +936,7 @@ namespace Evvilix.eShop.Adapter.Services
                 Head = {SessionId = _sessionId, Method = "ChangePassword"}
             };
 
-            _userPassword = string.Concat(ClientName, Guid.NewGuid().ToString().Substring(9, 7));
+            _userPassword = RandomPassword.Generate(20);
 
             request.Body["UserName"] = UserId;
             request.Body["NewPassword"] = _userPassword;
