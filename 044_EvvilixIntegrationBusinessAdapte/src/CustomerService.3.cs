@@ -213,6 +213,9 @@ namespace Evvilix.Integration.Business.Adapter
 
             object dataValue = null;
             string colname = body["ColumnName"].Convert<string>(null);
+            // The column name is placed in the SQL text, so only plain column names are allowed
+            if (colname != null && !System.Text.RegularExpressions.Regex.IsMatch(colname, @"^[A-Za-z0-9_.]+$"))
+                throw new ArgumentException("ColumnName is not a valid column name");
 
             int customerNo = body["CustomerNo"].Convert<int>(0);
             if (customerNo > 0)
