@@ -542,6 +542,8 @@ namespace Evvilix.Integration.Global.Adapter
 
             object res = null;
             var columnName = requestBody["ColumnName"].Convert<string>(null);
+            if (!string.IsNullOrEmpty(columnName) && !System.Text.RegularExpressions.Regex.IsMatch(columnName, @"^[\w.\[\]]+$"))
+                throw new ArgumentException("ColumnName is not a valid column name");
             var customerNo = requestBody["CustomerNo"].Convert(0);
             // The customer number wins when both are given; the contact number is only read when
             // no positive customer number is sent.
