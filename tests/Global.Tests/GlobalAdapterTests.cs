@@ -226,6 +226,8 @@ namespace Global.Tests
             var line = Rows(Ok("Global.Order", "GetOrderLine", Body("Conditions", new FilterElements { new FilterCondition("OrderNo", 5001) }))).Single();
             Assert.Equal(342d, Convert.ToDouble(line["TotalLinePrice"]), 6);
             Assert.Equal(500d, (double)line["TotalLineGrossPrice"], 6);
+            // Discount II (5 %) is taken from what is left after discount I (10 % of 400): 360 * 5 % = 18.
+            Assert.Equal(18d, (double)line["TotalDiscountII"], 6);
             var copy = Rows(Ok("Global.Order", "GetOrder", Body("OrderCopy", true, "Conditions", new FilterElements { new FilterCondition("CustomerNo", 10001) }))).Single();
             Assert.Equal(0d, (double)copy["InvoAmountRemain"], 6);
         }
