@@ -123,7 +123,7 @@ public class PunchOut : BaseContentPage
 
     static string GetCustomMvaForItem(EvvilixOrderLineDataClass item)
     {
-        return ((int)CalculateVat(item.bdGetDecimal(2509), item.bdGetDecimal(2508))).ToString(CultureInfo.InvariantCulture);
+        return ((int)Math.Round(CalculateVat(item.bdGetDecimal(2509), item.bdGetDecimal(2508)), MidpointRounding.AwayFromZero)).ToString(CultureInfo.InvariantCulture);
     }
 
     internal static decimal CalculateVat(decimal priceIncVat, decimal priceExVat)
