@@ -160,11 +160,13 @@ namespace Plugins3.Tests
             var site = new Site("Shop") { DefaultCulture = "en-GB" };
             site.Cultures.Add(new Culture("en-GB", true));
             site.Cultures.Add(new Culture("nb-NO", true));
+            site.Cultures.Add(new Culture("ru-RU", true));
             configuration.Sites.Add(site);
             var module = new Evvilix.eShop.Lib.Configuration.Module("URL_SETTINGS", "").SetProperty("enableCultures", false);
             configuration.Modules.Add(module);
             var tools = new ProductGroupItem("Tools") { Id = 1, Title = new Text("title", "Tools") };
             tools.Title.TextValues.Add("nb-NO", "Utstyr");
+            tools.Title.TextValues.Add("ru-RU", "Инструменты");     // no letter the paths keep: no redirect for it
             var hammers = new ProductGroupItem("Hammers") { Id = 12, Title = new Text("title", "Hammers & Mallets") };
             hammers.Title.TextValues.Add("nb-NO", "Hammere");
             configuration.ProductGroup.SetProductGroupItem(tools, 0);
@@ -182,6 +184,7 @@ namespace Plugins3.Tests
             // Without culture routes, the other culture's path and the old details/ addresses redirect.
             Assert.Equal("302 /tools/hammers-mallets/A100", Follow(routes, "utstyr/hammere/A100"));
             Assert.Equal("302 /p/big-hammer/A100", Follow(routes, "details/big-hammer/A100"));
+            Assert.Null(Match(routes, ""));
 
             WebSite.Request("default.aspx");
             var links = new UrlRewriteUrlProvider(configuration);
