@@ -215,7 +215,7 @@ namespace Plugins2.Tests
 
                 page = admin.Get("main.aspx?page=zplankjop&custno=19999&back=13&unexclude=SKR200").Body;
                 Assert.Contains("DATEADD(MONTH, -3, GETDATE())", page);
-                Assert.Contains("<div id=\"excluded\">Prod.ProdNo IN ()</div>", page);
+                Assert.Contains("<div id=\"excluded\">Prod.ProdNo IN (NULL)</div>", page);
                 Assert.Contains("<div id=\"articles\">articles[HAM100][SAG300][SKR200]</div>", page);
                 Assert.DoesNotContain("SKR200", File.ReadAllText(file));
             }
