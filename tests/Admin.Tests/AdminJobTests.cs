@@ -31,6 +31,10 @@ namespace Admin.Tests
             string tree = a.Get("admin/TreeControlAspx.aspx").Body;
             Assert.Contains("zm.add(", tree);
             Assert.Contains("load=moduledetails", tree);
+            // The module's template list links each template by name ("Template:front-()"), which the tree resolves.
+            string templates = a.Get(System.Text.RegularExpressions.Regex.Match(tree, "'Templates',\"JavaScript:parent.navigateDetails\\('/([^']*)'").Groups[1].Value).Body;
+            string edit = System.Text.RegularExpressions.Regex.Match(templates, "<A HREF='/([^']*)'>front</A>").Groups[1].Value;
+            Assert.Contains("<b>Template - front-()</b>", a.Get(System.Net.WebUtility.HtmlDecode(edit)).Body);
         }
 
         [Fact]
