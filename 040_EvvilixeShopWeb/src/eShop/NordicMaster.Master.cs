@@ -54,7 +54,8 @@ namespace Evvilix.eShop.Web.eShop
 					// existing controls and add our own
 					if (Page.Items.Contains("HasEvvilixHeader"))
 						TryRemoveControl(titleControl);
-					else titleControl.Text = metaTitle;
+					else if (!string.IsNullOrEmpty(metaTitle))
+						titleControl.Text = metaTitle;
 				}
 
 				// Meta: Keywords
