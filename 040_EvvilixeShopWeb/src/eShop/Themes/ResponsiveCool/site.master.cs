@@ -52,7 +52,7 @@ public class site : EvvilixMasterPage
                 {
                     TryRemoveControl(titleControl);
                 }
-                else
+                else if (!string.IsNullOrEmpty(pageTitle))
                 {
                     titleControl.Text = pageTitle;
                 }
