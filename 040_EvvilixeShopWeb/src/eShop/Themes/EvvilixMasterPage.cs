@@ -77,7 +77,7 @@ public class EvvilixMasterPage : MasterPage
     {
         string missingTextFormat = Domain.MainClass.Library.eShopSession.User.IsMemberOfGroup("Administrators") ? '?' + textId + '?' : null;
         string formattedText = MainClass.GetText(textId).Localized(true, missingTextFormat);
-        return new HtmlString((args != null) ? String.Format(formattedText, args) : formattedText);
+        return new HtmlString((args != null && args.Length > 0) ? String.Format(formattedText, args) : formattedText);
     }
 
     #endregion
