@@ -59,10 +59,10 @@ background smtp mono "$root/stubs/Smtp/bin/Debug/SmtpStub.exe" "$smtp_port" "$wo
 
 echo "Fusion server with the eShop and $erp adapters..."
 mkdir -p "$work/fusion"
-adapter=044_EvvilixIntegrationBusinessAdapte
-[ "$erp" = Global ] && adapter="045_EvvilixIntegrationGlobal stubs/GlobalServer"
+adapter=Evvilix.Integration.Business.Adapter
+[ "$erp" = Global ] && adapter="Evvilix.Integration.Global.Adapter stubs/GlobalServer"
 # Programs and adapters anew on each start; Config/ only where missing (the server keeps its users there).
-for part in 043_EvvilixFusionService 034_EvvilixeShopAdapter $adapter; do
+for part in Evvilix.Fusion.Service Evvilix.eShop.Adapter $adapter; do
   tar -C "$root/$part/bin/Debug" --exclude=./Config -cf - . | tar -C "$work/fusion" -xf -
   mkdir -p "$work/fusion/Config" && cp -rn "$root/$part/bin/Debug/Config/." "$work/fusion/Config/" 2>/dev/null || true
 done
@@ -80,17 +80,17 @@ wait_port 6792; sleep 2
 echo "Web root $work/web..."
 mkdir -p "$work/web/bin"
 # Config/ only where missing: the admin's first-page wizards save into it.
-tar -C "$root/040_EvvilixeShopWeb/Site" --exclude=./Config -cf - . | tar -C "$work/web" -xf -
-mkdir -p "$work/web/Config" && cp -rn "$root/040_EvvilixeShopWeb/Site/Config/." "$work/web/Config/"
-cp "$root/040_EvvilixeShopWeb/bin/Debug/"*.dll "$work/web/bin/"
+tar -C "$root/Evvilix.eShop.Web.eShop/Site" --exclude=./Config -cf - . | tar -C "$work/web" -xf -
+mkdir -p "$work/web/Config" && cp -rn "$root/Evvilix.eShop.Web.eShop/Site/Config/." "$work/web/Config/"
+cp "$root/Evvilix.eShop.Web.eShop/bin/Debug/"*.dll "$work/web/bin/"
 # The plug-ins, each in its folder under Plugins/ as PluginManager finds them (installed from the admin's plug-in page).
 # The payment terminal's configuration (TerminalContext reads ~/App_Data/TerminalConfiguration.xml).
 mkdir -p "$work/web/App_Data"
-[ -f "$work/web/App_Data/TerminalConfiguration.xml" ] || cp "$root/006_GalbemexPaymentTerminal/Config/TerminalConfiguration.xml" "$work/web/App_Data/"
+[ -f "$work/web/App_Data/TerminalConfiguration.xml" ] || cp "$root/Galbemex.Payment.Terminal/Config/TerminalConfiguration.xml" "$work/web/App_Data/"
 mkdir -p "$work/web/Plugins"
-for plugin in "$root"/0*/bin/Plugins/${SHOP_PLUGINS:-*}/; do cp -r "$plugin" "$work/web/Plugins/"; done
+for plugin in "$root"/*/bin/Plugins/${SHOP_PLUGINS:-*}/; do cp -r "$plugin" "$work/web/Plugins/"; done
 # The scripts a plug-in names outside its folder: 021's CKEditor in the web root's Admin/Scripts/ckeditor.
-cp -r "$root/021_ProductInfoEditor/Admin" "$work/web/"
+cp -r "$root/Plugin.ProductInfoEditor/Admin" "$work/web/"
 
 echo "Shop (created as the setup wizard does, or the one made before)..."
 erp_args=(dbconnectionname=F0001)

@@ -13,9 +13,9 @@ from=${2:+$(cd "$2" && pwd)}
 cd "$1"
 script=$(mktemp --suffix=.cs)
 cat > "$script" <<EOS
-Galbemex.Payment.Base.Config.GetConfig().Import("${from:-$root/001_EvvilixPayment/Config}/Base.config");
-Galbemex.Payment.Posten.Config.GetConfig().Import("${from:-$root/005_GalbemexPaymentPosten/Config}/Posten.config");
-Galbemex.Payment.Bbs.Config.GetConfig().Import("${from:-$root/003_GalbemexPaymentBbs/Config}/Bbs.config");
+Galbemex.Payment.Base.Config.GetConfig().Import("${from:-$root/Galbemex.Payment/Config}/Base.config");
+Galbemex.Payment.Posten.Config.GetConfig().Import("${from:-$root/Galbemex.Payment.Posten/Config}/Posten.config");
+Galbemex.Payment.Bbs.Config.GetConfig().Import("${from:-$root/Galbemex.Payment.Bbs/Config}/Bbs.config");
 EOS
 MONO_IOMAP=all csharp -r:System.Configuration.dll -r:Payment.dll -r:Payment.Posten.dll -r:Payment.Bbs.dll "$script"
 rm -f "$script"

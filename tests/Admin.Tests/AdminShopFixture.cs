@@ -26,7 +26,7 @@ namespace Admin.Tests
             string output = Script("");
             Assert.True(output.Contains("The shop runs"), output);
             // The payment terminal's configuration that the admin's terminal page edits (006 ships it for a site's App_Data).
-            File.Copy(Path.Combine(m_repo, "006_GalbemexPaymentTerminal", "Config", "TerminalConfiguration.xml"),
+            File.Copy(Path.Combine(m_repo, "Galbemex.Payment.Terminal", "Config", "TerminalConfiguration.xml"),
                       Path.Combine(m_work, "web", "App_Data", "TerminalConfiguration.xml"), true);
         }
 

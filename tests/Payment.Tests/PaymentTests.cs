@@ -30,9 +30,9 @@ namespace Payment.Tests
         {
             string root = Bin;
             while (!File.Exists(Path.Combine(root, "Evvilix.slnx"))) root = Path.GetDirectoryName(root);
-            Galbemex.Payment.Base.Config.GetConfig().Import(Path.Combine(root, "001_EvvilixPayment", "Config", "Base.config"));
-            Galbemex.Payment.Posten.Config.GetConfig().Import(Path.Combine(root, "005_GalbemexPaymentPosten", "Config", "Posten.config"));
-            Galbemex.Payment.Bbs.Config.GetConfig().Import(Path.Combine(root, "003_GalbemexPaymentBbs", "Config", "Bbs.config"));
+            Galbemex.Payment.Base.Config.GetConfig().Import(Path.Combine(root, "Galbemex.Payment", "Config", "Base.config"));
+            Galbemex.Payment.Posten.Config.GetConfig().Import(Path.Combine(root, "Galbemex.Payment.Posten", "Config", "Posten.config"));
+            Galbemex.Payment.Bbs.Config.GetConfig().Import(Path.Combine(root, "Galbemex.Payment.Bbs", "Config", "Bbs.config"));
             Posten.AddMerchant("1001", "posten-secret");
             Posten.Start(18461);
             Netaxept.AddMerchant("2002", "bbs-token");

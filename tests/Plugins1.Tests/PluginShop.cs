@@ -41,7 +41,7 @@ namespace Plugins1.Tests
             Netaxept.AddMerchant("12002835", "Netaxept-token");
             string certificates = Path.Combine(repo, "stubs", "Netaxept", "bin", "Debug");
             Netaxept.Start(NetaxeptPort, certificates);
-            // The shop's Mono trusts the stand-in's own certificate (as 007_Galbemex/run-site.sh does).
+            // The shop's Mono trusts the stand-in's own certificate (as Galbemex/run-site.sh does).
             Process.Start("cert-sync", $"--quiet --user '{certificates}/netaxept-standin.pem'").WaitForExit();
             try
             {

@@ -41,7 +41,7 @@ namespace Plugins2.Tests
                 // start-shop.sh copies the plug-ins of one glob; the others are put into the web root's Plugins/ beforehand.
                 Run("mkdir", $"-p '{WebRoot}/Plugins'");
                 foreach (var plugin in Plugins)
-                    Run("bash", $"-c \"cp -r '{repo}'/0*/bin/Plugins/Plugin.{plugin} '{WebRoot}/Plugins/'\"");
+                    Run("bash", $"-c \"cp -r '{repo}'/*/bin/Plugins/Plugin.{plugin} '{WebRoot}/Plugins/'\"");
                 Start(true);
                 var admin = Admin();
                 foreach (var plugin in Plugins)

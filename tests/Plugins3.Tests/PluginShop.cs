@@ -41,7 +41,7 @@ namespace Plugins3.Tests
             klarna.StandardOutput.ReadLine();
             string checkout = Path.Combine(work, "web/Plugins/Plugin.Payment.KlarnaCheckout");
             Directory.CreateDirectory(checkout);
-            foreach (var file in Directory.GetFiles(Path.Combine(repo, "019_PluginPaymentKlarnaCheckout/bin/Plugins/Plugin.Payment.KlarnaCheckout")))
+            foreach (var file in Directory.GetFiles(Path.Combine(repo, "Plugin.Payment.KlarnaCheckout/bin/Plugins/Plugin.Payment.KlarnaCheckout")))
                 File.Copy(file, Path.Combine(checkout, Path.GetFileName(file)));
 
             try

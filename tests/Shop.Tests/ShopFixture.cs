@@ -61,8 +61,8 @@ namespace Shop.Tests
             m_work = Path.Combine(Path.GetTempPath(), "shop-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             string fusion = Path.Combine(m_work, "fusion");
             Directory.CreateDirectory(fusion);
-            foreach (string part in global ? new[] { "043_EvvilixFusionService", "034_EvvilixeShopAdapter", "045_EvvilixIntegrationGlobal", "stubs/GlobalServer" }
-                : new[] { "043_EvvilixFusionService", "034_EvvilixeShopAdapter", "044_EvvilixIntegrationBusinessAdapte" })
+            foreach (string part in global ? new[] { "Evvilix.Fusion.Service", "Evvilix.eShop.Adapter", "Evvilix.Integration.Global.Adapter", "stubs/GlobalServer" }
+                : new[] { "Evvilix.Fusion.Service", "Evvilix.eShop.Adapter", "Evvilix.Integration.Business.Adapter" })
                 FusionServer.Run("cp -rn '" + repo + "/" + part + "/bin/Debug/.' '" + fusion + "/'");
             File.WriteAllText(Path.Combine(fusion, "eShop.adapter", "License", "evvilix.zlic"), "no licence");
             if (global)
@@ -94,7 +94,7 @@ namespace Shop.Tests
             }
 
             WebRoot = Path.Combine(m_work, "web");
-            FusionServer.Run("cp -r '" + repo + "/040_EvvilixeShopWeb/Site/.' '" + WebRoot + "/' && ln -s '" + bin + "' '" + WebRoot + "/bin'");
+            FusionServer.Run("cp -r '" + repo + "/Evvilix.eShop.Web.eShop/Site/.' '" + WebRoot + "/' && ln -s '" + bin + "' '" + WebRoot + "/bin'");
             new ConfigFile<FusionConnectionConfig>(Path.Combine(WebRoot, "Config", "eShopConnection.config")).SaveConfiguration(
                 new FusionConnectionConfig { FusionServer = "localhost", User = (string)created.Body["userid"], PlainTextPassword = (string)created.Body["password"] });
             Host = (ShopHost)ApplicationHost.CreateApplicationHost(typeof(ShopHost), "/", WebRoot);

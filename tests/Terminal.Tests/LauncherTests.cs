@@ -8,7 +8,7 @@ using Xunit;
 namespace Terminal.Tests
 {
     /// <summary>
-    /// The payment launcher (046) as 046_GalbemexPaymentLauncher/start.sh starts it in the payment site (007), under the
+    /// The payment launcher (046) as Galbemex.Payment.Launcher/start.sh starts it in the payment site (007), under the
     /// tests' Xvfb, with trayer as the system tray (at the top, so the tray menu opens below its icon). xdg-open is a
     /// script that notes the URL.
     /// </summary>
@@ -25,7 +25,7 @@ namespace Terminal.Tests
             File.WriteAllText(Path.Combine(dir, "xdg-open"), "#!/bin/sh\necho \"$1\" >> " + opened + "\n");
             Process.Start("chmod", "+x " + Path.Combine(dir, "xdg-open")).WaitForExit();
             var tray = Process.Start(new ProcessStartInfo("trayer", "--edge top") { UseShellExecute = false });
-            var start = new ProcessStartInfo("sh", "046_GalbemexPaymentLauncher/start.sh") { WorkingDirectory = repo, UseShellExecute = false };
+            var start = new ProcessStartInfo("sh", "Galbemex.Payment.Launcher/start.sh") { WorkingDirectory = repo, UseShellExecute = false };
             start.EnvironmentVariables["NOBUILD"] = "1";
             start.EnvironmentVariables["SITE"] = Path.Combine(dir, "site");
             start.EnvironmentVariables["PATH"] = dir + ":" + start.EnvironmentVariables["PATH"];

@@ -14,7 +14,7 @@ using Xunit;
 namespace Terminal.Tests
 {
     /// <summary>
-    /// The payment web administration with the terminal, as 007_Galbemex/run-site.sh serves it under xsp4 (on 18473,
+    /// The payment web administration with the terminal, as Galbemex/run-site.sh serves it under xsp4 (on 18473,
     /// with its Posten and Netaxept stand-ins on 18474 and 18475), in a fresh web root.
     /// </summary>
     public sealed class SiteFixture : IDisposable
@@ -28,7 +28,7 @@ namespace Terminal.Tests
             string repo = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(repo, "Evvilix.slnx"))) repo = Path.GetDirectoryName(repo);
             if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
-            var start = new ProcessStartInfo("sh", "007_Galbemex/run-site.sh") { WorkingDirectory = repo, UseShellExecute = false };
+            var start = new ProcessStartInfo("sh", "Galbemex/run-site.sh") { WorkingDirectory = repo, UseShellExecute = false };
             start.EnvironmentVariables["SITE"] = Dir;
             start.EnvironmentVariables["PORT"] = "18473";
             start.EnvironmentVariables["POSTEN_PORT"] = "18474";
