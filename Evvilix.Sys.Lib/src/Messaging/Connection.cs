@@ -272,14 +272,23 @@ namespace Evvilix.Sys.Lib.Messaging
                 | (stream.ReadByte() << 8)
                 | (stream.ReadByte());
             var array = new byte[length];
+            ReadFully(stream, array);
+            return array;
+        }
+
+        /// <summary>
+        /// Reads until the buffer is full or the stream ends; returns the number of bytes read.
+        /// </summary>
+        internal static int ReadFully(Stream stream, byte[] buffer)
+        {
             int offset = 0;
-            while (offset < length)
+            while (offset < buffer.Length)
             {
-                int read = stream.Read(array, offset, length - offset);
+                int read = stream.Read(buffer, offset, buffer.Length - offset);
                 if (read <= 0) break;
                 offset += read;
             }
-            return array;
+            return offset;
         }
 
         #region IDisposable members

@@ -221,16 +221,10 @@ namespace Evvilix.Sys.Lib.Messaging
         }
         private void ReadHeader(byte[] header)
         {
-            var offset = 0;
-            while (offset < header.Length)
+            if (Connection.ReadFully(Stream, header) < header.Length)
             {
-                var read = Stream.Read(header, offset, header.Length - offset);
-                if (read <= 0)
-                {
-                    Dispose(true);
-                    throw new EndOfStreamException();
-                }
-                offset += read;
+                Dispose(true);
+                throw new EndOfStreamException();
             }
         }
         internal void StartWorker()
