@@ -180,14 +180,14 @@ ORDER BY COUNT(COLC.ArticleNo) DESC, SUM(COLC.Quantity) DESC";
                     productsSet.bdFetchFirst();
                     return name.Convert<T>();
                 case "excluded_filter":
-
+                    var excludedList = userConfig.Exclude.Count > 0 ? string.Join(",", userConfig.Exclude.Select(x => $"'{x.Replace("'", "")}'")) : "NULL";
                     if (Configuration.GeneralConfiguration.ClientType == ErpClientType.GalbemexGlobal)
                     {
-                        return $"ART.ArticleNo IN ({(userConfig.Exclude.Count > 0 ? string.Join(",", userConfig.Exclude.Select(x =>$"'{x.Replace("'", "")}'")) : "NULL")})".Convert<T>();
+                        return $"ART.ArticleNo IN ({excludedList})".Convert<T>();
                     }
                     else
                     {
-                        return $"Prod.ProdNo IN ({(userConfig.Exclude.Count > 0 ? string.Join(",", userConfig.Exclude.Select(x => $"'{x.Replace("'", "")}'")) : "NULL")})".Convert<T>();
+                        return $"Prod.ProdNo IN ({excludedList})".Convert<T>();
                     }
                 case "excluded":
                     BaseDataClass excluded = MainClass.GetOrCreateSetDataClass("article", "page", name);
