@@ -16,10 +16,13 @@ namespace Evvilix.Stubs.ShopSetup
 {
     internal static class Program
     {
-        // The messaging transport's threads would keep the process alive, so it ends here explicitly.
+        // The messaging transport's threads would keep the process alive, so it ends here explicitly,
+        // after stopping the transport: its read thread, blocked on the open connection, could hang the exit.
         private static void Main(string[] args)
         {
-            Environment.Exit(Run(args));
+            int result = Run(args);
+            Transport.Stop(500);
+            Environment.Exit(result);
         }
 
         private static int Run(string[] args)
