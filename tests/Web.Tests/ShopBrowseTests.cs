@@ -111,6 +111,7 @@ namespace Web.Tests
             Assert.Equal(File.ReadAllBytes(Path.Combine(f.WebRoot, "Images", "empty.gif")), admin.Get("view.aspx?img=nothing").Bytes);
             Assert.Equal(204, admin.Get("view.aspx?doc=nothing").Status);
             Assert.Equal(204, admin.Get("view.aspx?doc=front&type=templates").Status);
+            Assert.Equal(204, admin.Get("view.aspx?doc=front&type=Templates").Status);
         }
 
         [Fact]

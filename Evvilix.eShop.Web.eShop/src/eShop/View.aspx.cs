@@ -109,7 +109,7 @@ namespace Evvilix.eShop.Web.eShop
       if (String.IsNullOrEmpty(area))
         area = "Documents";
 
-      if (String.Equals(area, "templates") || String.Equals(area, "web"))
+      if (String.Equals(area, "templates", StringComparison.OrdinalIgnoreCase) || String.Equals(area, "web", StringComparison.OrdinalIgnoreCase))
         return null;
 
       string retval = Utility.GetFileFromFusion(area, document, out fileName);
