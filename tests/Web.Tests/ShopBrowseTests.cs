@@ -112,6 +112,7 @@ namespace Web.Tests
             Assert.Equal(204, admin.Get("view.aspx?doc=nothing").Status);
             Assert.Equal(204, admin.Get("view.aspx?doc=front&type=templates").Status);
             Assert.Equal(204, admin.Get("view.aspx?doc=front&type=Templates").Status);
+            Assert.Equal(204, admin.Get("view.aspx?img=front&type=Templates").Status);
         }
 
         [Fact]

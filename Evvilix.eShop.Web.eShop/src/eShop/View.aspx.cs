@@ -128,7 +128,7 @@ namespace Evvilix.eShop.Web.eShop
       if (string.IsNullOrEmpty(area))
         area = "Images";
 
-      if (String.Equals(area, "templates") || String.Equals(area, "web"))
+      if (String.Equals(area, "templates", StringComparison.OrdinalIgnoreCase) || String.Equals(area, "web", StringComparison.OrdinalIgnoreCase))
         return null;
 
       string retval = Utility.GetFileFromFusion(area, imageFile, out fileName);
