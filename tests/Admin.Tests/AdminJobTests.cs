@@ -209,6 +209,18 @@ namespace Admin.Tests
         }
 
         [Fact]
+        public void UserDetailsAndListShowACompanyNameAsItWasWritten()
+        {
+            string sql = "DELETE FROM " + f.Name + ".WebUser WHERE WebUserNo IN (40, 41); INSERT INTO " + f.Name + ".WebUser (WebUserNo, ParentWebUserNo, "
+                + "Name, LoginId, UserGroups, IsDisabledYesNo, IsLockedYesNo, ImportProfile) VALUES (40, 0, 'Berg & Sons AS', 'berg', 'Customers', 0, 0, 0), "
+                + "(41, 40, 'Ola Berg', 'olaberg', 'Customers', 0, 0, 0)";
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mariadb", "--protocol=socket -uroot -e \"" + sql + "\"") { UseShellExecute = false }).WaitForExit();
+            var a = f.Administrator();
+            Assert.Contains(">Berg &amp; Sons AS</a>", a.Get("admin/Details.aspx?load=userdetails&itemselected=olaberg").Body);
+            Assert.Contains(">Berg &amp; Sons AS</option>", a.Get("admin/admin.aspx?load=Users").Body);
+        }
+
+        [Fact]
         public void FileAreaUploadAndDownloadAndLicensingAsTheCodeDoesThem()
         {
             var a = f.Administrator();

@@ -33,6 +33,9 @@ namespace Admin.Tests
         private string Script(string argument) => Shop.Script(m_repo, argument, ("SHOP_DIR", m_work), ("SHOP_PORT", Port.ToString()),
             ("SMTP_PORT", SmtpPort.ToString()), ("SHOP_NAME", m_name), ("SHOP_ADMIN_PASSWORD", AdminPassword), ("SHOP_PLUGINS", "Plugin.Sleeknote"));
 
+        /// <summary>The shop's name, also its database's.</summary>
+        public string Name => m_name;
+
         /// <summary>The shop's web root.</summary>
         public string WebRoot => Path.Combine(m_work, "web");
 

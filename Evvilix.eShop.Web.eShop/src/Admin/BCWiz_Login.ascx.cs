@@ -251,7 +251,7 @@ namespace Evvilix.eShop.Web.Admin
                                 sName = userList.GetValue(WebUserFields.Name) as string;
 
                                 arUsers[i, 0] = sNumber;
-                                arUsers[i, 1] = sName;
+                                arUsers[i, 1] = Server.HtmlEncode(sName);
 
                                 i++;
                             } while (userList.FetchNext());

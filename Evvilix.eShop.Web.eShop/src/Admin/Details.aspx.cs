@@ -3191,7 +3191,7 @@ namespace Evvilix.eShop.Web.Admin
                                     html.Append("Company");
                                     html.Append("</td>\n");
                                     html.Append("<td height='" + c_detailsRowHeight + "' width='" + c_detailsCol2Width + "'>");
-                                    html.Append("<a href='Details.aspx?load=userdetails&amp;itemselected=" + guid + "'>" + name + "</a>");
+                                    html.Append("<a href='Details.aspx?load=userdetails&amp;itemselected=" + guid + "'>" + Server.HtmlEncode(Convert.ToString(name)) + "</a>");
                                     html.Append("</td>");
                                     html.Append("</tr>");
                                 }

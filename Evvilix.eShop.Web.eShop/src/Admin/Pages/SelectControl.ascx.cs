@@ -965,7 +965,7 @@ namespace Evvilix.eShop.Web.Admin.Pages
                   items2.Append(loginId);
                 }
                 else {
-                  items2.Append(name + "¤" + loginId);
+                  items2.Append(HttpUtility.HtmlEncode(name) + "¤" + loginId);
                 }
                 items2.Append("|");
               }
