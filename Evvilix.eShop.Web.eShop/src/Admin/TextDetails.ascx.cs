@@ -23,6 +23,9 @@ namespace Evvilix.eShop.Web.Admin
 
 		protected void Page_Load(object sender, System.EventArgs e)
 		{
+			BuildHtmlElement.ValidateLoggedOnUser();
+			BuildHtmlElement.ValidateInputParamters();
+
 			TreeControl tc = (TreeControl)LoadControl("TreeControl.ascx");
 			string openTree = Request["openTree"];
 			if(openTree != null)
