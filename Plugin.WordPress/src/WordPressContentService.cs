@@ -73,6 +73,7 @@ namespace Plugin.WordPress
             get
             {
                 return !string.IsNullOrEmpty(PreviewId) &&
+                    PreviewId.All(char.IsDigit) &&
                     !string.IsNullOrEmpty(PreviewNonce) &&
                     !string.IsNullOrEmpty(Module.GetProperty<string>("api_user")) &&
                     !string.IsNullOrEmpty(Module.GetProperty<string>("api_key"));

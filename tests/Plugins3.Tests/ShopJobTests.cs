@@ -179,6 +179,7 @@ namespace Plugins3.Tests
             Assert.Contains("<title>About us", page.Body);
             Assert.Matches("Index ready: [TF]<", page.Body);                           // z: entities in WordPress content run
             Assert.Contains("Draft text", admin.Get("about-us?preview_id=1&preview_nonce=n").Body);
+            Assert.Contains("We sell tools", admin.Get("about-us?preview_id=about-us&preview_nonce=n").Body); // an id that is no number is no preview
 
             shop.Template(admin, "zwp", "zwp", "<div id=\"wp\">$z:plugin[wordpress.frontpage];</div>");
             Assert.Contains("Front text", admin.Get("main.aspx?page=zwp").Body);
