@@ -50,6 +50,7 @@ namespace Plugin.CreditSafe
                 || String.IsNullOrEmpty(Module.GetProperty<string>("password"))) return;
 
             var client = GetRestClient();
+            if (client == null) return;
             
             var company = FindCompany(client, orgNumber);
             // A company that is not found, or not "active", is treated as bad input on the company
