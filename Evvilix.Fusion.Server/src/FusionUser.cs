@@ -242,13 +242,13 @@ namespace Evvilix.Fusion.Server
         internal void SetPassword (string password)
         {
             if (password == null) password = "";
-            m_password = Crypto.ComputeHash(password + m_userId, DigestAlgorithm.SHA1); m_dirty = true;
+            m_password = Crypto.GeneratePasswordHash(password + m_userId); m_dirty = true;
         }
         internal bool ValidatePassword (string password)
         {
             if (m_userId != null && password != null && m_password != null)
             {
-                if (Crypto.VerifyHash (password + m_userId, DigestAlgorithm.SHA1, m_password))
+                if (Crypto.IsBCryptHash(m_password) ? Crypto.VerifyHash(password + m_userId, m_password) : Crypto.VerifyHash (password + m_userId, DigestAlgorithm.SHA1, m_password))
                     return true;
             }
             else if (string.IsNullOrEmpty(password) && string.IsNullOrEmpty(m_password))

@@ -138,6 +138,14 @@ namespace Fusion.Tests
         }
 
         [Fact]
+        public void APasswordIsStoredAsABCryptHashAndLogsOn()
+        {
+            f.Send("Fusion.User", "SaveUser", Body("userid", "hashed", "password", "secret1", "roles", "User"));
+            Assert.Contains("UserId=\"hashed\" Password=\"$2", File.ReadAllText(Path.Combine(f.WorkDir, "Config", "FusionUsers.config")));
+            Assert.True(f.Client.Logon("hashed", "secret1"));
+        }
+
+        [Fact]
         public void ConnectionsAreSavedAndEachLogonConnectsThemThroughTheirAdapter()
         {
             f.Send("Fusion.User", "SaveUser", Body("userid", "conn", "password", "secret1", "roles", "User"));
