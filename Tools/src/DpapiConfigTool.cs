@@ -121,7 +121,7 @@ namespace Tools
                     String username = args[++i];
                     String password = args[++i];
 
-                    Console.WriteLine("Result:\n{0}", Crypto.ComputeHash(password + username, DigestAlgorithm.Sha1));
+                    Console.WriteLine("Result:\n{0}", Crypto.GeneratePasswordHash(password + username));
                 }
                 else if (String.Compare(arg, "-z", true) == 0)
                 {
@@ -199,7 +199,7 @@ namespace Tools
                             user.Attribute(decryptedPasswordFiled)?.Remove();
                             modified = true;
                             Console.WriteLine();
-                            Console.WriteLine("[HASH] " + userId + " = " + Crypto.ComputeHash(password + userId, DigestAlgorithm.Sha1));
+                            Console.WriteLine("[HASH] " + userId + " = " + Crypto.GeneratePasswordHash(password + userId));
                             Console.WriteLine();
                         }
                         else if (!encrypting)

@@ -47,7 +47,7 @@ namespace SysLib.Tests
         [Fact]
         public void HashesVerifyAsFusionAndShopUsers()
         {
-            Assert.True(Crypto.VerifyHash("secret" + "admin", DigestAlgorithm.SHA1, Result(Protect("-h", "admin", "secret"))));
+            Assert.True(Crypto.VerifyHash("secret" + "admin", Result(Protect("-h", "admin", "secret"))));
             var shopHash = Result(Protect("-z", "Admin", "secret"));
             Assert.True(Crypto.VerifyHash(Crypto.GetShaHash("admin" + "secret"), shopHash));
         }
