@@ -219,6 +219,24 @@ namespace Payment.Tests
             Assert.NotEmpty(Directory.GetFiles(dir, "Posten.config.save.*"));
         }
 
+        [Fact]
+        public void Save_after_import_writes_the_main_config_not_the_import_source()
+        {
+            var posten = Galbemex.Payment.Posten.Config.GetConfig();
+            string source = Path.Combine(fixture.Bin, "Config", "Posten.config.source");
+            File.Delete(source);
+            posten.Export(source);
+            posten.Import(source);
+            string version = posten.GetSection("DemoPosten").ApiVersion.Value;
+            posten.GetSection("DemoPosten").ApiVersion.Value = "5";
+            posten.Save();
+            Assert.Contains("posten-secret", File.ReadAllText(source));
+            posten.GetConfig(true);
+            Assert.Equal("5", posten.GetSection("DemoPosten").ApiVersion.Value);
+            posten.GetSection("DemoPosten").ApiVersion.Value = version;
+            posten.Save();
+        }
+
         static string RunConsole(string input)
         {
             MethodInfo main = Assembly.Load("Payment.Console").GetType("Galbemex.Payment.Console.Program")
