@@ -211,5 +211,15 @@ namespace Plugins2.Tests
             Assert.Equal("Note for editors", again.Comment);
             Assert.Equal("plain text", new MemoFile("plain text").GetText("nb-no"));
         }
+
+        [Fact]
+        public void Memo_summary_and_meta_description_decode_entities_and_keep_plus_signs()
+        {
+            var strip = typeof(MemoFile).Assembly.GetType("Plugin.ProductInfoEditor.RepositoryExtentions").GetMethod("StripHtml");
+            Assert.Equal("Bolts 4+4 & nuts", strip.Invoke(null, new object[] { "<p>Bolts 4+4 &amp; nuts</p>" }));
+            var page = new PageBuilderService(new eShopConfiguration());
+            page.AddDescription("Bolts 4+4 &amp; nuts");
+            Assert.Equal("Bolts 4+4 & nuts", page.RenderDescription());
+        }
     }
 }

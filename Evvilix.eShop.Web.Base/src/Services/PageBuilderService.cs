@@ -258,11 +258,11 @@ namespace Evvilix.eShop.Web.Base.Services
                 return string.Empty;
             }
 
-            // Any text containing '&' is URL-decoded, which also turns '+' into a space and
-            // decodes %xx sequences.
+            // Any text containing '&' is HTML-decoded, so entities such as &amp; become their
+            // characters.
             if (inputString.IndexOf('&') > -1)
             {
-                inputString = System.Web.HttpUtility.UrlDecode(inputString);
+                inputString = System.Web.HttpUtility.HtmlDecode(inputString);
             }
 
             inputString = inputString.Replace("<br>", " ");

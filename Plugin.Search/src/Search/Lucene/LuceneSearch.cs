@@ -1319,11 +1319,11 @@ namespace Plugin.Search.Lucene
             {
                 return string.Empty;
             }
-            // Any '&' triggers URL decoding, which also turns '+' into a space.
+            // Any '&' triggers HTML decoding, so entities such as &amp; become their characters.
             if (inputString.IndexOf('&') > -1)
             {
-                //string contains URL encoded characters
-                inputString = HttpUtility.UrlDecode(inputString);
+                //string contains HTML encoded characters
+                inputString = HttpUtility.HtmlDecode(inputString);
             }
 
             // "<br>" becomes a space before the tags are stripped, so the words on either side
