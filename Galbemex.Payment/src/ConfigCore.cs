@@ -106,8 +106,7 @@ namespace Galbemex.Payment
         // SaveAs over an existing file does not truncate it under Mono.
         File.Delete(m_config);
         m_configuration.SaveAs(m_config, ConfigurationSaveMode.Full);
-        m_configuration = GetConfig(m_config);
-        Encrypt(false);
+        GetConfig(true);
       }
     }
   }
