@@ -91,6 +91,13 @@ namespace Plugins3.Tests
             Start(false);
         }
 
+        /// <summary>Starts the shop again (the Fusion server reads the saved configuration anew).</summary>
+        public void Restart()
+        {
+            Script("stop");
+            Start(false);
+        }
+
         void Start(bool build)
         {
             string output = Script("", build);

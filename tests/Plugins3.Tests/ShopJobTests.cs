@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -57,6 +58,21 @@ namespace Plugins3.Tests
             Assert.Equal("SKR200,", Hits("skruer"));                             // a group's address
             Assert.Contains("HAM100", Between(admin.Get("search-debug").Body, "<table", "</table>"));
             Assert.DoesNotContain("HAM100", new Browser().Get("search-debug").Body);   // administrators only
+
+            // A facet whose name is not its column (so written in the saved configuration) is left out; the search answers.
+            string config = Path.Combine(shop.WebRoot, $"../fusion/Users/eShop.{PluginShop.Name}.user/eShop/Config/eShop.custom.config"), saved = File.ReadAllText(config);
+            File.WriteAllText(config, saved.Replace("<WebAttribute Name=\"ProdCat1Descr\"", "<WebAttribute Name=\"MainGroup\" KeyAttribute=\"article.MainGroupName\" Enabled=\"true\" /><WebAttribute Name=\"ProdCat1Descr\""));
+            shop.Restart();
+            try
+            {
+                shop.WaitForIndex(admin = shop.Admin());
+                Assert.Equal("HAM100,", Hits("search?q=hamm"));
+            }
+            finally
+            {
+                File.WriteAllText(config, saved);
+                shop.Restart();
+            }
         }
 
         [Fact]

@@ -481,7 +481,7 @@ namespace Plugin.Search.Lucene
                 var fcet = facets.Select(x => FindFacets(GetKeyAttribute(x).ToLower(), queryWithFilter, x.SortOrder));
                 // Number and Currency facets carry no values but are kept for range inputs. Text
                 // facets with no values are dropped.
-                results.Facets = fcet.Where(x => x.FormatType == FormatType.Money || x.FormatType == FormatType.Number || x?.Values != null && x.Values.Count > 0).ToArray();
+                results.Facets = fcet.Where(x => x?.FormatType == FormatType.Money || x?.FormatType == FormatType.Number || x?.Values != null && x.Values.Count > 0).ToArray();
             }
             else
             {
@@ -515,7 +515,7 @@ namespace Plugin.Search.Lucene
                                                               });
                 
                 //Finally sorts values so empty facets gets removed
-                results.Facets = facetResults.Where(x => x.FormatType == FormatType.Money || x.FormatType == FormatType.Number || x?.Values != null && x.Values.Count > 0).ToArray();
+                results.Facets = facetResults.Where(x => x?.FormatType == FormatType.Money || x?.FormatType == FormatType.Number || x?.Values != null && x.Values.Count > 0).ToArray();
             }
         }
 
