@@ -200,7 +200,8 @@ namespace Plugin.WordPress
             }
 
             // don't try again if no valid content
-            cache.Add(cacheKey, Array.Empty<byte>(), slug + ".json", cache.NoAbsoluteExpiration, TimeSpan.FromMinutes(5));
+            if (!IsPreviewPost)
+                cache.Add(cacheKey, Array.Empty<byte>(), slug + ".json", cache.NoAbsoluteExpiration, TimeSpan.FromMinutes(5));
 
             return null;
         }

@@ -196,6 +196,8 @@ namespace Plugins3.Tests
             Assert.Matches("Index ready: [TF]<", page.Body);                           // z: entities in WordPress content run
             Assert.Contains("Draft text", admin.Get("about-us?preview_id=1&preview_nonce=n").Body);
             Assert.Contains("We sell tools", admin.Get("about-us?preview_id=about-us&preview_nonce=n").Body); // an id that is no number is no preview
+            admin.Get("about-us?preview_id=99&preview_nonce=n");                        // a preview that fails
+            Assert.Equal(200, admin.Get("about-us").Status);                             // does not hide the published page
 
             shop.Template(admin, "zwp", "zwp", "<div id=\"wp\">$z:plugin[wordpress.frontpage];</div>");
             Assert.Contains("Front text", admin.Get("main.aspx?page=zwp").Body);
