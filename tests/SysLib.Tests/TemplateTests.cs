@@ -8,7 +8,8 @@ namespace SysLib.Tests
 {
     /// <summary>
     /// A provider as 036's: $z:value[x]; reads a run value, &lt;z:hello name=".."&gt; writes, &lt;z:repeat times=".."&gt;
-    /// runs its body again from the closing tag, &lt;z:skip&gt; skips its body, &lt;z:jump&gt; goes on at its closing tag.
+    /// runs its body again from the closing tag, &lt;z:skip&gt; skips its body, &lt;z:jump&gt; goes on at its closing tag,
+    /// &lt;z:parent&gt; writes the name of the innermost open block tag; an include runs "&lt;z:parent&gt;".
     /// </summary>
     class TinyProvider : IScriptProvider
     {
@@ -32,6 +33,9 @@ namespace SysLib.Tests
                     return ProviderRetval.Ok;
                 case "jump":
                     return ProviderRetval.SkipToClosing;
+                case "parent":
+                    runContext.Result = runContext.GetParentItem(0)?.Name;
+                    return ProviderRetval.Ok;
                 default:
                     return ProviderRetval.SkipAll;
             }
@@ -49,7 +53,11 @@ namespace SysLib.Tests
             return ProviderRetval.SkipAll;
         }
 
-        public ProviderRetval GetIncludeScript(IncludeTagItem item, IDictionary hAttributes, ScriptRunContext runContext, IDictionary props) => ProviderRetval.ContinuePage;
+        public ProviderRetval GetIncludeScript(IncludeTagItem item, IDictionary hAttributes, ScriptRunContext runContext, IDictionary props)
+        {
+            item.IncludeScript = new ScriptParser("<z:parent>").ParseScript();
+            return ProviderRetval.Ok;
+        }
         public ProviderRetval ProcessFunction(FunctionItem item, ArrayList arrParams, ScriptRunContext runContext) => ProviderRetval.ContinuePage;
         public void NotifyEndInclude(IncludeTagItem includeItem, ScriptRunContext runContext, ParsedScript parentScript) { }
     }
@@ -92,6 +100,12 @@ namespace SysLib.Tests
             Assert.Equal("ababab|||", output);
             // repeat's closing tag runs 3 times, skip's never, jump's once.
             Assert.Equal(4, provider.ClosingCalls);
+        }
+
+        [Fact]
+        public void IncludedScriptFindsTheOpenBlockTagOfTheIncludingScript()
+        {
+            Assert.Equal("a Hello b, [repeat]", Run("a <z:hello name=\"b\">, <z:repeat times=\"1\">[<z:include name=\"x\">]</z:repeat>", new Hashtable()));
         }
     }
 }

@@ -158,7 +158,7 @@ namespace Evvilix.Sys.Lib.Template
                         // this tag.
                         if (((TagItem)objScriptItem).ClosingTag > 0)
                         {
-                            runctx.TagStack.Push(runctx.CurrentIndex);
+                            runctx.TagStack.Push(new DictionaryEntry(script, runctx.CurrentIndex));
                         }
                         // Attributes are evaluated in the provider's namespace, and that
                         // evaluation clears Result again.

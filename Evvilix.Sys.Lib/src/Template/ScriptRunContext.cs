@@ -91,8 +91,8 @@ namespace Evvilix.Sys.Lib.Template
 
         /// <summary>
         /// Generation 0 is the innermost open block tag, 1 is its parent, and so on. The stack
-        /// enumerates from the top, so the loop steps iGeneration+1 times. Returns -1 when there
-        /// are not that many open blocks.
+        /// enumerates from the top, so the loop steps iGeneration+1 times. The index is the tag's
+        /// place in the script that opened it. Returns -1 when there are not that many open blocks.
         /// </summary>
         public int GetParentIndex(int iGeneration)
         {
@@ -100,7 +100,7 @@ namespace Evvilix.Sys.Lib.Template
             {
                 if (iGeneration == 0)
                 {
-                    return (int)m_tagStack.Peek();
+                    return (int)((DictionaryEntry)m_tagStack.Peek()).Value;
                 }
                 else
                 {
@@ -109,7 +109,7 @@ namespace Evvilix.Sys.Lib.Template
                     {
                         objEnum.MoveNext();
                     }
-                    return (int)objEnum.Current;
+                    return (int)((DictionaryEntry)objEnum.Current).Value;
                 }
             }
 
@@ -117,8 +117,8 @@ namespace Evvilix.Sys.Lib.Template
         }
 
         /// <summary>
-        /// The index is resolved against the current script, which is the included one while an
-        /// include runs. An open tag from the including script can therefore map to the wrong item.
+        /// The index is resolved against the script that opened the tag, so an open tag from the
+        /// including script is still found while an include runs.
         /// </summary>
         public ScriptItem GetParentItem(int iGeneration)
         {
@@ -126,9 +126,10 @@ namespace Evvilix.Sys.Lib.Template
 
             if (index >= 0)
             {
-                if (m_currentScript != null && m_currentScript.ScriptItems != null)
+                var parentScript = (ParsedScript)((DictionaryEntry)m_tagStack.ToArray()[iGeneration]).Key;
+                if (parentScript != null && parentScript.ScriptItems != null)
                 {
-                    return m_currentScript.ScriptItems[index];
+                    return parentScript.ScriptItems[index];
                 }
             }
 
