@@ -1,6 +1,7 @@
 using System;
 using Evvilix.Sys.Lib.Data;
 using Evvilix.Sys.Lib.Data.Sql;
+using Evvilix.Sys.Lib.Docs;
 using Evvilix.Sys.Lib.Xml;
 using Xunit;
 
@@ -48,6 +49,12 @@ namespace SysLib.Tests
             Assert.Equal(12, ((Property)props["p12"]).Value);
             Assert.Null(props["p0"]);
             Assert.ThrowsAny<Exception>(() => props.Add(new Property("P12", 0)));
+        }
+
+        [Fact]
+        public void ReadAndWriteRightsDoNotHoldCreate()
+        {
+            Assert.False((AccessRightType.Read | AccessRightType.Write).HasFlag(AccessRightType.Create));
         }
     }
 }

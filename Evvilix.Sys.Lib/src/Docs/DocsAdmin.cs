@@ -23,10 +23,9 @@ namespace Evvilix.Sys.Lib.Docs
 		Read   = 0x0001,
 		Write  = 0x0002,
 		/// <summary>
-		/// Create is 0x3, the same bits as Read | Write, so testing for Create also matches a right
-		/// that holds both.
+		/// Create has a bit of its own, so it is granted or denied apart from Read and Write.
 		/// </summary>
-		Create = 0x0003, 
+		Create = 0x0008, 
 		Delete = 0x0004
 	}
 
