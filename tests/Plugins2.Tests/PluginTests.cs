@@ -206,6 +206,7 @@ namespace Plugins2.Tests
             memo.MetaKeywords = "bolt";
             memo.SaveExtras();
             var again = new MemoFile(memo.Text);
+            again.Text = again.Text;    // read and written back: the blocks replace the entries, not added to them
             Assert.Equal("Hej", again.GetText("sv-se"));
             Assert.Equal("bolt", again.MetaKeywords);
             Assert.Equal("Note for editors", again.Comment);

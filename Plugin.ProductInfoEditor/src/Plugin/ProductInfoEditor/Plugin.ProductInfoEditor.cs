@@ -531,8 +531,7 @@ namespace Plugin.ProductInfoEditor
         public string Text
         {
             // Rebuilds source form: the comment first, then each entry wrapped in its own language
-            // tag on separate lines. Setting this property reparses, but entries already in Texts
-            // are kept and new ones are merged into them.
+            // tag on separate lines. Setting this property reparses, replacing the entries in Texts.
             get
             {
                 var builder = new StringBuilder();
@@ -551,6 +550,7 @@ namespace Plugin.ProductInfoEditor
             set
             {
                 Source = value;
+                Texts.Clear();
                 Initiate();
             }
         }
