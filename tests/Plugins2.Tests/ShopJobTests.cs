@@ -235,6 +235,8 @@ namespace Plugins2.Tests
             Assert.Contains("\"Status\":\"Success\"", admin.Send("ProductInfoEditor/Save", ("application/json", Encoding.UTF8.GetBytes(memo))).Body);
             string picture = Directory.GetFiles(Path.Combine(f.WebRoot, "JALLEVEX.Images", "60x40")).Single();
             Assert.Equal(new Size(60, 40), SizeOf(File.ReadAllBytes(picture)));
+            Assert.Equal(".jpg", Path.GetExtension(picture));    // a JPEG stays a JPEG, by name and bytes
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(picture).Take(2));
 
             string loaded = admin.Post("ProductInfoEditor/LoadFile", "filename=HAM100.txt").Body;
             // Load, save, load: the text comes back under the site's language it was saved under (<no>), not as the whole file.
