@@ -904,7 +904,14 @@ namespace Evvilix.Fusion.Server
 			}
 			catch ( Exception e )
 			{
-				Logging.Log( LogContent.Server, string.Format( "Error saving filearea {0}", filearea.Name ), e, Severity.Error );
+				string errmsg = string.Format( "Error saving filearea {0} : {1}", filearea.Name, e.Message );
+				Logging.Log( LogContent.Server, errmsg, e, Severity.Error );
+				if ( response != null )
+				{
+					response.Head.ErrorMessage = errmsg;
+					response.Head.ErrorCode = -1009;
+				}
+				return;
 			}
 
 			if ( informChannel && affectedFiles != null )
