@@ -750,6 +750,7 @@ namespace Evvilix.Fusion.Server
 			Filearea filearea;
 			ArrayList affectedFiles;
 			ArrayList ignored;
+			string error = null;
 
 			if ( string.IsNullOrEmpty( repositoryName ) || string.IsNullOrEmpty( fileareName ) )
 			{
@@ -894,7 +895,8 @@ namespace Evvilix.Fusion.Server
 					}
 					catch ( Exception e )
 					{
-						Logging.Log( LogContent.Server, string.Format( "Error writing file {0}", attachment.Name ), e, Severity.Error );
+						error = string.Format( "Error writing file {0} : {1}", attachment.Name, e.Message );
+						Logging.Log( LogContent.Server, error, e, Severity.Error );
 					}
 				}
 			}
@@ -924,8 +926,8 @@ namespace Evvilix.Fusion.Server
 			}
 			if ( response != null )
 			{
-				response.Head.ErrorMessage = null;
-				response.Head.ErrorCode = 0;
+				response.Head.ErrorMessage = error;
+				response.Head.ErrorCode = error == null ? 0 : -1009;
 				if ( ignored != null && response.Body != null )
 					response.Body[ "ignored" ] = ignored.ToArray( typeof( string ) );
 			}

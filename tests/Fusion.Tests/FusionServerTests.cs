@@ -213,6 +213,11 @@ namespace Fusion.Tests
             var all = (DataTable)f.Send("Fusion.Files", "GetAllRepositories").Body["RepositoryTable"];
             Assert.Contains("repo1", all.Rows.Cast<DataRow>().Select(r => r[0] as string));
 
+            // A file that cannot be written is reported, not answered with success.
+            attachments = new MessageAttachments();
+            attachments.AddAttachment(new ByteAttachment("c.htx", Encoding.UTF8.GetBytes("c")) { ["name"] = "prices 1/2" });
+            Assert.Equal(-1009, f.Send("Fusion.Files", "PutFiles", Body("repository", "repo1", "filearea", "Templates"), attachments).Head.ErrorCode);
+
             Assert.Equal(0, f.Send("Fusion.Files", "DeleteFilearea", Body("repository", "repo1", "filearea", "Templates")).Head.ErrorCode);
             Assert.Equal(0, f.Send("Fusion.Files", "DeleteRepository", Body("repository", "repo1")).Head.ErrorCode);
             Assert.Equal(-1010, f.Send("Fusion.Files", "GetRepositoryInfo", Body("repository", "repo1")).Head.ErrorCode);
