@@ -150,7 +150,10 @@ namespace Evvilix.Integration.Business.Adapter
                 }
                 catch (AdminException ex)
                 {
+                    response.Head.ErrorMessage = ex.Message;
+                    response.Head.ErrorCode = 2;
                     Logging.Log(LogContent.Error, ex.Message, ex);
+                    return;
                 }
                 catch(Exception ex)
                 {

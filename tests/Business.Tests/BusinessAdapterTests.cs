@@ -47,6 +47,20 @@ namespace Business.Tests
             IMessage reply = Ok(CheckConnection(20120615));
             Assert.Equal("Nordvik Engros AS", reply.Body["CompanyName"]);
             Assert.Equal(new object[] { 5, 30 }, new[] { reply.Body["MajorVersion"], reply.Body["MinorVersion"] });
+            // An upgrade that fails (a login that may read the company's database but not replace the adapter's views) is reported.
+            Run("mariadb --protocol=socket -uroot -e \"CREATE USER reader IDENTIFIED BY 'Reader.1'; GRANT SELECT ON F0001.* TO reader\"");
+            try
+            {
+                var database = new Evvilix.Fusion.Lib.ConnectionConfiguration("BusinessDatabase", "Database", "Business", "reader")
+                {
+                    Server = SqlServer, Source = "F0001", Owner = "dbo", Password = "Reader.1", Provider = "MSSQL"
+                };
+                Assert.Equal(2, Send("System", "SetupConnection", "Connection", database).Head.ErrorCode);
+            }
+            finally
+            {
+                Run("mariadb --protocol=socket -uroot -e \"DROP USER reader\"");
+            }
         }
 
         [Theory]

@@ -62,6 +62,20 @@ namespace Global.Tests
         {
             Assert.True(File.Exists(Path.Combine(f.WorkDir, "Users", "shop.user", "Global", "Config", "global.7.50.database.model.config")));
             Assert.Equal("1", Sql("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'globaldemo' AND TABLE_NAME = 'evvilixImportProfile'"));
+            // An upgrade that fails (a login that may read a new company's database but not add the adapter's tables) is reported.
+            Sql("CREATE DATABASE GlobalNew; CREATE TABLE GlobalNew.SubSystemInfo AS SELECT * FROM SubSystemInfo; CREATE USER reader IDENTIFIED BY 'Reader.1'; GRANT SELECT ON GlobalNew.* TO reader");
+            try
+            {
+                var database = Connections().GetSubconnection(0);
+                database.Source = "GlobalNew";
+                database.LogonId = "reader";
+                database.Password = "Reader.1";
+                Assert.Equal(2, f.Send("Global.System", "SetupConnection", Body("Connection", database)).Head.ErrorCode);
+            }
+            finally
+            {
+                Sql("DROP DATABASE GlobalNew; DROP USER reader");
+            }
         }
 
         [Fact]

@@ -172,7 +172,10 @@ namespace Evvilix.Integration.Global.Adapter
                 }
                 catch (AdminException exception)
                 {
+                    response.Head.ErrorMessage = exception.Message;
+                    response.Head.ErrorCode = 2;
                     Logging.Log(LogContent.Error, exception.Message, exception);
+                    return;
                 }
                 response.Head.ErrorCode = 3;
             }
