@@ -86,6 +86,9 @@ namespace Data.Tests
                 Assert.Equal(new[] { "M-saw", "M-nail" }, Names(reader.GetDataTable("Items")));
             using (Reader reader = Db.GetReader("qryCheaperThan", "@Price", 5m))
                 Assert.Equal(new[] { "M-glue", "M-nail" }, Names(reader.GetDataTable("Items")).Where(n => n.StartsWith("M-")));
+            // A filter with OR and a column filter: the column filter holds for the whole filter.
+            using (Reader reader = Db.GetReader("Item", "@filter", "Name = @a OR Name = @b", "@a", "M-saw", "@b", "M-glue", "Price", 4m))
+                Assert.Equal(new[] { "M-glue" }, Names(reader.GetDataTable("Items")));
         }
 
         [Fact]

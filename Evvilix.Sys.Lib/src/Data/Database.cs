@@ -782,7 +782,7 @@ namespace Evvilix.Sys.Lib.Data
                             }
                             else
                             {
-                                filterBuilder.Append(filter);
+                                filterBuilder.Append("(" + filter + ")");
                             }
                         }
                     }
