@@ -22,7 +22,7 @@ namespace Data.Tests
         public static readonly string SaPassword = Environment.GetEnvironmentVariable("MSSQL_SA_PASSWORD") ?? "Evvilix.sa.1";
         private readonly FusionServer m_server;
 
-        /// <summary>A table with a key sequence, its GetKey procedure and a named query; extraColumn goes into Item.</summary>
+        /// <summary>A table with a key sequence, its GetKey procedure and named queries; extraColumn goes into Item.</summary>
         public static Model LoadModel(string owner, string extraColumn = "")
         {
             string path = Path.Combine(Path.GetTempPath(), "data-tests-" + Guid.NewGuid().ToString("N") + ".model.config");
@@ -72,6 +72,10 @@ END</Body>
     <Query Name=""qryCheaperThan"">
       <QueryParams><QueryParam Name=""@Price"" SqlType=""Decimal"" /></QueryParams>
       <QueryBodies><QueryBody Provider=""MSSQL"">SELECT Name, Price FROM Item WHERE Price &lt; @Price ORDER BY Name</QueryBody></QueryBodies>
+    </Query>
+    <Query Name=""qryNamed"">
+      <QueryParams><QueryParam Name=""@Name"" SqlType=""Text"" /><QueryParam Name=""@Other"" SqlType=""Unknown"" /></QueryParams>
+      <QueryBodies><QueryBody Provider=""MSSQL"">SELECT Name FROM Item WHERE Name IN (@Name, @Other) ORDER BY Name</QueryBody></QueryBodies>
     </Query>
   </Queries>
 </Model>");

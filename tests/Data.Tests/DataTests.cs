@@ -89,6 +89,9 @@ namespace Data.Tests
             // A filter with OR and a column filter: the column filter holds for the whole filter.
             using (Reader reader = Db.GetReader("Item", "@filter", "Name = @a OR Name = @b", "@a", "M-saw", "@b", "M-glue", "Price", 4m))
                 Assert.Equal(new[] { "M-glue" }, Names(reader.GetDataTable("Items")));
+            // Parameters of the types Text and Unknown.
+            using (Reader reader = Db.GetReader("qryNamed", "@Name", "M-saw", "@Other", "M-nail"))
+                Assert.Equal(new[] { "M-nail", "M-saw" }, Names(reader.GetDataTable("Items")));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using Evvilix.Sys.Lib.Data;
+using Evvilix.Sys.Lib.Data.DbModel;
 using Evvilix.Sys.Lib.Data.Sql;
 using Evvilix.Sys.Lib.Docs;
 using Evvilix.Sys.Lib.Xml;
@@ -32,6 +33,13 @@ namespace SysLib.Tests
             builder.AddConditions(new FilterElements(new FilterElements(new SortCondition("No", "DESC")),
                 new FilterCondition(FilterPredicates.Or, "No", ">", 10)));
             Assert.Equal("SELECT c.No\nFROM Customer c\nWHERE (c.No > @P0)\nORDER BY c.No DESC", builder.ToString());
+        }
+
+        [Fact]
+        public void ProcedureParametersOfTypeTextOrUnknownGoAsStrings()
+        {
+            Assert.Equal(System.Data.DbType.String, new ProcedureParam("@t", DatabaseType.Text).GetDbType(DatabaseProvider.SqlServer));
+            Assert.Equal(System.Data.DbType.String, new ProcedureParam("@u", DatabaseType.Unknown).GetDbType(DatabaseProvider.SqlServer));
         }
 
         [Fact]

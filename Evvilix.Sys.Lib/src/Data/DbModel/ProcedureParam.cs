@@ -184,7 +184,7 @@ namespace Evvilix.Sys.Lib.Data.DbModel
             {
                 case DatabaseProvider.SqlClient:
                 default:
-                    return (DbType)this.m_DbType;
+                    return this.m_DbType == DatabaseType.Text || this.m_DbType == DatabaseType.Unknown ? DbType.String : (DbType)this.m_DbType;
             }
         }
     }

@@ -107,7 +107,8 @@ public class QueryParam
         /// </summary>
         public DbType GetDbType(DatabaseProvider provider)
         {
-            return (DbType)m_dbType;
+            // Text and Unknown (99, -99) are no DbType; their values are strings (Extensions.GetType), so they go as strings.
+            return m_dbType == DatabaseType.Text || m_dbType == DatabaseType.Unknown ? DbType.String : (DbType)m_dbType;
         }
 
         /// <summary>
