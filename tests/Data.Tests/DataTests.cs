@@ -70,6 +70,8 @@ namespace Data.Tests
             Assert.Equal(3, Convert.ToInt32(Db.ExecuteScalar("SELECT COUNT(*) FROM Item WHERE Name LIKE @p", "@p", "R-%")));
             Assert.Equal(2, Db.ExecuteNonQuery("UPDATE Item SET Price = Price * 2 WHERE Name IN (@a, @c)", "@a", "R-a", "@c", "R-c"));
             Assert.Equal(6m, (decimal)Db.ExecuteScalar("SELECT Price FROM Item WHERE Name = @n", "@n", "R-c"));
+            Guid id = Guid.NewGuid();
+            Assert.Equal(id.ToString(), Db.ExecuteScalar("SELECT @g", "@g", id).ToString());
         }
 
         [Fact]

@@ -1029,7 +1029,7 @@ namespace Evvilix.Sys.Lib.Data
             if (typeof(double) == type)
             { return DbType.Double; }
             if (typeof(Guid) == type)
-            { return DbType.String; }
+            { return DbType.Guid; }
             if (typeof(decimal) == type)
             { return DbType.Decimal; }
             if (typeof(float) == type)
