@@ -149,11 +149,11 @@ namespace Evvilix.eShop.Web.Config
             switch (objectId)
             {
                 case (int)ShowElementFields.AtEndOfRow:
-                    // Position is zero-based. With 3 columns, positions 0, 3, 6 report true here,
-                    // and AtStartOfRow below reports true at 2, 5, 8.
-                    return BrowseTable.Position % Domain.Configuration.ShowWindowConfiguration.NumberOfColumns == 0;
-                case (int)ShowElementFields.AtStartOfRow:
+                    // Position is zero-based. With 3 columns, positions 2, 5, 8 report true here,
+                    // and AtStartOfRow below reports true at 0, 3, 6.
                     return (BrowseTable.Position + 1) % Domain.Configuration.ShowWindowConfiguration.NumberOfColumns == 0;
+                case (int)ShowElementFields.AtStartOfRow:
+                    return BrowseTable.Position % Domain.Configuration.ShowWindowConfiguration.NumberOfColumns == 0;
 
                 // Erp values
                 case (int)ShowElementFields.AvailableStock:

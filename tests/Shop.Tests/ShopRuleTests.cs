@@ -58,6 +58,32 @@ namespace Shop.Tests
         });
 
         [Fact]
+        public void ShowWindowCellsKnowWhetherTheyStartOrEndTheirRow() => f.Run(() =>
+        {
+            var visitor = new Visitor();
+            visitor.LogonBehindLicenceCheck("byggnord");
+            visitor.In("main.aspx", m =>
+            {
+                var window = Domain.Configuration.ShowWindowConfiguration;
+                var (columns, rows) = (window.NumberOfColumns, window.NumberOfRows);
+                var element = new Evvilix.eShop.Lib.Configuration.ShowElement("Offer") { Enabled = true, FromDate = DateTime.Today, ToDate = DateTime.Today };
+                Domain.Configuration.ShowElements.Add(element);
+                (window.NumberOfColumns, window.NumberOfRows) = (2, 2);
+                try
+                {
+                    // A grid of two rows of two cells: the first cell of a row starts it, the second ends it.
+                    Assert.Equal("[T F][F T][T F][F T]", Script(m, "<z:prepare alias=\"grid\" dataclass=\"showelement\">" +
+                        "<z:foreach alias=\"grid\">[$z:value[grid.AtStartOfRow]; $z:value[grid.AtEndOfRow];]</z:foreach></z:prepare>"));
+                }
+                finally
+                {
+                    Domain.Configuration.ShowElements.Remove(element);
+                    (window.NumberOfColumns, window.NumberOfRows) = (columns, rows);
+                }
+            });
+        });
+
+        [Fact]
         public void CartTotalsAreSummedThenRoundedAndTheVatComesFromTheRoundedTotals() => f.Run(() =>
         {
             var visitor = new Visitor();
