@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -73,6 +74,14 @@ namespace eShop.Tests
             Assert.Null(statuses.GetOrderStatus(ErpClientType.GalbemexBusiness, 2));
             ((OrderStatusMap)sent.OrderStatusMaps[0]).Disabled = true;
             Assert.Null(statuses.GetOrderStatus(ErpClientType.GalbemexBusiness, 4));
+        }
+
+        [Fact]
+        public void NumberAndMoneyFormatsShowTheAttributesDecimals()
+        {
+            var culture = CultureInfo.GetCultureInfo("en-US");
+            Assert.Equal("1,234.50", new WebAttribute { FormatType = FormatType.Number, Decimals = 2 }.Format(1234.5, culture));
+            Assert.Equal("1,234.50", new WebAttribute { FormatType = FormatType.Money, Decimals = 2 }.Format(1234.5m, culture));
         }
 
         [Fact]

@@ -532,8 +532,8 @@ public class WebAttribute : IComparable, IGuidSupport
                 info.NumberDecimalDigits = Decimals;
                 info.CurrencyDecimalDigits = Decimals;
                 info.CurrencySymbol = String.Empty;
-                // "G" ignores NumberDecimalDigits, so Decimals only shapes Money output here.
-                string format = FormatType == FormatType.Number ? "G" : "C";
+                // Number gives "N" (grouping and Decimals digits), Money gives "C" without a symbol.
+                string format = FormatType == FormatType.Number ? "N" : "C";
                 text = number.ToString(format, info);
             }
             else if (FormatType == FormatType.DefaultDate || FormatType == FormatType.FullDate)
