@@ -782,6 +782,8 @@ namespace Evvilix.eShop.Web.Config
                 base.BrowseTable.SetValue(EvvilixOrderFields.TotalCustomerVatAmount, vatAmt, true);
                 base.BrowseTable.SetValue(EvvilixOrderFields.TotalCustomerGrossVatAmount, grossVatAmt, true);
                 _totalPricesCalculated = true;
+                // A credit control verdict given for the earlier totals is given anew.
+                _creditControlCode = CreditControlCodes.None;
             }
         }
 
@@ -1029,7 +1031,8 @@ namespace Evvilix.eShop.Web.Config
                 return _creditControlCode;
             }
 
-            if (_creditControlCode == CreditControlCodes.None)
+            // Also given anew when the totals are to be worked out again (another order fetched, freight lines changed).
+            if (_creditControlCode == CreditControlCodes.None || !_totalPricesCalculated)
             {
                 IMessageBody msgBody = new MessageBody();
                 msgBody["CustomerNo"] = MainClass.Library.WebUser.bdGetInt((int)WebUserFields.CustomerNo);
