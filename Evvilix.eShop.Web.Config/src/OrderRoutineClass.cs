@@ -395,7 +395,7 @@ namespace Evvilix.eShop.Web.Config
                             evvilixOrder.bdSetValue((int)EvvilixOrderFields.CompanyEmail, daData.bdGetValue((int)DeliveryAddressFields.DeliveryName_2));
                             evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryCity, daData.bdGetValue((int)DeliveryAddressFields.DeliveryCity));
                             evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryZipCode, daData.bdGetValue((int)DeliveryAddressFields.DeliveryPostcode));
-                            evvilixOrder.bdSetValue((int)EvvilixOrderFields.ContactMobilephone, daData.bdGetValue((int)DeliveryAddressFields.DeliveryCountry));
+                            evvilixOrder.bdSetValue((int)EvvilixOrderFields.DeliveryCountry, daData.bdGetValue((int)DeliveryAddressFields.DeliveryCountry));
                         }
                     }
                 }
