@@ -154,7 +154,7 @@ namespace Evvilix.eShop.Web.Config
             {
                 dc.bdSetFilterCondition(EvvilixOrderFields.EvvilixOrderNo, evvilixOrder.bdGetInt((int)EvvilixOrderFields.EvvilixOrderNo));
                 if (dc.bdRequeryFilterCondition() == ErrorCodes.NoError && dc.bdFetchFirst() == ErrorCodes.NoError &&
-                    evvilixOrder.bdGetInt((int)EvvilixOrderFields.OrderState) == (int)EvvilixOrderState.Sent)
+                    dc.bdGetInt((int)EvvilixOrderFields.OrderState) == (int)EvvilixOrderState.Sent)
                 {
                     MainClass.SetAttribute("page", "disposeorder", true);
                     return false;

@@ -172,6 +172,47 @@ namespace Shop.Tests
         }
 
         [Fact]
+        public void OrderStepsRecheckCreditControlTakeAStoredAddressAndDoNotPlaceAPlacedOrderAgain() => f.Run(() =>
+        {
+            var visitor = Customer();
+            bool cards = visitor.In("main.aspx", m => Domain.Site.CreditCardEnabled);
+            visitor.Page("page=shoppingcart&zaction=add&artno=HAM100&amount=1");
+            try
+            {
+                // The verdict given while the session allowed cards only is given anew when the order is fetched again.
+                visitor.In("main.aspx", m => { Domain.Site.CreditCardEnabled = true; m.SetAttribute("session", "OnlyCreditCardAsPayment", "1"); });
+                Assert.Equal(((int)CreditControlCodes.OnlyCreditCardAsPayment).ToString(), Text(visitor.Page("page=orderstep1"), "creditcontrol"));
+                visitor.In("main.aspx", m => { Domain.Site.CreditCardEnabled = cards; m.SetAttribute("session", "OnlyCreditCardAsPayment", ""); });
+                Assert.Equal(((int)CreditControlCodes.Ok).ToString(), Text(visitor.Page("page=orderstep1&refresh=false"), "creditcontrol"));
+
+                // A stored delivery address (dadr) takes the delivery address and its country, not the contact's mobile phone.
+                visitor.Page("page=orderstep2", "contactmobilephone%C2%A4orderstep1=90011222");
+                Assert.Contains("Byggmakker Nord UK</span>, 1 High St,", visitor.Page("page=orderstep2&dadr=2"));
+                visitor.In("main.aspx", m =>
+                {
+                    BaseDataClass order = m.GetDataClass("session", "zpiderorder");
+                    Assert.Equal("90011222|" + Rows(m, "deliveryaddress", "DeliveryCountry", ("DeliveryAddressNo", 2)),
+                        order.bdGetString(EvvilixOrderFields.ContactMobilephone) + "|" + order.bdGetString(EvvilixOrderFields.DeliveryCountry));
+
+                    // Meanwhile the order is placed elsewhere (another tab): its record is sent, the session's copy is not.
+                    BaseDataClass stored = m.CreateDataClass("zpiderorder");
+                    stored.bdSetFilterCondition(EvvilixOrderFields.EvvilixOrderNo, order.bdGetInt(EvvilixOrderFields.EvvilixOrderNo));
+                    stored.bdRequeryFilterCondition();
+                    stored.bdSetValue((int)EvvilixOrderFields.OrderState, EvvilixOrderState.Sent);
+                    stored.bdSaveRecord();
+                });
+                string step3 = visitor.Page("page=orderstep3", "x=1");
+                Assert.Contains("id=\"placed\"", step3);
+                Assert.DoesNotContain("id=\"error\"", step3);
+            }
+            finally
+            {
+                visitor.In("main.aspx", m => Domain.Site.CreditCardEnabled = cards);
+                visitor.Page("page=shoppingcart&zaction=deleteall");
+            }
+        });
+
+        [Fact]
         public void QuickOrderAndBonusProductsPutPricedLinesInTheCart() => f.Run(() =>
         {
             var visitor = Customer();
