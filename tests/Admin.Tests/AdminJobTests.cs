@@ -157,6 +157,20 @@ namespace Admin.Tests
                 "eShop.custom.config", System.IO.SearchOption.AllDirectories)[0]);
             Assert.Contains("<TextValue>Start_Content</TextValue>", saved);
             Assert.Contains("<TextValue>Content3L</TextValue>", saved);
+
+            // Copy: the new first page starts from the chosen one (here its description), not from the frame template.
+            string ModuleDetails(string module)
+            {
+                a.Get("admin/admin.aspx?page_action=load&page_actiondata=PageDetails&module=" + module);
+                return "admin/Details.aspx?load=moduledetails&itemguid=" + System.Text.RegularExpressions.Regex.Match(a.Get("admin/TreeControlAspx.aspx").Body, "load=moduledetails&itemguid=([^']+)'").Groups[1].Value;
+            }
+            Assert.Contains("The changes are saved.", a.Post(ModuleDetails("Start"), "action=save&description=Kaffe+layout").Body);
+            Assert.Contains("Layout_CopyFirstPage", a.Get(wizard).Body);
+            a.Post(wizard, "Page_Action=Next&Page_ActionData=1&Layout_SelectedAction=copy&Layout_CopyFirstPage=Start");
+            a.Post(wizard, "Page_Action=Next&Page_ActionData=2&Layout_MainFrame=Info1");
+            a.Post(wizard, "Page_Action=Next&Page_ActionData=3&Layout_ContentFrame=Content3L");
+            Assert.EndsWith("Module=Start2", a.Post(wizard, "Page_Action=Finish&Page_ActionData=4&Layout_Name_Value=Start2").Location);
+            Assert.Contains("Kaffe layout", a.Get(ModuleDetails("Start2")).Body);
         }
 
         [Fact]

@@ -156,7 +156,7 @@ namespace Evvilix.eShop.Web.Admin
 				{
 					m_ThisData.WizardAction = "copy";
 
-					value = Request.Params.Get("Layout_CopyElement");
+					value = Request.Params.Get("Layout_CopyFirstPage");
 					if (value != null && value.Length > 0)
 					{
 						m_ThisData.CopyActionModule = value;
@@ -349,6 +349,12 @@ namespace Evvilix.eShop.Web.Admin
 			else
 			{
 				templateModule = (Module)m_ThisConfig.Modules["FPFrameMainInfo"];
+			}
+
+			// A copy starts from the first page chosen on the action step instead of the frame template.
+			if (m_ThisData.WizardAction == "copy")
+			{
+				templateModule = (Module)m_ThisConfig.Modules[m_ThisData.CopyActionModule];
 			}
 
 			if (templateModule != null)
