@@ -543,7 +543,7 @@ namespace Evvilix.eShop.Web.Admin.Controls
 						options.Append( HtmlInput.BuildOption(name.Name, null) );
 					}
 				}
-				element = HtmlInput.BuildSelect(ID + "_CopyFirstPage", "TInputLrg", options.ToString(), null);
+				element = HtmlInput.BuildSelect(ID + "_EditFirstPage", "TInputLrg", options.ToString(), null);
 				buf.Append( HtmlList.BuildDefData(element) );
 			}
 			// The output order is fixed as new, then copy, then edit. Anything absent is simply
