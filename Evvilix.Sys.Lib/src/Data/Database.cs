@@ -1014,7 +1014,7 @@ namespace Evvilix.Sys.Lib.Data
                 if (parameter != null)
                 {
                     parameter.Value = value;
-                    parameter.DbType = type == DatabaseType.Text || type == DatabaseType.Unknown ? DbType.String : (DbType)type;
+                    parameter.DbType = type.GetDbType();
                     parameter.ParameterName = name;
                 }
             }

@@ -1,5 +1,6 @@
 using System.Data;
 using System.Xml.Serialization;
+using Evvilix.Sys.Lib.Data.Sql;
 
 namespace Evvilix.Sys.Lib.Data.DbModel
 {
@@ -184,7 +185,7 @@ namespace Evvilix.Sys.Lib.Data.DbModel
             {
                 case DatabaseProvider.SqlClient:
                 default:
-                    return this.m_DbType == DatabaseType.Text || this.m_DbType == DatabaseType.Unknown ? DbType.String : (DbType)this.m_DbType;
+                    return this.m_DbType.GetDbType();
             }
         }
     }

@@ -107,8 +107,7 @@ public class QueryParam
         /// </summary>
         public DbType GetDbType(DatabaseProvider provider)
         {
-            // Text and Unknown (99, -99) are no DbType; their values are strings (Extensions.GetType), so they go as strings.
-            return m_dbType == DatabaseType.Text || m_dbType == DatabaseType.Unknown ? DbType.String : (DbType)m_dbType;
+            return m_dbType.GetDbType();
         }
 
         /// <summary>

@@ -177,6 +177,14 @@ namespace Evvilix.Sys.Lib.Data.Sql
             return baseValue;
         }
 
+        /// <summary>
+        /// Text and Unknown (99, -99) are no DbType; their values are strings (GetType), so they go as strings.
+        /// </summary>
+        public static DbType GetDbType(this DatabaseType type)
+        {
+            return type == DatabaseType.Text || type == DatabaseType.Unknown ? DbType.String : (DbType)type;
+        }
+
         public static Type GetType(DatabaseType dbType)
         {
             Type type = typeof(string);
