@@ -97,7 +97,8 @@ namespace Plugin.WordPress
 
         public bool ValidateSlug(string slug, bool invalidate = false)
         {
-            slug = slug.Trim('/');
+            // an address like "jobs/designer" is checked by its last part, the page GetPageForSlug fetches
+            slug = TrimSlug(slug);
 
             if (!invalidate && Domain.Cache[slug_cache_key] is List<string> validSlugs)
                 return validSlugs.Contains(slug);
@@ -106,21 +107,24 @@ namespace Plugin.WordPress
             if (client == null)
                 return false;
 
-            var request = new RestRequest("wp/v2/pages?status=publish&_fields=slug&per_page=100");
-            var response = client.Execute(request);
-            if (response.IsSuccessful)
+            // WordPress lists at most 100 pages a request; X-WP-TotalPages tells how many requests the list takes
+            var validatedSlugs = new List<string>();
+            for (int page = 1, pages = 1; page <= pages; page++)
             {
+                var request = new RestRequest("wp/v2/pages?status=publish&_fields=slug&per_page=100&page=" + page);
+                var response = client.Execute(request);
+                if (!response.IsSuccessful)
+                    return false;
+
                 var slugs = JsonConvert.DeserializeObject<List<JObject>>(response.Content);
-                var validatedSlugs = slugs
-                    .Select(x => x.Value<string>("slug"))
-                    .ToList();
-
-                Domain.Cache.Add(slug_cache_key, validatedSlugs, TimeSpan.FromMinutes(10), ZCacheItemPriority.Default);
-
-                return validatedSlugs.Contains(slug);
+                validatedSlugs.AddRange(slugs
+                    .Select(x => x.Value<string>("slug")));
+                int.TryParse(response.Headers.FirstOrDefault(x => string.Equals(x.Name, "X-WP-TotalPages", StringComparison.OrdinalIgnoreCase))?.Value?.ToString(), out pages);
             }
 
-            return false;
+            Domain.Cache.Add(slug_cache_key, validatedSlugs, TimeSpan.FromMinutes(10), ZCacheItemPriority.Default);
+
+            return validatedSlugs.Contains(slug);
         }
 
         public JObject GetPageForSlug(string slug)

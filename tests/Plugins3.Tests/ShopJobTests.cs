@@ -207,6 +207,14 @@ namespace Plugins3.Tests
             shop.Write("wp/pages/opening-hours.html", "<h1>Opening hours</h1>", "<p>Mon-Fri</p>");
             Assert.Equal(404, admin.Get("opening-hours").Status);
             Assert.Contains("Mon-Fri", admin.Get("opening-hours?invalidateCache=1").Body);
+
+            // With slug validation every published page counts (WordPress lists 100 a request) and an address is
+            // checked by its last part, as the page is fetched.
+            for (int i = 0; i < 100; i++) shop.Write($"wp/pages/p{i:D3}.html", $"<h1>Page {i}</h1>");
+            Shop.Property(admin, "WORDPRESS", "use_slug_validation", "true");
+            Assert.Equal(200, admin.Get("admin/CommitConfig.aspx?action=commit").Status);
+            Assert.Contains("<title>Page 99", admin.Get("p099").Body);
+            Assert.Contains("We sell tools", admin.Get("company/about-us").Body);
         }
     }
 }

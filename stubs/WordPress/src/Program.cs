@@ -4,6 +4,7 @@
 // <folder>/pages/<slug>.html and <folder>/posts/<slug>.html are the published pages and posts (their first <h1> is
 // the title, an optional <!--head:...--> comment the "evvilix" head content); <folder>/drafts/<slug>.html is the
 // unpublished revision a preview shows. Ids are given in name order, pages first. Revisions need HTTP Basic auth.
+// A list comes per_page items at a time (page=1, 2, ...), its number of pages in X-WP-TotalPages.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -81,7 +82,9 @@ namespace Evvilix.Stubs.WordPress
                 if (status != null) result = result.Where(x => (string)x["status"] == status);
             }
             var perPage = int.TryParse(request.QueryString["per_page"], out var n) ? n : 10;
-            result = result.Take(perPage);
+            var page = int.TryParse(request.QueryString["page"], out var p) ? p : 1;
+            context.Response.AddHeader("X-WP-TotalPages", ((result.Count() + perPage - 1) / perPage).ToString());
+            result = result.Skip((page - 1) * perPage).Take(perPage);
             var fields = request.QueryString["_fields"]?.Split(',');
             if (fields != null)
                 result = result.Select(x => new JObject(x.Properties().Where(p => fields.Contains(p.Name))));
