@@ -123,6 +123,17 @@ namespace Admin.Tests
         }
 
         [Fact]
+        public void ErpIntegrationSettingsAreSavedOnlyWithANumericOrderType()
+        {
+            const string details = "admin/Details.aspx?load=vbusinessconfigdetails";
+            var a = f.Administrator();
+            Assert.Contains("Cannot convert OrderType", a.Post(details, "action=save&shoppingchartid=CartRef&ordertype=x").Body);
+            Assert.Matches("name=\"shoppingchartid\"[^>]* value=\"\"", a.Get(details).Body);
+            Assert.Contains("The changes are saved.", a.Post(details, "action=save&shoppingchartid=CartRef&ordertype=2").Body);
+            Assert.Matches("name=\"shoppingchartid\"[^>]* value=\"CartRef\"", a.Get(details).Body);
+        }
+
+        [Fact]
         public void OrderStatusListDeletesTheSelectedStatus()
         {
             const string details = "admin/Pages/SAdm_OrderStatusDetails.aspx";

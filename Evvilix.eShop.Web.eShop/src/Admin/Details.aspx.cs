@@ -3460,23 +3460,27 @@ namespace Evvilix.eShop.Web.Admin
                 string usedocumentordercopy = Request.Params.Get("usedocumentordercopy");
                 bool useDocumentOrderCopy = (usedocumentordercopy != null && usedocumentordercopy == "on");
 
-                Domain.Configuration.BusinessIntegration.ShoppingCartIdColumn = shoppingchartid;
-                Domain.Configuration.BusinessIntegration.OrderSellerInfoColumn = ordersellerinfofield;
-                Domain.Configuration.BusinessIntegration.OrderBuyerInfoColumn = orderbuyerinfofield;
-                Domain.Configuration.BusinessIntegration.OrderLineSellerInfoColumn = orderlinesellerinfofield;
-                Domain.Configuration.BusinessIntegration.OrderLineBuyerInfoColumn = orderlinebuyerinfofield;
-                Domain.Configuration.BusinessIntegration.OrderDepartmentColumn = orderdepartmentcolumn;
-                Domain.Configuration.BusinessIntegration.OrderProjectColumn = orderprojectcolumn;
-                Domain.Configuration.BusinessIntegration.CampaignColumn = campainfield;
-                Domain.Configuration.BusinessIntegration.OrderType = ottValue;
-                Domain.Configuration.BusinessIntegration.ExcludeStockNo = excludeStockNo;
-                Domain.Configuration.BusinessIntegration.JoinDelAlt = joinDelAlt;
-                Domain.Configuration.BusinessIntegration.UseBusinessProductGroup = useBusinessProductGroup;
-                Domain.Configuration.BusinessIntegration.UseDocumentOrderCopy = useDocumentOrderCopy;
-                Domain.Configuration.BusinessIntegration.DocumentGroupAccess = erpdocumentgroups;
-                Domain.Configuration.BusinessIntegration.ServiceUrl = webserviceurl;
-                Domain.Configuration.BusinessIntegration.DeliveryPhoneColumn = deliveryphonefield;
-                Domain.Configuration.BusinessIntegration.DeliveryEmailColumn = deliveryemailfield;
+                // With an order type that is no number nothing is taken into the configuration.
+                if (!badConvert)
+                {
+                    Domain.Configuration.BusinessIntegration.ShoppingCartIdColumn = shoppingchartid;
+                    Domain.Configuration.BusinessIntegration.OrderSellerInfoColumn = ordersellerinfofield;
+                    Domain.Configuration.BusinessIntegration.OrderBuyerInfoColumn = orderbuyerinfofield;
+                    Domain.Configuration.BusinessIntegration.OrderLineSellerInfoColumn = orderlinesellerinfofield;
+                    Domain.Configuration.BusinessIntegration.OrderLineBuyerInfoColumn = orderlinebuyerinfofield;
+                    Domain.Configuration.BusinessIntegration.OrderDepartmentColumn = orderdepartmentcolumn;
+                    Domain.Configuration.BusinessIntegration.OrderProjectColumn = orderprojectcolumn;
+                    Domain.Configuration.BusinessIntegration.CampaignColumn = campainfield;
+                    Domain.Configuration.BusinessIntegration.OrderType = ottValue;
+                    Domain.Configuration.BusinessIntegration.ExcludeStockNo = excludeStockNo;
+                    Domain.Configuration.BusinessIntegration.JoinDelAlt = joinDelAlt;
+                    Domain.Configuration.BusinessIntegration.UseBusinessProductGroup = useBusinessProductGroup;
+                    Domain.Configuration.BusinessIntegration.UseDocumentOrderCopy = useDocumentOrderCopy;
+                    Domain.Configuration.BusinessIntegration.DocumentGroupAccess = erpdocumentgroups;
+                    Domain.Configuration.BusinessIntegration.ServiceUrl = webserviceurl;
+                    Domain.Configuration.BusinessIntegration.DeliveryPhoneColumn = deliveryphonefield;
+                    Domain.Configuration.BusinessIntegration.DeliveryEmailColumn = deliveryemailfield;
+                }
 
                 if (badConvert)
                 {
