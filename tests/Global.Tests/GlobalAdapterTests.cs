@@ -224,8 +224,11 @@ namespace Global.Tests
             profiles.Rows.Add(row);
             Assert.Equal(string.Empty, Rows(Ok("Global.ImportProfile", "SaveImportProfiles", Body("Data", profiles))).Single().RowError);
             Assert.Equal("Dealers", Rows(Ok("Global.ImportProfile", "GetImportProfiles")).Single()["Name"]);
-            Ok("Global.ImportProfile", "DeleteImportProfiles", Body("Data", (DataTable)Ok("Global.ImportProfile", "GetImportProfiles").Body["Data"]));
+            var stored = (DataTable)Ok("Global.ImportProfile", "GetImportProfiles").Body["Data"];
+            Ok("Global.ImportProfile", "DeleteImportProfiles", Body("Data", stored.Copy()));
             Assert.Empty(Rows(Ok("Global.ImportProfile", "GetImportProfiles")));
+            // A row the database does not delete (here one deleted already) comes back marked.
+            Assert.Equal("DELETE failed", Rows(Ok("Global.ImportProfile", "DeleteImportProfiles", Body("Data", stored))).Single().RowError);
 
             Ok("Global.Customer", "ProfileUpdate", Body("Profiles", new[] { 1 }, "Value", 5));
             Assert.Equal("5\t5", Sql("SELECT C.EvvilixImportProfileNo, K.EvvilixImportProfileNo FROM Customer C, Contact K WHERE C.CustomerNo = 10001 AND K.ContactNo = 1"));

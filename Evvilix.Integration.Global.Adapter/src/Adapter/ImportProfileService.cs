@@ -214,13 +214,15 @@ namespace Evvilix.Integration.Global.Adapter
 						}
 
 						writer.Row = dr;
-                        // The result of Delete is not checked, so a failed delete leaves no mark
-                        // on the row.
-                        writer.Delete();
+                        // A failed delete leaves the row in the table, marked, as in SaveImportProfiles.
+                        if (!writer.Delete())
+                        {
+                            dr.RowError = "DELETE failed";
+                        }
                     }
 
                     // AcceptChanges runs once, after every delete has been issued, and commits the
-                    // row states of the table sent back.
+                    // row states of the table sent back; a failed row keeps its error.
                     dt.AcceptChanges();
                     response.Body["Data"] = dt;
                 }
