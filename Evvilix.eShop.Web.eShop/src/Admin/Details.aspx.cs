@@ -3460,8 +3460,11 @@ namespace Evvilix.eShop.Web.Admin
                 string usedocumentordercopy = Request.Params.Get("usedocumentordercopy");
                 bool useDocumentOrderCopy = (usedocumentordercopy != null && usedocumentordercopy == "on");
 
-                // With an order type that is no number nothing is taken into the configuration.
-                if (!badConvert)
+                if (badConvert)
+                {
+                    m_actionError = "Cannot convert OrderType to integer. No values are saved to Application Server";
+                }
+                else
                 {
                     Domain.Configuration.BusinessIntegration.ShoppingCartIdColumn = shoppingchartid;
                     Domain.Configuration.BusinessIntegration.OrderSellerInfoColumn = ordersellerinfofield;
@@ -3480,14 +3483,6 @@ namespace Evvilix.eShop.Web.Admin
                     Domain.Configuration.BusinessIntegration.ServiceUrl = webserviceurl;
                     Domain.Configuration.BusinessIntegration.DeliveryPhoneColumn = deliveryphonefield;
                     Domain.Configuration.BusinessIntegration.DeliveryEmailColumn = deliveryemailfield;
-                }
-
-                if (badConvert)
-                {
-                    m_actionError = "Cannot convert OrderType to integer. No values are saved to Application Server";
-                }
-                else
-                {
                     Domain.MainClass.Library.eShopSession.SaveAdministratorConfiguration(false);
                     m_actionInfo = "The changes are saved.";
                 }
